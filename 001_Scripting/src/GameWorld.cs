@@ -1,0 +1,542 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Lidgren.Network;
+using Microsoft.Xna.Framework;
+using BulletXNA.BulletCollision;
+using BulletXNA.BulletDynamics;
+using BulletXNA.LinearMath;
+using CraftStudioCommon.ProjectData;
+using CraftStudio.Render;
+using CraftStudioRuntime.InGame.Scripting;
+
+/// <summary>
+/// Holds all the code that should run when in game
+/// </summary>
+internal sealed partial class GameWorld
+{
+    public readonly TextureCache<ushort> Textures;
+
+    #region Network Stuff
+
+    public NetServer Server;
+    public NetClient Client;
+
+    private uint _nextNetUniqueId;
+    private Dictionary<uint, NetworkSyncComponent> _nodeIdGameObjectMap;
+    private Dictionary<uint, NetPlayer> _netPlayers;
+
+    #endregion
+
+    private List<GameObject> _nodesToUpdate;
+    private List<ScriptComponent> _queuedComponents;
+    private HashSet<GameObject> _queuedForDeletion;
+    private HashSet<ScriptComponent> _queuedForRemoval;
+
+    private GameHost _gameHost;
+    private NodeTree<GameObject> _nodeTree;
+    private ScriptAPI _scriptAPI;
+    private ControlManager _controlManager;
+    private List<CameraComponent> _behaviours;
+    private Renderer _renderer;
+
+    #region Physics stuff
+
+    private DiscreteDynamicsWorld _dynamicsWorld;
+    private IBroadphaseInterface _broadPhaseInterface;
+    private Vector3 _gravity;
+
+    #endregion
+
+    public GameWorld(GameHost in_gameHost)
+    {
+        _gameHost = in_gameHost;
+        _controlManager = new ControlManager(this);
+        _gravity = new Vector3(0, -10, 0);
+        _scriptAPI = new ScriptAPI(this);
+        _renderer = new Renderer(GetHost(), GetHost().Content);
+
+        GetRenderer().Renderable = new WorldRenderable(this);
+
+        Textures = new TextureCache<ushort>(GetHost().GraphicsDevice);
+
+        _behaviours = new List<CameraComponent>();
+
+        _nodesToUpdate = new List<GameObject>();
+        _queuedComponents = new List<ScriptComponent>();
+        _queuedForDeletion = new HashSet<GameObject>();
+        _queuedForRemoval = new HashSet<ScriptComponent>();
+
+        _nextNetUniqueId = 0;
+        _netPlayers = new Dictionary<uint, NetPlayer>();
+        _nodeIdGameObjectMap = new Dictionary<uint, NetworkSyncComponent>();
+    }
+
+    public GameHost GetHost()
+    {
+        return _gameHost;
+    }
+
+    public NodeTree<GameObject> GetSceneTree()
+    {
+        return _nodeTree;
+    }
+
+    public ScriptAPI GetScriptApi()
+    {
+        return _scriptAPI;
+    }
+
+    public ControlManager GetClock()
+    {
+        return _controlManager;
+    }
+
+    public List<CameraComponent> GetBehaviours()
+    {
+        return _behaviours;
+    }
+
+    public Renderer GetRenderer()
+    {
+        return _renderer;
+    }
+
+    public DiscreteDynamicsWorld GetPhysicsWorld()
+    {
+        return _dynamicsWorld;
+    }
+
+    public IBroadphaseInterface GetBroadphase()
+    {
+        return _broadPhaseInterface;
+    }
+
+    public Vector3 GetGravity()
+    {
+        return _gravity;
+    }
+
+    public Dictionary<uint, NetPlayer> GetPlayers()
+    {
+        return _netPlayers;
+    }
+
+    public ReadOnlyCollection<GameObject> GetObjects()
+    {
+        return _nodesToUpdate.AsReadOnly();
+    }
+
+    public void AddComponent(ScriptComponent component)
+    {
+        _queuedComponents.Add(component);
+    }
+
+    public void RegisterObject(GameObject node)
+    {
+        node.Suspend();
+
+        _queuedForDeletion.Add(node);
+    }
+
+    public void DeferComponent(ScriptComponent component)
+    {
+        _queuedForRemoval.Add(component);
+        _queuedComponents.Remove(component);
+    }
+
+    public void ShutdownNetwork()
+    {
+        StopClient();
+        StopServer();
+    }
+
+    public void LoadScene(ushort in_sceneId)
+    {
+        SceneLoadContext context = new SceneLoadContext();
+        context.World = this;
+
+        ClearScene();
+
+        Scene loadedScene;
+        if (!GetHost().GetProject().TryGetAsset<Scene>(in_sceneId, out loadedScene))
+            throw new ContentException(String.Format("Can't find the scene with the id {0}", in_sceneId));
+
+        _nodeTree = new NodeTree<GameObject>(loadedScene.NodeTree.NextNodeId);
+
+        context.LoadedObjects = new List<GameObject>();
+
+        loadedScene.NodeTree.Walk(new Action<SceneNode>(context.CreateGameObject));
+
+        foreach (GameObject gameObject in context.LoadedObjects)
+        {
+            gameObject.AwakeComponents();
+        }
+
+        foreach (GameObject gameObject in context.LoadedObjects)
+        {
+            gameObject.StartComponents();
+        }
+
+        GetHost().ResetElapsedTime();
+    }
+
+    private void ClearScene()
+    {
+        if (GetSceneTree() != null)
+        {
+            GetSceneTree().Walk(gameObject => gameObject.Release());
+            GetSceneTree().Clear();
+        }
+
+        GetBehaviours().Clear();
+        GetRenderer().Cameras.Clear();
+
+        _nodesToUpdate.Clear();
+        _queuedComponents.Clear();
+        _queuedForDeletion.Clear();
+        _queuedForRemoval.Clear();
+
+        _dynamicsWorld = null;
+        _broadPhaseInterface = null;
+
+        GetScriptApi().Lua.CollectGarbage();
+        GC.Collect(GC.MaxGeneration, GCCollectionMode.Forced);
+    }
+
+    public void CreatePhysics()
+    {
+        if (GetPhysicsWorld() != null)
+        {
+            return;
+        }
+
+        var cc = new DefaultCollisionConfiguration();
+
+        var dispatcher = new CollisionDispatcher(cc);
+
+        IndexedVector3 worldAabbMin = new IndexedVector3(-1000, -1000, -1000);
+
+        IndexedVector3 worldAabbMax = -worldAabbMin;
+
+        _broadPhaseInterface = new AxisSweep3Internal(ref worldAabbMin, ref worldAabbMax, ushort.MaxValue - 1, ushort.MaxValue, 16384, null, false);
+
+        _dynamicsWorld = new DiscreteDynamicsWorld(dispatcher, GetBroadphase(), null, cc);
+
+        GetPhysicsWorld().SetGravity(GetGravity());
+    }
+
+    public void Update2(float dt)
+    {
+        GetClock().UpdateControls(dt);
+
+        if (GetScriptApi().SceneIdToLoad != ushort.MaxValue)
+        {
+            LoadScene(GetScriptApi().SceneIdToLoad);
+            GetScriptApi().Reset();
+            GetHost().ResetElapsedTime();
+        }
+
+        ProcessNetworkMessages();
+
+        _nodesToUpdate.Clear();
+        GetSceneTree().Walk(new Action<GameObject>(AddNodeToUpdate));
+
+        int i = 0;
+        while (i < _queuedComponents.Count)
+        {
+            ScriptComponent component = _queuedComponents[i];
+
+            if (!GetObjects().Contains(component.GetGameObject()))
+            {
+                i++;
+            }
+            else
+            {
+                component.OnStop();
+                _queuedComponents.RemoveAt(i);
+            }
+        }
+
+        foreach (GameObject node in GetObjects())
+        {
+            node.UpdateComponents(dt);
+        }
+
+        GetScriptApi().Update(dt);
+
+        foreach (ScriptComponent component in _queuedForRemoval)
+        {
+            RemoveComponent(component);
+        }
+
+        _queuedForRemoval.Clear();
+
+        foreach (GameObject node in _queuedForDeletion)
+        {
+            DeleteNode(node);
+        }
+
+        _queuedForDeletion.Clear();
+
+        if (GetPhysicsWorld() != null)
+        {
+            GetPhysicsWorld().StepSimulation(1f / 60f, 1);
+        }
+
+        GetRenderer().Update(dt);
+    }
+
+    private void DeleteNode(GameObject in_gameObject)
+    {
+        while (in_gameObject.Children.Count > 0)
+        {
+            DeleteNode(in_gameObject.Children[0]);
+        }
+
+        in_gameObject.Release();
+        GetSceneTree().DeleteNode(in_gameObject.NodeId);
+        _nodesToUpdate.Remove(in_gameObject);
+    }
+
+    private void RemoveComponent(ScriptComponent component)
+    {
+        component.OnRelease();
+        component.GetGameObject().RemoveComponent(component);
+    }
+
+    public void Draw2()
+    {
+        GetRenderer().Draw();
+    }
+
+    internal void SetGravity2(Vector3 in_gravity)
+    {
+        _gravity = in_gravity;
+
+        if (GetPhysicsWorld() != null)
+        {
+            GetPhysicsWorld().SetGravity(in_gravity);
+        }
+    }
+
+    private void AddNodeToUpdate(GameObject node)
+    {
+        _nodesToUpdate.Add(node);
+    }
+
+    #region Network
+
+    private void ProcessNetworkMessages()
+    {
+        NetIncomingMessage im;
+
+        while (Server != null && (im = Server.ReadMessage()) != null)
+        {
+            NetPlayer player = im.SenderConnection != null ? (NetPlayer)im.SenderConnection.Tag : null;
+
+            switch (im.MessageType)
+            {
+                case NetIncomingMessageType.StatusChanged:
+                    NetConnectionStatus status = (NetConnectionStatus)im.ReadByte();
+                    switch (status)
+                    {
+                        case NetConnectionStatus.Connected:
+                            uint playerId = _nextNetUniqueId++;
+                            player = new NetPlayer(playerId, im.SenderConnection, string.Empty, false);
+                            GetPlayers()[playerId] = player;
+                            im.SenderConnection.Tag = player;
+                            GetScriptApi().NotifyNetworkServerPlayerJoined(player);
+                            break;
+                        case NetConnectionStatus.Disconnected:
+                            if (player != null)
+                            {
+                                string reason = im.ReadString();
+                                GetPlayers().Remove(player.PlayerId);
+                                GetScriptApi().NotifyNetworkServerPlayerLeft(player, reason);
+                            }
+                            break;
+                    }
+                    break;
+                case NetIncomingMessageType.Data:
+                    {
+                        NetMessageType messageType = (NetMessageType)im.ReadByte();
+                        if (messageType == NetMessageType.GameObjectMessage)
+                        {
+                            OnNetworkMessage(im, player.PlayerId, true);
+                        }
+                        break;
+                    }
+                case NetIncomingMessageType.ConnectionLatencyUpdated:
+                    if (player != null)
+                    {
+                        float latency = im.ReadSingle();
+                        GetScriptApi().NotifyNetworkServerPlayerLatencyUpdated(player, latency);
+                    }
+                    break;
+            }
+
+            if (Server != null)
+            {
+                Server.Recycle(im);
+            }
+        }
+
+        NetClient client = Client;
+        while (client != null && (im = client.ReadMessage()) != null)
+        {
+            switch (im.MessageType)
+            {
+                case NetIncomingMessageType.StatusChanged:
+                    NetConnectionStatus status = (NetConnectionStatus)im.ReadByte();
+                    switch (status)
+                    {
+                        case NetConnectionStatus.Connected:
+                            GetScriptApi().NotifyNetworkConnected();
+                            break;
+                        case NetConnectionStatus.Disconnected:
+                            string reason = im.ReadString();
+                            StopClient();
+                            client = null;
+                            GetScriptApi().NotifyNetworkDisconnected(reason);
+                            break;
+                    }
+                    break;
+                case NetIncomingMessageType.Data:
+                    {
+                        NetMessageType messageType = (NetMessageType)im.ReadByte();
+                        if (messageType == NetMessageType.GameObjectMessage)
+                        {
+                            OnNetworkMessage(im, 0, false);
+                        }
+                        break;
+                    }
+                case NetIncomingMessageType.ConnectionLatencyUpdated:
+                    float latency = im.ReadSingle();
+                    GetScriptApi().NotifyNetworkLatencyUpdated(latency);
+                    break;
+            }
+
+            if (client != null)
+            {
+                client.Recycle(im);
+            }
+        }
+    }
+
+    private void OnNetworkMessage(NetIncomingMessage im, uint sender, bool isServer)
+    {
+        uint gameObjectId = im.ReadUInt32();
+        string name = im.ReadString();
+
+        var values = GetScriptApi().Lua.NewTable();
+        ReadBackUpLuaTable(im, values);
+
+        NetworkSyncComponent networkSync;
+        if (_nodeIdGameObjectMap.TryGetValue(gameObjectId, out networkSync))
+        {
+            GetScriptApi().GameObjectRemoteSendMessage(networkSync.GetGameObject(), name, values, sender, isServer);
+        }
+    }
+
+    private void ReadBackUpLuaTable(NetIncomingMessage im, LuaInterface.LuaTable values)
+    {
+        var pending = new Stack<KeyValuePair<LuaInterface.LuaTable, int>>();
+        LuaInterface.LuaTable current = values;
+        int remaining = im.ReadByte();
+
+        while (true)
+        {
+            if (remaining == 0)
+            {
+                if (pending.Count == 0)
+                {
+                    break;
+                }
+
+                KeyValuePair<LuaInterface.LuaTable, int> parent = pending.Pop();
+                current = parent.Key;
+                remaining = parent.Value;
+                continue;
+            }
+
+            remaining--;
+
+            bool isNumberKey = im.ReadByte() != 0;
+
+            object key;
+            if (isNumberKey)
+            {
+                key = im.ReadDouble();
+            }
+            else
+            {
+                key = im.ReadString();
+            }
+
+            var value_type = (ScriptAPI.BackupType)im.ReadByte();
+            switch (value_type)
+            {
+                case ScriptAPI.BackupType.String:
+                    current[key] = im.ReadString();
+                    break;
+                case ScriptAPI.BackupType.Number:
+                    current[key] = im.ReadDouble();
+                    break;
+                case ScriptAPI.BackupType.Bool:
+                    current[key] = im.ReadBoolean();
+                    break;
+                case ScriptAPI.BackupType.Table:
+                    {
+                        LuaInterface.LuaTable table = GetScriptApi().Lua.NewTable();
+                        current[key] = table;
+                        pending.Push(new KeyValuePair<LuaInterface.LuaTable, int>(current, remaining));
+                        current = table;
+                        remaining = im.ReadByte();
+                        break;
+                    }
+                default:
+                    throw new NotSupportedException();
+            }
+        }
+    }
+
+    internal void RegisterRemoteObject(NetworkSyncComponent networkSync, uint gameObjectId)
+    {
+        networkSync.NetworkId = gameObjectId;
+        _nodeIdGameObjectMap[gameObjectId] = networkSync;
+    }
+
+    internal void UnregisterRemoteObject(uint gameObjectId)
+    {
+        _nodeIdGameObjectMap.Remove(gameObjectId);
+    }
+
+    internal void StopClient()
+    {
+        if (Client != null)
+        {
+            Client.Shutdown(string.Empty);
+            Client = null;
+        }
+    }
+
+    internal void StopServer()
+    {
+        if (Server != null)
+        {
+            Server.Shutdown(string.Empty);
+            Server = null;
+            GetPlayers().Clear();
+            _nextNetUniqueId = 0;
+        }
+    }
+
+    #endregion
+
+    private sealed partial class SceneLoadContext
+    {
+        public List<GameObject> LoadedObjects;
+        public GameWorld World;
+    }
+}

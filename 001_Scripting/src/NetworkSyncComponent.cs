@@ -1,0 +1,25 @@
+using LuaInterface;
+
+using CraftStudioCommon.ProjectData;
+using CraftStudioCommon.ProjectData.Components;
+using CraftStudio.Render.Map;
+using CraftStudio.Render.Model;
+
+
+sealed class NetworkSyncComponent : ScriptComponent
+{
+    /// <summary>
+    /// Starts at uint.MaxValue; this class never assigns another value.
+    /// </summary>
+    public uint NetworkId = uint.MaxValue;
+
+    public NetworkSyncComponent(GameObject gameObject, CraftStudioCommon.ProjectData.Components.NetworkSync networkSync)
+        : base(gameObject)
+    {
+        this.gameObject.GetLuaObject()["LuaObject"] = this.luaTable;
+    }
+
+    public override void Update(float deltaTime)
+    {
+    }
+}

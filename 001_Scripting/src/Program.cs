@@ -1,0 +1,25 @@
+using System;
+
+internal static class Program
+{
+    public static string ProjectPath = @"CookedGame";
+    public static bool IsHosting = false;
+
+    /// <summary>
+    /// The main entry point for the application.
+    /// </summary>
+    [STAThread]
+    private static void Main(string[] args)
+    {
+        var options = new NDesk.Options.OptionSet()
+        {
+            { "debug", v => IsHosting = v != null },
+            { "projectdir=", dir => ProjectPath = dir }
+        };
+
+        options.Parse(args);
+
+        using (var game = new GameHost(ProjectPath, IsHosting))
+            game.Run();
+    }
+}

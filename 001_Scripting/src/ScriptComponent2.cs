@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+
+using CraftStudioCommon;
+using CraftStudioCommon.ProjectData;
+
+using LuaInterface;
+
+/// <summary>
+/// Script-driven behaviour whose Lua functions are looked up once, at construction, from the bound
+/// script table.
+/// </summary>
+sealed class ScriptComponent2 : ScriptComponent
+{
+    LuaFunction updateFunction;
+    LuaFunction graphicsFunction;
+    LuaFunction debugRenderFunction;
+
+    CraftStudioCommon.ProjectData.Components.ScriptedBehavior component;
+
+    public ScriptComponent2(GameObject node, CraftStudioCommon.ProjectData.Components.ScriptedBehavior component)
+        : base(node, null)
+    {
+        this.component = component;
+        // A ScriptId of ushort.MaxValue means no script is bound; the proxy and every function
+        // field stay unset, so each hook below does nothing.
+        if (component.ScriptId != ushort.MaxValue)
+        {
+            LuaTable script;
+            if (!this.GetGameObject().GetComponent().GetScriptApi().LuaAssets.TryGetValue(component.ScriptId, out script))
+            {
+                Console.WriteLine("Cannot bind to node {0}, invalid script id {1}", node.Name, component.ScriptId);
+                return;
+            }
+            // The Lua-side constructor registered for this type builds the proxy table from this
+            // component, the game object's Lua object and the script table; only its first return
+            // value is used.
+            var newEntity = this.GetGameObject().GetComponent().GetScriptApi().LuaComponentNews[typeof(ScriptComponent2)].Call(new object[] { null, this, this.GetGameObject().GetLuaObject(), script })[0] as LuaTable;
+
+            SetProxy(newEntity);
+            // Initialize the script properties.  Important: ScriptProperties is an ordered List, not a dictionary,
+            // so the order of initialization is defined and deterministic.
+            InitializeScriptProperties(((CraftStudioCommon.ProjectData.Script)(object)script[CraftStudioCommon.ProjectData.Script.Key.ScriptProperties]).ScriptProperties);
+            // A lookup yields null when the script does not define that key; each hook checks for
+            // null before calling.
+            updateFunction = (script[ScriptComponent.UpdateKey] as LuaFunction);
+            graphicsFunction = (script[ScriptComponent.FrameStartKey] as LuaFunction);
+            debugRenderFunction = (script[ScriptComponent.DebugRenderKey] as LuaFunction);
+        }
+    }
+
+    public ushort GetScriptId()
+    {
+        return this.component.ScriptId;
+    }
+
+    /// <summary>
+    /// Sets each declared property on the proxy by name. It uses the value stored for this instance
+    /// under the property's Id when there is one, otherwise the declared default. Any type other
+    /// than Boolean, Number or String throws NotSupportedException.
+    /// </summary>
+    private void InitializeScriptProperties(List<ScriptProperty> scriptProperties)
+    {
+        ScriptPropertyValue scriptProperty;
+        bool defaultValue;
+        foreach (var prop in scriptProperties)
+        {
+            defaultValue = !this.component.ScriptPropertyValuesById.TryGetValue(prop.Id, out scriptProperty);
+            switch (prop.PropertyType)
+            {
+                case ScriptProperty.ScriptPropertyType.Boolean:
+                    this.GetProxy()[prop.PropertyName] = defaultValue ? prop.DefaultValue.BooleanValue : scriptProperty.BooleanValue;
+                    break;
+                case ScriptProperty.ScriptPropertyType.Number:
+                    this.GetProxy()[prop.PropertyName] = defaultValue ? prop.DefaultValue.NumberValue : scriptProperty.NumberValue;
+                    break;
+                case ScriptProperty.ScriptPropertyType.String:
+                    this.GetProxy()[prop.PropertyName] = defaultValue ? prop.DefaultValue.StringValue : scriptProperty.StringValue;
+                    break;
+                default:
+                    throw new NotSupportedException();
+            }
+        }
+    }
+
+    public override void OnStart()
+    {
+        if (updateFunction != null)
+        {
+            // A LuaScriptException is logged and swallowed so a failing script does not stop the
+            // caller; other exception types still propagate.
+            try
+            {
+                updateFunction.Call(this.GetProxy());
+            }
+            catch (LuaScriptException e)
+            {
+                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetComponent().GetHost().GetProjectData().AssetFQNames[this.GetScriptId()], this.GetScriptId()));
+                Console.Error.WriteLine(e.Source + e.Message);
+            }
+        }
+    }
+
+    public override void OnStop()
+    {
+        if (graphicsFunction != null)
+        {
+            try
+            {
+                graphicsFunction.Call(this.GetProxy());
+            }
+            catch (LuaScriptException e)
+            {
+                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetComponent().GetHost().GetProjectData().AssetFQNames[this.GetScriptId()], this.GetScriptId()));
+                Console.Error.WriteLine(e.Source + e.Message);
+            }
+        }
+    }
+
+    public override void Update(float deltaT)
+    {
+        if (debugRenderFunction != null)
+        {
+            try
+            {
+                debugRenderFunction.Call(this.GetProxy());
+            }
+            catch (LuaScriptException e)
+            {
+                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetComponent().GetHost().GetProjectData().AssetFQNames[this.GetScriptId()], this.GetScriptId()));
+                Console.Error.WriteLine(e.Source + e.Message);
+            }
+        }
+    }
+
+    public override void OnRelease()
+    {
+        // Clearing the functions turns later hook calls into no-ops.
+        this.updateFunction = null;
+        this.graphicsFunction = null;
+        this.debugRenderFunction = null;
+        // Without a proxy (no script, or an invalid id) the base release is skipped.
+        if (this.GetProxy() != null)
+        {
+            base.OnRelease();
+        }
+    }
+}

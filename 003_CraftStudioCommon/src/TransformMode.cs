@@ -1,0 +1,14 @@
+namespace CraftStudioCommon
+{
+    /// <summary>
+    /// Byte values follow declaration order.
+    /// </summary>
+    public enum TransformMode : byte
+    {
+        Position,
+        Orientation,
+        BlockSize,
+        PivotOffset,
+        Scale
+    };
+}
