@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 
-using LuaInterface;
+using NLua;
 
 using CraftStudioCommon.ProjectData;
 using CraftStudioCommon.ProjectData.Components;
@@ -32,11 +33,11 @@ sealed class CameraComponent : ScriptComponent
         : base(gameObject)
     {
         // Initialize
-        this.gameObject.GetLuaObject()["LuaObject"] = this.luaTable;
+        this.gameObject.GetLuaObject()["camera"] = this.luaTable;
         // camera
         this.Camera = new CraftStudio.Render.Camera.Camera();
         // Set all components
-        this.Camera.ProjectionMode = cameraComponent.ProjectionMode;
+        this.Camera.ProjectionMode = (CraftStudio.Render.Camera.ProjectionMode)cameraComponent.ProjectionMode;
         // Project data holds the field of view in degrees and the render camera takes radians,
         // e.g. 60 becomes about 1.047.
         this.Camera.FOV = MathHelper.ToRadians(cameraComponent.FOV);
@@ -44,14 +45,49 @@ sealed class CameraComponent : ScriptComponent
         this.ViewportPosition = cameraComponent.RenderViewportPosition;
         this.ViewportSize = cameraComponent.RenderViewportSize;
         // Apply the camera to the renderer
-        this.gameObject.GetComponent().GetBehaviours().Add(this);
-        this.gameObject.GetComponent().GetRenderer().Cameras.Add(this.Camera);
+        this.gameObject.GetWorld().GetBehaviours().Add(this);
+        this.gameObject.GetWorld().GetRenderer().Cameras.Add(this.Camera);
     }
     #endregion
 
     #region Methods
+    /// <summary>
+    /// Returns the render camera.
+    /// </summary>
+    public CraftStudio.Render.Camera.Camera GetRenderer()
+    {
+        return this.Camera;
+    }
+
+    /// <summary>
+    /// Places the render camera at the object's world position and orientation, and sets its
+    /// viewport from ViewportPosition and ViewportSize, fractions of the back buffer.
+    /// </summary>
+    public void UpdateView()
+    {
+        this.Camera.Position = this.gameObject.GetPrimaryComponent().GetWorldPosition();
+        this.Camera.Orientation = this.gameObject.GetPrimaryComponent().GetWorldOrientation();
+
+        PresentationParameters presentation = this.gameObject.GetWorld().GetHost().GraphicsDevice.PresentationParameters;
+        this.Camera.Viewport = new Viewport(
+            (int)(this.ViewportPosition.X * presentation.BackBufferWidth),
+            (int)(this.ViewportPosition.Y * presentation.BackBufferHeight),
+            (int)(this.ViewportSize.X * presentation.BackBufferWidth),
+            (int)(this.ViewportSize.Y * presentation.BackBufferHeight));
+    }
+
     public override void Update(float deltaTime)
     {
+    }
+
+    /// <summary>
+    /// Takes the camera out of the world's and the renderer's lists.
+    /// </summary>
+    public override void OnRelease()
+    {
+        this.gameObject.GetWorld().GetBehaviours().Remove(this);
+        this.gameObject.GetWorld().GetRenderer().Cameras.Remove(this.Camera);
+        base.OnRelease();
     }
     #endregion
 }

@@ -42,7 +42,7 @@ sealed class ControlManager
         this.SetGame(game);
         this.SetAxisStates(new Dictionary<string, AxisState>());
         this.SetButtonStates(new Dictionary<string, ButtonState>());
-        foreach (KeyValuePair<string, GameControl> entry in this.GetGame().GetHost().GetProjectData().Controls)
+        foreach (KeyValuePair<string, GameControl> entry in this.GetGame().GetHost().GamePackage.Controls)
         {
             string name = entry.Key;
             GameControl control = entry.Value;
@@ -50,10 +50,10 @@ sealed class ControlManager
             // must have been present here, or the lookup throws KeyNotFoundException.
             switch (control.Type)
             {
-                case GameControl.ControlType.Axial:
+                case GameControl.ControlType.Axis:
                     this.GetAxisStates()[name] = new AxisState();
                     break;
-                case GameControl.ControlType.Binary:
+                case GameControl.ControlType.Button:
                     this.GetButtonStates()[name] = new ButtonState();
                     break;
             }
@@ -92,15 +92,15 @@ sealed class ControlManager
 
     public void UpdateControls(float deltaT)
     {
-        foreach (KeyValuePair<string, GameControl> entry in this.GetGame().GetHost().GetProjectData().Controls)
+        foreach (KeyValuePair<string, GameControl> entry in this.GetGame().GetHost().GamePackage.Controls)
         {
             string name = entry.Key;
             GameControl control = entry.Value;
             switch (control.Type)
             {
-                case GameControl.ControlType.Axial:
+                case GameControl.ControlType.Axis:
                     AxisState a = this.GetAxisStates()[name];
-                    if (control.Source == GameControl.ControlSource.JoystickAxisSource)
+                    if (control.Source == GameControl.ControlSource.JoystickAxis)
                     {
                         // Pad axes are read directly, with no sensitivity or gravity. Indexes 0 to
                         // 3 are the left then right thumbstick X and Y, and 4 and 5 are the
@@ -139,15 +139,15 @@ sealed class ControlManager
                         bool negativeDown = false;
                         switch (control.Source)
                         {
-                            case GameControl.ControlSource.KeyboardSource:
+                            case GameControl.ControlSource.Keyboard:
                                 positiveDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.KeyboardState.IsKeyDown(control.PositiveKey);
                                 negativeDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.KeyboardState.IsKeyDown(control.NegativeKey);
                                 break;
-                            case GameControl.ControlSource.MouseSource:
+                            case GameControl.ControlSource.MouseButton:
                                 positiveDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.IsMouseButtonDown(control.PositiveButtonIndex);
                                 negativeDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.IsMouseButtonDown(control.NegativeButtonIndex);
                                 break;
-                            case GameControl.ControlSource.JoystickSource:
+                            case GameControl.ControlSource.JoystickButton:
                                 // The button index becomes a Buttons flag by bit shift, e.g. index
                                 // 3 gives 8.
                                 positiveDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.GamePadStates[control.JoystickIndex].IsButtonDown((Buttons)(1 << control.PositiveButtonIndex));
@@ -170,23 +170,23 @@ sealed class ControlManager
                         if (!positiveDown && !negativeDown) a.AxisValue = (a.AxisValue > 0 ? 1 : -1) * Math.Max(0, Math.Abs(a.AxisValue) - deltaT * control.AxisGravity);
                     }
                     break;
-                case GameControl.ControlType.Binary:
+                case GameControl.ControlType.Button:
                     ButtonState b = this.GetButtonStates()[name];
                     // Last frame's IsDown. While the host is inactive IsDown is forced false,
                     // which produces a release edge for a held button.
                     bool lastPressed = b.IsDown;
                     switch (control.Source)
                     {
-                        case GameControl.ControlSource.KeyboardSource:
+                        case GameControl.ControlSource.Keyboard:
                             b.IsDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.KeyboardState.IsKeyDown(control.PositiveKey);
                             break;
-                        case GameControl.ControlSource.MouseSource:
+                        case GameControl.ControlSource.MouseButton:
                             b.IsDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.IsMouseButtonDown(control.PositiveButtonIndex);
                             break;
-                        case GameControl.ControlSource.JoystickSource:
+                        case GameControl.ControlSource.JoystickButton:
                             b.IsDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.GamePadStates[control.JoystickIndex].IsButtonDown((Buttons)(1 << control.PositiveButtonIndex));
                             break;
-                        case GameControl.ControlSource.JoystickAxisSource:
+                        case GameControl.ControlSource.JoystickAxis:
                             // A pad axis cannot drive a binary control.
                             throw new NotSupportedException();
                     }

@@ -24,7 +24,7 @@ sealed partial class GameHost : CraftStudioRuntimeBase
 
     internal GamePackage GamePackage;
 
-    string RuntimeDirectory;
+    internal string RuntimeDirectory;
 
     bool StartFullscreen;
     #endregion
@@ -98,7 +98,7 @@ sealed partial class GameHost : CraftStudioRuntimeBase
     /// <summary>
     /// Exits the runtime.
     /// </summary>
-    protected override void OnExiting(object sender, System.EventArgs args)
+    protected override void OnExiting(object sender, ExitingEventArgs args)
     {
         World.ShutdownNetwork();
         base.OnExiting(sender, args);

@@ -12,19 +12,19 @@ internal sealed class GameObject : Node<GameObject>
 {
     public static Dictionary<string, Type> ComponentTypesBatchNamesMatch = new Dictionary<string, Type>()
     {
-        { "NodeComponent", typeof(TransformComponent) },
-        { "MeshComponent", typeof(CameraComponent) },
-        { "ColliderComponent", typeof(ModelComponent) },
-        { "RagdollComponent", typeof(MapComponent) },
-        { "ConstraintComponent", typeof(TextComponent) },
-        { "CharacterControllerComponent", typeof(ScriptComponent2) },
-        { "AnimationComponent", typeof(PhysicsComponent) },
-        { "CameraComponent", typeof(NetworkSyncComponent) }
+        { "Transform", typeof(TransformComponent) },
+        { "Camera", typeof(CameraComponent) },
+        { "ModelRenderer", typeof(ModelComponent) },
+        { "MapRenderer", typeof(MapComponent) },
+        { "TextRenderer", typeof(TextComponent) },
+        { "ScriptedBehavior", typeof(ScriptComponent2) },
+        { "Physics", typeof(PhysicsComponent) },
+        { "NetworkSync", typeof(NetworkSyncComponent) }
     };
 
     private Dictionary<Type, List<ScriptComponent>> _components;
     private GameWorld _gameWorld;
-    private LuaInterface.LuaTable _luaTable;
+    private NLua.LuaTable _luaTable;
     private TransformComponent _transformComponent;
     private bool _isSuspended;
 
@@ -38,7 +38,7 @@ internal sealed class GameObject : Node<GameObject>
         return _gameWorld;
     }
 
-    public LuaInterface.LuaTable GetLuaObject()
+    public NLua.LuaTable GetLuaObject()
     {
         return _luaTable;
     }
@@ -150,7 +150,7 @@ internal sealed class GameObject : Node<GameObject>
         {
             foreach (ScriptComponent component in components)
             {
-                component.Start();
+                component.OnStop();
             }
         }
     }
@@ -189,6 +189,17 @@ internal sealed class GameObject : Node<GameObject>
             }
         }
         return renderables;
+    }
+
+    /// <summary>
+    /// Has this object's map renderers rebuild the given chunk.
+    /// </summary>
+    public void ChunkChanged(CraftStudioCommon.IntVector3 chunk)
+    {
+        foreach (MapComponent component in GetComponentsByType(typeof(MapComponent)))
+        {
+            component.GetRenderable().MarkChunkDirty(chunk);
+        }
     }
 
     public void Suspend()

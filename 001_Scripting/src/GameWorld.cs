@@ -159,7 +159,7 @@ internal sealed partial class GameWorld
         ClearScene();
 
         Scene loadedScene;
-        if (!GetHost().GetProject().TryGetAsset<Scene>(in_sceneId, out loadedScene))
+        if (!GetHost().GamePackage.TryGetAsset<Scene>(in_sceneId, out loadedScene))
             throw new ContentException(String.Format("Can't find the scene with the id {0}", in_sceneId));
 
         _nodeTree = new NodeTree<GameObject>(loadedScene.NodeTree.NextNodeId);
@@ -200,7 +200,7 @@ internal sealed partial class GameWorld
         _dynamicsWorld = null;
         _broadPhaseInterface = null;
 
-        GetScriptApi().Lua.CollectGarbage();
+        GetScriptApi().Lua.State.GarbageCollector(KeraLua.LuaGC.Collect, 0);
         GC.Collect(GC.MaxGeneration, GCCollectionMode.Forced);
     }
 
@@ -429,7 +429,7 @@ internal sealed partial class GameWorld
         uint gameObjectId = im.ReadUInt32();
         string name = im.ReadString();
 
-        var values = GetScriptApi().Lua.NewTable();
+        var values = GetScriptApi().NewTable();
         ReadBackUpLuaTable(im, values);
 
         NetworkSyncComponent networkSync;
@@ -439,10 +439,10 @@ internal sealed partial class GameWorld
         }
     }
 
-    private void ReadBackUpLuaTable(NetIncomingMessage im, LuaInterface.LuaTable values)
+    private void ReadBackUpLuaTable(NetIncomingMessage im, NLua.LuaTable values)
     {
-        var pending = new Stack<KeyValuePair<LuaInterface.LuaTable, int>>();
-        LuaInterface.LuaTable current = values;
+        var pending = new Stack<KeyValuePair<NLua.LuaTable, int>>();
+        NLua.LuaTable current = values;
         int remaining = im.ReadByte();
 
         while (true)
@@ -454,7 +454,7 @@ internal sealed partial class GameWorld
                     break;
                 }
 
-                KeyValuePair<LuaInterface.LuaTable, int> parent = pending.Pop();
+                KeyValuePair<NLua.LuaTable, int> parent = pending.Pop();
                 current = parent.Key;
                 remaining = parent.Value;
                 continue;
@@ -488,9 +488,9 @@ internal sealed partial class GameWorld
                     break;
                 case ScriptAPI.BackupType.Table:
                     {
-                        LuaInterface.LuaTable table = GetScriptApi().Lua.NewTable();
+                        NLua.LuaTable table = GetScriptApi().NewTable();
                         current[key] = table;
-                        pending.Push(new KeyValuePair<LuaInterface.LuaTable, int>(current, remaining));
+                        pending.Push(new KeyValuePair<NLua.LuaTable, int>(current, remaining));
                         current = table;
                         remaining = im.ReadByte();
                         break;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using LuaInterface;
+using NLua;
 
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
@@ -24,32 +24,32 @@ sealed partial class MapComponent : ScriptComponent, CraftStudio.Render.IRendera
         : base(gameObject)
     {
         // Initialize
-        this.gameObject.GetLuaObject()["LuaObject"] = this.luaTable;
+        this.gameObject.GetLuaObject()["mapRenderer"] = this.luaTable;
         
         // Load
         CraftStudioCommon.ProjectData.Map map;
         // If the map does not exist, we initialize an empty renderer.
-        if (!this.gameObject.GetComponent().GetHost().GamePackage.TryGetAsset<CraftStudioCommon.ProjectData.Map>(mapRendererComponent.MapId, out map))
+        if (!this.gameObject.GetWorld().GetHost().GamePackage.TryGetAsset<CraftStudioCommon.ProjectData.Map>(mapRendererComponent.MapId, out map))
         {
             // A missing map is not an error: the renderer gets no map and no tileset, and Draw
             // then skips it.
-            this.MapRenderer = new CraftStudio.Render.Map.MapRenderer(this.gameObject.GetComponent().GetRenderer(), null);
+            this.MapRenderer = new CraftStudio.Render.Map.MapRenderer(this.gameObject.GetWorld().GetRenderer(), null);
         }
         else
         {
             // Get the tileset
             TileSet tileSet;
             // Unlike a missing map, a missing tileset throws and stops building this object.
-            if (!this.gameObject.GetComponent().GetHost().GamePackage.TryGetAsset<TileSet>(map.TileSetId, out tileSet))
+            if (!this.gameObject.GetWorld().GetHost().GamePackage.TryGetAsset<TileSet>(map.TileSetId, out tileSet))
             {
                 throw new ContentException("Unable to find the tileset. Id = " + map.TileSetId);
             }
 
             // Apply the component values.
-            this.MapRenderer = new CraftStudio.Render.Map.MapRenderer(this.gameObject.GetComponent().GetRenderer(), map);
+            this.MapRenderer = new CraftStudio.Render.Map.MapRenderer(this.gameObject.GetWorld().GetRenderer(), map);
 
             this.MapRenderer.TileSet = tileSet;
-            this.MapRenderer.TileSetTexture = this.gameObject.GetComponent().Textures.GetTexture(this.MapRenderer.TileSet.Id, this.MapRenderer.TileSet.Texture.RawData);
+            this.MapRenderer.TileSetTexture = this.gameObject.GetWorld().Textures.GetTexture(this.MapRenderer.TileSet.Id, this.MapRenderer.TileSet.Texture.RawData);
             this.MapRenderer.Opacity = mapRendererComponent.Opacity;
         }
         // Assigned in both branches, so even the empty renderer has it.
@@ -74,9 +74,9 @@ sealed partial class MapComponent : ScriptComponent, CraftStudio.Render.IRendera
         
         // Push and Pop must pair so the renderer's world matrix stack is the same after this call
         // as before.
-        this.gameObject.GetComponent().GetRenderer().PushWorldMatrix(this.gameObject.GetPrimaryComponent().GetWorldMatrix());
+        this.gameObject.GetWorld().GetRenderer().PushWorldMatrix(this.gameObject.GetPrimaryComponent().GetWorldMatrix());
         this.MapRenderer.Draw();
-        this.gameObject.GetComponent().GetRenderer().PopWorldMatrix();
+        this.gameObject.GetWorld().GetRenderer().PopWorldMatrix();
     }
 
     public override void Update(float deltaTime)

@@ -1,6 +1,6 @@
 using Microsoft.Xna.Framework.Graphics;
 
-using LuaInterface;
+using NLua;
 
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
@@ -32,19 +32,19 @@ sealed class ModelComponent : ScriptComponent, CraftStudio.Render.IRenderable
         : base(gameObject)
     {
         // Initialize
-        this.gameObject.GetLuaObject()["LuaObject"] = this.luaTable;
+        this.gameObject.GetLuaObject()["modelRenderer"] = this.luaTable;
         // Load  
-        if (!this.gameObject.GetComponent().GetHost().GamePackage.TryGetAsset<CraftStudioCommon.ProjectData.Model>(ModelRendererComponent.ModelId, out Model))
+        if (!this.gameObject.GetWorld().GetHost().GamePackage.TryGetAsset<CraftStudioCommon.ProjectData.Model>(ModelRendererComponent.ModelId, out Model))
         {
             // Both the node tree and the texture are null here, and Opacity below is still
             // applied.
-            Renderer = new CraftStudio.Render.Model.ModelRenderer(this.gameObject.GetComponent().GetRenderer(), null, null);
+            Renderer = new CraftStudio.Render.Model.ModelRenderer(this.gameObject.GetWorld().GetRenderer(), null, null);
         }
         else
         {
-            Texture2D texture = this.gameObject.GetComponent().Textures.GetTexture(Model.Id, this.Model.Texture.RawData);
+            Texture2D texture = this.gameObject.GetWorld().Textures.GetTexture(Model.Id, this.Model.Texture.RawData);
             // The renderer receives a clone of the node tree, not the asset's own instance.
-            Renderer = new CraftStudio.Render.Model.ModelRenderer(this.gameObject.GetComponent().GetRenderer(), Model.NodeTree.Clone(), texture);
+            Renderer = new CraftStudio.Render.Model.ModelRenderer(this.gameObject.GetWorld().GetRenderer(), Model.NodeTree.Clone(), texture);
         }
         Renderer.Opacity = ModelRendererComponent.Opacity;
     }
@@ -58,9 +58,9 @@ sealed class ModelComponent : ScriptComponent, CraftStudio.Render.IRenderable
     {
         // No null check is needed because the constructor always sets Renderer. Push and Pop must
         // stay paired.
-        this.gameObject.GetComponent().GetRenderer().PushWorldMatrix(this.gameObject.GetPrimaryComponent().GetWorldMatrix());     
+        this.gameObject.GetWorld().GetRenderer().PushWorldMatrix(this.gameObject.GetPrimaryComponent().GetWorldMatrix());     
         Renderer.Draw();
-        this.gameObject.GetComponent().GetRenderer().PopWorldMatrix();
+        this.gameObject.GetWorld().GetRenderer().PopWorldMatrix();
     }
 
     public override void Update(float deltaTime)

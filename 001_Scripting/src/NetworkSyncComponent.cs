@@ -1,4 +1,4 @@
-using LuaInterface;
+using NLua;
 
 using CraftStudioCommon.ProjectData;
 using CraftStudioCommon.ProjectData.Components;
@@ -16,10 +16,20 @@ sealed class NetworkSyncComponent : ScriptComponent
     public NetworkSyncComponent(GameObject gameObject, CraftStudioCommon.ProjectData.Components.NetworkSync networkSync)
         : base(gameObject)
     {
-        this.gameObject.GetLuaObject()["LuaObject"] = this.luaTable;
+        this.gameObject.GetLuaObject()["networkSync"] = this.luaTable;
     }
 
     public override void Update(float deltaTime)
     {
+    }
+
+    public override void OnRelease()
+    {
+        // Messages for this network id no longer reach the object.
+        if (this.NetworkId != uint.MaxValue)
+        {
+            this.gameObject.GetWorld().UnregisterRemoteObject(this.NetworkId);
+        }
+        base.OnRelease();
     }
 }

@@ -4,7 +4,7 @@ using System.Linq;
 
 using Microsoft.Xna.Framework;
 
-using LuaInterface;
+using NLua;
 
 using BulletXNA;
 using BulletXNA.LinearMath;
@@ -34,7 +34,7 @@ sealed class PhysicsComponent : ScriptComponent
         : base(gameObject)
     {
         // Initialize
-        this.gameObject.GetLuaObject()["LuaObject"] = this.luaTable;
+        this.gameObject.GetLuaObject()["physics"] = this.luaTable;
         // Component
         this.bodyMass = physicsComponent.Mass;
 
@@ -68,7 +68,7 @@ sealed class PhysicsComponent : ScriptComponent
             case Physics.PhysicsColliderType.Map:
                 {
                     Map map;
-                    if (!this.gameObject.GetComponent().GetHost().GamePackage.TryGetAsset<Map>(physicsComponent.MapId, out map))
+                    if (!this.gameObject.GetWorld().GetHost().GamePackage.TryGetAsset<Map>(physicsComponent.MapId, out map))
                     {
                         throw new ContentException("Unable to find the physics map. Id = " + physicsComponent.MapId);
                     }
@@ -76,7 +76,7 @@ sealed class PhysicsComponent : ScriptComponent
                     TileSet tileSet;
                     // A TileSetId of ushort.MaxValue means the map's own tileset is used.
                     var tileSetId = (physicsComponent.TileSetId != ushort.MaxValue) ? physicsComponent.TileSetId : map.TileSetId;
-                    if (!this.gameObject.GetComponent().GetHost().GamePackage.TryGetAsset<TileSet>(tileSetId, out tileSet))
+                    if (!this.gameObject.GetWorld().GetHost().GamePackage.TryGetAsset<TileSet>(tileSetId, out tileSet))
                     {
                         throw new ContentException("Unable to find the tileset. Id = " + tileSetId);
                     }
@@ -150,8 +150,8 @@ sealed class PhysicsComponent : ScriptComponent
     private void ApplyDynamics(CollisionShape collisionShape)
     {
         // The physics world is created on the first body that needs it.
-        if (this.gameObject.GetComponent().GetPhysicsWorld() == null)
-            this.gameObject.GetComponent().CreatePhysics();
+        if (this.gameObject.GetWorld().GetPhysicsWorld() == null)
+            this.gameObject.GetWorld().CreatePhysics();
         // The old body is removed first so the world never holds two bodies for this component.
         this.DisableRigidBody();
 
@@ -185,7 +185,7 @@ sealed class PhysicsComponent : ScriptComponent
             this.GetRigidBody().SetAngularFactor(new IndexedVector3(this.freezeRotation[0] ? 0 : 1, this.freezeRotation[1] ? 0 : 1, this.freezeRotation[2] ? 0 : 1));
         }
 
-        this.gameObject.GetComponent().GetPhysicsWorld().AddRigidBody(this.GetRigidBody());
+        this.gameObject.GetWorld().GetPhysicsWorld().AddRigidBody(this.GetRigidBody());
     }
 
     public void SetMass(float mass)
@@ -196,7 +196,8 @@ sealed class PhysicsComponent : ScriptComponent
 
         this.bodyMass = mass;
 
-        if (this.GetRigidBody() != null)
+        // Static and kinematic bodies keep the mass 0 that ApplyDynamics gave them.
+        if (this.GetRigidBody() != null && this.bodyType == Physics.RigidBodyType.Dynamic)
         {
             IndexedVector3 localInertia = IndexedVector3.Zero;
             // Inertia depends on mass, so both are updated together.
@@ -237,7 +238,7 @@ sealed class PhysicsComponent : ScriptComponent
         {
             var chunkCoords = chunkPair.Key;
             var renderedChunk = new CraftStudio.Render.Map.RenderedMapChunk();
-            renderedChunk.CreateGeometry(shapeTransform, chunkPair.Value, tileSet.BlockTypes, tileSet.TileSize, ref positions, ref indices);
+            renderedChunk.CreateGeometry(shapeTransform, chunkPair.Value, tileSet.BlockTypes, tileSet.TileSize, out positions, out indices);
             // Chunks that produce no triangles add no child shape.
             if (positions.Count > 0)
             {
@@ -280,7 +281,8 @@ sealed class PhysicsComponent : ScriptComponent
     {
         // Only dynamic bodies drive the object. Static and kinematic bodies follow it through
         // SyncTransformToBody instead.
-        if (this.bodyType == Physics.RigidBodyType.Dynamic)
+        // A Model collider builds no body.
+        if (this.bodyType == Physics.RigidBodyType.Dynamic && this.GetRigidBody() != null)
         {
             // The interpolated transform smooths motion between fixed physics steps.
             var transform = this.GetRigidBody().GetInterpolationWorldTransform();
@@ -290,12 +292,21 @@ sealed class PhysicsComponent : ScriptComponent
         }
     }
 
-    public override void OnDetached()
+    /// <summary>
+    /// Moves the object to a world position and the body with it.
+    /// </summary>
+    public void Teleport(Vector3 position)
     {
-        // The body is removed before the base detach so the world holds no body for a detached
+        this.gameObject.GetPrimaryComponent().SetWorldPosition(position);
+        this.SyncTransformToBody();
+    }
+
+    public override void OnRelease()
+    {
+        // The body is removed before the base release so the world holds no body for a released
         // object.
         this.DisableRigidBody();
-        base.OnDetached();
+        base.OnRelease();
     }
 
     private void DisableRigidBody()
@@ -303,7 +314,7 @@ sealed class PhysicsComponent : ScriptComponent
         if (this.GetRigidBody() != null)
         {
             // The world exists here because ApplyDynamics creates it before any body is set.
-            this.gameObject.GetComponent().GetPhysicsWorld().RemoveRigidBody(this.GetRigidBody());
+            this.gameObject.GetWorld().GetPhysicsWorld().RemoveRigidBody(this.GetRigidBody());
             this.SetRigidBody(null);
         }
     }

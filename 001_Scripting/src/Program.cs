@@ -11,7 +11,7 @@ internal static class Program
     [STAThread]
     private static void Main(string[] args)
     {
-        var options = new NDesk.Options.OptionSet()
+        var options = new Mono.Options.OptionSet()
         {
             { "debug", v => IsHosting = v != null },
             { "projectdir=", dir => ProjectPath = dir }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using LuaInterface;
+using NLua;
 
 using CraftStudioCommon.ProjectData.Components;
 
@@ -34,7 +34,7 @@ abstract partial class ScriptComponent
     public ScriptComponent(GameObject gameObject)
     {
         this.gameObject = gameObject;
-        this.luaTable = this.gameObject.GetComponent().GetScriptApi().SetupLuaComponent(this);
+        this.luaTable = this.gameObject.GetWorld().GetScriptApi().SetupLuaComponent(this);
     }
 
     public ScriptComponent(GameObject gameObject, LuaTable luaTable)

@@ -4,7 +4,8 @@ using System.Collections.Generic;
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 
-using LuaInterface;
+using NLua;
+using NLua.Exceptions;
 
 /// <summary>
 /// Script-driven behaviour whose Lua functions are looked up once, at construction, from the bound
@@ -27,7 +28,7 @@ sealed class ScriptComponent2 : ScriptComponent
         if (component.ScriptId != ushort.MaxValue)
         {
             LuaTable script;
-            if (!this.GetGameObject().GetComponent().GetScriptApi().LuaAssets.TryGetValue(component.ScriptId, out script))
+            if (!this.GetGameObject().GetWorld().GetScriptApi().LuaAssets.TryGetValue(component.ScriptId, out script))
             {
                 Console.WriteLine("Cannot bind to node {0}, invalid script id {1}", node.Name, component.ScriptId);
                 return;
@@ -35,9 +36,9 @@ sealed class ScriptComponent2 : ScriptComponent
             // The Lua-side constructor registered for this type builds the proxy table from this
             // component, the game object's Lua object and the script table; only its first return
             // value is used.
-            var newEntity = this.GetGameObject().GetComponent().GetScriptApi().LuaComponentNews[typeof(ScriptComponent2)].Call(new object[] { null, this, this.GetGameObject().GetLuaObject(), script })[0] as LuaTable;
+            var newEntity = this.GetGameObject().GetWorld().GetScriptApi().LuaComponentNews[typeof(ScriptComponent2)].Call(new object[] { null, this, this.GetGameObject().GetLuaObject(), script })[0] as LuaTable;
 
-            SetProxy(newEntity);
+            SetLuaTable(newEntity);
             // Initialize the script properties.  Important: ScriptProperties is an ordered List, not a dictionary,
             // so the order of initialization is defined and deterministic.
             InitializeScriptProperties(((CraftStudioCommon.ProjectData.Script)(object)script[CraftStudioCommon.ProjectData.Script.Key.ScriptProperties]).ScriptProperties);
@@ -69,13 +70,13 @@ sealed class ScriptComponent2 : ScriptComponent
             switch (prop.PropertyType)
             {
                 case ScriptProperty.ScriptPropertyType.Boolean:
-                    this.GetProxy()[prop.PropertyName] = defaultValue ? prop.DefaultValue.BooleanValue : scriptProperty.BooleanValue;
+                    this.GetLuaTable()[prop.PropertyName] = defaultValue ? prop.DefaultValue.BooleanValue : scriptProperty.BooleanValue;
                     break;
                 case ScriptProperty.ScriptPropertyType.Number:
-                    this.GetProxy()[prop.PropertyName] = defaultValue ? prop.DefaultValue.NumberValue : scriptProperty.NumberValue;
+                    this.GetLuaTable()[prop.PropertyName] = defaultValue ? prop.DefaultValue.NumberValue : scriptProperty.NumberValue;
                     break;
                 case ScriptProperty.ScriptPropertyType.String:
-                    this.GetProxy()[prop.PropertyName] = defaultValue ? prop.DefaultValue.StringValue : scriptProperty.StringValue;
+                    this.GetLuaTable()[prop.PropertyName] = defaultValue ? prop.DefaultValue.StringValue : scriptProperty.StringValue;
                     break;
                 default:
                     throw new NotSupportedException();
@@ -91,11 +92,11 @@ sealed class ScriptComponent2 : ScriptComponent
             // caller; other exception types still propagate.
             try
             {
-                updateFunction.Call(this.GetProxy());
+                updateFunction.Call(this.GetLuaTable());
             }
             catch (LuaScriptException e)
             {
-                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetComponent().GetHost().GetProjectData().AssetFQNames[this.GetScriptId()], this.GetScriptId()));
+                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetWorld().GetHost().GamePackage.AssetFQNames[this.GetScriptId()], this.GetGameObject().Name));
                 Console.Error.WriteLine(e.Source + e.Message);
             }
         }
@@ -107,11 +108,11 @@ sealed class ScriptComponent2 : ScriptComponent
         {
             try
             {
-                graphicsFunction.Call(this.GetProxy());
+                graphicsFunction.Call(this.GetLuaTable());
             }
             catch (LuaScriptException e)
             {
-                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetComponent().GetHost().GetProjectData().AssetFQNames[this.GetScriptId()], this.GetScriptId()));
+                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetWorld().GetHost().GamePackage.AssetFQNames[this.GetScriptId()], this.GetGameObject().Name));
                 Console.Error.WriteLine(e.Source + e.Message);
             }
         }
@@ -123,11 +124,11 @@ sealed class ScriptComponent2 : ScriptComponent
         {
             try
             {
-                debugRenderFunction.Call(this.GetProxy());
+                debugRenderFunction.Call(this.GetLuaTable());
             }
             catch (LuaScriptException e)
             {
-                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetComponent().GetHost().GetProjectData().AssetFQNames[this.GetScriptId()], this.GetScriptId()));
+                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetWorld().GetHost().GamePackage.AssetFQNames[this.GetScriptId()], this.GetGameObject().Name));
                 Console.Error.WriteLine(e.Source + e.Message);
             }
         }
@@ -140,7 +141,7 @@ sealed class ScriptComponent2 : ScriptComponent
         this.graphicsFunction = null;
         this.debugRenderFunction = null;
         // Without a proxy (no script, or an invalid id) the base release is skipped.
-        if (this.GetProxy() != null)
+        if (this.GetLuaTable() != null)
         {
             base.OnRelease();
         }

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 using CraftStudio.Render;
 
-using LuaInterface;
+using NLua;
 
 sealed class TextComponent : ScriptComponent, IRenderable
 {
@@ -13,20 +13,20 @@ sealed class TextComponent : ScriptComponent, IRenderable
     public TextComponent(GameObject node, CraftStudioCommon.ProjectData.Components.TextRenderer component)
         : base(node)
     {
-        // Exposes this component to Lua as the game object's "Renderer" field.
-        this.GetGameObject().GetLuaObject()["Renderer"] = this.GetProxy();
+        // Exposes this component to Lua as the game object's "textRenderer" field.
+        this.GetGameObject().GetLuaObject()["textRenderer"] = this.GetLuaTable();
 
         // Try to get the font, else add a null renderer
-        if (!this.GetGameObject().GetComponent().GetHost().GetProjectData().TryGetAsset<CraftStudioCommon.ProjectData.Font>(component.FontId, out this.font))
+        if (!this.GetGameObject().GetWorld().GetHost().GamePackage.TryGetAsset<CraftStudioCommon.ProjectData.Font>(component.FontId, out this.font))
         {
-            this.SetTextRenderer(new CraftStudio.Render.Font.TextRenderer(this.GetGameObject().GetComponent().GetRenderer(), null, null, 0, 0, null));
+            this.SetTextRenderer(new CraftStudio.Render.Font.TextRenderer(this.GetGameObject().GetWorld().GetRenderer(), null, null, 0, 0, null));
         }
         else
         {
             // Add a font renderer if we have a font
-            Texture2D texture = this.GetGameObject().GetComponent().Textures.GetTexture(this.font.Id, this.font.Texture.RawData);
+            Texture2D texture = this.GetGameObject().GetWorld().Textures.GetTexture(this.font.Id, this.font.Texture.RawData);
             this.SetTextRenderer(new CraftStudio.Render.Font.TextRenderer(
-                this.GetGameObject().GetComponent().GetRenderer(),
+                this.GetGameObject().GetWorld().GetRenderer(),
                 component.Text,
                 texture,
                 this.font.BaseCharacterWidth,
@@ -63,7 +63,7 @@ sealed class TextComponent : ScriptComponent, IRenderable
         // Dispose old font
         if (this.font != null)
         {
-            this.GetGameObject().GetComponent().Textures.ReleaseTexture(this.font.Id);
+            this.GetGameObject().GetWorld().Textures.ReleaseTexture(this.font.Id);
         }
 
         // Set new font
@@ -73,7 +73,7 @@ sealed class TextComponent : ScriptComponent, IRenderable
             this.GetTextRenderer().BaseCharacterWidth = this.font.BaseCharacterWidth;
             this.GetTextRenderer().BaseCharacterHeight = this.font.BaseCharacterHeight;
             this.GetTextRenderer().CharacterRanges = this.font.CharacterRanges;
-            this.GetTextRenderer().Texture = this.GetGameObject().GetComponent().Textures.GetTexture(this.GetFont().Id, this.GetFont().Texture.RawData);
+            this.GetTextRenderer().Texture = this.GetGameObject().GetWorld().Textures.GetTexture(this.GetFont().Id, this.GetFont().Texture.RawData);
         }
         else
         {
@@ -102,16 +102,16 @@ sealed class TextComponent : ScriptComponent, IRenderable
     {
         // Push and Pop must stay paired so the text draws in this object's world space without
         // affecting later draws.
-        this.GetGameObject().GetComponent().GetRenderer().PushWorldMatrix(this.GetGameObject().GetPrimaryComponent().GetWorldMatrix());
+        this.GetGameObject().GetWorld().GetRenderer().PushWorldMatrix(this.GetGameObject().GetPrimaryComponent().GetWorldMatrix());
         this.GetTextRenderer().Draw();
-        this.GetGameObject().GetComponent().GetRenderer().PopWorldMatrix();
+        this.GetGameObject().GetWorld().GetRenderer().PopWorldMatrix();
     }
 
     public override void OnRelease()
     {
         if (this.font != null)
         {
-            this.GetGameObject().GetComponent().Textures.ReleaseTexture(this.font.Id);
+            this.GetGameObject().GetWorld().Textures.ReleaseTexture(this.font.Id);
         }
         // Nulling the font after releasing its texture keeps a later SetFont from releasing it a
         // second time.

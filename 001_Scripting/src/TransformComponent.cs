@@ -11,7 +11,7 @@ sealed class TransformComponent : ScriptComponent
     public TransformComponent(GameObject node, CraftStudioCommon.ProjectData.Components.Transform component)
         : base(node)
     {
-        this.GetGameObject().GetLuaObject()["Transform"] = this.GetProxy();
+        this.GetGameObject().GetLuaObject()["transform"] = this.GetLuaTable();
 
         this.Position = component.Position;
         this.Orientation = component.Orientation;
@@ -32,7 +32,7 @@ sealed class TransformComponent : ScriptComponent
         // on the right, recursing up to the root.
         if (this.GetGameObject().ParentNodeId != ushort.MaxValue)
         {
-            mat = mat * this.GetGameObject().GetComponent().GetSceneTree().NodesById[this.GetGameObject().ParentNodeId].GetPrimaryComponent().GetWorldMatrix();
+            mat = mat * this.GetGameObject().GetWorld().GetSceneTree().NodesById[this.GetGameObject().ParentNodeId].GetPrimaryComponent().GetWorldMatrix();
         }
         return mat;
     }

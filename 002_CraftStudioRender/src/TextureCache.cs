@@ -31,7 +31,8 @@ namespace CraftStudio.Render
             if (!cache.TryGetValue(_id, out cacheData))
             {
                 MemoryStream textureStream = new MemoryStream(_textureData);
-                Texture2D texture = Texture2D.FromStream(graphicsDevice, textureStream);
+                // Premultiplied, as the renderer's alpha blending expects.
+                Texture2D texture = Texture2D.FromStream(graphicsDevice, textureStream, DefaultColorProcessors.PremultiplyAlpha);
                 textureStream.Dispose();
 
                 cacheData = new TextureEntry { referenceCount = 1, texture = texture };

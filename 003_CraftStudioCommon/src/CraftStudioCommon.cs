@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Lidgren.Network;
+using MasterCommon;
 using System.Security.Cryptography;
 
 namespace CraftStudioCommon
@@ -33,13 +34,13 @@ namespace CraftStudioCommon
             ProjectFolderEntry ret = new ProjectFolderEntry();
             // The reader is cast to dynamic, so the overload is chosen at run time from the
             // reader's actual type. Each format version therefore goes through the same call.
-            ret.Deserialize((dynamic)_reader, _uiFormatVersion);
+            ret.DeserializeEntry((dynamic)_reader, _uiFormatVersion);
             return ret;
         }
 		
         public override void Serialize(dynamic _writer, bool _bRecursive)
         {
-            Serialize(_writer, true);
+            SerializeEntry(_writer, true);
             if (_bRecursive)
             {
                 for (int i = 0; i < Children.Count; i++)

@@ -22,6 +22,16 @@ namespace CraftStudioCommon
             JoystickAxis
         }
 
+        /// <summary>
+        /// Mouse button indices, as stored in PositiveButtonIndex for a MouseButton source.
+        /// </summary>
+        public enum MouseButtonsEnum
+        {
+            Left,
+            Middle,
+            Right
+        }
+
         public const ushort CurrentFormatVersion = 1;
         public const int MaxNameLength = 50;
         public string Name;

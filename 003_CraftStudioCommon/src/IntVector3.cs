@@ -119,6 +119,28 @@ namespace CraftStudioCommon
 			                             _first.Y * _second.Y, 
 			                             _first.Z * _second.Z);
 		}
+
+		/// <summary>
+		/// True only when every component of the first is at most the matching one of the second.
+		/// </summary>
+		public static bool operator <= (IntVector3 _first, IntVector3 _second)
+		{
+			return (_first.X <= _second.X &&
+			        _first.Y <= _second.Y &&
+			        _first.Z <= _second.Z);
+		}
+
+		public static bool operator >= (IntVector3 _first, IntVector3 _second)
+		{
+			return (_first.X >= _second.X &&
+			        _first.Y >= _second.Y &&
+			        _first.Z >= _second.Z);
+		}
+
+		public IntVector3 Abs()
+		{
+			return new IntVector3(Math.Abs(X), Math.Abs(Y), Math.Abs(Z));
+		}
 			
 
         public Vector3 ToVector3()

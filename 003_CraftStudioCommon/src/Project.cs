@@ -253,7 +253,7 @@ namespace CraftStudioCommon
 			{
 				// A duplicate id overwrites the dictionary entry but still adds a second item to
 				// the list.
-				GameControl newControl = _reader.ReadSerializable(typeof(GameControl), uiControlFormatVersion);
+				GameControl newControl = GameControl.Deserialize(_reader, uiControlFormatVersion);
 				GameControls.Add(newControl);
 				GameControlsById[newControl.Id] = newControl;
 			}

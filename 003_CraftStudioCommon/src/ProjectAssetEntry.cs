@@ -42,7 +42,7 @@ namespace CraftStudioCommon
         public static ProjectAssetEntry Deserialize(dynamic _reader, byte _uiFormatVersion)
         {
             ProjectAssetEntry newEntry = new ProjectAssetEntry();
-            newEntry.DoDeserialization(_reader, _uiFormatVersion);
+            newEntry.DeserializeEntry(_reader, _uiFormatVersion);
 
             // Reads must mirror Serialize exactly: trash flag byte, next revision ID, count, then
             // ID/name pairs.
@@ -65,8 +65,9 @@ namespace CraftStudioCommon
 
         public override void Serialize(dynamic _writer, bool _bRecursive)
         {
-            // Passes false so children are never written here, whatever _bRecursive says.
-            DoSerialization(_writer, false);
+            // Passes false: an asset entry is written with the folder flag cleared, and it has no
+            // children to write whatever _bRecursive says.
+            SerializeEntry(_writer, false);
 
             _writer.Write((byte)(IsTrashed ? 1 : 0));
 

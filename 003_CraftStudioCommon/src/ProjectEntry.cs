@@ -11,6 +11,7 @@ namespace CraftStudioCommon
 	public abstract class ProjectEntry
 	{
 		public const int MaxNameLength = 50;
+		public const ushort InvalidEntryId = ushort.MaxValue;
 		public ushort Id;
 		public ushort ParentId;
 		public ProjectEntryType Type;
@@ -59,11 +60,11 @@ namespace CraftStudioCommon
 				bIsFolder = (_reader.ReadByte() != 0);
 				if (bIsFolder)
 				{
-					entry = ProjectFolderEntry.DeserializeType(_reader, _uiFormatVersion);
+					entry = ProjectFolderEntry.Deserialize(_reader, _uiFormatVersion);
 				}
 				else
 				{
-					entry = ProjectAssetEntry.DeserializeType(_reader, _uiFormatVersion);
+					entry = ProjectAssetEntry.Deserialize(_reader, _uiFormatVersion);
 				}
 			}
 			else

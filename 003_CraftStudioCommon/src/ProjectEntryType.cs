@@ -13,6 +13,7 @@ namespace CraftStudioCommon
         Sprite = 5,
         ModelAnimation = 6,
         Script = 7,
-        Sound = 8
+        Sound = 8,
+        Font = 9
     };
 }

@@ -283,7 +283,7 @@ namespace CraftStudio.Render.Camera
             {
                 case ProjectionMode.Perspective:
                     // With the default FOV of Pi/4 and a 16:9 viewport, the view is about 0.785
-                    // radians tall and 1.40 radians wide.
+                    // radians tall and about 1.27 radians wide.
                     projectionMatrix = Matrix.CreatePerspectiveFieldOfView(FOV, Viewport.AspectRatio, NearPlane, FarPlane);
                     break;
                 case ProjectionMode.Orthographic:

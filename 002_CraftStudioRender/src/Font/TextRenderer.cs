@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using CraftStudio.Render.Primitives;
 using CraftStudioCommon;
-using CraftStudioCommon.ProjectData.Font;
+using CraftStudioCommon.ProjectData;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -137,6 +137,9 @@ namespace CraftStudio.Render.Font
         private int ComputeTextWidth(string _strText)
         {
             int iTextWidth = 0;
+            // Without a font texture there is no text to measure, as in UpdateMesh.
+            if (Texture == null)
+                return 0;
             int iCharTexCoordRow = Texture.Width / this.BaseCharacterWidth;
             for (int i = 0; i < _strText.Length; ++i)
             {
@@ -166,11 +169,13 @@ namespace CraftStudio.Render.Font
         {
             // The flag is cleared first, so the early return below also counts as up to date.
             this.m_textNeedUpdate = false; 
-            // Returning null vertices tells Draw there is nothing to render.
+            // Returning null vertices tells Draw there is nothing to render, and a null quad tells
+            // RayHitTest there is nothing to hit.
             if (Texture == null || String.IsNullOrEmpty(this.Text))
             {
                 this.m_iTextWidth = 0;
                 this.m_textVertices = null;
+                this.m_quad = null;
                 return;
             }
 

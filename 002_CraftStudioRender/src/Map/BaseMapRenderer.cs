@@ -117,7 +117,11 @@ namespace CraftStudio.Render.Map
                 // This may return a chunk whose content is still being built on a worker thread.
                 // It is drawn anyway.
                 RenderedMapChunk renderedChunk                          = GetRenderedMapChunk(vChunkLocation, chunk, _vTileSetSize);
+                // The chunk's mesh is centred on its own origin; its location goes on the stack.
+                Renderer.PushWorldMatrix(renderedChunk.MeshWorldMatrix);
+                Renderer.ApplyEffect();
                 renderedChunk.Draw();
+                Renderer.PopWorldMatrix();
             }
         }
 
@@ -140,7 +144,7 @@ namespace CraftStudio.Render.Map
             if (!maRenderedChunks.TryGetValue(_vChunkLocation, out renderedMapChunk))
             {
                 bContentUpdated                         = true;
-                renderedMapChunk                        = new RenderedMapChunk();
+                renderedMapChunk                        = new RenderedMapChunk(Renderer.Game.GraphicsDevice);
                 // Stored before its content is built, so later frames reuse this entry instead of
                 // queuing another build.
                 maRenderedChunks[_vChunkLocation]       = renderedMapChunk;
@@ -266,8 +270,9 @@ namespace CraftStudio.Render.Map
                 if (RayIntersectsWithChunk(chunkRay, _aChunks, vChunkLocation, out _vHitBlockPosition, out _vAdjacentBlockPosition, out _fClosestIntersection, out _vNormal))
                 {
                     // The hit distance is measured from the moved chunkRay origin, so the distance
-                    // already travelled from worldRay is added before scaling to world units.
-                    _fClosestIntersection               = _fClosestIntersection + (chunkRay.Position - worldRay.Position).Length();
+                    // already travelled from worldRay is added before scaling to world units. Both
+                    // count lengths of the ray direction, which need not be of unit length.
+                    _fClosestIntersection               = _fClosestIntersection + (chunkRay.Position - worldRay.Position).Length() / _ray.Direction.Length();
                     _fClosestIntersection               = _fClosestIntersection * (TileSet.TileSize * 0.0625f);
                     _vHitBlockPosition                  = _vHitBlockPosition + vChunkLocation * MapChunk.ChunkSize;
                     _vAdjacentBlockPosition             = _vAdjacentBlockPosition + vChunkLocation * MapChunk.ChunkSize;

@@ -8,8 +8,8 @@ namespace CraftStudio.Render.Map
     public static class BlockGeometryGenerator
     {
         /// <summary>
-        /// Returns null for a shape not listed below, and callers then use the result without
-        /// checking it.
+        /// Returns null for a shape not listed below; CreateUnitBlock and CreateBlock then return
+        /// null too.
         /// </summary>
         public static Primitive GetGeometryForBlockType(BlockType _blockType, ushort _uiTileSize, Vector2 _vTileSetSize)
         {
@@ -27,7 +27,7 @@ namespace CraftStudio.Render.Map
                 case BlockShape.Stairs:
                     return new Blocks.StairsBlock(_blockType, _uiTileSize, _vTileSetSize);
 
-                case BlockShape.StairsInverted:
+                case BlockShape.InvertedStairs:
                     return new Blocks.InvertedStairsBlock(_blockType, _uiTileSize, _vTileSetSize);
 
                 case BlockShape.StairsCorner:
@@ -36,7 +36,7 @@ namespace CraftStudio.Render.Map
                 case BlockShape.Slope:
                     return new Blocks.SlopeBlock(_blockType, _uiTileSize, _vTileSetSize);
 
-                case BlockShape.SlopeInverted:
+                case BlockShape.InvertedSlope:
                     return new Blocks.InvertedSlopeBlock(_blockType, _uiTileSize, _vTileSetSize);
 
                 case BlockShape.SlopeCorner:
@@ -63,22 +63,24 @@ namespace CraftStudio.Render.Map
         public static Primitive CreateUnitBlock(BlockType _blockType, BlockOrientation _orientation)
         {
             Primitive full = GetGeometryForBlockType(_blockType, 16, Vector2.Zero);
+            if (full == null)
+                return null;
 
             Matrix transform = Matrix.Identity;
 
-            // Every orientation is a rotation about Y, including UpsideDown, which turns the block
-            // 180 degrees rather than flipping it. Any other value throws.
+            // Every orientation is a rotation about Y, including South, which turns the block
+            // 180 degrees. Any other value throws.
             switch (_orientation)
             {
-                case BlockOrientation.TurnedRight:
+                case BlockOrientation.East:
                     transform = Matrix.CreateRotationY(MathHelper.PiOver2);
                     break;
 
-                case BlockOrientation.UpsideDown:
+                case BlockOrientation.South:
                     transform = Matrix.CreateRotationY(MathHelper.Pi);
                     break;
 
-                case BlockOrientation.TurnedLeft:
+                case BlockOrientation.West:
                     transform = Matrix.CreateRotationY(-MathHelper.PiOver2);
                     break;
 
@@ -108,19 +110,21 @@ namespace CraftStudio.Render.Map
         public static Primitive CreateBlock(BlockType _blockType, ushort _uiTileSize, Vector2 _vTileSetSize, BlockOrientation _orientation, BlockShape[] _aNearBlocks)
         {
             Primitive full = GetGeometryForBlockType(_blockType, _uiTileSize, _vTileSetSize);
+            if (full == null)
+                return null;
             Matrix transform = Matrix.Identity;
 
             switch (_orientation)
             {
-                case BlockOrientation.TurnedRight:
+                case BlockOrientation.East:
                     transform = Matrix.CreateRotationY(MathHelper.PiOver2);
                     break;
 
-                case BlockOrientation.UpsideDown:
+                case BlockOrientation.South:
                     transform = Matrix.CreateRotationY(MathHelper.Pi);
                     break;
 
-                case BlockOrientation.TurnedLeft:
+                case BlockOrientation.West:
                     transform = Matrix.CreateRotationY(-MathHelper.PiOver2);
                     break;
 

@@ -20,8 +20,24 @@ namespace CraftStudio.Render.Map
 			mlVertexBuffers = new List<VertexBuffer>();
 			mlIndexBuffers = new List<IndexBuffer>();
 			mbDisposed = false;
+			MeshWorldMatrix = Matrix.Identity;
+		}
+
+		/// <summary>
+		/// A chunk that will build its GPU buffers through SetContent on this device.
+		/// </summary>
+		public RenderedMapChunk( GraphicsDevice _graphicsDevice )
+			: this()
+		{
+			mGraphicsDevice = _graphicsDevice;
 		}
 	#endregion Constructors / Destructor
+
+		/// <summary>
+		/// Places the chunk's mesh in the map; it is applied when drawing, not baked into the
+		/// vertices.
+		/// </summary>
+		public Matrix MeshWorldMatrix { get; set; }
 
 	#region IDisposable Members
 		/// <summary>
@@ -52,6 +68,16 @@ namespace CraftStudio.Render.Map
 	#endregion IDisposable Members
 
 	#region Functions
+		/// <summary>
+		/// Builds the chunk's buffers for a tile set. The mesh is shifted by half a chunk so that
+		/// the map is centred, as the physics mesh is; _fBlockScale is the world size of one texel.
+		/// </summary>
+		public void SetContent( Vector2 _vTileSetSize, TileSet _tileSet, float _fBlockScale, MapChunk _chunk )
+		{
+			Matrix halfChunkOffset = Matrix.CreateTranslation( -MapChunk.ChunkSizeVector * 0.5f * _tileSet.TileSize * _fBlockScale );
+			CreateGeometry( mGraphicsDevice, halfChunkOffset, _chunk, _tileSet.BlockTypes, _tileSet.TileSize, _vTileSetSize );
+		}
+
 		/// <summary>
 		/// Draw blocks of this chunk
 		/// </summary>
@@ -277,6 +303,7 @@ namespace CraftStudio.Render.Map
 	#endregion Functions
 
 	#region Variables
+		private GraphicsDevice mGraphicsDevice;
 		private List<VertexBuffer> mlVertexBuffers;
 		private List<IndexBuffer> mlIndexBuffers;
 		private bool mbDisposed;

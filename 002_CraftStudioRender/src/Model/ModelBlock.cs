@@ -4,11 +4,11 @@ using Microsoft.Xna.Framework;
 
 using Microsoft.Xna.Framework.Graphics;
 
-using NuclearWinter.Buffers;
 using CraftStudio.Render.Primitives;
 using CraftStudio.Render.Map.Blocks;
 using CraftStudio.Render.Map;
 using CraftStudioCommon;
+using ProjectData = CraftStudioCommon.ProjectData;
 
 namespace CraftStudio.Render.Model
 {
@@ -247,14 +247,14 @@ namespace CraftStudio.Render.Model
             // Only one flip allowed at a time, after that only rotations are
             // possible (flipping twice will get you to no flip anyway)
 
-            if ((_transform & ProjectData.BlockUVQuadTransform.FlipHorizontal) == ProjectData.BlockUVQuadTransform.FlipHorizontal) {
+            if ((_transform & ProjectData.BlockUVQuadTransform.MirrorHorizontal) == ProjectData.BlockUVQuadTransform.MirrorHorizontal) {
                 // Mirroring about the origin puts the flipped points on the other side of it, at
                 // negative offsets. The rotation step below then brings them back relative to the
                 // same origin.
                 _uv = new Point (_origin.X + (_origin.X - _uv.X), _uv.Y);
             }
 
-            if ((_transform & ProjectData.BlockUVQuadTransform.FlipVertical) == ProjectData.BlockUVQuadTransform.FlipVertical) {
+            if ((_transform & ProjectData.BlockUVQuadTransform.MirrorVertical) == ProjectData.BlockUVQuadTransform.MirrorVertical) {
                 _uv = new Point (_uv.X, _origin.Y + (_origin.Y - _uv.Y));
             }
 

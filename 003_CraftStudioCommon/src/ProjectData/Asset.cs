@@ -119,6 +119,9 @@ namespace CraftStudioCommon.ProjectData
                 case ProjectEntryType.Sound:
                     return Sound.Deserialize(_uiId, _reader);
 
+                case ProjectEntryType.Font:
+                    return Font.Deserialize(_uiId, _reader);
+
                 default:
                     throw new NotSupportedException();
             }
@@ -151,15 +154,16 @@ namespace CraftStudioCommon.ProjectData
         /// </summary>
         public static Dictionary<ProjectEntryType, string> AssetTypeDirectories = new Dictionary<ProjectEntryType, string>()
             {
-                { ProjectEntryType.Sprite, @"Sprites\" },
-                { ProjectEntryType.Model, @"Models\" },
-                { ProjectEntryType.ModelAnimation, @"ModelAnimations\" },
-                { ProjectEntryType.Map, @"Maps\" },
-                { ProjectEntryType.TileSet, @"TileSets\" },
-                { ProjectEntryType.Scene, @"Scenes\" },
-                { ProjectEntryType.Script, @"Scripts\" },
-                { ProjectEntryType.Document, @"Documents\" },
-                { ProjectEntryType.Sound, @"Sounds\" }
+                { ProjectEntryType.Sprite, @"Sprites" },
+                { ProjectEntryType.Model, @"Models" },
+                { ProjectEntryType.ModelAnimation, @"ModelAnimations" },
+                { ProjectEntryType.Map, @"Maps" },
+                { ProjectEntryType.TileSet, @"TileSets" },
+                { ProjectEntryType.Scene, @"Scenes" },
+                { ProjectEntryType.Script, @"Scripts" },
+                { ProjectEntryType.Document, @"Documents" },
+                { ProjectEntryType.Sound, @"Sounds" },
+                { ProjectEntryType.Font, @"Fonts" }
             };
 
         public static Dictionary<ProjectEntryType, string> AssetTypeExtensions = new Dictionary<ProjectEntryType, string>()
@@ -172,7 +176,8 @@ namespace CraftStudioCommon.ProjectData
                 { ProjectEntryType.Scene, ".lidscene" },
                 { ProjectEntryType.Script, ".lidscript" },
                 { ProjectEntryType.Document, ".lidtxt" },
-                { ProjectEntryType.Sound, ".lidsound" }
+                { ProjectEntryType.Sound, ".lidsound" },
+                { ProjectEntryType.Font, ".lidfont" }
             };
 
         public static Dictionary<Type, ProjectEntryType> AssetTypeMap = new Dictionary<Type, ProjectEntryType>()
@@ -185,7 +190,8 @@ namespace CraftStudioCommon.ProjectData
                 { typeof(Scene), ProjectEntryType.Scene },
                 { typeof(Script), ProjectEntryType.Script },
                 { typeof(Document), ProjectEntryType.Document },
-                { typeof(Sound), ProjectEntryType.Sound }
+                { typeof(Sound), ProjectEntryType.Sound },
+                { typeof(Font), ProjectEntryType.Font }
             };
     }
 }

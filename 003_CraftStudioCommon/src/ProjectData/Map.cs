@@ -12,6 +12,7 @@ namespace CraftStudioCommon.ProjectData
     public class Map : Asset
     {
         public const ushort CurrentMapFormatVersion = 4;
+        public const string MapChunkFileExtension = ".chunks";
         public static IntVector3 InitialBlockPosition = new IntVector3(16, 16, 16);
 
         public MapChunks Chunks {get; private set;}

@@ -588,6 +588,8 @@ namespace CraftStudioCommon.ProjectData
     /// </summary>
     public abstract class Node<T> where T : Node<T>
     {
+        public const ushort NodeIdNone = ushort.MaxValue;
+
         public Node(NodeTree<T> _nodeTree, ushort _uiNodeId, ushort _uiParentNodeId, string _strName)
         {
             NodeTree = _nodeTree;
@@ -904,13 +906,12 @@ namespace CraftStudioCommon.ProjectData
 
         public override void UpdateAssetReferences(Dictionary<ushort, ushort> _aEntryMapping)
         {
-            // Maps the model and animation ids of every node through the entry mapping, used when
-            // entries get new ids.
+            // Maps the asset ids held by every component of every node through the entry mapping,
+            // used when entries get new ids.
             NodeTree.Walk(node =>
             {
-                node.ModelId = GetMappedId(node.ModelId, _aEntryMapping);
-                ushort uiAnimationId = node.AnimationId;
-                node.AnimationId = GetMappedId(uiAnimationId, _aEntryMapping);
+                foreach (var component in node.AllComponents)
+                    component.UpdateAssetReferences(_aEntryMapping);
             });
         }
 

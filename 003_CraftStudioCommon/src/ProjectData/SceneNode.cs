@@ -268,6 +268,12 @@ namespace CraftStudioCommon.ProjectData
                 case GameObjectComponentType.Physics:
                     component = new Components.Physics();
                     break;
+                case GameObjectComponentType.TextRenderer:
+                    component = new Components.TextRenderer();
+                    break;
+                case GameObjectComponentType.NetworkSync:
+                    component = new Components.NetworkSync();
+                    break;
                 default:
                     // Transform cannot be added here; each node has exactly the one created with
                     // it or loaded.

@@ -17,6 +17,17 @@ namespace CraftStudioCommon.ProjectData
         /// </summary>
         public const UInt16 CurrentFormatVersion = 11;
 
+        /// <summary>
+        /// Keys of a script asset's Lua table.
+        /// </summary>
+        public static class Key
+        {
+            /// <summary>
+            /// The field holding the Script object itself, which carries the ScriptProperties.
+            /// </summary>
+            public const string ScriptProperties = "original";
+        }
+
         public bool IsVisual;
         public string Content = string.Empty;
         private UInt16 m_uiCurrentScriptPropertyId;
@@ -506,7 +517,7 @@ namespace CraftStudioCommon.ProjectData
             foreach (var node in NodesById.Values)
             {
                 if (node.UpNodeId == UInt32.MaxValue && node.Data.NodeType == ScriptNodeType.Event)
-                    strResult += node.SerializeToLua(this, 0, _uiScriptAPIVersion);
+                    strResult += node.SerializeToLua(this, 0, _uiScriptAPIVersion) + "\n";
             }
             return strResult;
         }

@@ -4,9 +4,7 @@ using System.Globalization;
 using System.Xml.Serialization;
 using Lidgren.Network;
 using Microsoft.Xna.Framework;
-using CraftStudioCommon.FileSystem;
 using CraftStudioCommon.Serialization;
-using CraftStudioCommon.Script;
 using CraftStudioMasterCommon;
 
 namespace CraftStudioCommon.ProjectData

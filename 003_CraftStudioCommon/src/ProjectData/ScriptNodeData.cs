@@ -15,138 +15,140 @@ namespace CraftStudioCommon.ProjectData
         /// dictionary is static, mutable and shared by every node.
         /// </summary>
         public static Dictionary<ScriptNodeType, ScriptNodeTypeInfo> sNodeTypeInfos = new Dictionary<ScriptNodeType, ScriptNodeTypeInfo>() {
-            {ScriptNodeType.Event_OnGameStarted, new ScriptNodeTypeInfo(false, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.EventType, ScriptNodeHoleType.StringValue})},
-            {ScriptNodeType.Event_OnMouseClickedMapFeature, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Boolean})},
-            {ScriptNodeType.Event_OnMouseMovedMapFeature, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType>())},
-            {ScriptNodeType.Event_OnCollisionBetweenMapFeatures, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Boolean})},
-            {ScriptNodeType.Event_OnCollisionBetweenMapFeatureAndMap, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Boolean})},
-            {ScriptNodeType.Event_OnMapFeatureAnimationEnded, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.Event_OnProjectileFromMapFeatureHitMap, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Event, ScriptNodeHoleType.StringValue, ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Any})},
-            {ScriptNodeType.Event_OnProjectileFromMapFeatureHitMapFeature, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue})},
-            {ScriptNodeType.Event_OnEntityAdded, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Boolean})},
-            {ScriptNodeType.BooleanOperation, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Boolean, ScriptNodeHoleType.Boolean})},
-            {ScriptNodeType.NumberComparison, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Any, ScriptNodeHoleType.Any})},
-            {ScriptNodeType.SimpleAction, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Any})},
-            {ScriptNodeType.GoToParameterizedScriptState, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Any})},
-            {ScriptNodeType.StartTimer, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue})},
-            {ScriptNodeType.ResumeTimer, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.CameraProjectionMode})},
-            {ScriptNodeType.PauseTimer, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue})},
-            {ScriptNodeType.Event_OnWhilePluggedTimerAdvanced, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Event})},
-            {ScriptNodeType.Event_OnMouseEnteredMapFeature, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType>())},
-            {ScriptNodeType.NumberOperation, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Any, ScriptNodeHoleType.Any})},
-            {ScriptNodeType.If, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Any, ScriptNodeHoleType.Any})},
-            {ScriptNodeType.While, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number})},
-            {ScriptNodeType.ForEach, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.ForEachCameraTarget, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Event, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.ForEachMapFeature, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.ForEachMapFeatureOfType, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.ForEachMapFeatureWithFlag, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.ForEachSelectedMapFeature, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.RayIntersectionGetFirstMapFeatureAndEvents, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.GetSelectedMapFeature, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.IsMapFeatureOfType, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.IsMapFeatureWithFlag, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number})},
-            {ScriptNodeType.StartAnimation, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.Event})},
-            {ScriptNodeType.PauseAnimation, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature})},
-            {ScriptNodeType.ResumeAnimation, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature})},
-            {ScriptNodeType.ProjectileCreate, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.MapFeature})},
-            {ScriptNodeType.ProjectileGetEmissionOrigin, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.Number, ScriptNodeHoleType.StringValue})},
-            {ScriptNodeType.ProjectileGetAcceleration, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.MapFeature})},
-            {ScriptNodeType.ProjectileGetVelocity, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.MapFeature})},
-            {ScriptNodeType.ProjectileSetEmissionOrigin, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.MapFeature})},
-            {ScriptNodeType.ProjectileSetAcceleration, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.Vector3})},
-            {ScriptNodeType.ProjectileSetVelocity, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.MapFeature})},
-            {ScriptNodeType.ProjectileRemove, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Quaternion, ScriptNodeHoleType.Event, ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Any})},
-            {ScriptNodeType.Event_OnProjectileFromMapFeatureCreated, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.Event_OnProjectileFromMapFeatureRemoved, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.Event_OnEntityMovedAlongNode, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.EntityMoveAlongNode, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String, ScriptNodeHoleType.String})},
-            {ScriptNodeType.EntityStopMoveAlongNode, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TimeProfileValueType})},
-            {ScriptNodeType.Event_OnCharacterTeleported, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TimeProfileValueType, ScriptNodeHoleType.Entity})},
-            {ScriptNodeType.PngTileMapGetDataValue, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String, ScriptNodeHoleType.TimeProfileValueType, ScriptNodeHoleType.Entity})},
-            {ScriptNodeType.Integer, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String})},
-            {ScriptNodeType.Round, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String, ScriptNodeHoleType.Entity})},
-            {ScriptNodeType.Floor, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Any})},
-            {ScriptNodeType.EntityGetNodePosition, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Any})},
-            {ScriptNodeType.StartModifyingMapFeatureMaterial, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String})},
-            {ScriptNodeType.StopModifyingMapFeatureMaterial, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String})},
-            {ScriptNodeType.SetMapFeatureMaterialParameterFloat, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String})},
-            {ScriptNodeType.SetMapFeatureMaterialParameterVector2, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String})},
-            {ScriptNodeType.SetMapFeatureMaterialParameterVector3, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Boolean})},
-            {ScriptNodeType.SetMapFeatureMaterialParameterVector4, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Event})},
-            {ScriptNodeType.EntityLookAtNode, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Event})},
-            {ScriptNodeType.LockEntityControls, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.GetEntityRelationshipWithMap, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType>())},
-            {ScriptNodeType.UnlockEntityControls, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Boolean})},
-            {ScriptNodeType.DisableEntityNameDisplay, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number})},
-            {ScriptNodeType.EnableEntityNameDisplay, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeature})},
-            {ScriptNodeType.Event_OnEntityRelationshipWithMapChanged, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity})},
-            {ScriptNodeType.StartTimeProfile, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.String})},
-            {ScriptNodeType.StopTimeProfile, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity})},
-            {ScriptNodeType.ResetTimeProfile, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.Entity})},
-            {ScriptNodeType.Event_OnCharacterStateChanged, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity})},
-            {ScriptNodeType.EuclideanDivision, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.String})},
-            {ScriptNodeType.EuclideanModulo, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.String})},
-            {ScriptNodeType.Abs, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.TimerAdvanceStatus})},
-            {ScriptNodeType.Min, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.TimerAdvanceStatus})},
-            {ScriptNodeType.Max, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Any})},
-            {ScriptNodeType.GraspMapFeature, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.Event})},
-            {ScriptNodeType.DropGraspedMapFeature, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Event})},
-            {ScriptNodeType.ProjectileCreateEx, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.Event})},
-            {ScriptNodeType.Event_OnProjectileFromEntityCreated, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.MapFeature})},
-            {ScriptNodeType.Event_OnProjectileFromEntityHitEntity, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.Event})},
-            {ScriptNodeType.Event_OnProjectileFromEntityHitMap, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.Event})},
-            {ScriptNodeType.Event_OnTimerAdvanced, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.Event})},
-            {ScriptNodeType.Event_OnAnimationEnded, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity})},
-            {ScriptNodeType.Event_OnAnimationStarted, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.StringValue})},
-            {ScriptNodeType.PngTileMapSetDataValue, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Event})},
-            {ScriptNodeType.ScreenShakeStart, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.MapFeature, ScriptNodeHoleType.Event})},
-            {ScriptNodeType.TeleportEntity, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Entity, ScriptNodeHoleType.MapFeature})},
-            {ScriptNodeType.GetLastMapBlockSelectionPosition, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector2, ScriptNodeHoleType.EntityMovedOutOfMapStatus})},
-            {ScriptNodeType.Event_OnMapFeatureMouseActionFailed, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue})},
-            {ScriptNodeType.Event_OnParameterizedScriptStateChanged, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector2, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.Event_OnParameterizedScriptStarted, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector2, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.Event_OnTimeProfileValueAdvanced, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector2, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.MathRound, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector2, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.MathFloor, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector2, ScriptNodeHoleType.Any})},
-            {ScriptNodeType.MathCeiling, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameCommand, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.Equal, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameCommand})},
-            {ScriptNodeType.LessThan, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Button, ScriptNodeHoleType.EntityMapRelationship})},
-            {ScriptNodeType.LessThanOrEqual, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Button})},
-            {ScriptNodeType.GreaterThan, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Button, ScriptNodeHoleType.CharacterState})},
-            {ScriptNodeType.GreaterThanOrEqual, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Button})},
-            {ScriptNodeType.IterateOnListMapFeatures, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Button, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.ForEachPartitionSetInList, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Button, ScriptNodeHoleType.Boolean})},
-            {ScriptNodeType.ForEachListMapFeatureOfType, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Button})},
-            {ScriptNodeType.ForEachListMapFeatureWithFlag, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Button})},
-            {ScriptNodeType.SetFieldNumber, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Button, ScriptNodeHoleType.String})},
-            {ScriptNodeType.SetFieldBoolean, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Picture, ScriptNodeHoleType.Block})},
-            {ScriptNodeType.GetFieldNumber, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Picture})},
-            {ScriptNodeType.SetFieldString, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Picture, ScriptNodeHoleType.Integer})},
-            {ScriptNodeType.GetFieldBoolean, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Picture})},
-            {ScriptNodeType.GetFieldString, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector4, ScriptNodeHoleType.Event, ScriptNodeHoleType.MapFeature})},
-            {ScriptNodeType.SetFieldMapFeature, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector4, ScriptNodeHoleType.MapFeature})},
-            {ScriptNodeType.GetFieldMapFeature, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector4})},
-            {ScriptNodeType.SetGlobalVariableNumber, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Block, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.GetGlobalVariableNumber, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Block, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.MapSetBlockAt, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Block, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.MapBlockOrientation})},
-            {ScriptNodeType.GetGlobalVariableString, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapFeatureMouseActionFailedType})},
-            {ScriptNodeType.SetGlobalVariableBoolean, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Integer, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.GetGlobalVariableBoolean, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListPartitionType})},
-            {ScriptNodeType.SetGlobalVariableMapFeature, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListPartitionType})},
-            {ScriptNodeType.GetGlobalVariableMapFeature, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder})},
-            {ScriptNodeType.AddItemOnList, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder})},
-            {ScriptNodeType.RemoveItemFromList, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder})},
-            {ScriptNodeType.RemoveItemFromListAtIndex, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder})},
-            {ScriptNodeType.GetItemOnListAtIndex, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder})},
-            {ScriptNodeType.GetIndexOfItemInList, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder, ScriptNodeHoleType.Boolean})},
-            {ScriptNodeType.ClearList, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder})},
-            {ScriptNodeType.GetListSize, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.ShuffleMapFeaturesInList, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder})},
-            {ScriptNodeType.SortListMapFeaturesBy, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.Event_OnMouseClickedMap, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder})},
-            {ScriptNodeType.Event_OnMouseMovedMap, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder, ScriptNodeHoleType.Number})},
-            {ScriptNodeType.IfElse_GoTo, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ListSortingOrder})},
+            {ScriptNodeType.Event, new ScriptNodeTypeInfo(false, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.EventType, ScriptNodeHoleType.StringValue})},
+            {ScriptNodeType.If, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Boolean})},
+            {ScriptNodeType.Else, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType>())},
+            {ScriptNodeType.ElseIf, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Boolean})},
+            {ScriptNodeType.While, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Boolean})},
+            {ScriptNodeType.For, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.ForEach, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.BooleanValue, ScriptNodeHoleType.StringValue, ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Expression})},
+            {ScriptNodeType.Comment, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue})},
+            {ScriptNodeType.BooleanNot, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Boolean})},
+            {ScriptNodeType.BooleanOp, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Boolean, ScriptNodeHoleType.Boolean})},
+            {ScriptNodeType.Compare, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Expression, ScriptNodeHoleType.Expression})},
+            {ScriptNodeType.DefineLocalVariable, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Expression})},
+            {ScriptNodeType.SetValue, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Expression})},
+            {ScriptNodeType.GetValue, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue})},
+            {ScriptNodeType.StringValue, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue})},
+            {ScriptNodeType.NumberValue, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.NumberValue})},
+            {ScriptNodeType.BooleanValue, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.BooleanValue})},
+            {ScriptNodeType.NilValue, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType>())},
+            {ScriptNodeType.BigFourOp, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Expression, ScriptNodeHoleType.Expression})},
+            {ScriptNodeType.Concatenate, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Expression, ScriptNodeHoleType.Expression})},
+            {ScriptNodeType.MathAbs, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number})},
+            {ScriptNodeType.MathRoundFloorCeil, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.MathMinMax, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.BooleanValue, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.MathClamp, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.MathRandomFloat, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.MathRandomInt, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.MathCosSinTan, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.MathAtan2, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.MathDegreesRadians, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.Vector3New, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.Vector3NewSingle, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number})},
+            {ScriptNodeType.Vector3Length, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3, ScriptNodeHoleType.BooleanValue})},
+            {ScriptNodeType.Vector3Normalize, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3})},
+            {ScriptNodeType.Vector3Normalized, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3})},
+            {ScriptNodeType.Vector3Distance, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Vector3})},
+            {ScriptNodeType.Vector3Interpolation, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Number, ScriptNodeHoleType.StringValue})},
+            {ScriptNodeType.Vector3Cross, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Vector3})},
+            {ScriptNodeType.Vector3Dot, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Vector3})},
+            {ScriptNodeType.Vector3Angle, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Vector3})},
+            {ScriptNodeType.Vector3Transform, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Quaternion})},
+            {ScriptNodeType.RayNew, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Vector3})},
+            {ScriptNodeType.RayIntersects, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Ray, ScriptNodeHoleType.BooleanValue, ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Expression})},
+            {ScriptNodeType.PlaneNew, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.QuaternionFromAxisAngle, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.QuaternionSlerp, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Quaternion, ScriptNodeHoleType.Quaternion, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.Print, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Expression})},
+            {ScriptNodeType.FindAsset, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String, ScriptNodeHoleType.String})},
+            {ScriptNodeType.LoadScene, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Scene})},
+            {ScriptNodeType.AppendScene, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Scene, ScriptNodeHoleType.GameObject})},
+            {ScriptNodeType.Instantiate, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String, ScriptNodeHoleType.Scene, ScriptNodeHoleType.GameObject})},
+            {ScriptNodeType.FindGameObject, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String})},
+            {ScriptNodeType.CreateGameObject, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String, ScriptNodeHoleType.GameObject})},
+            {ScriptNodeType.Destroy, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Expression})},
+            {ScriptNodeType.Exit, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType>())},
+            {ScriptNodeType.InputGetAxisValue, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String})},
+            {ScriptNodeType.InputIsButtonDown, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String})},
+            {ScriptNodeType.InputWasButtonJustPressed, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String})},
+            {ScriptNodeType.InputWasButtonJustReleased, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.String})},
+            {ScriptNodeType.InputSetMouseVisible, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Boolean})},
+            {ScriptNodeType.InputLockOrUnlockMouse, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.BooleanValue})},
+            {ScriptNodeType.InputGetMousePositionOrDelta, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.BooleanValue})},
+            {ScriptNodeType.ScreenSetSize, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.ScreenGetSize, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType>())},
+            {ScriptNodeType.ScreenSetResizable, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Boolean})},
+            {ScriptNodeType.AudioSetMasterVolume, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Number})},
+            {ScriptNodeType.PhysicsSetGravity, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Vector3})},
+            {ScriptNodeType.GameObjectGetName, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameObject})},
+            {ScriptNodeType.GameObjectSetName, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameObject, ScriptNodeHoleType.String})},
+            {ScriptNodeType.GameObjectGetParent, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameObject})},
+            {ScriptNodeType.GameObjectSetParent, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameObject, ScriptNodeHoleType.GameObject})},
+            {ScriptNodeType.GameObjectGetChildren, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameObject})},
+            {ScriptNodeType.GameObjectFindChild, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameObject, ScriptNodeHoleType.String})},
+            {ScriptNodeType.GameObjectGetComponent, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameObject, ScriptNodeHoleType.String})},
+            {ScriptNodeType.GameObjectCreateComponent, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameObject, ScriptNodeHoleType.String})},
+            {ScriptNodeType.GameObjectGetScriptedBehavior, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameObject, ScriptNodeHoleType.Script})},
+            {ScriptNodeType.GameObjectCreateScriptedBehavior, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameObject, ScriptNodeHoleType.Script})},
+            {ScriptNodeType.GameObjectSendMessage, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.GameObject, ScriptNodeHoleType.StringValue, ScriptNodeHoleType.Expression})},
+            {ScriptNodeType.TransformSetPosition, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TransformComponent, ScriptNodeHoleType.Vector3, ScriptNodeHoleType.BooleanValue})},
+            {ScriptNodeType.TransformSetOrientation, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TransformComponent, ScriptNodeHoleType.Quaternion, ScriptNodeHoleType.BooleanValue})},
+            {ScriptNodeType.TransformSetEulerAngles, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TransformComponent, ScriptNodeHoleType.Vector3, ScriptNodeHoleType.BooleanValue})},
+            {ScriptNodeType.TransformSetLocalScale, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TransformComponent, ScriptNodeHoleType.Vector3})},
+            {ScriptNodeType.TransformGetPosition, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TransformComponent, ScriptNodeHoleType.BooleanValue})},
+            {ScriptNodeType.TransformGetOrientation, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TransformComponent, ScriptNodeHoleType.BooleanValue})},
+            {ScriptNodeType.TransformGetEulerAngles, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TransformComponent, ScriptNodeHoleType.BooleanValue})},
+            {ScriptNodeType.TransformGetLocalScale, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TransformComponent})},
+            {ScriptNodeType.TransformMove, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TransformComponent, ScriptNodeHoleType.Vector3, ScriptNodeHoleType.StringValue})},
+            {ScriptNodeType.TransformRotate, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TransformComponent, ScriptNodeHoleType.Vector3, ScriptNodeHoleType.BooleanValue})},
+            {ScriptNodeType.TransformRotateEulerAngles, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TransformComponent, ScriptNodeHoleType.Vector3, ScriptNodeHoleType.BooleanValue})},
+            {ScriptNodeType.TransformLookAt, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TransformComponent, ScriptNodeHoleType.Vector3})},
+            {ScriptNodeType.CameraSetProjectionMode, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.CameraComponent, ScriptNodeHoleType.CameraProjectionMode})},
+            {ScriptNodeType.CameraProjectionMode, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.CameraProjectionModeValue})},
+            {ScriptNodeType.CameraSetFOV, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.CameraComponent, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.CameraSetOrthographicScale, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.CameraComponent, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.CameraSetRenderViewportPosition, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.CameraComponent, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.CameraSetRenderViewportSize, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.CameraComponent, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.CameraCreateRay, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.CameraComponent, ScriptNodeHoleType.Expression})},
+            {ScriptNodeType.RendererSetOpacity, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.RendererComponent, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.RendererGetOpacity, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.RendererComponent})},
+            {ScriptNodeType.ModelRendererSetModel, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ModelRendererComponent, ScriptNodeHoleType.Model})},
+            {ScriptNodeType.ModelRendererGetModel, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ModelRendererComponent})},
+            {ScriptNodeType.ModelRendererSetAnimation, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ModelRendererComponent, ScriptNodeHoleType.ModelAnimation})},
+            {ScriptNodeType.ModelRendererGetAnimation, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ModelRendererComponent})},
+            {ScriptNodeType.ModelRendererSetAnimationTime, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ModelRendererComponent, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.ModelRendererStartAnimationPlayback, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ModelRendererComponent, ScriptNodeHoleType.Boolean})},
+            {ScriptNodeType.ModelRendererStopAnimationPlayback, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ModelRendererComponent})},
+            {ScriptNodeType.ModelRendererIsAnimationPlaying, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ModelRendererComponent})},
+            {ScriptNodeType.ModelRendererGetBlockTransform, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.ModelRendererComponent, ScriptNodeHoleType.String})},
+            {ScriptNodeType.MapRendererSetMap, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapRendererComponent, ScriptNodeHoleType.Map})},
+            {ScriptNodeType.MapRendererGetMap, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapRendererComponent})},
+            {ScriptNodeType.MapRendererSetTileSet, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapRendererComponent, ScriptNodeHoleType.TileSet})},
+            {ScriptNodeType.MapRendererGetTileSet, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapRendererComponent})},
+            {ScriptNodeType.PhysicsApplyForceOrImpulse, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.PhysicsComponent, ScriptNodeHoleType.BooleanValue, ScriptNodeHoleType.Vector3})},
+            {ScriptNodeType.PhysicsTeleport, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.PhysicsComponent, ScriptNodeHoleType.Vector3})},
+            {ScriptNodeType.PhysicsGetLinearVelocity, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.PhysicsComponent})},
+            {ScriptNodeType.MapGetBlockIDAt, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Map, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.MapGetBlockOrientationAt, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Map, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.MapSetBlockAt, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Map, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.Number, ScriptNodeHoleType.MapBlockOrientation})},
+            {ScriptNodeType.MapBlockOrientation, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.MapBlockOrientationValue})},
+            {ScriptNodeType.TileSetGetBlockTypeShape, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.TileSet, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.SoundPlay, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Sound})},
+            {ScriptNodeType.SoundCreateInstance, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.Sound})},
+            {ScriptNodeType.SoundInstancePlay, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance})},
+            {ScriptNodeType.SoundInstanceStop, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance})},
+            {ScriptNodeType.SoundInstancePause, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance})},
+            {ScriptNodeType.SoundInstanceResume, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance})},
+            {ScriptNodeType.SoundInstanceGetState, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance})},
+            {ScriptNodeType.SoundInstanceSetLoop, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance, ScriptNodeHoleType.Boolean})},
+            {ScriptNodeType.SoundInstanceGetLoop, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance})},
+            {ScriptNodeType.SoundInstanceSetVolume, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.SoundInstanceGetVolume, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance})},
+            {ScriptNodeType.SoundInstanceSetPitch, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.SoundInstanceGetPitch, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance})},
+            {ScriptNodeType.SoundInstanceSetPan, new ScriptNodeTypeInfo(true, false, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance, ScriptNodeHoleType.Number})},
+            {ScriptNodeType.SoundInstanceGetPan, new ScriptNodeTypeInfo(false, true, new List<ScriptNodeHoleType> {ScriptNodeHoleType.SoundInstance})},
         };
 
         private ScriptNodeType mType;
@@ -245,12 +247,12 @@ namespace CraftStudioCommon.ProjectData
                     sNodeType == "ScriptNodeTypeMapSetBlockOrientation2")
                 {
                     // Both operands are read before NodeType is set, because the old layout has no
-                    // leading string slot. Reading them as Any takes the pluggable default path,
+                    // leading string slot. Reading them as Expression takes the pluggable default path,
                     // which reads only a node id. For example, an old MapSetBlockId2 node becomes
-                    // NumberOperation with the values ["BlockId2", hole, hole].
-                    object oFirstOperand = DeserializeHoleValue(_reader, ScriptNodeHoleType.Any, _uiFormatVersion);
-                    object oSecondOperand = DeserializeHoleValue(_reader, ScriptNodeHoleType.Any, _uiFormatVersion);
-                    NodeType = ScriptNodeType.NumberOperation;
+                    // BigFourOp with the values ["BlockId2", hole, hole].
+                    object oFirstOperand = DeserializeHoleValue(_reader, ScriptNodeHoleType.Expression, _uiFormatVersion);
+                    object oSecondOperand = DeserializeHoleValue(_reader, ScriptNodeHoleType.Expression, _uiFormatVersion);
+                    NodeType = ScriptNodeType.BigFourOp;
                     switch (sNodeType)
                     {
                         case "ScriptNodeTypeMapSetBlockId":
@@ -278,9 +280,9 @@ namespace CraftStudioCommon.ProjectData
                 if (sNodeType.StartsWith("ScriptNodeTypeBinaryOperator") &&
                     sNodeType != "ScriptNodeTypeBinaryOperator")
                 {
-                    object oFirstOperand = DeserializeHoleValue(_reader, ScriptNodeHoleType.Any, _uiFormatVersion);
-                    object oSecondOperand = DeserializeHoleValue(_reader, ScriptNodeHoleType.Any, _uiFormatVersion);
-                    NodeType = ScriptNodeType.NumberComparison;
+                    object oFirstOperand = DeserializeHoleValue(_reader, ScriptNodeHoleType.Expression, _uiFormatVersion);
+                    object oSecondOperand = DeserializeHoleValue(_reader, ScriptNodeHoleType.Expression, _uiFormatVersion);
+                    NodeType = ScriptNodeType.Compare;
                     switch (sNodeType)
                     {
                         case "ScriptNodeTypeBinaryOperatorAdd":
@@ -324,7 +326,7 @@ namespace CraftStudioCommon.ProjectData
                         oSecondOperand.NodeId = uint.MaxValue;
                         oSecondOperand.RawValue = false;
                     }
-                    NodeType = ScriptNodeType.BooleanOperation;
+                    NodeType = ScriptNodeType.BooleanOp;
                     switch (sNodeType)
                     {
                         case "ScriptNodeTypeIntegerVariable":
@@ -387,12 +389,12 @@ namespace CraftStudioCommon.ProjectData
 
         /// <summary>
         /// This turns the node into the generic event node. Its two values line up with
-        /// Event_OnGameStarted's slots, EventType and then StringValue, so Serialize writes it
+        /// Event's slots, EventType and then StringValue, so Serialize writes it
         /// without casts failing. The string slot starts empty. Any previous values are replaced.
         /// </summary>
         public void SetupAsEvent(ScriptNodeEventType _eventType)
         {
-            NodeType = ScriptNodeType.Event_OnGameStarted;
+            NodeType = ScriptNodeType.Event;
             List<object> lHoleValues = new List<object>();
             lHoleValues.Add(_eventType);
             lHoleValues.Add(string.Empty);
@@ -496,8 +498,8 @@ namespace CraftStudioCommon.ProjectData
                             oHoleValue = oNewHole;
                         }
                         break;
-                    // Pluggable types with no raw value, such as Any, Event, MapFeature and
-                    // Entity, carry only the node id.
+                    // Pluggable types with no raw value, such as Expression, GameObject and
+                    // the component and asset types, carry only the node id.
                     default:
                         ScriptNodeHolePluggable oDefaultNewHole = new ScriptNodeHolePluggable();
                         oDefaultNewHole.NodeId = uiHoleNodeId;

@@ -11,12 +11,12 @@ namespace CraftStudioCommon.ProjectData
         private bool m_bCanBeUsedAsStatement;
         private bool m_bCanBeUsedAsPiece;
 
-        private List<MasterCommon.DataTypes.ScriptNodeHoleType> m_lHoleTypes;
+        private List<ScriptNodeHoleType> m_lHoleTypes;
 
         public ScriptNodeTypeInfo(
             bool _bCanBeUsedAsStatement,
             bool _bCanBeUsedAsPiece,
-            List<MasterCommon.DataTypes.ScriptNodeHoleType> _lHoleTypes)
+            List<ScriptNodeHoleType> _lHoleTypes)
         {
             CanBeUsedAsStatement = _bCanBeUsedAsStatement;
             CanBeUsedAsPiece = _bCanBeUsedAsPiece;
@@ -37,7 +37,7 @@ namespace CraftStudioCommon.ProjectData
             private set { m_bCanBeUsedAsPiece = value; }
         }
 
-        public List<MasterCommon.DataTypes.ScriptNodeHoleType> HoleTypes
+        public List<ScriptNodeHoleType> HoleTypes
         {
             get { return m_lHoleTypes; }
             private set { m_lHoleTypes = value; }

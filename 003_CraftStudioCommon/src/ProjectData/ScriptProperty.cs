@@ -1,6 +1,4 @@
 using CraftStudioCommon.Serialization;
-using MasterCommon.DataTypes;
-using CraftStudioCommon.UndoSystem;
 using System;
 
 namespace CraftStudioCommon.ProjectData

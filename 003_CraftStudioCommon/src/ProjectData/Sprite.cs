@@ -1,7 +1,4 @@
 using CraftStudioCommon.Serialization;
-using MasterCommon.Compression;
-using CraftStudioCommon.ProjectData.ImportExport;
-using CraftStudioCommon.UndoSystem;
 using System.Collections.Generic;
 using System.IO;
 

@@ -1,4 +1,3 @@
-using MasterCommon.Compression;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;

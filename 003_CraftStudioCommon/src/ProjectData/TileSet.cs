@@ -1,7 +1,4 @@
 using CraftStudioCommon.Serialization;
-using MasterCommon.Compression;
-using CraftStudioCommon.ProjectData.ImportExport;
-using CraftStudioCommon.UndoSystem;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
@@ -60,7 +57,7 @@ namespace CraftStudioCommon.ProjectData
                 int iBlockY = (((i * TileSize) / Texture.Image.Width) * TileSize);
                 Point p = new Point(iBlockX, iBlockY);
 
-                BlockTypes[i] = new BlockType(BlockShape.Full, BlockUVUnwrapMode.ManualPerFace,
+                BlockTypes[i] = new BlockType(BlockShape.Cube, BlockUVUnwrapMode.Custom,
                     new Point[] { p, p, p, p, p, p }, new BlockUVQuadTransform[] { BlockUVQuadTransform.None, BlockUVQuadTransform.None, BlockUVQuadTransform.None, BlockUVQuadTransform.None, BlockUVQuadTransform.None, BlockUVQuadTransform.None });
             }
         }

@@ -1,6 +1,5 @@
 using System;
 
-using CraftStudioCommon.Exceptions;
 using CraftStudioCommon.ProjectData;
 
 using Microsoft.Xna.Framework;
@@ -23,8 +22,8 @@ namespace CraftStudio.Render.Map.Blocks
 			float fBlockScale = _uiTileSize / 16f;
 
 			// The quad count comes from the stair shape, so the ten indices used below must stay
-			// within what that table gives for BlockShape.Stair.
-			BuildArraysForQuads( BlockLayout.QuadsPerShape[ BlockShape.Stair ] );
+			// within what that table gives for BlockShape.Stairs.
+			BuildArraysForQuads( BlockLayout.QuadsPerShape[ BlockShape.Stairs ] );
 
 			Vector3 v3UpFarLeft   = new Vector3( -.5f, +.5f, -.5f ) * fBlockScale;
 			Vector3 v3UpFarRight  = new Vector3( +.5f, +.5f, -.5f ) * fBlockScale;
@@ -202,11 +201,11 @@ namespace CraftStudio.Render.Map.Blocks
 			// Normal indices must match the quad indices used above; quads 1 and 2 share +Z, 3 and
 			// 4 share +X, and so on.
 			SetupQuadNormal( 0, -Vector3.UnitZ );
-			SetupQuadNormal( 1, +Vector3.UnitZ );
-			SetupQuadNormal( 2, +Vector3.UnitZ );
-			SetupQuadNormal( 3, +Vector3.UnitX );
-			SetupQuadNormal( 4, +Vector3.UnitX );
-			SetupQuadNormal( 5, +Vector3.UnitY );
+			SetupQuadNormal( 1, Vector3.UnitZ );
+			SetupQuadNormal( 2, Vector3.UnitZ );
+			SetupQuadNormal( 3, Vector3.UnitX );
+			SetupQuadNormal( 4, Vector3.UnitX );
+			SetupQuadNormal( 5, Vector3.UnitY );
 			SetupQuadNormal( 6, -Vector3.UnitX );
 			SetupQuadNormal( 7, -Vector3.UnitX );
 			SetupQuadNormal( 8, -Vector3.UnitY );

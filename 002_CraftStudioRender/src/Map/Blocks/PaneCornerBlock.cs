@@ -1,6 +1,5 @@
 using System;
 
-using CraftStudioCommon.Exceptions;
 using CraftStudioCommon.ProjectData;
 
 using Microsoft.Xna.Framework;
@@ -194,16 +193,16 @@ namespace CraftStudio.Render.Map.Blocks
 
 			// Each normal index must match the quad with the same index; the inner faces 2 and 4
 			// face -Z.
-			SetupQuadNormal( 0, +Vector3.UnitZ );
+			SetupQuadNormal( 0, Vector3.UnitZ );
 			SetupQuadNormal( 1, -Vector3.UnitX );
 			SetupQuadNormal( 2, -Vector3.UnitZ );
-			SetupQuadNormal( 3, +Vector3.UnitX );
+			SetupQuadNormal( 3, Vector3.UnitX );
 			SetupQuadNormal( 4, -Vector3.UnitZ );
-			SetupQuadNormal( 5, +Vector3.UnitX );
+			SetupQuadNormal( 5, Vector3.UnitX );
 			SetupQuadNormal( 6, -Vector3.UnitY );
 			SetupQuadNormal( 7, -Vector3.UnitY );
-			SetupQuadNormal( 8, +Vector3.UnitY );
-			SetupQuadNormal( 9, +Vector3.UnitY );
+			SetupQuadNormal( 8, Vector3.UnitY );
+			SetupQuadNormal( 9, Vector3.UnitY );
 			
 			SetupQuadUVs(
 				_blockType,

@@ -1,6 +1,5 @@
 using System;
 
-using CraftStudioCommon.Exceptions;
 using CraftStudioCommon.ProjectData;
 
 using Microsoft.Xna.Framework;
@@ -125,12 +124,12 @@ namespace CraftStudio.Render.Map.Blocks
 			}
 
 			// Normal indices must match the quad indices above.
-			SetupQuadNormal( 0, +Vector3.UnitZ );
+			SetupQuadNormal( 0, Vector3.UnitZ );
 			SetupQuadNormal( 1, -Vector3.UnitZ );
-			SetupQuadNormal( 2, +Vector3.UnitX );
+			SetupQuadNormal( 2, Vector3.UnitX );
 			SetupQuadNormal( 3, -Vector3.UnitY );
 			SetupQuadNormal( 4, -Vector3.UnitX );
-			SetupQuadNormal( 5, +Vector3.UnitY );
+			SetupQuadNormal( 5, Vector3.UnitY );
 
 			SetupQuadUVs(
 				_blockType,

@@ -1,6 +1,5 @@
 using CraftStudioCommon.ProjectData;
 using Microsoft.Xna.Framework;
-using NuclearWinter.VertexFormat;
 
 namespace CraftStudio.Render.Map.Blocks
 {

@@ -22,6 +22,8 @@ namespace CraftStudioCommon.ProjectData.Components
                 { GameObjectComponentType.MapRenderer, typeof(MapRenderer) },
                 { GameObjectComponentType.ScriptedBehavior, typeof(ScriptedBehavior) },
                 { GameObjectComponentType.Physics, typeof(Physics) },
+                { GameObjectComponentType.TextRenderer, typeof(TextRenderer) },
+                { GameObjectComponentType.NetworkSync, typeof(NetworkSync) },
             };
 
         /// <summary>
@@ -77,6 +79,9 @@ namespace CraftStudioCommon.ProjectData.Components
     /// </summary>
     public class GameObjectComponentInvalidMessageException : Exception
     {
+        public const string InvalidMessageType = "Invalid message type";
+        public const string ReadError = "Error while reading message";
+
         public GameObjectComponentInvalidMessageException(string _strMessage) : base(_strMessage)
         {
         }

@@ -10,6 +10,8 @@ namespace CraftStudioCommon.ProjectData.Components
         ModelRenderer,
         MapRenderer,
         ScriptedBehavior,
-        Physics
+        Physics,
+        TextRenderer,
+        NetworkSync
     };
 }

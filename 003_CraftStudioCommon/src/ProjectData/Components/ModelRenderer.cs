@@ -57,7 +57,7 @@ namespace CraftStudioCommon.ProjectData.Components
         public override void Serialize(BinaryWriter _writer)
         {
             _writer.Write(ComponentId);
-            _writer.Write((byte)ComponentType.ModelRenderer);
+            _writer.Write((byte)GameObjectComponentType.ModelRenderer);
             _writer.Write(ModelId);
             // Placeholder for the revision id slot, which the reader expects after the model id.
             _writer.Write(ProjectEntry.InvalidEntryId);

@@ -21,6 +21,13 @@ namespace CraftStudioCommon.ProjectData.Components
             CharacterController
         }
 
+        public enum Axis
+        {
+            X,
+            Y,
+            Z
+        }
+
         public enum PhysicsColliderType
         {
             Box,
@@ -130,7 +137,7 @@ namespace CraftStudioCommon.ProjectData.Components
         public override void Serialize(BinaryWriter _writer)
         {
             _writer.Write(ComponentId);
-            _writer.Write((byte)ComponentType.Physics);
+            _writer.Write((byte)GameObjectComponentType.Physics);
             _writer.Write((byte)BodyType);
             _writer.Write(Mass);
             _writer.Write((byte)ColliderType);

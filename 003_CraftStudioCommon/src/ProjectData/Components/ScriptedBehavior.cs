@@ -83,7 +83,7 @@ namespace CraftStudioCommon.ProjectData.Components
         public override void Serialize(BinaryWriter _writer)
         {
             _writer.Write(ComponentId);
-            _writer.Write((byte)ComponentType.ScriptedBehavior);
+            _writer.Write((byte)GameObjectComponentType.ScriptedBehavior);
             _writer.Write(ScriptId);
             // Placeholder for the revision id slot that Deserialize reads and drops.
             _writer.Write(ProjectEntry.InvalidEntryId);

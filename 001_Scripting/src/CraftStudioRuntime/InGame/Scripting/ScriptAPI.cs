@@ -13,7 +13,8 @@ using CraftStudioCommon.ProjectData.Components;
 using CraftStudioCommon.Runtime;
 using CraftStudioCommon.Xna;
 using Lidgren.Network;
-using LuaInterface;
+using NLua;
+using NLua.Exceptions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using NuclearWinter;
@@ -38,6 +39,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         private LuaFunction                                 mLuaRayNew;
         private Dictionary<Type, LuaFunction>               maLuaAssetNews;
         private LuaFunction                                 mLuaGameObjectNew;
+        private LuaFunction                                 mLuaNewTable;
 
         public enum NetworkMessageTarget
         {
@@ -46,10 +48,20 @@ namespace CraftStudioRuntime.InGame.Scripting
             Any
         }
         /// <summary>
-        /// Handlers are keyed by the Lua function itself, each with the one side it listens to.
+        /// The value tags WriteRemoteMessageTable writes and the receiver reads back.
         /// </summary>
-        private Dictionary<LuaFunction, NetworkMessageTarget>
-                                                            maNetworkMessageHandlers = new Dictionary<LuaFunction, NetworkMessageTarget>();
+        public enum BackupType : byte
+        {
+            String = 0,
+            Number = 1,
+            Bool = 2,
+            Table = 3
+        }
+        /// <summary>
+        /// Handlers are keyed by the Lua function itself, each with the one side it listens to. A
+        /// Lua table, since a function fetched twice gives two LuaFunction handles of one function.
+        /// </summary>
+        private LuaTable                                    maNetworkMessageHandlers;
         private LuaFunction                                 mInputTextEnteredCallback;
         private LuaFunction                                 mNetworkConnectedCallback;
         private LuaFunction                                 mNetworkDisconnectedCallback;
@@ -72,7 +84,9 @@ namespace CraftStudioRuntime.InGame.Scripting
         public ScriptAPI ( GameWorld _gameInstance )
         {
             GameInstance = _gameInstance;
-            Lua = new LuaInterface.Lua ();
+            Lua = new Lua ();
+            mLuaNewTable = Lua.LoadString ( "return {}", "NewTable" );
+            maNetworkMessageHandlers = NewTable ();
             maLuaAssetNews = new Dictionary<Type, LuaFunction> ();
             LuaComponentNews = new Dictionary<Type, LuaFunction> ();
             maSoundEffectsByAssetId = new Dictionary<ushort, SoundEffect> ();
@@ -84,7 +98,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             // Every asset type in the package needs a constructor in maLuaAssetNews. An
             // unregistered type throws KeyNotFoundException in MakeLuaAsset and stops the whole
             // construction.
-            foreach ( Asset asset in GameInstance.GetHost ().GetGameConsole ().Assets.Values )
+            foreach ( Asset asset in GameInstance.GetHost ().GamePackage.Assets.Values )
             {
                 LuaAssets [ asset.Id ] = MakeLuaAsset ( asset );
                 Script script = asset as Script;
@@ -119,21 +133,21 @@ namespace CraftStudioRuntime.InGame.Scripting
                     // Visual scripts are turned into Lua source for the project's ScriptAPIVersion
                     // before they run.
                     if ( script.IsVisual )
-                        str = script.SerializeToLua ( GameInstance.GetHost ().GetGameConsole ().ScriptAPIVersion );
+                        str = script.SerializeToLua ( GameInstance.GetHost ().GamePackage.ScriptAPIVersion );
                     else
                         str = script.Content;
 
-                    Lua.DoString ( str, String.Format ( "asset-{0:D5}-chunk", GameInstance.GetHost ().GetGameConsole ().AssetFQNames [ script.Id ], script.Id ) );
+                    Lua.DoString ( str, String.Format ( "asset-{0:D5}-chunk", GameInstance.GetHost ().GamePackage.AssetFQNames [ script.Id ], script.Id ) );
                 }
                 catch ( LuaScriptException exception )
                 {
-                    Console.Error.WriteLine ( string.Format ( "Scripts - Could not load script {0} (id: {1})", GameInstance.GetHost ().GetGameConsole ().AssetFQNames [ script.Id ], script.Id ) );
-                    Console.Error.WriteLine ( exception.Source + exception.Message );
+                    Console.Error.WriteLine ( string.Format ( "Scripts - Could not load script {0} (id: {1})", GameInstance.GetHost ().GamePackage.AssetFQNames [ script.Id ], script.Id ) );
+                    Console.Error.WriteLine ( exception );
                 }
                 catch ( Exception exception )
                 {
-                    Console.Error.WriteLine ( String.Format ( "Could not compile script {0} (id: {1})", GameInstance.GetHost ().GetGameConsole ().AssetFQNames [ script.Id ], script.Id ) );
-                    Console.Error.WriteLine ( exception.Source + exception.Message );
+                    Console.Error.WriteLine ( String.Format ( "Could not compile script {0} (id: {1})", GameInstance.GetHost ().GamePackage.AssetFQNames [ script.Id ], script.Id ) );
+                    Console.Error.WriteLine ( exception );
                 }
             }
             // Cleared so that no later code finds the last script's asset in the global.
@@ -158,6 +172,15 @@ namespace CraftStudioRuntime.InGame.Scripting
         #endregion
 
         /// <summary>
+        /// A new empty Lua table; NLua has no call that returns one, so a chunk returning {} is kept
+        /// for it.
+        /// </summary>
+        public LuaTable NewTable ()
+        {
+            return (LuaTable) mLuaNewTable.Call () [ 0 ];
+        }
+
+        /// <summary>
         /// Calls the Lua constructor registered for the asset's exact runtime type and takes its
         /// first return value; a result that is not a table comes back as null.
         /// </summary>
@@ -174,7 +197,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         {
             Asset asset = (Asset) _luaAsset [ "original" ];
             _luaAsset.Dispose ();
-            return GameInstance.GetHost ().GetGameConsole ().AssetFQNames [ asset.Id ];
+            return GameInstance.GetHost ().GamePackage.AssetFQNames [ asset.Id ];
         }
 
         /// <summary>
@@ -205,7 +228,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         /// </summary>
         private void SetupAPI ()
         {
-            string strRootPath = Path.Combine ( GameInstance.GetHost ().GetWorkingDirectory (), GameInstance.GetHost ().Content.RootDirectory, "Scripting" );
+            string strRootPath = Path.Combine ( GameInstance.GetHost ().RuntimeDirectory, GameInstance.GetHost ().Content.RootDirectory, "Scripting" );
 
             Type type = this.GetType ();
 
@@ -233,12 +256,19 @@ namespace CraftStudioRuntime.InGame.Scripting
             Lua.DoFile ( Path.Combine ( strRootPath, Path.Combine ( "private", "Inheritance.lua" ) ) );
             Lua.DoFile ( Path.Combine ( strRootPath, Path.Combine ( "private", "Swizzling.lua" ) ) );
             Lua.DoFile ( Path.Combine ( strRootPath, Path.Combine ( "private", "LuaScriptBehavior.lua" ) ) );
+            Lua.DoFile ( Path.Combine ( strRootPath, "Math.lua" ) );
+            Lua.DoFile ( Path.Combine ( strRootPath, "Vector3.lua" ) );
+            Lua.DoFile ( Path.Combine ( strRootPath, "Quaternion.lua" ) );
+            Lua.DoFile ( Path.Combine ( strRootPath, "Plane.lua" ) );
+            Lua.DoFile ( Path.Combine ( strRootPath, "Ray.lua" ) );
 
             // Projects below API version 3 still call these under their old global names.
-            if ( GameInstance.GetHost ().GetGameConsole ().ScriptAPIVersion < 3 )
+            if ( GameInstance.GetHost ().GamePackage.ScriptAPIVersion < 3 )
             {
                 Lua [ "isKindOf" ] = Lua [ "TXLuaObject_isKindOf" ];
                 Lua [ "GetParentClass" ] = Lua [ "TXLuaObject_GetParentClass" ];
+                Lua [ "Quat" ] = Lua [ "Quaternion" ];
+                Lua [ "vec3" ] = Lua [ "Vector3" ];
             }
 
             // Cached once, so converting vectors, quaternions and rays does not look the functions
@@ -250,6 +280,12 @@ namespace CraftStudioRuntime.InGame.Scripting
             Lua.RegisterFunction ( "TX.RayIntersectsModelRenderer", this, type.GetMethod ( "RayIntersectsModelRenderer" ) );
             Lua.RegisterFunction ( "TX.RayIntersectsMapRenderer", this, type.GetMethod ( "RayIntersectsMapRenderer" ) );
             Lua.RegisterFunction ( "TX.RayIntersectsTextRenderer", this, type.GetMethod ( "RayIntersectsTextRenderer" ) );
+
+            Lua.NewTable ( "TX.Options" );
+            Lua.RegisterFunction ( "TX.Options.GetKeyNames", this, type.GetMethod ( "OptionsGetKeyNames" ) );
+            Lua.RegisterFunction ( "TX.Options.GetKey", this, type.GetMethod ( "OptionsGetKey" ) );
+            Lua.RegisterFunction ( "TX.Options.GetAxisNames", this, type.GetMethod ( "OptionsGetAxisNames" ) );
+            Lua.RegisterFunction ( "TX.Options.GetAxis", this, type.GetMethod ( "OptionsGetAxis" ) );
 
             Lua.DoString ( @"
                 TX.Key = {}
@@ -319,9 +355,9 @@ namespace CraftStudioRuntime.InGame.Scripting
             Lua [ "networkMessageSide.any" ] = NetworkMessageTarget.Any;
             
             Lua.NewTable ( "NetDeliveryMethod" );
-            Lua [ "NetDeliveryMethod.ReliableSequenced" ] = NetDeliveryMethod.ReliableOrdered;
-            Lua [ "NetDeliveryMethod.UnreliableSequenced" ] = NetDeliveryMethod.ReliableSequenced;
-            Lua [ "NetDeliveryMethod.Unreliable" ] = NetDeliveryMethod.UnreliableSequenced;
+            Lua [ "NetDeliveryMethod.ReliableSequenced" ] = NetDeliveryMethod.ReliableSequenced;
+            Lua [ "NetDeliveryMethod.UnreliableSequenced" ] = NetDeliveryMethod.UnreliableSequenced;
+            Lua [ "NetDeliveryMethod.Unreliable" ] = NetDeliveryMethod.Unreliable;
 
             #endregion
 
@@ -343,10 +379,11 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             #endregion
 
-            // Color.lua is loaded only for API version 5 and above, and it must define TX.Color
-            // before swizzle runs on it.
-            if ( GameInstance.GetHost ().GetGameConsole ().ScriptAPIVersion >= 5 )
+            // Vector2.lua and Color.lua are loaded only for API version 5 and above, and Color.lua
+            // must define TX.Color before swizzle runs on it.
+            if ( GameInstance.GetHost ().GamePackage.ScriptAPIVersion >= 5 )
             {
+                Lua.DoFile ( Path.Combine ( strRootPath, "Vector2.lua" ) );
                 Lua.DoFile ( Path.Combine ( strRootPath, "Color.lua" ) );
                 Lua.DoString ( @"
                     swizzle(TX.Color, 4)
@@ -355,9 +392,9 @@ namespace CraftStudioRuntime.InGame.Scripting
         }
 
         /// <summary>
-        /// Every asset type's Lua class uses the same template. Its new function returns whatever
-        /// the global asset holds and clears the global, so each value placed there is handed out
-        /// only once.
+        /// Every asset type's Lua class uses the same template. Its new function wraps the asset
+        /// given to it in a new instance of the class, holding it under original. Once captured
+        /// for C#, the Lua name new loads a fresh copy of a package asset for scripts.
         /// </summary>
         private void SetupAssetsAPI ()
         {
@@ -365,28 +402,30 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             string strAssetLuaString = @"
                 {0} = Class:new ()
-                function {0}.new ()
-                    local asset = _G.asset
-                    _G.asset = nil
-                    return asset
+                function {0}.new ( _, original )
+                    return Class.new ( {0}, {{ original = original }} )
                 end
                 {0}_default = {0}:new ()
             ";
 
             Lua.DoString ( String.Format ( strAssetLuaString, "TX.Sprite" ) );
             maLuaAssetNews [ typeof ( Sprite ) ] = Lua.GetFunction ( "TX.Sprite.new" );
+            Lua.RegisterFunction ( "TX.Sprite.new", this, type.GetMethod ( "MapLoadFromPackage" ) );
             Lua.RegisterFunction ( "TX.Sprite.GetPathInPackage", this, type.GetMethod ( "GetAssetPathInPackage" ) );
 
             Lua.DoString ( String.Format ( strAssetLuaString, "TX.Model" ) );
             maLuaAssetNews [ typeof ( Model ) ] = Lua.GetFunction ( "TX.Model.new" );
+            Lua.RegisterFunction ( "TX.Model.new", this, type.GetMethod ( "MapLoadFromPackage" ) );
             Lua.RegisterFunction ( "TX.Model.GetPathInPackage", this, type.GetMethod ( "GetAssetPathInPackage" ) );
 
             Lua.DoString ( String.Format ( strAssetLuaString, "TX.ModelAnimation" ) );
             maLuaAssetNews [ typeof ( ModelAnimation ) ] = Lua.GetFunction ( "TX.ModelAnimation.new" );
+            Lua.RegisterFunction ( "TX.ModelAnimation.new", this, type.GetMethod ( "MapLoadFromPackage" ) );
             Lua.RegisterFunction ( "TX.ModelAnimation.GetPathInPackage", this, type.GetMethod ( "GetAssetPathInPackage" ) );
 
             Lua.DoString ( String.Format ( strAssetLuaString, "TX.Map" ) );
             maLuaAssetNews [ typeof ( Map ) ] = Lua.GetFunction ( "TX.Map.new" );
+            Lua.RegisterFunction ( "TX.Map.new", this, type.GetMethod ( "MapLoadFromPackage" ) );
             Lua.RegisterFunction ( "TX.Map.GetPathInPackage", this, type.GetMethod ( "GetAssetPathInPackage" ) );
             Lua.RegisterFunction ( "TX.Map.GetBlockIDAt", this, type.GetMethod ( "MapGetBlockIDAt" ) );
             Lua.RegisterFunction ( "TX.Map.GetBlockOrientationAt", this, type.GetMethod ( "MapGetBlockOrientationAt" ) );
@@ -402,6 +441,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Lua.DoString ( String.Format ( strAssetLuaString, "TX.TileSet" ) );
             maLuaAssetNews [ typeof ( TileSet ) ] = Lua.GetFunction ( "TX.TileSet.new" );
+            Lua.RegisterFunction ( "TX.TileSet.new", this, type.GetMethod ( "MapLoadFromPackage" ) );
             Lua.RegisterFunction ( "TX.TileSet.GetPathInPackage", this, type.GetMethod ( "GetAssetPathInPackage" ) );
             Lua.RegisterFunction ( "TX.TileSet.GetBlockTypeShape", this, type.GetMethod ( "TileSetGetBlockTypeShape" ) );
             Lua.RegisterFunction ( "TX.TileSet.GetTileSize", this, type.GetMethod ( "TileSetGetTileSize" ) );
@@ -413,20 +453,25 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Lua.DoString ( String.Format ( strAssetLuaString, "TX.Scene" ) );
             maLuaAssetNews [ typeof ( Scene ) ] = Lua.GetFunction ( "TX.Scene.new" );
+            Lua.RegisterFunction ( "TX.Scene.new", this, type.GetMethod ( "MapLoadFromPackage" ) );
             Lua.RegisterFunction ( "TX.Scene.GetPathInPackage", this, type.GetMethod ( "GetAssetPathInPackage" ) );
 
             Lua.DoString ( String.Format ( strAssetLuaString, "TX.Script" ) );
             maLuaAssetNews [ typeof ( Script ) ] = Lua.GetFunction ( "TX.Script.new" );
+            Lua.RegisterFunction ( "TX.Script.new", this, type.GetMethod ( "MapLoadFromPackage" ) );
             Lua.RegisterFunction ( "TX.Script.GetPathInPackage", this, type.GetMethod ( "GetAssetPathInPackage" ) );
 
             Lua.DoString ( String.Format ( strAssetLuaString, "TX.Document" ) );
             maLuaAssetNews [ typeof ( Document ) ] = Lua.GetFunction ( "TX.Document.new" );
+            Lua.RegisterFunction ( "TX.Document.new", this, type.GetMethod ( "MapLoadFromPackage" ) );
             Lua.RegisterFunction ( "TX.Document.GetPathInPackage", this, type.GetMethod ( "GetAssetPathInPackage" ) );
+            Lua [ "TX.Text" ] = Lua [ "TX.Document" ];
 
             Lua.DoString ( String.Format ( strAssetLuaString, "TX.Sound" ) );
             Lua.DoString ( String.Format ( strAssetLuaString, "TX.Sound.Instance" ) );
             maLuaAssetNews [ typeof ( Sound ) ] = Lua.GetFunction ( "TX.Sound.new" );
             maLuaAssetNews [ typeof ( SoundEffectInstance ) ] = Lua.GetFunction ( "TX.Sound.Instance.new" );
+            Lua.RegisterFunction ( "TX.Sound.new", this, type.GetMethod ( "MapLoadFromPackage" ) );
             Lua.RegisterFunction ( "TX.Sound.GetPathInPackage", this, type.GetMethod ( "GetAssetPathInPackage" ) );
             Lua.RegisterFunction ( "TX.Sound.Play", this, type.GetMethod ( "SoundPlay" ) );
             Lua.RegisterFunction ( "TX.Sound.CreateInstance", this, type.GetMethod ( "SoundCreateInstance" ) );
@@ -454,8 +499,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         }
 
         /// <summary>
-        /// The GameObject new function follows the same rule as the assets: it returns the global
-        /// asset and clears it.
+        /// The GameObject new function wraps the object as the asset constructors do.
         /// </summary>
         private void SetupGameObjectAPI ()
         {
@@ -463,10 +507,8 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Lua.DoString ( @"
                 TX.GameObject = Class:new ()
-                function TX.GameObject.new ()
-                    local object = asset
-                    asset = nil
-                    return object
+                function TX.GameObject.new ( _, original )
+                    return Class.new ( TX.GameObject, { original = original } )
                 end
             " );
             mLuaGameObjectNew = Lua.GetFunction ( "TX.GameObject.new" );
@@ -478,13 +520,15 @@ namespace CraftStudioRuntime.InGame.Scripting
             // From API version 4, GetScriptedBehavior takes a script asset. Older projects keep
             // the name-based lookup under that name and reach the asset-based one as
             // GetScriptedComponent.
-            if ( GameInstance.GetHost ().GetGameConsole ().ScriptAPIVersion >= 4 )
+            if ( GameInstance.GetHost ().GamePackage.ScriptAPIVersion >= 4 )
                 Lua.RegisterFunction ( "TX.GameObject.GetScriptedBehavior", this, type.GetMethod ( "GameObjectGetScriptedBehavior" ) );
             else
             {
                 Lua.RegisterFunction ( "TX.GameObject.GetScriptedBehavior", this, type.GetMethod ( "GameObjectGetScriptedBehaviorByScriptName" ) );
                 Lua.RegisterFunction ( "TX.GameObject.GetScriptedComponent", this, type.GetMethod ( "GameObjectGetScriptedBehavior" ) );
             }
+            Lua.RegisterFunction ( "TX.GameObject.GetScriptedBehaviorByScriptName", this, type.GetMethod ( "GameObjectGetScriptedBehaviorByScriptName" ) );
+            Lua.RegisterFunction ( "TX.GameObject.SendMessage", this, type.GetMethod ( "GameObjectSendMessage" ) );
             Lua.RegisterFunction ( "TX.GameObject.SetParent", this, type.GetMethod ( "GameObjectSetParent" ) );
             Lua.RegisterFunction ( "TX.GameObject.GetParent", this, type.GetMethod ( "GameObjectGetParent" ) );
             Lua.RegisterFunction ( "TX.GameObject.FindChild", this, type.GetMethod ( "GameObjectFindChild" ) );
@@ -501,29 +545,28 @@ namespace CraftStudioRuntime.InGame.Scripting
             Lua.DoString ( @"
                 TX.Component = {}
                 TX.Component.Transform = {}
-                function TX.Component.Transform.new ()
-                    local component = asset
-                    asset = nil
-                    return component
+                function TX.Component.Transform.new ( _, original, gameObject )
+                    return Class.new ( TX.Component.Transform, { original = original, gameObject = gameObject } )
                 end
             " );
             LuaComponentNews [ typeof ( TransformComponent ) ] = Lua.GetFunction ( "TX.Component.Transform.new" );
 
-            // Below API version 1 the transform functions bind to the methods whose names end in
-            // isKindOf; from version 1 on the suffix is empty and the plain methods are used.
-            string strIsKindOfName = ( GameInstance.GetHost ().GetGameConsole ().ScriptAPIVersion < 1 ) ? "isKindOf" : string.Empty;
+            // Below API version 1 the transform setters and movers bind to the methods whose names
+            // end in XYZ, which take three numbers; from version 1 on the suffix is empty and the
+            // plain methods, which take vectors, are used.
+            string strIsKindOfName = ( GameInstance.GetHost ().GamePackage.ScriptAPIVersion < 1 ) ? "XYZ" : string.Empty;
             // Below API version 2, Rotate and RotateLocal take Euler angles. From version 2 they
             // take quaternions, and the Euler forms are named RotateEulerAngles and
             // RotateLocalEulerAngles.
-            bool bOnlyRegisterOldMethods = GameInstance.GetHost ().GetGameConsole ().ScriptAPIVersion < 2;
+            bool bOnlyRegisterOldMethods = GameInstance.GetHost ().GamePackage.ScriptAPIVersion < 2;
 
-            Lua.RegisterFunction ( "TX.Component.Transform.GetPosition", this, type.GetMethod ( "TransformGetPosition" + strIsKindOfName ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.GetPosition", this, type.GetMethod ( "TransformGetPosition" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.SetPosition", this, type.GetMethod ( "TransformSetPosition" + strIsKindOfName ) );
-            Lua.RegisterFunction ( "TX.Component.Transform.GetLocalPosition", this, type.GetMethod ( "TransformGetLocalPosition" + strIsKindOfName ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.GetLocalPosition", this, type.GetMethod ( "TransformGetLocalPosition" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.SetLocalPosition", this, type.GetMethod ( "TransformSetLocalPosition" + strIsKindOfName ) );
             Lua.RegisterFunction ( "TX.Component.Transform.GetEulerAngles", this, type.GetMethod ( "TransformGetEulerAngles" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.SetEulerAngles", this, type.GetMethod ( "TransformSetEulerAngles" ) );
-            Lua.RegisterFunction ( "TX.Component.Transform.GetLocalEulerAngles", this, type.GetMethod ( "TransformGetLocalEulerAngles" + strIsKindOfName ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.GetLocalEulerAngles", this, type.GetMethod ( "TransformGetLocalEulerAngles" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.SetLocalEulerAngles", this, type.GetMethod ( "TransformSetLocalEulerAngles" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.GetOrientation", this, type.GetMethod ( "TransformGetOrientation" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.SetOrientation", this, type.GetMethod ( "TransformSetOrientation" ) );
@@ -553,10 +596,8 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Lua.DoString ( @"
                 TX.Component.Camera = {}
-                function TX.Component.Camera.new ()
-                    local component = asset
-                    asset = nil
-                    return component
+                function TX.Component.Camera.new ( _, original, gameObject )
+                    return Class.new ( TX.Component.Camera, { original = original, gameObject = gameObject } )
                 end
             " );
             LuaComponentNews [ typeof ( CameraComponent ) ] = Lua.GetFunction ( "TX.Component.Camera.new" );
@@ -583,10 +624,8 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Lua.DoString ( @"
                 TX.Component.ModelRenderer = {}
-                function TX.Component.ModelRenderer.new ()
-                    local component = asset
-                    asset = nil
-                    return component
+                function TX.Component.ModelRenderer.new ( _, original, gameObject )
+                    return Class.new ( TX.Component.ModelRenderer, { original = original, gameObject = gameObject } )
                 end
             " );
             LuaComponentNews [ typeof ( ModelComponent ) ] = Lua.GetFunction ( "TX.Component.ModelRenderer.new" );
@@ -611,10 +650,8 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Lua.DoString ( @"
                 TX.Component.MapRenderer = {}
-                function TX.Component.MapRenderer.new ()
-                    local component = asset
-                    asset = nil
-                    return component
+                function TX.Component.MapRenderer.new ( _, original, gameObject )
+                    return Class.new ( TX.Component.MapRenderer, { original = original, gameObject = gameObject } )
                 end
             " );
             LuaComponentNews [ typeof ( MapComponent ) ] = Lua.GetFunction ( "TX.Component.MapRenderer.new" );
@@ -632,10 +669,8 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Lua.DoString ( @"
                 TX.Component.TextRenderer = {}
-                function TX.Component.TextRenderer.new ()
-                    local component = asset
-                    asset = nil
-                    return component
+                function TX.Component.TextRenderer.new ( _, original, gameObject )
+                    return Class.new ( TX.Component.TextRenderer, { original = original, gameObject = gameObject } )
                 end
             " );
             LuaComponentNews [ typeof ( TextComponent ) ] = Lua.GetFunction ( "TX.Component.TextRenderer.new" );
@@ -652,7 +687,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Lua.NewTable ( "Alignment" );
             Lua [ "Alignment.Left" ] = TextAlignment.Left;
-            Lua [ "Alignment.Centered" ] = TextAlignment.Centered;
+            Lua [ "Alignment.Centered" ] = TextAlignment.Center;
             Lua [ "Alignment.Right" ] = TextAlignment.Right;
 
             #endregion
@@ -661,10 +696,8 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Lua.DoString ( @"
                 TX.Component.Script = {}
-                function TX.Component.Script.new ()
-                    local component = asset
-                    asset = nil
-                    return component
+                function TX.Component.Script.new ( _, original, gameObject, script )
+                    return LuaScriptBehavior.new ( original, gameObject, script )
                 end
             " );
             LuaComponentNews [ typeof ( ScriptComponent2 ) ] = Lua.GetFunction ( "TX.Component.Script.new" );
@@ -675,10 +708,8 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Lua.DoString ( @"
                 TX.Component.Physics = {}
-                function TX.Component.Physics.new ()
-                    local component = asset
-                    asset = nil
-                    return component
+                function TX.Component.Physics.new ( _, original, gameObject )
+                    return Class.new ( TX.Component.Physics, { original = original, gameObject = gameObject } )
                 end
             " );
             LuaComponentNews [ typeof ( PhysicsComponent ) ] = Lua.GetFunction ( "TX.Component.Physics.new" );
@@ -708,6 +739,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             Lua.RegisterFunction ( "TX.Component.Physics.GetAngularVelocity", this, type.GetMethod ( "PhysicsGetAngularVelocity" ) );
             Lua.RegisterFunction ( "TX.Component.Physics.SetAngularVelocity", this, type.GetMethod ( "PhysicsSetAngularVelocity" ) );
             Lua.RegisterFunction ( "TX.Component.Physics.WarpPosition", this, type.GetMethod ( "PhysicsWarpPosition" ) );
+            Lua.RegisterFunction ( "TX.Component.Physics.Teleport", this, type.GetMethod ( "PhysicsTeleport" ) );
             Lua.RegisterFunction ( "TX.Component.Physics.OffsetPosition", this, type.GetMethod ( "PhysicsOffsetPosition" ) );
             Lua.RegisterFunction ( "TX.Component.Physics.OffsetPositionOriented", this, type.GetMethod ( "PhysicsOffsetPositionOriented" ) );
             Lua.RegisterFunction ( "TX.Component.Physics.WarpEulerAngles", this, type.GetMethod ( "PhysicsWarpEulerAngles" ) );
@@ -726,10 +758,8 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Lua.DoString ( @"
                 TX.Component.NetworkSync = {}
-                function TX.Component.NetworkSync.new ()
-                    local component = asset
-                    asset = nil
-                    return component
+                function TX.Component.NetworkSync.new ( _, original, gameObject )
+                    return Class.new ( TX.Component.NetworkSync, { original = original, gameObject = gameObject } )
                 end
             " );
             LuaComponentNews [ typeof ( NetworkSyncComponent ) ] = Lua.GetFunction ( "TX.Component.NetworkSync.new" );
@@ -761,13 +791,13 @@ namespace CraftStudioRuntime.InGame.Scripting
         }
 
         /// <summary>
-        /// Lua numbers arrive as double, so each field is unboxed to double before it is narrowed
-        /// to float; a missing field or a value that is not a number throws. The table handle is
-        /// released here.
+        /// Lua numbers arrive as long when they are whole and as double otherwise, so each field is
+        /// converted to float; a missing field or a value that is not a number throws. The table
+        /// handle is released here.
         /// </summary>
         internal Vector3 UnpackLuaVector3 ( LuaTable _vLua )
         {
-            Vector3 res = new Vector3 ( (float) (double) _vLua [ "x" ], (float) (double) _vLua [ "y" ], (float) (double) _vLua [ "z" ] );
+            Vector3 res = new Vector3 ( Convert.ToSingle ( _vLua [ "x" ] ), Convert.ToSingle ( _vLua [ "y" ] ), Convert.ToSingle ( _vLua [ "z" ] ) );
             _vLua.Dispose ();
             return res;
         }
@@ -775,13 +805,12 @@ namespace CraftStudioRuntime.InGame.Scripting
         internal LuaTable CreateLuaVector3 ( Vector3 _v, bool _bIsOrphaned = true )
         {
             LuaTable res = (LuaTable) mLuaVector3New.Call ( null, _v.X, _v.Y, _v.Z ) [ 0 ];
-            res.IsOrphaned = _bIsOrphaned;
             return res;
         }
 
         internal Quaternion UnpackLuaQuaternion ( LuaTable _qLua )
         {
-            Quaternion res = new Quaternion ( (float) (double) _qLua [ "x" ], (float) (double) _qLua [ "y" ], (float) (double) _qLua [ "z" ], (float) (double) _qLua [ "w" ] );
+            Quaternion res = new Quaternion ( Convert.ToSingle ( _qLua [ "x" ] ), Convert.ToSingle ( _qLua [ "y" ] ), Convert.ToSingle ( _qLua [ "z" ] ), Convert.ToSingle ( _qLua [ "w" ] ) );
             _qLua.Dispose ();
             return res;
         }
@@ -789,7 +818,6 @@ namespace CraftStudioRuntime.InGame.Scripting
         internal LuaTable CreateLuaQuaternion ( Quaternion _q, bool _bIsOrphaned = true )
         {
             LuaTable res = (LuaTable) mLuaQuaternionNew.Call ( null, _q.X, _q.Y, _q.Z, _q.W ) [ 0 ];
-            res.IsOrphaned = _bIsOrphaned;
             return res;
         }
         
@@ -804,7 +832,6 @@ namespace CraftStudioRuntime.InGame.Scripting
             LuaTable res = (LuaTable) mLuaRayNew.Call ( null, posLua, dirLua ) [ 0 ];
             posLua.Dispose ();
             dirLua.Dispose ();
-            res.IsOrphaned = _bIsOrphaned;
             return res;
         }
 
@@ -850,15 +877,18 @@ namespace CraftStudioRuntime.InGame.Scripting
             sceneToInstantiate.NodeTree.Walk (
                     delegate ( SceneNode _node )
                     {
-                        GameObject currentNode = (GameObject) _node;
+                        SceneNode currentNode = _node;
                         GameObject newNode = new GameObject ( GameInstance, GameInstance.GetSceneTree ().GenerateNextNodeId (), aNewNodeParentIdByOldNodeId [ currentNode.ParentNodeId ], currentNode.Name );
                         aNewNodeParentIdByOldNodeId [ currentNode.NodeId ] = newNode.NodeId;
                         aNewNodes.Add ( newNode );
                         GameInstance.GetSceneTree ().AddNode ( newNode );
 
-                        foreach ( ScriptComponent component in currentNode.Components.Values )
+                        foreach ( CraftStudioCommon.ProjectData.Components.Component component in currentNode.AllComponents )
                         {
-                            ScriptComponent newComponent = component.Clone ();
+                            // Each component's data is cloned and given to the runtime type that
+                            // componentTypeMap names for it, as CreateComponent builds one.
+                            Type loadedComponentType = ScriptComponent.componentTypeMap [ component.GetType () ];
+                            ScriptComponent newComponent = (ScriptComponent) loadedComponentType.GetConstructor ( new Type [ 2 ] { typeof ( GameObject ), component.GetType () } ).Invoke ( new object [ 2 ] { newNode, component.Clone () } );
                             newNode.AddComponent ( newComponent );
                             GameInstance.AddComponent ( newComponent );
                         }
@@ -913,15 +943,18 @@ namespace CraftStudioRuntime.InGame.Scripting
             sceneToInstantiate.NodeTree.Walk (
                     delegate ( SceneNode _node )
                     {
-                        GameObject currentNode = (GameObject) _node;
+                        SceneNode currentNode = _node;
                         GameObject newNode = new GameObject ( GameInstance, GameInstance.GetSceneTree ().GenerateNextNodeId (), aNewNodeParentIdByOldNodeId [ currentNode.ParentNodeId ], currentNode.Name );
                         aNewNodeParentIdByOldNodeId [ currentNode.NodeId ] = newNode.NodeId;
                         aNewNodes.Add ( newNode );
                         GameInstance.GetSceneTree ().AddNode ( newNode );
 
-                        foreach ( ScriptComponent component in currentNode.Components.Values )
+                        foreach ( CraftStudioCommon.ProjectData.Components.Component component in currentNode.AllComponents )
                         {
-                            ScriptComponent newComponent = component.Clone ();
+                            // Each component's data is cloned and given to the runtime type that
+                            // componentTypeMap names for it, as CreateComponent builds one.
+                            Type loadedComponentType = ScriptComponent.componentTypeMap [ component.GetType () ];
+                            ScriptComponent newComponent = (ScriptComponent) loadedComponentType.GetConstructor ( new Type [ 2 ] { typeof ( GameObject ), component.GetType () } ).Invoke ( new object [ 2 ] { newNode, component.Clone () } );
                             newNode.AddComponent ( newComponent );
                             GameInstance.AddComponent ( newComponent );
                         }
@@ -968,7 +1001,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                     Asset asset = _obj [ "original" ] as Asset;
                     if ( asset != null )
                     {
-                        if ( GameInstance.GetHost ().GetGameConsole ().Assets.ContainsKey ( asset.Id ) )
+                        if ( GameInstance.GetHost ().GamePackage.Assets.ContainsKey ( asset.Id ) )
                             throw new ContentException ( "Asset is in package and cannot be destroyed." );
                         LuaAssets.Remove ( asset.Id );
                     }
@@ -1016,14 +1049,15 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         /// <summary>
         /// First throws when no asset has that name, and that is turned into nil. The name must
-        /// match the fully qualified name exactly.
+        /// match the fully qualified name exactly; a non-empty type name must also match the
+        /// asset's class name, such as Map.
         /// </summary>
         public LuaTable FindAsset ( string _strAssetFQName, string _strAssetTypeName = "" )
         {
             KeyValuePair<ushort, string> assetIdAndName;
             try
             {
-                assetIdAndName = GameInstance.GetHost ().GetGameConsole ().AssetFQNames.First ( x => x.Value == _strAssetFQName );
+                assetIdAndName = GameInstance.GetHost ().GamePackage.AssetFQNames.First ( x => x.Value == _strAssetFQName && ( _strAssetTypeName == "" || GameInstance.GetHost ().GamePackage.Assets [ x.Key ].GetType ().Name == _strAssetTypeName ) );
             }
             catch
             {
@@ -1100,18 +1134,18 @@ namespace CraftStudioRuntime.InGame.Scripting
                 Vector3.TransformNormal ( direction, compInverseGlobalMatrix )
             );
             IntVector3 hitBlockPosition = default ( IntVector3 ), adjacentBlockPosition = default ( IntVector3 );
-            if ( mapRenderer.GetRenderable ().RayIntersects ( ray, ref hitBlockPosition, ref adjacentBlockPosition, ref fDistance, ref normal ) )
+            if ( mapRenderer.GetRenderable ().RayIntersects ( ray, mapRenderer.GetMap ().Chunks, out hitBlockPosition, out adjacentBlockPosition, out fDistance, out normal ) )
             {
                 _vLuaNormal = CreateLuaVector3 ( normal );
 
                 hitBlockPosition -= Map.InitialBlockPosition;
                 adjacentBlockPosition -= Map.InitialBlockPosition;
                 // Block locations are plain tables with x, y and z, not Vector3 values.
-                _vHitBlockLocation = Lua.NewTable ();
+                _vHitBlockLocation = NewTable ();
                 _vHitBlockLocation [ "x" ] = hitBlockPosition.X;
                 _vHitBlockLocation [ "y" ] = hitBlockPosition.Y;
                 _vHitBlockLocation [ "z" ] = hitBlockPosition.Z;
-                _vAdjacentBlockLocation = Lua.NewTable ();
+                _vAdjacentBlockLocation = NewTable ();
                 _vAdjacentBlockLocation [ "x" ] = adjacentBlockPosition.X;
                 _vAdjacentBlockLocation [ "y" ] = adjacentBlockPosition.Y;
                 _vAdjacentBlockLocation [ "z" ] = adjacentBlockPosition.Z;
@@ -1169,7 +1203,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         public LuaTable ScreenGetSize ()
         {
-            LuaTable res = Lua.NewTable ();
+            LuaTable res = NewTable ();
             res [ "x" ] = GameInstance.GetHost ().GraphicsDevice.PresentationParameters.BackBufferWidth;
             res [ "y" ] = GameInstance.GetHost ().GraphicsDevice.PresentationParameters.BackBufferHeight;
             return res;
@@ -1196,22 +1230,22 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         public float InputGetAxis ( string _strAxisName )
         {
-            return GameInstance.GetClock ().GetAxes () [ _strAxisName ].Value;
+            return GameInstance.GetClock ().GetAxisStates () [ _strAxisName ].AxisValue;
         }
 
         public bool InputIsButtonDown ( string _strButtonName )
         {
-            return GameInstance.GetClock ().GetButtons () [ _strButtonName ].IsDown;
+            return GameInstance.GetClock ().GetButtonStates () [ _strButtonName ].IsDown;
         }
 
         public bool InputWasButtonJustPressed ( string _strButtonName )
         {
-            return GameInstance.GetClock ().GetButtons () [ _strButtonName ].WasJustPressed;
+            return GameInstance.GetClock ().GetButtonStates () [ _strButtonName ].IsPressed;
         }
 
         public bool InputWasButtonJustReleased ( string _strButtonName )
         {
-            return GameInstance.GetClock ().GetButtons () [ _strButtonName ].WasJustReleased;
+            return GameInstance.GetClock ().GetButtonStates () [ _strButtonName ].IsReleased;
         }
 
         /// <summary>
@@ -1243,7 +1277,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         public LuaTable InputGetMousePosition ()
         {
-            LuaTable vResult = Lua.NewTable ();
+            LuaTable vResult = NewTable ();
             vResult [ "x" ] = GameInstance.GetHost ().InputMgr.MouseState.X;
             vResult [ "y" ] = GameInstance.GetHost ().InputMgr.MouseState.Y;
             return vResult;
@@ -1255,7 +1289,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         /// </summary>
         public LuaTable InputGetMouseDelta ()
         {
-            LuaTable vResult = Lua.NewTable ();
+            LuaTable vResult = NewTable ();
             vResult [ "x" ] = GameInstance.GetHost ().InputMgr.MouseState.X - GameInstance.GetHost ().InputMgr.PreviousMouseState.X;
             vResult [ "y" ] = GameInstance.GetHost ().InputMgr.MouseState.Y - GameInstance.GetHost ().InputMgr.PreviousMouseState.Y;
             return vResult;
@@ -1270,6 +1304,59 @@ namespace CraftStudioRuntime.InGame.Scripting
                 mInputTextEnteredCallback.Dispose ();
 
             mInputTextEnteredCallback = _callback;
+        }
+
+        #endregion
+
+        #region Options API
+
+        /// <summary>
+        /// The names of XNA's keys, as a Lua array; SetupAPI fills TX.Key from them.
+        /// </summary>
+        public LuaTable OptionsGetKeyNames ()
+        {
+            LuaTable names = NewTable ();
+            int idx = 1;
+            foreach ( string strKeyName in Enum.GetNames ( typeof ( Microsoft.Xna.Framework.Input.Keys ) ) )
+            {
+                names [ idx ] = strKeyName;
+                ++idx;
+            }
+
+            return names;
+        }
+
+        public Microsoft.Xna.Framework.Input.Keys OptionsGetKey ( string _strKeyName )
+        {
+            return (Microsoft.Xna.Framework.Input.Keys) Enum.Parse ( typeof ( Microsoft.Xna.Framework.Input.Keys ), _strKeyName );
+        }
+
+        /// <summary>
+        /// The names of the package's axis controls, as a Lua array; SetupAPI fills TX.Axes from
+        /// them.
+        /// </summary>
+        public LuaTable OptionsGetAxisNames ()
+        {
+            LuaTable names = NewTable ();
+            int idx = 1;
+            foreach ( KeyValuePair<string, GameControl> entry in GameInstance.GetHost ().GamePackage.Controls )
+            {
+                if ( entry.Value.Type == GameControl.ControlType.Axis )
+                {
+                    names [ idx ] = entry.Key;
+                    ++idx;
+                }
+            }
+
+            return names;
+        }
+
+        /// <summary>
+        /// The package's control of that name, with its keys and buttons.
+        /// </summary>
+        public GameControl OptionsGetAxis ( string _strAxisName )
+        {
+            return GameInstance.GetHost ().GamePackage.Controls [ _strAxisName ];
         }
 
         #endregion
@@ -1416,16 +1503,16 @@ namespace CraftStudioRuntime.InGame.Scripting
         }
 
         /// <summary>
-        /// The joined callback receives a new table holding the player's id and name.
+        /// The joined callback receives a new table holding the player's id, name and address.
         /// </summary>
         internal void NotifyNetworkServerPlayerJoined ( NetPlayer _player )
         {
             if ( mNetworkServerPlayerJoinedCallback != null )
             {
-                LuaTable playerLua = Lua.NewTable ();
+                LuaTable playerLua = NewTable ();
                 playerLua [ "id" ] = _player.PlayerId;
                 playerLua [ "name" ] = _player.Name;
-                playerLua [ "address" ] = _player.IsAuthorized;
+                playerLua [ "address" ] = _player.Connection.RemoteEndPoint.Address.ToString ();
 
                 mNetworkServerPlayerJoinedCallback.Call ( playerLua );
             }
@@ -1479,7 +1566,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         /// </summary>
         public void NetworkRegisterMessageHandler ( LuaFunction _function, NetworkMessageTarget _side )
         {
-            if ( maNetworkMessageHandlers.ContainsKey ( _function ) )
+            if ( maNetworkMessageHandlers [ _function ] != null )
             {
                 throw new InvalidOperationException ( "This message handler was already registered for this side." );
             }
@@ -1501,17 +1588,17 @@ namespace CraftStudioRuntime.InGame.Scripting
             KeyValuePair<ushort, string> assetIdAndName;
             try
             {
-                assetIdAndName = GameInstance.GetHost ().GetGameConsole ().AssetFQNames.First ( x => x.Value == _strAssetFQName );
+                assetIdAndName = GameInstance.GetHost ().GamePackage.AssetFQNames.First ( x => x.Value == _strAssetFQName );
             }
             catch
             {
                 return null;
             }
 
-            Type assetType = GameInstance.GetHost ().GetGameConsole ().Assets [ assetIdAndName.Key ].GetType ();
+            Type assetType = GameInstance.GetHost ().GamePackage.Assets [ assetIdAndName.Key ].GetType ();
             ProjectEntryType entryTypeFromType = Asset.AssetTypeMap [ assetType ];
-            string strAssetPathInPackage = Path.Combine ( CompiledGameInPackages.AssetsSubDirectory, GamePackage.GetPathForAsset ( assetIdAndName.Key, entryTypeFromType ) );
-            Asset assetLoaded = Asset.LoadFromFile ( GameInstance.GetHost ().GetGameConsole ().GetNextAssetId (), entryTypeFromType, strAssetPathInPackage );
+            string strAssetPathInPackage = Path.Combine ( GamePackage.AssetDirectoryName, GamePackage.GetPathForAsset ( assetIdAndName.Key, entryTypeFromType ) );
+            Asset assetLoaded = Asset.LoadFromFile ( GameInstance.GetHost ().GamePackage.GetNextAssetId (), entryTypeFromType, strAssetPathInPackage );
 
             LuaTable luaAssetLoaded = MakeLuaAsset ( assetLoaded );
             LuaAssets [ assetLoaded.Id ] = luaAssetLoaded;
@@ -1763,7 +1850,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             {
             case CraftStudioCommon.ProjectData.Components.GameObjectComponentType.Transform:
                 throw new ContentException ( "You cannot create a Transform component, you should use GetComponent instead." );
-            case CraftStudioCommon.ProjectData.Components.GameObjectComponentType.Script:
+            case CraftStudioCommon.ProjectData.Components.GameObjectComponentType.ScriptedBehavior:
                 throw new ContentException ( "You cannot create a scripted behavior with the CreateComponent method, you should use CreateScriptedBehavior instead." );
             }
 
@@ -1813,7 +1900,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             // apply the properties values
             if ( _propertyValues != null )
             {
-                foreach ( DictionaryEntry entry in _propertyValues )
+                foreach ( KeyValuePair<object, object> entry in Lua.GetTableDict ( _propertyValues ) )
                 {
                     string strPropertyName = entry.Key as string;
                     if ( strPropertyName != null )
@@ -1876,7 +1963,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             foreach ( ScriptComponent baseComponent in o.GetComponentsByType ( typeof ( ScriptComponent2 ) ) )
             {
                 ScriptComponent2 component = baseComponent as ScriptComponent2;
-                if ( GameInstance.GetHost ().GetGameConsole ().AssetFQNames [ component.GetScriptId () ] == _strScriptName )
+                if ( GameInstance.GetHost ().GamePackage.AssetFQNames [ component.GetScriptId () ] == _strScriptName )
                     return baseComponent.GetLuaTable ();
             }
             return null;
@@ -1999,7 +2086,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             GameObject go = (GameObject) _self [ "original" ];
             _self.Dispose ();
 
-            LuaTable children = Lua.NewTable ();
+            LuaTable children = NewTable ();
             int idx = 1;
             foreach ( GameObject child in go.Children )
             {
@@ -2018,7 +2105,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         /// </summary>
         public LuaTable GetRootGameObjects ()
         {
-            LuaTable roots = Lua.NewTable ();
+            LuaTable roots = NewTable ();
             int idx = 1;
             foreach ( GameObject child in GameInstance.GetSceneTree ().RootNodes )
             {
@@ -2068,11 +2155,11 @@ namespace CraftStudioRuntime.InGame.Scripting
                 LuaFunction scriptMethod = (LuaFunction) scriptInstance [ _strMethodName ];
                 if ( scriptMethod != null )
                 {
-                    NetworkMessageTarget side;
                     // By the test below, a handler registered for players is skipped for messages
                     // sent to the server, while server and any handlers run in both directions.
-                    if ( maNetworkMessageHandlers.TryGetValue ( scriptMethod, out side ) )
+                    if ( maNetworkMessageHandlers [ scriptMethod ] != null )
                     {
+                        NetworkMessageTarget side = (NetworkMessageTarget) maNetworkMessageHandlers [ scriptMethod ];
                         // Notify when:
                         // - this method is listening for "any" message
                         // - or this method is sent from the server
@@ -2404,7 +2491,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            component.GetRenderer ().ProjectionMode = _projectionMode;
+            component.GetRenderer ().ProjectionMode = (CraftStudio.Render.Camera.ProjectionMode) _projectionMode;
         }
 
         public CraftStudioCommon.ProjectData.Components.Camera.CameraProjectionMode CameraGetProjectionMode ( LuaTable _self )
@@ -2412,7 +2499,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return component.GetRenderer ().ProjectionMode;
+            return (CraftStudioCommon.ProjectData.Components.Camera.CameraProjectionMode) component.GetRenderer ().ProjectionMode;
         }
 
         /// <summary>
@@ -2464,7 +2551,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            LuaTable res = Lua.NewTable ();
+            LuaTable res = NewTable ();
             res [ "x" ] = component.ViewportPosition.X;
             res [ "y" ] = component.ViewportPosition.Y;
             return res;
@@ -2483,7 +2570,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            LuaTable res = Lua.NewTable ();
+            LuaTable res = NewTable ();
             res [ "x" ] = component.ViewportSize.X;
             res [ "y" ] = component.ViewportSize.Y;
             return res;
@@ -2498,7 +2585,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            Ray ray = component.GetRenderer ().ComputeScreenRay ( new Microsoft.Xna.Framework.Point ( (int) (double) _position [ "x" ], (int) (double) _position [ "y" ] ) );
+            Ray ray = component.GetRenderer ().ComputeScreenRay ( new Microsoft.Xna.Framework.Point ( (int) Convert.ToDouble ( _position [ "x" ] ), (int) Convert.ToDouble ( _position [ "y" ] ) ) );
             _position.Dispose ();
 
             return CreateLuaRay ( ray, true );
@@ -2637,7 +2724,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             Vector3 worldPos = Vector3.Transform ( node.GetGlobalBlockCenterPosition (), ownerTransform.GetWorldMatrix () );
             Quaternion worldOrientation = ownerOrientation * node.GetGlobalOrientation ();
 
-            LuaTable res = Lua.NewTable ();
+            LuaTable res = NewTable ();
             // Once stored in res, the vector's handle is released.
             LuaTable pos = CreateLuaVector3 ( worldPos, false );
             res [ "position" ] = pos;
@@ -2703,7 +2790,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             if ( _bReplaceTileSet )
             {
                 TileSet tileSet;
-                if ( !GameInstance.GetHost ().GetGameConsole ().TryGetAsset<TileSet> ( map.TileSetId, out tileSet ) )
+                if ( !GameInstance.GetHost ().GamePackage.TryGetAsset<TileSet> ( map.TileSetId, out tileSet ) )
                     throw new ContentException ( string.Format ( "No tileset found with id: {0}", map.TileSetId ) );
 
                 component.SetTileSet ( tileSet );
@@ -2910,7 +2997,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                 tileset = (TileSet) _tileSet [ "original" ];
                 _tileSet.Dispose ();
             }
-            else if ( !GameInstance.GetHost ().GetGameConsole ().TryGetAsset<TileSet> ( map.TileSetId, out tileset ) )
+            else if ( !GameInstance.GetHost ().GamePackage.TryGetAsset<TileSet> ( map.TileSetId, out tileset ) )
             {
                 throw new ContentException ( string.Format ( "No tileset found with id: {0}", map.TileSetId ) );
             }
@@ -3022,6 +3109,17 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             component.GetGameObject ().GetPrimaryComponent ().SetWorldPosition ( UnpackLuaVector3 ( _luaPosition ) );
             component.SyncTransformToBody ();
+        }
+
+        /// <summary>
+        /// Puts the body at the position at once, as the physics component's Teleport does.
+        /// </summary>
+        public void PhysicsTeleport ( LuaTable _self, LuaTable _luaPosition )
+        {
+            PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
+            _self.Dispose ();
+
+            component.Teleport ( UnpackLuaVector3 ( _luaPosition ) );
         }
 
         public void PhysicsOffsetPosition ( LuaTable _self, LuaTable _luaOffset )
@@ -3182,23 +3280,23 @@ namespace CraftStudioRuntime.InGame.Scripting
         /// Writes a Lua table depth-first. It writes a count byte, then each entry as a key tag (1
         /// for a number, 0 for a string), the key itself, a value tag and the value. Value tags are
         /// 0 for a string, 1 for a number sent as a double, 2 for a bool and 3 for a nested table
-        /// written the same way. Lua numbers reach C# as double, so array indices travel as number
-        /// keys with tag 1.
+        /// written the same way. Lua numbers reach C# as long or double and are sent as double, so
+        /// array indices travel as number keys with tag 1.
         /// </summary>
         void WriteRemoteMessageTable ( NetOutgoingMessage _msg, LuaTable _table )
         {
             // The entry count takes a single byte, so a table must stay within 255 entries; the
             // cast keeps only the low eight bits, so 300 entries would write a count of 44.
             _msg.Write ( (byte) _table.Keys.Count );
-            foreach ( DictionaryEntry entry in _table )
+            foreach ( KeyValuePair<object, object> entry in Lua.GetTableDict ( _table ) )
             {
                 // Only number and string keys can be written; any other key fails the string cast
                 // below with InvalidCastException.
-                bool bNumberKey = entry.Key is double;
+                bool bNumberKey = entry.Key is double || entry.Key is long;
                 _msg.Write ( (byte) ( bNumberKey ? 1 : 0 ) );
                 if ( bNumberKey )
                 {
-                    _msg.Write ( (double) entry.Key );
+                    _msg.Write ( Convert.ToDouble ( entry.Key ) );
                 }
                 else
                 {
@@ -3214,10 +3312,10 @@ namespace CraftStudioRuntime.InGame.Scripting
                     _msg.Write ( (byte) 0 );
                     _msg.Write ( strValue );
                 }
-                else if ( entry.Value is double )
+                else if ( entry.Value is double || entry.Value is long )
                 {
                     _msg.Write ( (byte) 1 );
-                    double fValue = (double) entry.Value;
+                    double fValue = Convert.ToDouble ( entry.Value );
                     _msg.Write ( fValue );
                 }
                 else if ( entry.Value is bool )
@@ -3269,8 +3367,8 @@ namespace CraftStudioRuntime.InGame.Scripting
             if ( _recipients != null )
             {
                 recipients = new List<NetConnection> ();
-                foreach ( DictionaryEntry recipient in _recipients )
-                    recipients.Add ( GameInstance.GetPlayers () [ (uint) (double) recipient.Value ].Connection );
+                foreach ( object recipient in Lua.GetTableDict ( _recipients ).Values )
+                    recipients.Add ( GameInstance.GetPlayers () [ Convert.ToUInt32 ( recipient ) ].Connection );
                 _recipients.Dispose ();
             }
             GameInstance.Server.SendMessage ( msg, recipients, _method, _channel );

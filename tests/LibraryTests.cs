@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CraftStudio.Render.Primitives;
+using CraftStudioCommon;
+using CraftStudioCommon.ProjectData;
+using CraftStudioCommon.ProjectData.Components;
+using CraftStudioMasterCommon;
+using Lidgren.Network;
+using Microsoft.Xna.Framework;
+using Xunit;
+using Role = CraftStudioCommon.ProjectMember.MemberRole;
+
+/// <summary>The library jobs only an editor or a server calls: project data, the project browser, server
+/// settings, map streaming, live-edit messages and the render primitives.</summary>
+public class LibraryTests
+{
+    static byte[] Bytes(Action<BinaryWriter> write)
+    {
+        var stream = new MemoryStream();
+        var writer = new BinaryWriter(stream);
+        write(writer);
+        writer.Flush();
+        return stream.ToArray();
+    }
+
+    static BinaryReader Reader(Action<BinaryWriter> write) { return new BinaryReader(new MemoryStream(Bytes(write))); }
+
+    [Fact]
+    public void ProjectRoundTripsMetadataControlsAndEntries()
+    {
+        var project = new Project(Guid.NewGuid(), true) { Name = "Quest", Description = "A test", StartupSceneId = 1,
+            MembershipPolicy = Project.ProjectMembershipPolicy.Open, DefaultMemberRole = Role.Spectator };
+        var folder = new ProjectFolderEntry(project.GetNextEntryId(), ProjectEntry.InvalidEntryId, "Levels", ProjectEntryType.Scene, false);
+        var scene = new ProjectAssetEntry(project.GetNextEntryId(), folder.Id, "First", ProjectEntryType.Scene, true);
+        scene.Revisions[scene.GetNextRevisionID()] = "Before boss";
+        var trashed = new ProjectAssetEntry(project.GetNextEntryId(), ProjectEntry.InvalidEntryId, "Old", ProjectEntryType.Script, false) { IsTrashed = true };
+        folder.Children.Add(scene);
+        project.RootEntriesByType[ProjectEntryType.Scene].Add(folder);
+        project.TrashedAssetEntries.Add(trashed);
+        foreach (var entry in new ProjectEntry[] { folder, scene, trashed })
+            project.EntriesById[entry.Id] = entry;
+
+        byte[] saved = Bytes(project.Serialize);
+        var loaded = Project.Deserialize(project.GUID, new BinaryReader(new MemoryStream(saved)));
+
+        Assert.Equal(saved, Bytes(loaded.Serialize));
+        Assert.Equal(("Quest", "A test", Role.Spectator), (loaded.Name, loaded.Description, loaded.DefaultMemberRole));
+        Assert.Equal(3, loaded.GameControls.Count);
+        var loadedScene = (ProjectAssetEntry)Assert.Single(((ProjectFolderEntry)Assert.Single(loaded.RootEntriesByType[ProjectEntryType.Scene])).Children);
+        Assert.Equal(("First", true, "Before boss", 1), (loadedScene.Name, loadedScene.IsLocked, loadedScene.Revisions[0], (int)loadedScene.GetNextRevisionID()));
+        Assert.Same(loaded.EntriesById[trashed.Id], Assert.Single(loaded.TrashedAssetEntries));
+        Assert.Equal((3, 3), (loaded.GetNextEntryId(), loaded.GetNextControlId()));
+    }
+
+    [Fact]
+    public void EntriesAndMembersLoadOnTheirOwn()
+    {
+        var folder = new ProjectFolderEntry(4, ProjectEntry.InvalidEntryId, "Models", ProjectEntryType.Model, true);
+        folder.Children.Add(new ProjectAssetEntry(5, 4, "Hero", ProjectEntryType.Model, false));
+        var entries = Reader(w => folder.Serialize(w, true));
+        var loadedFolder = Assert.IsType<ProjectFolderEntry>(ProjectEntry.Deserialize(entries, Project.CurrentFormatVersion));
+        var asset = Assert.IsType<ProjectAssetEntry>(ProjectEntry.Deserialize(entries, Project.CurrentFormatVersion));
+        Assert.Equal((4, true, 5, 4, "Hero"), ((int)loadedFolder.Id, loadedFolder.IsLocked, (int)asset.Id, (int)asset.ParentId, asset.Name));
+
+        var members = new[] { new ProjectMember(0, "ann", UserAccountType.Member, Role.Administrator), new ProjectMember(7, "bob", UserAccountType.Guest, Role.Spectator) };
+        var project = new Project(Guid.NewGuid(), false);
+        project.DeserializeMembers(Reader(w => { w.Write(ProjectMember.CurrentFormatVersion); w.Write((ushort)2); foreach (var m in members) m.Serialize(w, false); }));
+        Assert.Equal((UserAccountType.Guest, Role.Spectator), (project.MembersByName["bob"].AccountType, project.MembersById[7].Role));
+        Assert.Equal(8, project.GetNextMemberId());
+
+        var online = ProjectMember.Deserialize(Reader(w => new ProjectMember(2, "cy", UserAccountType.Member, Role.Member, ProjectMember.MemberPresence.Online).Serialize(w, true)), true, ProjectMember.CurrentFormatVersion);
+        Assert.Equal(ProjectMember.MemberPresence.Online, online.Presence);
+    }
+
+    [Fact]
+    public void OlderFormatsAreReadAndNewerOnesRefused()
+    {
+        // Format 1: no startup scene, API version, policy, description or controls; entries pack folder and kind in one byte.
+        var old = Project.Deserialize(Guid.NewGuid(), Reader(w => { w.Write((byte)1); w.Write((byte)0); w.Write("Old");
+            w.Write((ushort)1); w.Write((ushort)1); w.Write((ushort)0); w.Write(ProjectEntry.InvalidEntryId); w.Write("Scenes"); w.Write((byte)(128 + 2)); }));
+        Assert.Equal((ushort.MaxValue, 0, 3), (old.StartupSceneId, (int)old.ScriptAPIVersion, old.GameControls.Count));
+        Assert.IsType<ProjectFolderEntry>(Assert.Single(old.RootEntriesByType[ProjectEntryType.Scene]));
+
+        Assert.Throws<NotSupportedException>(() => Project.Deserialize(Guid.NewGuid(), Reader(w => w.Write((byte)(Project.CurrentFormatVersion + 1)))));
+
+        string path = Path.GetTempFileName();
+        File.WriteAllBytes(path, Bytes(w => { w.Write((ushort)(ServerSettings.CurrentFormatVersion + 1)); w.Write("admin"); w.Write((ushort)1); w.Write(true); }));
+        var settings = new ServerSettings();
+        settings.ReadFromFile(path);
+        Assert.Equal((string.Empty, (ushort)Network.Port, false), (settings.ServerAdministrators, settings.Port, settings.DisableClientAuthentication));
+
+        var full = new Project(Guid.NewGuid(), false);
+        full.DeserializeMembers(Reader(w => { w.Write((byte)1); w.Write((ushort)1); new ProjectMember(ushort.MaxValue, "max", UserAccountType.Member, Role.Member).Serialize(w, false); }));
+        Assert.Throws<InvalidOperationException>(() => full.GetNextMemberId());
+    }
+
+    [Fact]
+    public void MemberRolesGrantTheirPermissions()
+    {
+        foreach (Role role in Enum.GetValues(typeof(Role)))
+        {
+            var member = new ProjectMember(0, "m", UserAccountType.Member, role);
+            bool staff = role == Role.Moderator || role == Role.Administrator;
+            Assert.Equal(staff || role == Role.Member, member.CanEditAssets && member.CanEditGameControls);
+            Assert.Equal(staff, member.CanManageMembers && member.CanDeleteAssets && member.CanManageLockedAssets && member.CanAccessModeratorChat && member.CanEditProjectWhiteboard);
+            Assert.Equal(role == Role.Administrator, member.CanEditProjectMetadata);
+        }
+    }
+
+    [Fact]
+    public void FeaturedProjectsPointAtTheConfiguredMasterServer()
+    {
+        Environment.SetEnvironmentVariable("MASTER_SERVER_HOST", "master.test");
+        var featured = ProjectListEntry.FeaturedProjects;
+        Assert.All(featured, p => Assert.Equal(("master.test", Network.Port, ProjectType.Game), (p.Address.Hostname, p.Address.Port, p.CachedType)));
+        Assert.Equal(featured.Count, featured.Select(p => p.Address.ProjectGUID).Distinct().Count());
+    }
+
+    [Fact]
+    public void ServerSettingsRoundTripThroughAFile()
+    {
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".settings");
+        new ServerSettings { ServerAdministrators = "ann,bob", Port = 5000, DisableClientAuthentication = true }.WriteToFile(path);
+        var settings = new ServerSettings();
+        settings.ReadFromFile(path);
+        Assert.Equal(("ann,bob", (ushort)5000, true), (settings.ServerAdministrators, settings.Port, settings.DisableClientAuthentication));
+    }
+
+    [Fact]
+    public void MapStreamSendsNearestChunksFirstAndEachOnce()
+    {
+        var near = new MapChunk(true);
+        var far = new MapChunk(true);
+        var stream = new MapStream(new MapChunks { [new IntVector3(0)] = near, [new IntVector3(9, 0, 0)] = far });
+        var center = new IntVector3(1, 0, 0);
+        Assert.True(stream.SetupChunkQueue(center, new IntVector3(1)));
+        var distances = new List<float>();
+        MapChunk chunk, nearSent = null;
+        while (!stream.IsChunkQueueEmpty)
+        {
+            IntVector3 at = stream.GetChunkFromQueue(out chunk);
+            distances.Add((at - center).ToVector3().Length());
+            nearSent = nearSent ?? chunk;
+        }
+        Assert.Equal(27, distances.Count);
+        Assert.Equal(distances.OrderBy(d => d), distances);
+        Assert.Equal(0, distances[0]);
+        Assert.Same(near, nearSent);
+
+        Assert.False(stream.SetupChunkQueue(center, new IntVector3(1)));
+        Assert.True(stream.AddAllChunksToQueue());
+        Assert.Equal((new IntVector3(9, 0, 0), 1u), (stream.GetChunkFromQueue(out chunk), stream.ChunkQueueSize + 1));
+        Assert.Same(far, chunk);
+    }
+
+    [Fact]
+    public void RandomStringsUseLettersAndDigits()
+    {
+        string a = RandomStringGenerator.GenerateString(40);
+        Assert.Equal(40, a.Length);
+        Assert.All(a, c => Assert.True(char.IsAsciiLetterOrDigit(c)));
+        Assert.NotEqual(a, RandomStringGenerator.GenerateString(40));
+    }
+
+    static NetOutgoingMessage Message(params object[] values)
+    {
+        var message = new NetOutgoingMessage();
+        foreach (dynamic value in values)
+            message.Write(value);
+        return message;
+    }
+
+    [Fact]
+    public void ComponentsApplyLiveEditMessages()
+    {
+        var camera = new Camera();
+        camera.ApplyMessage(Message((byte)Camera.MessageType.SetFOV, 60f));
+        camera.ApplyMessage(Message((byte)Camera.MessageType.SetRenderViewportSize, 2f, 0.5f));
+        Assert.Equal((60f, new Vector2(1, 0.5f)), (camera.FOV, camera.RenderViewportSize));
+
+        var map = new MapRenderer();
+        map.ApplyMessage(Message((byte)MapRenderer.MessageType.SetMapId, (ushort)4));
+        var model = new ModelRenderer();
+        model.ApplyMessage(Message((byte)ModelRenderer.MessageType.SetOpacity, 0.5f));
+        var text = new TextRenderer();
+        text.ApplyMessage(Message((byte)TextRenderer.MessageType.SetText, "Hello"));
+        Assert.Equal((4, 0.5f, "Hello"), ((int)map.MapId, model.Opacity, text.Text));
+
+        var physics = new Physics();
+        physics.ApplyMessage(Message((byte)Physics.MessageType.SetBoxSize, 1f, 2f, 3f));
+        physics.ApplyMessage(Message((byte)Physics.MessageType.SetFreezeRotation, (byte)Physics.Axis.Y, true));
+        Assert.Equal((new Vector3(1, 2, 3), true), (physics.BoxSize, physics.FreezeRotation[1]));
+
+        var behavior = new ScriptedBehavior();
+        behavior.ApplyMessage(Message((byte)ScriptedBehavior.MessageType.AddScriptPropertyReference, (ushort)3, (byte)ScriptProperty.ScriptPropertyType.String, "a"));
+        behavior.ApplyMessage(Message((byte)ScriptedBehavior.MessageType.SetScriptPropertyReferenceValue, (ushort)3, (byte)ScriptProperty.ScriptPropertyType.String, "b"));
+        Assert.Equal("b", behavior.ScriptPropertyValuesById[3].StringValue);
+
+        Assert.Throws<GameObjectComponentInvalidMessageException>(() => map.ApplyMessage(Message((byte)MapRenderer.MessageType.SetRevisionId, (ushort)1)));
+        Assert.Throws<GameObjectComponentInvalidMessageException>(() => physics.ApplyMessage(Message((byte)Physics.MessageType.SetMass)));
+    }
+
+    static void Shape(Primitive p, int vertices, int indices, Vector3 min, Vector3 max)
+    {
+        Assert.Equal((vertices, indices), (p.Vertices.Length, p.Indices?.Length ?? 0));
+        Assert.All(p.Indices ?? new short[0], i => Assert.InRange((int)i, 0, vertices - 1));
+        var box = BoundingBox.CreateFromPoints(p.Vertices.Select(v => v.Position));
+        Assert.True(Vector3.Distance(min, box.Min) < 1e-4f && Vector3.Distance(max, box.Max) < 1e-4f, $"{box.Min} {box.Max}");
+    }
+
+    [Fact]
+    public void PrimitivesBuildTheirVerticesAndIndices()
+    {
+        float corner = 0.5f / MathF.Sqrt(2);
+        var quad = new Quad(new Vector2(2, 1));
+        Shape(quad, 4, 6, new Vector3(-1, -0.5f, 0), new Vector3(1, 0.5f, 0));
+        Assert.Equal(new short[] { 0, 1, 1, 2, 2, 3, 3, 0 }, quad.LineIndices);
+        Shape(new Grid(10, 4), 20, 0, new Vector3(-5, 0, -5), new Vector3(5, 0, 5));
+        var disc = new Disc(0.5f, 0.25f, 4);
+        Shape(disc, 8, 24, new Vector3(-corner, 0, -corner), new Vector3(corner, 0, corner));
+        Assert.Equal(0.25f, disc.Vertices[1].Position.Length(), 4);
+        Shape(new Cylinder(0.5f, 2, 4), 8, 24, new Vector3(-corner, -1, -corner), new Vector3(corner, 1, corner));
+        Shape(new Pyramid(0.5f, 2), 6, 24, new Vector3(-corner, -1, -corner), new Vector3(corner, 1, corner));
+        var sphere = new Sphere(4, 2);
+        Shape(sphere, 25, 96, new Vector3(-2), new Vector3(2));
+        Assert.All(sphere.Vertices, v => Assert.Equal(2, v.Position.Length(), 4));
+    }
+}
