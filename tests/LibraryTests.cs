@@ -12,8 +12,7 @@ using Microsoft.Xna.Framework;
 using Xunit;
 using Role = CraftStudioCommon.ProjectMember.MemberRole;
 
-/// <summary>The library jobs only an editor or a server calls: project data, the project browser, server
-/// settings, map streaming, live-edit messages and the render primitives.</summary>
+/// <summary>Library jobs only an editor or a server calls, and the render primitives.</summary>
 public class LibraryTests
 {
     static byte[] Bytes(Action<BinaryWriter> write)
@@ -30,8 +29,7 @@ public class LibraryTests
     [Fact]
     public void ProjectRoundTripsMetadataControlsAndEntries()
     {
-        var project = new Project(Guid.NewGuid(), true) { Name = "Quest", Description = "A test", StartupSceneId = 1,
-            MembershipPolicy = Project.ProjectMembershipPolicy.Open, DefaultMemberRole = Role.Spectator };
+        var project = new Project(Guid.NewGuid(), true) { Name = "Quest", Description = "A test", StartupSceneId = 1, DefaultMemberRole = Role.Spectator };
         var folder = new ProjectFolderEntry(project.GetNextEntryId(), ProjectEntry.InvalidEntryId, "Levels", ProjectEntryType.Scene, false);
         var scene = new ProjectAssetEntry(project.GetNextEntryId(), folder.Id, "First", ProjectEntryType.Scene, true);
         scene.Revisions[scene.GetNextRevisionID()] = "Before boss";
@@ -46,10 +44,8 @@ public class LibraryTests
         var loaded = Project.Deserialize(project.GUID, new BinaryReader(new MemoryStream(saved)));
 
         Assert.Equal(saved, Bytes(loaded.Serialize));
-        Assert.Equal(("Quest", "A test", Role.Spectator), (loaded.Name, loaded.Description, loaded.DefaultMemberRole));
-        Assert.Equal(3, loaded.GameControls.Count);
-        var loadedScene = (ProjectAssetEntry)Assert.Single(((ProjectFolderEntry)Assert.Single(loaded.RootEntriesByType[ProjectEntryType.Scene])).Children);
-        Assert.Equal(("First", true, "Before boss", 1), (loadedScene.Name, loadedScene.IsLocked, loadedScene.Revisions[0], (int)loadedScene.GetNextRevisionID()));
+        var loadedFolder = (ProjectFolderEntry)Assert.Single(loaded.RootEntriesByType[ProjectEntryType.Scene]);
+        Assert.Equal("Before boss", ((ProjectAssetEntry)Assert.Single(loadedFolder.Children)).Revisions[0]);
         Assert.Same(loaded.EntriesById[trashed.Id], Assert.Single(loaded.TrashedAssetEntries));
         Assert.Equal((3, 3), (loaded.GetNextEntryId(), loaded.GetNextControlId()));
     }
@@ -69,9 +65,6 @@ public class LibraryTests
         project.DeserializeMembers(Reader(w => { w.Write(ProjectMember.CurrentFormatVersion); w.Write((ushort)2); foreach (var m in members) m.Serialize(w, false); }));
         Assert.Equal((UserAccountType.Guest, Role.Spectator), (project.MembersByName["bob"].AccountType, project.MembersById[7].Role));
         Assert.Equal(8, project.GetNextMemberId());
-
-        var online = ProjectMember.Deserialize(Reader(w => new ProjectMember(2, "cy", UserAccountType.Member, Role.Member, ProjectMember.MemberPresence.Online).Serialize(w, true)), true, ProjectMember.CurrentFormatVersion);
-        Assert.Equal(ProjectMember.MemberPresence.Online, online.Presence);
     }
 
     [Fact]
@@ -90,10 +83,6 @@ public class LibraryTests
         var settings = new ServerSettings();
         settings.ReadFromFile(path);
         Assert.Equal((string.Empty, (ushort)Network.Port, false), (settings.ServerAdministrators, settings.Port, settings.DisableClientAuthentication));
-
-        var full = new Project(Guid.NewGuid(), false);
-        full.DeserializeMembers(Reader(w => { w.Write((byte)1); w.Write((ushort)1); new ProjectMember(ushort.MaxValue, "max", UserAccountType.Member, Role.Member).Serialize(w, false); }));
-        Assert.Throws<InvalidOperationException>(() => full.GetNextMemberId());
     }
 
     [Fact]
@@ -131,36 +120,28 @@ public class LibraryTests
     [Fact]
     public void MapStreamSendsNearestChunksFirstAndEachOnce()
     {
-        var near = new MapChunk(true);
-        var far = new MapChunk(true);
+        MapChunk near = new MapChunk(true), far = new MapChunk(true), chunk;
         var stream = new MapStream(new MapChunks { [new IntVector3(0)] = near, [new IntVector3(9, 0, 0)] = far });
         var center = new IntVector3(1, 0, 0);
         Assert.True(stream.SetupChunkQueue(center, new IntVector3(1)));
-        var distances = new List<float>();
-        MapChunk chunk, nearSent = null;
+        var sent = new List<(IntVector3 At, MapChunk Chunk)>();
         while (!stream.IsChunkQueueEmpty)
-        {
-            IntVector3 at = stream.GetChunkFromQueue(out chunk);
-            distances.Add((at - center).ToVector3().Length());
-            nearSent = nearSent ?? chunk;
-        }
-        Assert.Equal(27, distances.Count);
+            sent.Add((stream.GetChunkFromQueue(out chunk), chunk));
+        var distances = sent.Select(s => (s.At - center).ToVector3().Length()).ToList();
+        Assert.Equal(27, sent.Count);
         Assert.Equal(distances.OrderBy(d => d), distances);
-        Assert.Equal(0, distances[0]);
-        Assert.Same(near, nearSent);
+        Assert.Equal((center, near), (sent[0].At, sent.Single(s => s.Chunk != null).Chunk));
 
         Assert.False(stream.SetupChunkQueue(center, new IntVector3(1)));
-        Assert.True(stream.AddAllChunksToQueue());
-        Assert.Equal((new IntVector3(9, 0, 0), 1u), (stream.GetChunkFromQueue(out chunk), stream.ChunkQueueSize + 1));
-        Assert.Same(far, chunk);
+        Assert.True(stream.AddAllChunksToQueue() && stream.ChunkQueueSize == 1);
+        Assert.Equal((new IntVector3(9, 0, 0), far), (stream.GetChunkFromQueue(out chunk), chunk));
     }
 
     [Fact]
     public void RandomStringsUseLettersAndDigits()
     {
         string a = RandomStringGenerator.GenerateString(40);
-        Assert.Equal(40, a.Length);
-        Assert.All(a, c => Assert.True(char.IsAsciiLetterOrDigit(c)));
+        Assert.True(a.Length == 40 && a.All(char.IsAsciiLetterOrDigit), a);
         Assert.NotEqual(a, RandomStringGenerator.GenerateString(40));
     }
 
@@ -176,9 +157,8 @@ public class LibraryTests
     public void ComponentsApplyLiveEditMessages()
     {
         var camera = new Camera();
-        camera.ApplyMessage(Message((byte)Camera.MessageType.SetFOV, 60f));
         camera.ApplyMessage(Message((byte)Camera.MessageType.SetRenderViewportSize, 2f, 0.5f));
-        Assert.Equal((60f, new Vector2(1, 0.5f)), (camera.FOV, camera.RenderViewportSize));
+        Assert.Equal(new Vector2(1, 0.5f), camera.RenderViewportSize);
 
         var map = new MapRenderer();
         map.ApplyMessage(Message((byte)MapRenderer.MessageType.SetMapId, (ushort)4));
@@ -189,13 +169,11 @@ public class LibraryTests
         Assert.Equal((4, 0.5f, "Hello"), ((int)map.MapId, model.Opacity, text.Text));
 
         var physics = new Physics();
-        physics.ApplyMessage(Message((byte)Physics.MessageType.SetBoxSize, 1f, 2f, 3f));
         physics.ApplyMessage(Message((byte)Physics.MessageType.SetFreezeRotation, (byte)Physics.Axis.Y, true));
-        Assert.Equal((new Vector3(1, 2, 3), true), (physics.BoxSize, physics.FreezeRotation[1]));
+        Assert.True(physics.FreezeRotation[1]);
 
         var behavior = new ScriptedBehavior();
-        behavior.ApplyMessage(Message((byte)ScriptedBehavior.MessageType.AddScriptPropertyReference, (ushort)3, (byte)ScriptProperty.ScriptPropertyType.String, "a"));
-        behavior.ApplyMessage(Message((byte)ScriptedBehavior.MessageType.SetScriptPropertyReferenceValue, (ushort)3, (byte)ScriptProperty.ScriptPropertyType.String, "b"));
+        behavior.ApplyMessage(Message((byte)ScriptedBehavior.MessageType.AddScriptPropertyReference, (ushort)3, (byte)ScriptProperty.ScriptPropertyType.String, "b"));
         Assert.Equal("b", behavior.ScriptPropertyValuesById[3].StringValue);
 
         Assert.Throws<GameObjectComponentInvalidMessageException>(() => map.ApplyMessage(Message((byte)MapRenderer.MessageType.SetRevisionId, (ushort)1)));

@@ -47,6 +47,9 @@ sealed class ModelComponent : ScriptComponent, CraftStudio.Render.IRenderable
             Renderer = new CraftStudio.Render.Model.ModelRenderer(this.gameObject.GetWorld().GetRenderer(), Model.NodeTree.Clone(), texture);
         }
         Renderer.Opacity = ModelRendererComponent.Opacity;
+        // No animation yet; one set later plays, looping, unless playback is stopped.
+        AnimationPlayback = new ModelAnimationPlayback(null);
+        AnimationPlayback.IsPlaying = IsPlaying;
     }
     #endregion
 
@@ -63,8 +66,103 @@ sealed class ModelComponent : ScriptComponent, CraftStudio.Render.IRenderable
         this.gameObject.GetWorld().GetRenderer().PopWorldMatrix();
     }
 
+    public CraftStudioCommon.ProjectData.Model GetModel()
+    {
+        return this.Model;
+    }
+
+    /// <summary>
+    /// Shows another model, or none. The old model's texture is released before the new one is
+    /// taken, so the cache counts stay balanced.
+    /// </summary>
+    public void SetModel(CraftStudioCommon.ProjectData.Model model)
+    {
+        if (this.Model != null)
+        {
+            this.gameObject.GetWorld().Textures.ReleaseTexture(this.Model.Id);
+        }
+
+        this.Model = model;
+        if (this.Model != null)
+        {
+            Renderer.ModelNodeTree = this.Model.NodeTree.Clone();
+            Renderer.Texture = this.gameObject.GetWorld().Textures.GetTexture(this.Model.Id, this.Model.Texture.RawData);
+        }
+        else
+        {
+            Renderer.ModelNodeTree = null;
+            Renderer.Texture = null;
+        }
+    }
+
+    public ModelAnimation GetAnimation()
+    {
+        return AnimationPlayback.Animation;
+    }
+
+    /// <summary>
+    /// Sets the animation, from its start; null shows the model's own pose.
+    /// </summary>
+    public void SetAnimation(ModelAnimation animation)
+    {
+        AnimationPlayback.Animation = animation;
+        AnimationPlayback.Time = 0;
+        Renderer.AnimationPlayback = (animation != null) ? AnimationPlayback : null;
+    }
+
+    public void StartAnimationPlayback(bool loop)
+    {
+        AnimationPlayback.Loop = loop;
+        AnimationPlayback.IsPlaying = true;
+    }
+
+    public void StopAnimationPlayback()
+    {
+        AnimationPlayback.IsPlaying = false;
+    }
+
+    /// <summary>
+    /// Time in seconds from the start of the animation.
+    /// </summary>
+    public float GetAnimationTime()
+    {
+        return AnimationPlayback.Time;
+    }
+
+    public void SetAnimationTime(float time)
+    {
+        AnimationPlayback.Time = time;
+    }
+
+    /// <summary>
+    /// Length of the animation in seconds.
+    /// </summary>
+    public float GetAnimationDuration()
+    {
+        return AnimationPlayback.Duration;
+    }
+
+    public bool IsAnimationPlaying()
+    {
+        return AnimationPlayback.Animation != null && AnimationPlayback.IsPlaying;
+    }
+
     public override void Update(float deltaTime)
     {
+        if (AnimationPlayback.Animation != null)
+        {
+            AnimationPlayback.Update(deltaTime);
+        }
+    }
+
+    public override void OnRelease()
+    {
+        if (this.Model != null)
+        {
+            this.gameObject.GetWorld().Textures.ReleaseTexture(this.Model.Id);
+        }
+        this.Model = null;
+        base.OnRelease();
     }
     #endregion
 }

@@ -143,6 +143,9 @@ namespace CraftStudioRuntime.InGame.Scripting
                 {
                     Console.Error.WriteLine ( string.Format ( "Scripts - Could not load script {0} (id: {1})", GameInstance.GetHost ().GamePackage.AssetFQNames [ script.Id ], script.Id ) );
                     Console.Error.WriteLine ( exception );
+                    // An exception thrown by an API method the chunk called is only named here.
+                    if ( exception.InnerException != null )
+                        Console.Error.WriteLine ( exception.InnerException );
                 }
                 catch ( Exception exception )
                 {
@@ -1597,7 +1600,8 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Type assetType = GameInstance.GetHost ().GamePackage.Assets [ assetIdAndName.Key ].GetType ();
             ProjectEntryType entryTypeFromType = Asset.AssetTypeMap [ assetType ];
-            string strAssetPathInPackage = Path.Combine ( GamePackage.AssetDirectoryName, GamePackage.GetPathForAsset ( assetIdAndName.Key, entryTypeFromType ) );
+            // The asset folder sits beside the package file, which GameHost loads from Game.
+            string strAssetPathInPackage = Path.Combine ( "Game", GamePackage.AssetDirectoryName, GamePackage.GetPathForAsset ( assetIdAndName.Key, entryTypeFromType ) );
             Asset assetLoaded = Asset.LoadFromFile ( GameInstance.GetHost ().GamePackage.GetNextAssetId (), entryTypeFromType, strAssetPathInPackage );
 
             LuaTable luaAssetLoaded = MakeLuaAsset ( assetLoaded );
