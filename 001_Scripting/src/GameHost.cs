@@ -20,7 +20,7 @@ using CraftStudio.Render;
 sealed partial class GameHost : CraftStudioRuntimeBase
 {
     #region Fields
-    GameWorld World;
+    internal GameWorld World;
 
     internal GamePackage GamePackage;
 
