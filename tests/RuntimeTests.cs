@@ -15,7 +15,7 @@ public class RuntimeTests
         {
             Assert.Equal("Sample Game", host.Window.Title);
             var objects = host.World.GetSceneTree().NodesById.Values;
-            Assert.Equal(new[] { "Behaviors", "Camera", "Crate", "Ground" }, objects.Select(o => o.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Behaviors", "Camera", "Crate", "Ground", "Text" }, objects.Select(o => o.Name).OrderBy(n => n));
             Assert.Single(objects.Single(o => o.Name == "Crate").GetComponentsByType(typeof(ModelComponent)));
             Assert.Single(objects.Single(o => o.Name == "Ground").GetComponentsByType(typeof(MapComponent)));
             Assert.Single(host.World.GetRenderer().Cameras);

@@ -15,7 +15,7 @@ using Microsoft.Xna.Framework.Input;
 
 public static class SampleGame
 {
-    public const ushort SceneId = 0, ModelId = 1, AnimationId = 2, TileSetId = 3, MapId = 4, DocumentId = 5, SoundId = 6, FirstScriptId = 7;
+    public const ushort SceneId = 0, ModelId = 1, AnimationId = 2, TileSetId = 3, MapId = 4, DocumentId = 5, SoundId = 6, FontId = 7, FirstScriptId = 8;
 
     public static int Main(string[] args)
     {
@@ -68,6 +68,9 @@ public static class SampleGame
         ((ModelRenderer)AddNode(scene, "Crate", new Vector3(0, 0.5f, 0)).AddComponent(GameObjectComponentType.ModelRenderer)).ModelId = ModelId;
         ((MapRenderer)AddNode(scene, "Ground", new Vector3(-16, -16, -16)).AddComponent(GameObjectComponentType.MapRenderer)).MapId = MapId;
         var behaviors = AddNode(scene, "Behaviors", Vector3.Zero);
+        var text = (TextRenderer)AddNode(scene, "Text", new Vector3(0, 2.5f, 0)).AddComponent(GameObjectComponentType.TextRenderer);
+        text.FontId = FontId;
+        text.Text = "Hello";
 
         Add(package, scene, "Scenes/Main");
         Add(package, model, "Models/Crate");
@@ -75,6 +78,7 @@ public static class SampleGame
         Add(package, tileSet, "TileSets/Blocks");
         Add(package, map, "Maps/Ground");
         Add(package, new Document(DocumentId, true) { Content = "Sample Game: a crate on a floor, and a script per Lua file." }, "Documents/Readme");
+        Add(package, SampleFont(), "Fonts/Boxes");
         var sound = new Sound(SoundId, true);
         sound.ReplaceRawData(Wav(440, 0.25));
         Add(package, sound, "Sounds/Beep");
@@ -85,6 +89,20 @@ public static class SampleGame
             ((ScriptedBehavior)behaviors.AddComponent(GameObjectComponentType.ScriptedBehavior)).ScriptId = scriptId++;
         }
         return package;
+    }
+
+    /// <summary>
+    /// Characters 32-126 in 16 px cells, 16 a row: each glyph a white box with a dark centre, 12 px wide
+    /// with a pixel of spacing on each side; the space an empty half cell.
+    /// </summary>
+    static Font SampleFont()
+    {
+        var font = new Font(FontId) { BaseCharacterWidth = 16, BaseCharacterHeight = 16 };
+        font.Texture = new Texture(Png(256, 96, (x, y) => x / 16 + y / 16 * 16 == 0 ? 0u
+            : x % 16 >= 2 && x % 16 < 14 && y % 16 >= 2 && y % 16 < 14 && (x % 16 < 4 || x % 16 >= 12 || y % 16 < 4 || y % 16 >= 12) ? 0xFFFFFFFF : 0x00000000));
+        font.CharacterRanges.Add(new CharacterRange { StartCharacter = 32, EndCharacter = 126,
+            CharacterInfos = Enumerable.Range(32, 95).Select(c => c == 32 ? new CharacterInfo { EndOffset = 8 } : new CharacterInfo { StartOffset = 1, EndOffset = 15 }).ToArray() });
+        return font;
     }
 
     public static SceneNode AddNode(Scene scene, string name, Vector3 position)
@@ -118,11 +136,14 @@ public static class SampleGame
     }
 
     /// <summary>A w×h PNG of one RGBA colour (0xRRGGBBAA).</summary>
-    public static byte[] Png(int w, int h, uint rgba)
+    public static byte[] Png(int w, int h, uint rgba) => Png(w, h, (x, y) => rgba);
+
+    /// <summary>A w×h PNG with the RGBA colour (0xRRGGBBAA) of each pixel.</summary>
+    public static byte[] Png(int w, int h, Func<int, int, uint> pixel)
     {
         var raw = new byte[h * (1 + w * 4)];
         for (int i = 0; i < raw.Length; i++)
-            raw[i] = (i % (1 + w * 4)) == 0 ? (byte)0 : (byte)(rgba >> (24 - 8 * ((i % (1 + w * 4) - 1) % 4)));
+            raw[i] = (i % (1 + w * 4)) == 0 ? (byte)0 : (byte)(pixel((i % (1 + w * 4) - 1) / 4, i / (1 + w * 4)) >> (24 - 8 * ((i % (1 + w * 4) - 1) % 4)));
         var idat = new MemoryStream();
         using (var z = new ZLibStream(idat, CompressionLevel.Optimal, true)) z.Write(raw, 0, raw.Length);
         var png = new MemoryStream();

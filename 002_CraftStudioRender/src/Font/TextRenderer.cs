@@ -152,6 +152,9 @@ namespace CraftStudio.Render.Font
                     iChar = 127;
                     iTexCoordIndex = GetCharInfo(iChar, out pInfo);
                 }
+                // A font without the placeholder draws nothing for the character.
+                if (pInfo == null)
+                    continue;
                 // An EndOffset of 0 means the glyph runs to the right edge of its cell. Example:
                 // with a 16 px cell and StartOffset 2, EndOffset 0 gives 14 px and EndOffset 10
                 // gives 8 px.
@@ -201,6 +204,9 @@ namespace CraftStudio.Render.Font
                     iChar = 127;
                     iTexCoordIndex = GetCharInfo(iChar, out pInfo);
                 }
+                // A font without the placeholder draws nothing for the character.
+                if (pInfo == null)
+                    continue;
                 int iCharWidth = (pInfo.EndOffset != 0 ? pInfo.EndOffset : this.BaseCharacterWidth) - pInfo.StartOffset;
 
                 // This is the pen x before this glyph. The quad starts StartOffset pixels to its
