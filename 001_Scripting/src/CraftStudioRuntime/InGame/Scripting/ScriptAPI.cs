@@ -1560,7 +1560,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         internal void NotifyNetworkServerPlayerLeft ( NetPlayer _player, string _strReason )
         {
             if ( mNetworkServerPlayerLeftCallback != null )
-                mNetworkServerPlayerLeftCallback.Call ( _player.PlayerId );
+                mNetworkServerPlayerLeftCallback.Call ( _player.PlayerId, _strReason );
         }
 
         /// <summary>
