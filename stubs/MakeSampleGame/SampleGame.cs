@@ -67,6 +67,8 @@ public static class SampleGame
         camera.AddComponent(GameObjectComponentType.Camera);
         ((ModelRenderer)AddNode(scene, "Crate", new Vector3(0, 0.5f, 0)).AddComponent(GameObjectComponentType.ModelRenderer)).ModelId = ModelId;
         ((MapRenderer)AddNode(scene, "Ground", new Vector3(-16, -16, -16)).AddComponent(GameObjectComponentType.MapRenderer)).MapId = MapId;
+        var groundBody = (Physics)scene.NodeTree.NodesById.Values.Single(n => n.Name == "Ground").AddComponent(GameObjectComponentType.Physics);
+        groundBody.BodyType = Physics.RigidBodyType.Static; groundBody.ColliderType = Physics.PhysicsColliderType.Map; groundBody.MapId = MapId;
         var behaviors = AddNode(scene, "Behaviors", Vector3.Zero);
 
         Add(package, scene, "Scenes/Main");
