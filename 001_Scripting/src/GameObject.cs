@@ -192,13 +192,14 @@ internal sealed class GameObject : Node<GameObject>
     }
 
     /// <summary>
-    /// Has this object's map renderers rebuild the given chunk.
+    /// Has this object's map renderers that show the given map rebuild the given chunk.
     /// </summary>
-    public void ChunkChanged(CraftStudioCommon.IntVector3 chunk)
+    public void ChunkChanged(CraftStudioCommon.ProjectData.Map map, CraftStudioCommon.IntVector3 chunk)
     {
         foreach (MapComponent component in GetComponentsByType(typeof(MapComponent)))
         {
-            component.GetRenderable().MarkChunkDirty(chunk);
+            if (component.GetMap() == map)
+                component.GetRenderable().MarkChunkDirty(chunk);
         }
     }
 

@@ -15,6 +15,8 @@ using Microsoft.Xna.Framework.Input;
 
 public static class SampleGame
 {
+    /// <summary>Tile (quad, block type) of the tile set: a colour per quad inside a dark frame, so each face of a shape shows.</summary>
+    public static readonly uint[] QuadColours = { 0x60A040FF, 0xC04040FF, 0x4060C0FF, 0xE0C040FF, 0x40C0C0FF, 0xC040C0FF, 0xE08040FF, 0x8080E0FF, 0xA0E080FF, 0xE0A0A0FF, 0x80E0E0FF, 0xFFFFFFFF, 0x808080FF, 0x804020FF, 0x204080FF, 0x408020FF };
     public const ushort SceneId = 0, ModelId = 1, AnimationId = 2, TileSetId = 3, MapId = 4, DocumentId = 5, SoundId = 6, FirstScriptId = 7;
 
     public static int Main(string[] args)
@@ -47,26 +49,28 @@ public static class SampleGame
         lid.SetOrientationKeyFrame(15, Quaternion.CreateFromAxisAngle(Vector3.Right, 0.5f));
         animation.NodeAnimationByNodeNames["Lid"] = lid;
 
-        var tileSet = new TileSet(TileSetId, false) { Texture = new Texture(Png(256, 256, 0x60A040FF)) };
-        BlockShape[] otherShapes = { BlockShape.Slope, BlockShape.Stairs, BlockShape.Pane, BlockShape.HorizontalSlab, BlockShape.Post };
+        var tileSet = new TileSet(TileSetId, false) { Texture = new Texture(Png(256, 256, (x, y) => x % 16 == 0 || y % 16 == 0 || x % 16 == 15 || y % 16 == 15 ? 0x202020FF : QuadColours[x / 16])) };
+        BlockShape[] otherShapes = { BlockShape.Slope, BlockShape.Stairs, BlockShape.Pane, BlockShape.HorizontalSlab, BlockShape.Post, BlockShape.InvertedSlope, BlockShape.VerticalSlab, BlockShape.InvertedStairs, BlockShape.StairsCorner, BlockShape.SlopeCorner, BlockShape.PaneCorner };
         for (int i = 0; i < tileSet.BlockTypes.Length; i++)
         {
             var shape = i > 0 && i <= otherShapes.Length ? otherShapes[i - 1] : BlockShape.Cube;
             int quads = BlockLayout.QuadsPerShape[shape];
-            var offset = new Point(i % 16 * tileSet.TileSize, i / 16 * tileSet.TileSize);
-            tileSet.BlockTypes[i] = new BlockType(shape, BlockUVUnwrapMode.Custom, Enumerable.Repeat(offset, quads).ToArray(), new BlockUVQuadTransform[quads]);
+            tileSet.BlockTypes[i] = new BlockType(shape, BlockUVUnwrapMode.Custom, Enumerable.Range(0, quads).Select(q => new Point(q * tileSet.TileSize, i % 16 * tileSet.TileSize)).ToArray(), new BlockUVQuadTransform[quads]);
         }
         var map = new Map(MapId, true, TileSetId);
-        map.SetBlockCuboidAt(Map.InitialBlockPosition + new IntVector3(-4, -1, -4), Map.InitialBlockPosition + new IntVector3(4, -1, 4), 0, BlockOrientation.North);
-        for (int i = 1; i <= otherShapes.Length; i++)
-            map.SetBlockAt(Map.InitialBlockPosition + new IntVector3(i - 3, 0, -3), (byte)i, (BlockOrientation)(i % 4));
+        map.SetBlockCuboidAt(Map.InitialBlockPosition + new IntVector3(-8, -1, -13), Map.InitialBlockPosition + new IntVector3(8, -1, 4), 0, BlockOrientation.North);
+        map.SetBlockAt(Map.InitialBlockPosition, 255, BlockOrientation.North); // the new map's first block: the crate stands there
+        // Each block type (its shape) in each orientation: two groups of six rows, a block per orientation in a row.
+        for (int i = 0; i <= otherShapes.Length; i++)
+            for (int o = 0; o < 4; o++)
+                map.SetBlockAt(Map.InitialBlockPosition + new IntVector3(i / 6 * 8 - 7 + o * 2, 0, -2 - i % 6 * 2), (byte)i, (BlockOrientation)o);
 
         var scene = new Scene(SceneId);
         var camera = AddNode(scene, "Camera", new Vector3(0, 3, 10));
         camera.Transform.Orientation = Quaternion.CreateFromAxisAngle(Vector3.Right, -0.3f);
         camera.AddComponent(GameObjectComponentType.Camera);
         ((ModelRenderer)AddNode(scene, "Crate", new Vector3(0, 0.5f, 0)).AddComponent(GameObjectComponentType.ModelRenderer)).ModelId = ModelId;
-        ((MapRenderer)AddNode(scene, "Ground", new Vector3(-16, -16, -16)).AddComponent(GameObjectComponentType.MapRenderer)).MapId = MapId;
+        ((MapRenderer)AddNode(scene, "Ground", new Vector3(0, 0.5f, 0)).AddComponent(GameObjectComponentType.MapRenderer)).MapId = MapId;
         var behaviors = AddNode(scene, "Behaviors", Vector3.Zero);
 
         Add(package, scene, "Scenes/Main");
@@ -118,11 +122,14 @@ public static class SampleGame
     }
 
     /// <summary>A w×h PNG of one RGBA colour (0xRRGGBBAA).</summary>
-    public static byte[] Png(int w, int h, uint rgba)
+    public static byte[] Png(int w, int h, uint rgba) => Png(w, h, (x, y) => rgba);
+
+    /// <summary>A w×h PNG whose pixel (x, y) has the colour pixel(x, y) (0xRRGGBBAA).</summary>
+    public static byte[] Png(int w, int h, Func<int, int, uint> pixel)
     {
         var raw = new byte[h * (1 + w * 4)];
         for (int i = 0; i < raw.Length; i++)
-            raw[i] = (i % (1 + w * 4)) == 0 ? (byte)0 : (byte)(rgba >> (24 - 8 * ((i % (1 + w * 4) - 1) % 4)));
+            raw[i] = (i % (1 + w * 4)) == 0 ? (byte)0 : (byte)(pixel((i % (1 + w * 4) - 1) / 4, i / (1 + w * 4)) >> (24 - 8 * ((i % (1 + w * 4) - 1) % 4)));
         var idat = new MemoryStream();
         using (var z = new ZLibStream(idat, CompressionLevel.Optimal, true)) z.Write(raw, 0, raw.Length);
         var png = new MemoryStream();

@@ -1647,7 +1647,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             );
             // Every game object in the scene tree is told the chunk coordinates of the changed
             // block.
-            GameInstance.GetSceneTree ().Walk ( delegate ( GameObject node ) { node.ChunkChanged ( cp ); } );
+            GameInstance.GetSceneTree ().Walk ( delegate ( GameObject node ) { node.ChunkChanged ( map, cp ); } );
         }
 
         #endregion
