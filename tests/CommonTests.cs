@@ -65,7 +65,7 @@ public class CommonTests
         foreach (var asset in written.Assets.Values)
             Assert.IsType(asset.GetType(), package.Assets[asset.Id]);
         Assert.Equal(new[] { SampleGame.AnimationId }, ((Model)package.Assets[SampleGame.ModelId]).Animations);
-        Assert.Equal(1, ((Map)package.Assets[SampleGame.MapId]).GetBlockIDAt(Map.InitialBlockPosition + new IntVector3(-2, 0, -3)));
+        Assert.Equal(1, ((Map)package.Assets[SampleGame.MapId]).GetBlockIDAt(Map.InitialBlockPosition + new IntVector3(-7, 0, -4)));
         var kinds = ((Scene)package.Assets[SampleGame.SceneId]).NodeTree.NodesById.Values.SelectMany(n => n.AllComponents).Select(c => c.GetType()).Distinct();
         Assert.Equal(Component.ComponentTypeMap.Values.OrderBy(t => t.Name), kinds.OrderBy(t => t.Name));
     }
