@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using CraftStudioCommon.ProjectData;
@@ -165,9 +166,10 @@ internal sealed class GameObject : Node<GameObject>
             return;
         }
 
-        foreach (List<ScriptComponent> components in _components.Values)
+        // A copy of the lists: a script's Update may add a component to this object.
+        foreach (List<ScriptComponent> components in _components.Values.ToList())
         {
-            foreach (ScriptComponent component in components)
+            foreach (ScriptComponent component in components.ToList())
             {
                 component.Update(dt);
             }

@@ -274,7 +274,9 @@ internal sealed partial class GameWorld
 
         foreach (GameObject node in _queuedForDeletion)
         {
-            DeleteNode(node);
+            // A child queued with its parent is already gone with the parent.
+            if (node.GetWorld() != null)
+                DeleteNode(node);
         }
 
         _queuedForDeletion.Clear();

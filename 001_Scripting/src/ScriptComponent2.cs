@@ -98,6 +98,9 @@ sealed class ScriptComponent2 : ScriptComponent
             {
                 Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetWorld().GetHost().GamePackage.AssetFQNames[this.GetScriptId()], this.GetGameObject().Name));
                 Console.Error.WriteLine(e.Source + e.Message);
+                // An exception thrown by an API method the script called is only named in e.
+                if (e.InnerException != null)
+                    Console.Error.WriteLine(e.InnerException);
             }
         }
     }
@@ -114,6 +117,9 @@ sealed class ScriptComponent2 : ScriptComponent
             {
                 Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetWorld().GetHost().GamePackage.AssetFQNames[this.GetScriptId()], this.GetGameObject().Name));
                 Console.Error.WriteLine(e.Source + e.Message);
+                // An exception thrown by an API method the script called is only named in e.
+                if (e.InnerException != null)
+                    Console.Error.WriteLine(e.InnerException);
             }
         }
     }
@@ -130,6 +136,9 @@ sealed class ScriptComponent2 : ScriptComponent
             {
                 Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetWorld().GetHost().GamePackage.AssetFQNames[this.GetScriptId()], this.GetGameObject().Name));
                 Console.Error.WriteLine(e.Source + e.Message);
+                // An exception thrown by an API method the script called is only named in e.
+                if (e.InnerException != null)
+                    Console.Error.WriteLine(e.InnerException);
             }
         }
     }

@@ -43,7 +43,11 @@ sealed class TransformComponent : ScriptComponent
         Quaternion rotation;
         Vector3 translation;
         matrix.Decompose(out scale, out rotation, out translation);
-        this.Scale = scale;
+        // The local scale is what is left of the world scale once the parent's is taken out.
+        Vector3 parentScale = Vector3.One;
+        if (this.GetGameObject().ParentNodeId != ushort.MaxValue)
+            this.GetGameObject().NodeTree.NodesById[this.GetGameObject().ParentNodeId].GetPrimaryComponent().GetWorldMatrix().Decompose(out parentScale, out _, out _);
+        this.Scale = scale / parentScale;
         this.SetWorldPosition(translation);
         this.SetWorldOrientation(rotation);
     }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text.RegularExpressions;
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 using CraftStudioCommon.ProjectData.Components;
@@ -81,10 +82,29 @@ public static class SampleGame
         ushort scriptId = FirstScriptId;
         foreach (var file in files)
         {
-            Add(package, new Script(scriptId, true, false) { Content = File.ReadAllText(file) }, "Scripts/" + Path.GetFileNameWithoutExtension(file));
-            ((ScriptedBehavior)behaviors.AddComponent(GameObjectComponentType.ScriptedBehavior)).ScriptId = scriptId++;
+            var script = new Script(scriptId, true, false) { Content = File.ReadAllText(file) };
+            Add(package, script, "Scripts/" + Path.GetFileNameWithoutExtension(file));
+            var behavior = (ScriptedBehavior)behaviors.AddComponent(GameObjectComponentType.ScriptedBehavior);
+            behavior.ScriptId = scriptId++;
+            // A line "-- property NAME boolean|number|string DEFAULT [SCENEVALUE]" declares a script property; the
+            // scene's behaviour sets SCENEVALUE when it is given.
+            foreach (Match m in Regex.Matches(script.Content, @"^--[ \t]*property[ \t]+(\w+)[ \t]+(boolean|number|string)[ \t]+(\S+)(?:[ \t]+(\S+))?", RegexOptions.Multiline))
+            {
+                var property = script.CreateScriptProperty();
+                property.PropertyName = m.Groups[1].Value;
+                property.PropertyType = Enum.Parse<ScriptProperty.ScriptPropertyType>(m.Groups[2].Value, true);
+                SetValue(property.DefaultValue, m.Groups[3].Value);
+                if (m.Groups[4].Success) SetValue(behavior.ScriptPropertyValuesById[property.Id] = new ScriptPropertyValue(), m.Groups[4].Value);
+            }
         }
         return package;
+    }
+
+    static void SetValue(ScriptPropertyValue value, string text)
+    {
+        value.StringValue = text;
+        bool.TryParse(text, out value.BooleanValue);
+        double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value.NumberValue);
     }
 
     public static SceneNode AddNode(Scene scene, string name, Vector3 position)
