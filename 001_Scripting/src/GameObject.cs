@@ -131,11 +131,14 @@ internal sealed class GameObject : Node<GameObject>
         return GetComponentsByType(ComponentTypesBatchNamesMatch[name]);
     }
 
+    /// <summary>
+    /// Awake, Start and Update go through copies of the lists: a script may add a component to this object.
+    /// </summary>
     public void AwakeComponents()
     {
-        foreach (List<ScriptComponent> components in _components.Values)
+        foreach (List<ScriptComponent> components in _components.Values.ToList())
         {
-            foreach (ScriptComponent component in components)
+            foreach (ScriptComponent component in components.ToList())
             {
                 component.OnStart();
             }
@@ -147,9 +150,9 @@ internal sealed class GameObject : Node<GameObject>
     /// </summary>
     public void StartComponents()
     {
-        foreach (List<ScriptComponent> components in _components.Values)
+        foreach (List<ScriptComponent> components in _components.Values.ToList())
         {
-            foreach (ScriptComponent component in components)
+            foreach (ScriptComponent component in components.ToList())
             {
                 component.OnStop();
             }
@@ -166,7 +169,6 @@ internal sealed class GameObject : Node<GameObject>
             return;
         }
 
-        // A copy of the lists: a script's Update may add a component to this object.
         foreach (List<ScriptComponent> components in _components.Values.ToList())
         {
             foreach (ScriptComponent component in components.ToList())
