@@ -60,10 +60,13 @@ public class ScriptingTests
     [Fact]
     public void EveryLoadedBehaviourWakesBeforeAnyStarts()
     {
-        // Script0's Awake adds a component to its object; its Start appends the scene under a holder: the copies wake at once
-        // and start next frame.
-        Assert.Equal("A0A1S0A0A1S1S0S1", Run(3, """
-            function asset:Awake() r = (r or "") .. "A0" self.gameObject:CreateComponent("ModelRenderer") end
+        // Script0's Awake adds a Script1 behaviour to its object, which wakes at once and starts with the others;
+        // its Start appends the scene under a holder: the copies wake at once and start next frame.
+        Assert.Equal("A0A1A1S0A0A1S1S1S0S1", Run(3, """
+            function asset:Awake()
+                r = (r or "") .. "A0"
+                if not made then made = true self.gameObject:CreateScriptedBehavior(TX.FindAsset("Scripts/Script1")) end
+            end
             function asset:Start()
                 r = r .. "S0"
                 if not self.gameObject:GetParent() then TX.AppendScene(TX.FindAsset("Scenes/Main"), TX.CreateGameObject("Holder")) end

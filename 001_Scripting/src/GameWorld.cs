@@ -178,6 +178,9 @@ internal sealed partial class GameWorld
             gameObject.StartComponents();
         }
 
+        // Components an Awake added to a loaded object have just started with it.
+        _queuedComponents.RemoveAll(component => context.LoadedObjects.Contains(component.GetGameObject()));
+
         GetHost().ResetElapsedTime();
     }
 
