@@ -1,6 +1,7 @@
 // Stands in for the editor's export (not to be had): builds a small game with 003's own asset
 // classes and writes it as a cooked game folder, <out>/Game/Game.ck with the asset files beside it.
 // Usage: MakeSampleGame OUTDIR [script.lua ...]   (no script: sample/sample.lua)
+// A script line "-- property NAME boolean|number|string DEFAULT [SCENEVALUE]" declares a script property.
 using System;
 using System.Collections.Generic;
 using System.IO;
