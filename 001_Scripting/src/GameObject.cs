@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using CraftStudioCommon.ProjectData;
@@ -130,11 +131,14 @@ internal sealed class GameObject : Node<GameObject>
         return GetComponentsByType(ComponentTypesBatchNamesMatch[name]);
     }
 
+    /// <summary>
+    /// Awake, Start and Update go through copies of the lists: a script may add a component to this object.
+    /// </summary>
     public void AwakeComponents()
     {
-        foreach (List<ScriptComponent> components in _components.Values)
+        foreach (List<ScriptComponent> components in _components.Values.ToList())
         {
-            foreach (ScriptComponent component in components)
+            foreach (ScriptComponent component in components.ToList())
             {
                 component.OnStart();
             }
@@ -146,9 +150,9 @@ internal sealed class GameObject : Node<GameObject>
     /// </summary>
     public void StartComponents()
     {
-        foreach (List<ScriptComponent> components in _components.Values)
+        foreach (List<ScriptComponent> components in _components.Values.ToList())
         {
-            foreach (ScriptComponent component in components)
+            foreach (ScriptComponent component in components.ToList())
             {
                 component.OnStop();
             }
@@ -165,9 +169,9 @@ internal sealed class GameObject : Node<GameObject>
             return;
         }
 
-        foreach (List<ScriptComponent> components in _components.Values)
+        foreach (List<ScriptComponent> components in _components.Values.ToList())
         {
-            foreach (ScriptComponent component in components)
+            foreach (ScriptComponent component in components.ToList())
             {
                 component.Update(dt);
             }

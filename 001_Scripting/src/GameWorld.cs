@@ -178,6 +178,9 @@ internal sealed partial class GameWorld
             gameObject.StartComponents();
         }
 
+        // Components an Awake added to a loaded object have just started with it.
+        _queuedComponents.RemoveAll(component => context.LoadedObjects.Contains(component.GetGameObject()));
+
         GetHost().ResetElapsedTime();
     }
 
@@ -274,7 +277,9 @@ internal sealed partial class GameWorld
 
         foreach (GameObject node in _queuedForDeletion)
         {
-            DeleteNode(node);
+            // A child queued with its parent is already gone with the parent.
+            if (node.GetWorld() != null)
+                DeleteNode(node);
         }
 
         _queuedForDeletion.Clear();

@@ -1,11 +1,13 @@
 // Stands in for the editor's export (not to be had): builds a small game with 003's own asset
 // classes and writes it as a cooked game folder, <out>/Game/Game.ck with the asset files beside it.
 // Usage: MakeSampleGame OUTDIR [script.lua ...]   (no script: sample/sample.lua)
+// A script line "-- property NAME boolean|number|string DEFAULT [SCENEVALUE]" declares a script property.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text.RegularExpressions;
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 using CraftStudioCommon.ProjectData.Components;
@@ -91,8 +93,20 @@ public static class SampleGame
         ushort scriptId = FirstScriptId;
         foreach (var file in files)
         {
-            Add(package, new Script(scriptId, true, false) { Content = File.ReadAllText(file) }, "Scripts/" + Path.GetFileNameWithoutExtension(file));
-            ((ScriptedBehavior)behaviors.AddComponent(GameObjectComponentType.ScriptedBehavior)).ScriptId = scriptId++;
+            var script = new Script(scriptId, true, false) { Content = File.ReadAllText(file) };
+            Add(package, script, "Scripts/" + Path.GetFileNameWithoutExtension(file));
+            var behavior = (ScriptedBehavior)behaviors.AddComponent(GameObjectComponentType.ScriptedBehavior);
+            behavior.ScriptId = scriptId++;
+            // A line "-- property NAME boolean|number|string DEFAULT [SCENEVALUE]" declares a script property; the
+            // scene's behaviour sets SCENEVALUE when it is given.
+            foreach (Match m in Regex.Matches(script.Content, @"^--[ \t]*property[ \t]+(\w+)[ \t]+(boolean|number|string)[ \t]+(\S+)(?:[ \t]+(\S+))?", RegexOptions.Multiline))
+            {
+                var property = script.CreateScriptProperty();
+                property.PropertyName = m.Groups[1].Value;
+                property.PropertyType = Enum.Parse<ScriptProperty.ScriptPropertyType>(m.Groups[2].Value, true);
+                SetValue(property.DefaultValue, m.Groups[3].Value);
+                if (m.Groups[4].Success) SetValue(behavior.ScriptPropertyValuesById[property.Id] = new ScriptPropertyValue(), m.Groups[4].Value);
+            }
         }
         return package;
     }
@@ -109,6 +123,13 @@ public static class SampleGame
         font.CharacterRanges.Add(new CharacterRange { StartCharacter = 32, EndCharacter = 126,
             CharacterInfos = Enumerable.Range(32, 95).Select(c => c == 32 ? new CharacterInfo { EndOffset = 8 } : new CharacterInfo { StartOffset = 1, EndOffset = 15 }).ToArray() });
         return font;
+    }
+
+    static void SetValue(ScriptPropertyValue value, string text)
+    {
+        value.StringValue = text;
+        bool.TryParse(text, out value.BooleanValue);
+        double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value.NumberValue);
     }
 
     public static SceneNode AddNode(Scene scene, string name, Vector3 position)
