@@ -1,6 +1,6 @@
 // Stands in for the editor's export (not to be had): builds a small game with 003's own asset
 // classes and writes it as a cooked game folder, <out>/Game/Game.ck with the asset files beside it.
-// Usage: MakeSampleGame OUTDIR [script.lua ...]   (no script: sample/sample.lua)
+// Usage: MakeSampleGame OUTDIR [script.lua ...]   (no script: sample/sample.lua and the visual script)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +27,7 @@ public static class SampleGame
     public static void Write(string outDir, IEnumerable<string> luaFiles) => Save(Build(luaFiles), outDir);
 
     /// <summary>The sample game in memory: one asset of each kind the runtime plays, a startup scene using them.</summary>
-    public static GamePackage Build(IEnumerable<string> luaFiles)
+    public static GamePackage Build(IEnumerable<string> luaFiles, bool visualScript = false)
     {
         var files = luaFiles.ToList();
         if (files.Count == 0) files.Add(Path.Combine(AppContext.BaseDirectory, "sample", "sample.lua"));
@@ -83,6 +83,11 @@ public static class SampleGame
         {
             Add(package, new Script(scriptId, true, false) { Content = File.ReadAllText(file) }, "Scripts/" + Path.GetFileNameWithoutExtension(file));
             ((ScriptedBehavior)behaviors.AddComponent(GameObjectComponentType.ScriptedBehavior)).ScriptId = scriptId++;
+        }
+        if (visualScript || !luaFiles.Any())
+        {
+            Add(package, SampleVisualScript.Build(scriptId), "Scripts/Visual");
+            ((ScriptedBehavior)behaviors.AddComponent(GameObjectComponentType.ScriptedBehavior)).ScriptId = scriptId;
         }
         return package;
     }

@@ -14,3 +14,8 @@ end
 function math.lerp ( a, b, t )
     return a + ( b - a ) * t
 end
+
+-- value rounded to the nearest whole number, halves upwards.
+function math.round ( value )
+    return math.floor ( value + 0.5 )
+end

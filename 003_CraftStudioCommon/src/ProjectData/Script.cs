@@ -462,11 +462,9 @@ namespace CraftStudioCommon.ProjectData
             if (node.UpNodeId == UInt32.MaxValue)
                 throw new InvalidOperationException(String.Format("Script node {0} is not attached to an upper node", _uiNodeId));
             var upNode = NodesById[node.UpNodeId];
-            var upNodeHolePluggableValue = (ScriptNodeHolePluggable)upNode.Data.HoleValues[node.UpNodeHoleIndex];
-            // The pluggable is read before the index is checked, so an index of Byte.MaxValue
-            // throws on the list access before this test.
-            if (node.UpNodeHoleIndex == Byte.MaxValue || !ScriptNodeData.HoleTypeAcceptsNodePiece(ScriptNodeData.sNodeTypeInfos[upNode.Data.NodeType].HoleTypes[node.UpNodeHoleIndex]) || upNodeHolePluggableValue.NodeId != node.NodeId)
+            if (node.UpNodeHoleIndex == Byte.MaxValue || !ScriptNodeData.HoleTypeAcceptsNodePiece(ScriptNodeData.sNodeTypeInfos[upNode.Data.NodeType].HoleTypes[node.UpNodeHoleIndex]) || ((ScriptNodeHolePluggable)upNode.Data.HoleValues[node.UpNodeHoleIndex]).NodeId != node.NodeId)
                 throw new InvalidOperationException(String.Format("Script node piece {0} is not attached to an upper node hole (hole index: {1}, upper node: {2})", _uiNodeId, node.UpNodeHoleIndex, node.UpNodeId));
+            var upNodeHolePluggableValue = (ScriptNodeHolePluggable)upNode.Data.HoleValues[node.UpNodeHoleIndex];
             upNodeHolePluggableValue.NodeId = uint.MaxValue;
             node.UpNodeHoleIndex = Byte.MaxValue;
             node.UpNodeId = UInt32.MaxValue;

@@ -151,20 +151,19 @@ namespace CraftStudioCommon.ProjectData
                     switch ((ScriptNodeEventType)Data.HoleValues[0])
                     {
                         case ScriptNodeEventType.Awake:
-                            sEvent = "this:awake";
+                            sEvent = "asset:Awake";
                             break;
                         case ScriptNodeEventType.Start:
-                            sEvent = "this:start";
+                            sEvent = "asset:Start";
                             break;
                         case ScriptNodeEventType.Update:
-                            sEvent = "this:update";
+                            sEvent = "asset:Update";
                             break;
                         case ScriptNodeEventType.Message:
-                            // For message events, the second hole supplies the function name
-                            // verbatim. The parameter list is the literal "this:message", taken
-                            // from sMessage.
-                            sEvent = (string)Data.HoleValues[1];
-                            sMessage = "this:message";
+                            // For message events, the second hole supplies the parameter list
+                            // verbatim, for example "data" gives "function asset:Message(data)".
+                            sEvent = "asset:Message";
+                            sMessage = (string)Data.HoleValues[1];
                             break;
                     }
                     // The header ends with "\n" so the child body starts on its own line, even
@@ -469,7 +468,7 @@ namespace CraftStudioCommon.ProjectData
                 case ScriptNodeType.MathAtan2:
                     ScriptNodeHoleNumber pAtan2X = (ScriptNodeHoleNumber)Data.HoleValues[0];
                     ScriptNodeHoleNumber pAtan2Y = (ScriptNodeHoleNumber)Data.HoleValues[1];
-                    sCode += "math.atan2(";
+                    sCode += "math.atan(";
                     // Arguments are emitted in hole order, first hole then second.
                     sCode = sCode + pAtan2X.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode += pAtan2Y.SerializeToLua(_script, _uiScriptAPIVersion);
@@ -489,7 +488,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleNumber pVector3NewX = (ScriptNodeHoleNumber)Data.HoleValues[0];
                     ScriptNodeHoleNumber pVector3NewY = (ScriptNodeHoleNumber)Data.HoleValues[1];
                     ScriptNodeHoleNumber pVector3NewZ = (ScriptNodeHoleNumber)Data.HoleValues[2];
-                    sCode += "vector3.new(";
+                    sCode += "Vector3:New(";
                     sCode = sCode + pVector3NewX.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode = sCode + pVector3NewY.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode += pVector3NewZ.SerializeToLua(_script, _uiScriptAPIVersion);
@@ -497,42 +496,40 @@ namespace CraftStudioCommon.ProjectData
                     break;
                 case ScriptNodeType.Vector3NewSingle:
                     ScriptNodeHoleNumber pVector3NewSingleValue = (ScriptNodeHoleNumber)Data.HoleValues[0];
-                    sCode += "vector3.new(";
-                    // A single-argument vector3.new gets one value, presumably for all components
-                    // as the node name suggests. The call form is the same as the three-argument
-                    // version.
+                    sCode += "Vector3:New(";
+                    // A single-argument Vector3:New gets one value for all three components.
                     sCode += pVector3NewSingleValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.Vector3Length:
                     ScriptNodeHoleVector3 pVector3LengthVector = (ScriptNodeHoleVector3)Data.HoleValues[0];
                     bool bVector3LengthSquared = (bool)Data.HoleValues[1];
-                    // A true flag selects ":length_squared()", and false selects ":length()".
-                    sCode = sCode + pVector3LengthVector.SerializeToLua(_script, _uiScriptAPIVersion) + (bVector3LengthSquared ? ":length_squared()" : ":length()");
+                    // A true flag selects ":LengthSquared()", and false selects ":Length()".
+                    sCode = sCode + pVector3LengthVector.SerializeToLua(_script, _uiScriptAPIVersion) + (bVector3LengthSquared ? ":LengthSquared()" : ":Length()");
                     break;
                 case ScriptNodeType.Vector3Distance:
                     ScriptNodeHoleVector3 pVector3DistanceA = (ScriptNodeHoleVector3)Data.HoleValues[0];
                     ScriptNodeHoleVector3 pVector3DistanceB = (ScriptNodeHoleVector3)Data.HoleValues[1];
-                    sCode = sCode + "(" + pVector3DistanceA.SerializeToLua(_script, _uiScriptAPIVersion);
+                    sCode = sCode + "Vector3.Distance(" + pVector3DistanceA.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ",";
                     sCode = sCode + pVector3DistanceB.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.Vector3Normalize:
                     ScriptNodeHoleVector3 pVector3NormalizeVector = (ScriptNodeHoleVector3)Data.HoleValues[0];
-                    sCode = sCode + pVector3NormalizeVector.SerializeToLua(_script, _uiScriptAPIVersion) + ":normalize()";
+                    sCode = sCode + pVector3NormalizeVector.SerializeToLua(_script, _uiScriptAPIVersion) + ":Normalize()";
                     break;
                 case ScriptNodeType.Vector3Normalized:
                     ScriptNodeHoleVector3 pVector3NormalizedVector = (ScriptNodeHoleVector3)Data.HoleValues[0];
-                    sCode = sCode + pVector3NormalizedVector.SerializeToLua(_script, _uiScriptAPIVersion) + ":normalized()";
+                    sCode = sCode + pVector3NormalizedVector.SerializeToLua(_script, _uiScriptAPIVersion) + ":Normalized()";
                     break;
                 case ScriptNodeType.Vector3Interpolation:
                     ScriptNodeHoleVector3 pVector3InterpA = (ScriptNodeHoleVector3)Data.HoleValues[0];
                     ScriptNodeHoleVector3 pVector3InterpB = (ScriptNodeHoleVector3)Data.HoleValues[1];
                     ScriptNodeHoleNumber pVector3InterpTime = (ScriptNodeHoleNumber)Data.HoleValues[2];
-                    // The fourth hole names the vector3 interpolation function. It is written
-                    // between "vector3." and the argument list.
+                    // The fourth hole names the Vector3 interpolation function, Lerp or Slerp. It
+                    // is written between "Vector3." and the argument list.
                     string pVector3InterpMethod = (string)Data.HoleValues[3];
-                    sCode += "vector3.";
+                    sCode += "Vector3.";
                     sCode = sCode + pVector3InterpMethod + "(";
                     sCode = sCode + pVector3InterpA.SerializeToLua(_script, _uiScriptAPIVersion) + "," + pVector3InterpB.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode = sCode + pVector3InterpTime.SerializeToLua(_script, _uiScriptAPIVersion);
@@ -541,25 +538,25 @@ namespace CraftStudioCommon.ProjectData
                 case ScriptNodeType.Vector3Cross:
                     ScriptNodeHoleVector3 pVector3CrossA = (ScriptNodeHoleVector3)Data.HoleValues[0];
                     ScriptNodeHoleVector3 pVector3CrossB = (ScriptNodeHoleVector3)Data.HoleValues[1];
-                    sCode = sCode + ":cross(" + pVector3CrossA.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
+                    sCode = sCode + "Vector3.Cross(" + pVector3CrossA.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode = sCode + pVector3CrossB.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.Vector3Dot:
                     ScriptNodeHoleVector3 pVector3DotA = (ScriptNodeHoleVector3)Data.HoleValues[0];
                     ScriptNodeHoleVector3 pVector3DotB = (ScriptNodeHoleVector3)Data.HoleValues[1];
-                    sCode = sCode + ":dot(" + pVector3DotA.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
+                    sCode = sCode + "Vector3.Dot(" + pVector3DotA.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode = sCode + pVector3DotB.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.Vector3Angle:
                     ScriptNodeHoleVector3 pVector3AngleA = (ScriptNodeHoleVector3)Data.HoleValues[0];
                     ScriptNodeHoleVector3 pVector3AngleB = (ScriptNodeHoleVector3)Data.HoleValues[1];
-                    sCode = sCode + ":angle_between(" + pVector3AngleA.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
+                    sCode = sCode + "Vector3.AngleBetween(" + pVector3AngleA.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode = sCode + pVector3AngleB.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.Vector3Transform:
                     ScriptNodeHoleVector3 pVector3TranformVector = (ScriptNodeHoleVector3)Data.HoleValues[0];
                     ScriptNodeHoleQuaternion pVector3TransformQuaternion = (ScriptNodeHoleQuaternion)Data.HoleValues[1];
-                    sCode = sCode + ":transform(" + pVector3TranformVector.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
+                    sCode = sCode + "Vector3.Transform(" + pVector3TranformVector.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode = sCode + pVector3TransformQuaternion.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
 
@@ -567,7 +564,7 @@ namespace CraftStudioCommon.ProjectData
                 case ScriptNodeType.RayNew:
                     ScriptNodeHoleVector3 rayNewFrom = (ScriptNodeHoleVector3)Data.HoleValues[0];
                     ScriptNodeHoleVector3 rayNewDirection = (ScriptNodeHoleVector3)Data.HoleValues[1];
-                    sCode += "ray.new(";
+                    sCode += "Ray:New(";
                     sCode = sCode + rayNewFrom.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode = sCode + rayNewDirection.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
@@ -576,24 +573,25 @@ namespace CraftStudioCommon.ProjectData
                     bool bRayIntersectsDistance = (bool)Data.HoleValues[1];
                     string rayIntersectsMethod = (string)Data.HoleValues[2];
                     ScriptNodeHolePluggable pRayIntersectsObject = (ScriptNodeHolePluggable)Data.HoleValues[3];
-                    // When the flag is set, "_distance" is appended to the method name from the
-                    // hole. For example, "intersects_plane" becomes "intersects_plane_distance".
+                    // The method from the hole, such as "IntersectsPlane", gives the distance or nil.
+                    // When the flag is set, that distance is the value; otherwise whether there is
+                    // one. For example, "(ray:IntersectsPlane(plane) ~= nil)".
                     if (bRayIntersectsDistance)
-                    {
-                        sCode = sCode + pRayIntersectsRay.SerializeToLua(_script, _uiScriptAPIVersion) + ":" + rayIntersectsMethod + "_distance(";
-                    }
-                    else
                     {
                         sCode = sCode + pRayIntersectsRay.SerializeToLua(_script, _uiScriptAPIVersion) + ":" + rayIntersectsMethod + "(";
                     }
-                    sCode = sCode + pRayIntersectsObject.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    else
+                    {
+                        sCode = sCode + "(" + pRayIntersectsRay.SerializeToLua(_script, _uiScriptAPIVersion) + ":" + rayIntersectsMethod + "(";
+                    }
+                    sCode = sCode + pRayIntersectsObject.SerializeToLua(_script, _uiScriptAPIVersion) + (bRayIntersectsDistance ? ")" : ") ~= nil)");
                     break;
 
                 // Plane
                 case ScriptNodeType.PlaneNew:
                     ScriptNodeHoleVector3 planeNewVector = (ScriptNodeHoleVector3)Data.HoleValues[0];
                     ScriptNodeHoleNumber planeNewD = (ScriptNodeHoleNumber)Data.HoleValues[1];
-                    sCode += "plane.new(";
+                    sCode += "Plane:New(";
                     sCode = sCode + planeNewVector.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode = sCode + planeNewD.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
@@ -602,7 +600,7 @@ namespace CraftStudioCommon.ProjectData
                 case ScriptNodeType.QuaternionFromAxisAngle:
                     ScriptNodeHoleVector3 quaternionAngleAxis = (ScriptNodeHoleVector3)Data.HoleValues[0];
                     ScriptNodeHoleNumber quaternionAngle = (ScriptNodeHoleNumber)Data.HoleValues[1];
-                    sCode += "quaternion.from_axis_angle(";
+                    sCode += "Quaternion:FromAxisAngle(";
                     sCode = sCode + quaternionAngleAxis.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode = sCode + quaternionAngle.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
@@ -610,7 +608,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleQuaternion quaternionSlerpA = (ScriptNodeHoleQuaternion)Data.HoleValues[0];
                     ScriptNodeHoleQuaternion quaternionSlerpB = (ScriptNodeHoleQuaternion)Data.HoleValues[1];
                     ScriptNodeHoleNumber quaternionSlerpT = (ScriptNodeHoleNumber)Data.HoleValues[2];
-                    sCode += "quaternion.slerp(";
+                    sCode += "Quaternion.Slerp(";
                     sCode = sCode + quaternionSlerpA.SerializeToLua(_script, _uiScriptAPIVersion) + "," + quaternionSlerpB.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode = sCode + quaternionSlerpT.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
@@ -619,33 +617,33 @@ namespace CraftStudioCommon.ProjectData
                 // Debug
                 case ScriptNodeType.Print:
                     ScriptNodeHolePluggable pMessageValue = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode += "debug.log(";
+                    sCode += "print(";
                     sCode += pMessageValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
 
                 // Craft Studio
                 case ScriptNodeType.FindAsset:
-                    sCode += "cs.find_asset(";
+                    sCode += "TX.FindAsset(";
                     sCode += ((ScriptNodeHoleString)Data.HoleValues[0]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ",";
                     sCode += ((ScriptNodeHoleString)Data.HoleValues[1]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.LoadScene:
-                    sCode += "cs.load_scene(";
+                    sCode += "TX.LoadScene(";
                     sCode += ((ScriptNodeHolePluggable)Data.HoleValues[0]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.AppendScene:
-                     sCode += "cs.append_scene(";
+                     sCode += "TX.AppendScene(";
                     sCode += ((ScriptNodeHolePluggable)Data.HoleValues[0]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ",";
                     sCode += ((ScriptNodeHolePluggable)Data.HoleValues[1]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.Instantiate:
-                    sCode += "cs.instantiate(";
+                    sCode += "TX.Instantiate(";
                     sCode += ((ScriptNodeHoleString)Data.HoleValues[0]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ",";
                     sCode += ((ScriptNodeHolePluggable)Data.HoleValues[1]).SerializeToLua(_script, _uiScriptAPIVersion);
@@ -655,17 +653,17 @@ namespace CraftStudioCommon.ProjectData
                     break;
                 case ScriptNodeType.FindGameObject:
                     ScriptNodeHoleString pFindGameObjectPath = (ScriptNodeHoleString)Data.HoleValues[0];
-                    sCode += "cs.find_game_object(";
+                    sCode += "TX.FindGameObject(";
                     sCode += pFindGameObjectPath.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.CreateGameObject:
                     ScriptNodeHoleString pCreateGameObjectName = (ScriptNodeHoleString)Data.HoleValues[0];
                     ScriptNodeHolePluggable pCreateGameObjectPrefab = (ScriptNodeHolePluggable)Data.HoleValues[1];
-                    sCode += "cs.create_game_object(";
+                    sCode += "TX.CreateGameObject(";
                     sCode += pCreateGameObjectName.SerializeToLua(_script, _uiScriptAPIVersion);
                     // The prefab argument is optional. When the hole is unplugged, only the name
-                    // is passed, for example "cs.create_game_object("Name")".
+                    // is passed, for example "TX.CreateGameObject("Name")".
                     if (pCreateGameObjectPrefab.NodeId != uint.MaxValue)
                     {
                         sCode = sCode + "," + pCreateGameObjectPrefab.SerializeToLua(_script, _uiScriptAPIVersion);
@@ -674,146 +672,144 @@ namespace CraftStudioCommon.ProjectData
                     break;
                 case ScriptNodeType.Destroy:
                     ScriptNodeHolePluggable pDestroyGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + "cs.destroy(" + pDestroyGameObject.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + "TX.Destroy(" + pDestroyGameObject.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.Exit:
-                    // Exit always passes 0 to cs.exit_game.
-                    sCode += "cs.exit_game(0)";
+                    sCode += "TX.Exit()";
                     break;
 
                 // Input
                 case ScriptNodeType.InputGetAxisValue:
-                    sCode += "inp.get_axis_value(";
+                    sCode += "TX.GetAxis(";
                     sCode += ((ScriptNodeHoleString)Data.HoleValues[0]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.InputIsButtonDown:
-                    sCode += "inp.is_button_down(";
+                    sCode += "TX.IsButtonDown(";
                     sCode += ((ScriptNodeHoleString)Data.HoleValues[0]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.InputWasButtonJustPressed:
-                    sCode += "inp.was_button_just_pressed(";
+                    sCode += "TX.WasButtonJustPressed(";
                     sCode += ((ScriptNodeHoleString)Data.HoleValues[0]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.InputWasButtonJustReleased:
-                    sCode += "inp.was_button_just_released(";
+                    sCode += "TX.WasButtonJustReleased(";
                     sCode += ((ScriptNodeHoleString)Data.HoleValues[0]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.InputSetMouseVisible:
                     ScriptNodeHoleBoolean pInputSetMouseVisibleVisibility = (ScriptNodeHoleBoolean)Data.HoleValues[0];
-                    sCode = sCode + "inp.set_mouse_visible(" + pInputSetMouseVisibleVisibility.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + "TX.SetMouseVisible(" + pInputSetMouseVisibleVisibility.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.InputLockOrUnlockMouse:
                     bool bInputLockMouseCenterScreen = (bool)Data.HoleValues[0];
-                    // A true flag emits "lock_mouse_center_screen", and false emits
-                    // "unlock_mouse". Neither is followed by an argument list here.
-                    sCode = sCode + "inp." + (bInputLockMouseCenterScreen ? "lock_mouse_center_screen" : "unlock_mouse");
+                    // A true flag emits "TX.LockMouse()", and false emits "TX.UnlockMouse()".
+                    sCode = sCode + "TX." + (bInputLockMouseCenterScreen ? "LockMouse()" : "UnlockMouse()");
                     break;
                 case ScriptNodeType.InputGetMousePositionOrDelta:
                     bool bInputGetMousePositionDelta = (bool)Data.HoleValues[0];
-                    // A true flag emits "get_mouse_position_delta", and false emits
-                    // "get_mouse_position". Neither is followed by an argument list here.
-                    sCode = sCode + "inp." + (bInputGetMousePositionDelta ? "get_mouse_position_delta" : "get_mouse_position");
+                    // A true flag emits "TX.GetMouseDelta()", and false emits
+                    // "TX.GetMousePosition()".
+                    sCode = sCode + "TX." + (bInputGetMousePositionDelta ? "GetMouseDelta()" : "GetMousePosition()");
                     break;
 
                 // Screen
                 case ScriptNodeType.ScreenGetSize:
-                    sCode += "scr.get_size()";
+                    sCode += "TX.GetSize()";
                     break;
                 case ScriptNodeType.ScreenSetSize:
                     ScriptNodeHoleNumber pScreenWidth = (ScriptNodeHoleNumber)Data.HoleValues[0];
                     ScriptNodeHoleNumber pScreenHeight = (ScriptNodeHoleNumber)Data.HoleValues[1];
-                    sCode += "scr.set_size(";
+                    sCode += "TX.SetSize(";
                     sCode = sCode + pScreenWidth.SerializeToLua(_script, _uiScriptAPIVersion) + ",";
                     sCode += pScreenHeight.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.ScreenSetResizable:
                     ScriptNodeHoleBoolean pScreenSetResizableResizable = (ScriptNodeHoleBoolean)Data.HoleValues[0];
-                    sCode = sCode + "scr.set_resizable(" + pScreenSetResizableResizable.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + "TX.SetResizable(" + pScreenSetResizableResizable.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
 
                 // Audio
                 case ScriptNodeType.AudioSetMasterVolume:
                     ScriptNodeHoleNumber pAudioSetMasterVolumeVolume = (ScriptNodeHoleNumber)Data.HoleValues[0];
-                    sCode = sCode + "audio.set_master_volume(" + pAudioSetMasterVolumeVolume.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + "TX.SetMasterVolume(" + pAudioSetMasterVolumeVolume.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.SoundPlay:
                     ScriptNodeHolePluggable pSoundPlayAsset = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pSoundPlayAsset.SerializeToLua(_script, _uiScriptAPIVersion) + ":play()";
+                    sCode = sCode + pSoundPlayAsset.SerializeToLua(_script, _uiScriptAPIVersion) + ":Play()";
                     break;
                 case ScriptNodeType.SoundCreateInstance:
                     ScriptNodeHolePluggable pSoundCreateInstanceAsset = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pSoundCreateInstanceAsset.SerializeToLua(_script, _uiScriptAPIVersion) + ":create_instance()";
+                    sCode = sCode + pSoundCreateInstanceAsset.SerializeToLua(_script, _uiScriptAPIVersion) + ":CreateInstance()";
                     break;
                 case ScriptNodeType.SoundInstancePlay:
                     ScriptNodeHolePluggable pSoundInstancePlayInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pSoundInstancePlayInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":play()";
+                    sCode = sCode + pSoundInstancePlayInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":Play()";
                     break;
                 case ScriptNodeType.SoundInstanceStop:
                     ScriptNodeHolePluggable pSoundInstanceStopInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pSoundInstanceStopInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":stop()";
+                    sCode = sCode + pSoundInstanceStopInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":Stop()";
                     break;
                 case ScriptNodeType.SoundInstancePause:
                     ScriptNodeHolePluggable pSoundInstancePauseInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pSoundInstancePauseInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":pause()";
+                    sCode = sCode + pSoundInstancePauseInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":Pause()";
                     break;
                 case ScriptNodeType.SoundInstanceResume:
                     ScriptNodeHolePluggable pSoundInstanceResumeInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pSoundInstanceResumeInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":resume()";
+                    sCode = sCode + pSoundInstanceResumeInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":Resume()";
                     break;
                 case ScriptNodeType.SoundInstanceGetState:
                     ScriptNodeHolePluggable pSoundInstanceGetStateInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pSoundInstanceGetStateInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":get_state()";
+                    sCode = sCode + pSoundInstanceGetStateInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":GetState()";
                     break;
                 case ScriptNodeType.SoundInstanceSetLoop:
                     ScriptNodeHolePluggable pSoundInstanceSetLoopInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleBoolean pSoundInstanceSetLoopLoop = (ScriptNodeHoleBoolean)Data.HoleValues[1];
                     sCode += pSoundInstanceSetLoopInstance.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":set_loop(" + pSoundInstanceSetLoopLoop.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + ":SetLoop(" + pSoundInstanceSetLoopLoop.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.SoundInstanceGetLoop:
                     ScriptNodeHolePluggable pSoundInstanceGetLoopInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pSoundInstanceGetLoopInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":get_loop()";
+                    sCode = sCode + pSoundInstanceGetLoopInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":GetLoop()";
                     break;
                 case ScriptNodeType.SoundInstanceSetVolume:
                     ScriptNodeHolePluggable pSoundInstanceSetVolumeInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleNumber pSoundInstanceSetVolumeVolume = (ScriptNodeHoleNumber)Data.HoleValues[1];
                     sCode += pSoundInstanceSetVolumeInstance.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":set_volume(" + pSoundInstanceSetVolumeVolume.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + ":SetVolume(" + pSoundInstanceSetVolumeVolume.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.SoundInstanceGetVolume:
                     ScriptNodeHolePluggable pSoundInstanceGetVolumeInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pSoundInstanceGetVolumeInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":get_volume()";
+                    sCode = sCode + pSoundInstanceGetVolumeInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":GetVolume()";
                     break;
                 case ScriptNodeType.SoundInstanceSetPitch:
                     ScriptNodeHolePluggable pSoundInstanceSetPitchInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleNumber pSoundInstanceSetPitchPitch = (ScriptNodeHoleNumber)Data.HoleValues[1];
                     sCode += pSoundInstanceSetPitchInstance.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":set_pitch(" + pSoundInstanceSetPitchPitch.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + ":SetPitch(" + pSoundInstanceSetPitchPitch.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.SoundInstanceGetPitch:
                     ScriptNodeHolePluggable pSoundInstanceGetPitchInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pSoundInstanceGetPitchInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":get_pitch()";
+                    sCode = sCode + pSoundInstanceGetPitchInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":GetPitch()";
                     break;
                 case ScriptNodeType.SoundInstanceSetPan:
                     ScriptNodeHolePluggable pSoundInstanceSetPanInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleNumber pSoundInstanceSetPanValue = (ScriptNodeHoleNumber)Data.HoleValues[1];
                     sCode += pSoundInstanceSetPanInstance.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":set_pan(" + pSoundInstanceSetPanValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + ":SetPan(" + pSoundInstanceSetPanValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.SoundInstanceGetPan:
                     ScriptNodeHolePluggable pSoundInstanceGetPanInstance = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pSoundInstanceGetPanInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":get_pan()";
+                    sCode = sCode + pSoundInstanceGetPanInstance.SerializeToLua(_script, _uiScriptAPIVersion) + ":GetPan()";
                     break;
 
                 // Physics
                 case ScriptNodeType.PhysicsSetGravity:
                     ScriptNodeHoleVector3 pPhysicsSetGravityValue = (ScriptNodeHoleVector3)Data.HoleValues[0];
-                    sCode = sCode + "physics.set_gravity(" + pPhysicsSetGravityValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + "TX.SetGravity(" + pPhysicsSetGravityValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.PhysicsApplyForceOrImpulse:
                     ScriptNodeHolePluggable pPhysicsApplyForceGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
@@ -821,82 +817,83 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleVector3 pPhysicsApplyForceValue = (ScriptNodeHoleVector3)Data.HoleValues[2];
                     // The flag picks the method name. True selects an impulse force and false a
                     // continuous force.
-                    string pPhysicsApplyForceMethod = bPhysicsApplyForceImpulse ? ":apply_impulse_force(" : ":apply_force(";
+                    string pPhysicsApplyForceMethod = bPhysicsApplyForceImpulse ? ":ApplyImpulse(" : ":ApplyForce(";
                     sCode = sCode + pPhysicsApplyForceGameObject.SerializeToLua(_script, _uiScriptAPIVersion) + pPhysicsApplyForceMethod;
                     sCode += pPhysicsApplyForceValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.PhysicsTeleport:
                     ScriptNodeHolePluggable pPhysicsTeleportGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleVector3 pPhysicsTeleportPosition = (ScriptNodeHoleVector3)Data.HoleValues[1];
-                    sCode = sCode + pPhysicsTeleportGameObject.SerializeToLua(_script, _uiScriptAPIVersion) + ":teleport(";
+                    sCode = sCode + pPhysicsTeleportGameObject.SerializeToLua(_script, _uiScriptAPIVersion) + ":Teleport(";
                     sCode += pPhysicsTeleportPosition.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.PhysicsGetLinearVelocity:
                     ScriptNodeHolePluggable pPhysicsGetLinearVelocityGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pPhysicsGetLinearVelocityGameObject.SerializeToLua(_script, _uiScriptAPIVersion) + ":get_linear_velocity()";
+                    sCode = sCode + pPhysicsGetLinearVelocityGameObject.SerializeToLua(_script, _uiScriptAPIVersion) + ":GetLinearVelocity()";
                     break;
 
                 // Game Objects
                 case ScriptNodeType.GameObjectGetName:
                     ScriptNodeHolePluggable pGetNameGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pGetNameGameObject.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":get_name()";
+                    sCode += ":GetName()";
                     break;
                 case ScriptNodeType.GameObjectSetName:
                     ScriptNodeHolePluggable pSetNameGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleString pSetNameValue = (ScriptNodeHoleString)Data.HoleValues[1];
                     sCode += pSetNameGameObject.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":set_name(" + pSetNameValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + ":SetName(" + pSetNameValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.GameObjectGetParent:
                     ScriptNodeHolePluggable pGetParentGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pGetParentGameObject.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":get_parent()";
+                    sCode += ":GetParent()";
                     break;
                 case ScriptNodeType.GameObjectSetParent:
                     ScriptNodeHolePluggable pSetParentGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHolePluggable pSetParentValue = (ScriptNodeHolePluggable)Data.HoleValues[1];
                     sCode += pSetParentGameObject.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":set_parent(" + pSetParentValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + ":SetParent(" + pSetParentValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.GameObjectFindChild:
                     ScriptNodeHolePluggable pFindChildGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleString pFindChildName = (ScriptNodeHoleString)Data.HoleValues[1];
                     sCode += pFindChildGameObject.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":find_child(" + pFindChildName.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + ":FindChild(" + pFindChildName.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.GameObjectGetChildren:
                     ScriptNodeHolePluggable pGetChildrenGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pGetChildrenGameObject.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":get_children()";
+                    sCode += ":GetChildren()";
                     break;
                 case ScriptNodeType.GameObjectGetComponent:
                     ScriptNodeHolePluggable pGetComponentGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pGetComponentGameObject.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":get_component(";
+                    sCode += ":GetComponent(";
                     sCode += ((ScriptNodeHoleString)Data.HoleValues[1]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.GameObjectCreateComponent:
                     ScriptNodeHolePluggable pCreateComponentGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pCreateComponentGameObject.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":create_component(";
+                    sCode += ":CreateComponent(";
                     sCode += ((ScriptNodeHoleString)Data.HoleValues[1]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.GameObjectGetScriptedBehavior:
                     ScriptNodeHolePluggable pGetScriptGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pGetScriptGameObject.SerializeToLua(_script, _uiScriptAPIVersion);
-                    // Script API version 4 and later fetch a scripted behavior through the generic
-                    // ":get_component(". Earlier versions use ":get_script_instance(". This is the
-                    // only place in this method where the API version changes the output.
+                    // Script API version 4 and later fetch a scripted behavior by its script asset
+                    // through ":GetScriptedBehavior(". Earlier versions name that lookup
+                    // ":GetScriptedComponent(". This is the only place in this method where the API
+                    // version changes the output.
                     if (_uiScriptAPIVersion >= 4)
                     {
-                        sCode += ":get_component(";
+                        sCode += ":GetScriptedBehavior(";
                     }
                     else
                     {
-                        sCode += ":get_script_instance(";
+                        sCode += ":GetScriptedComponent(";
                     }
                     sCode += ((ScriptNodeHolePluggable)Data.HoleValues[1]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
@@ -904,7 +901,7 @@ namespace CraftStudioCommon.ProjectData
                 case ScriptNodeType.GameObjectCreateScriptedBehavior:
                     ScriptNodeHolePluggable pCreateScriptGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pCreateScriptGameObject.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":create_script_instance(";
+                    sCode += ":CreateScriptedBehavior(";
                     sCode += ((ScriptNodeHolePluggable)Data.HoleValues[1]).SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
@@ -914,125 +911,125 @@ namespace CraftStudioCommon.ProjectData
                     sCode += pSendMessageGameObject.SerializeToLua(_script, _uiScriptAPIVersion);
                     // The message name is quoted as a Lua string literal. The message argument
                     // comes from the third hole.
-                    sCode = sCode + ":send_message(" + sMessageName.ToLuaString() + ","
+                    sCode = sCode + ":SendMessage(" + sMessageName.ToLuaString() + ","
                         + ((ScriptNodeHolePluggable)Data.HoleValues[2]).SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
 
                 // Transforms
                 case ScriptNodeType.TransformSetPosition:
                     ScriptNodeHolePluggable pTransformSetPositionTransform = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pTransformSetPositionTransform.SerializeToLua(_script, _uiScriptAPIVersion) + ".position";
+                    sCode = sCode + pTransformSetPositionTransform.SerializeToLua(_script, _uiScriptAPIVersion);
                     ScriptNodeHoleVector3 pTransformSetPositionPosition = (ScriptNodeHoleVector3)Data.HoleValues[1];
                     bool bSetPosLocal = (bool)Data.HoleValues[2];
-                    // A true flag adds the "local_" prefix, for example ":set_local_position("
-                    // instead of ":set_position(".
-                    string localpos = bSetPosLocal ? "local_" : string.Empty;
-                    sCode = sCode + ":set_" + localpos +"position(";
+                    // A true flag adds "Local" to the name, for example ":SetLocalPosition("
+                    // instead of ":SetPosition(".
+                    string localpos = bSetPosLocal ? "Local" : string.Empty;
+                    sCode = sCode + ":Set" + localpos +"Position(";
                     sCode += pTransformSetPositionPosition.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.TransformSetOrientation:
                     ScriptNodeHolePluggable pTransformSetOrientationTransform = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pTransformSetOrientationTransform.SerializeToLua(_script, _uiScriptAPIVersion) + ".orientation";
+                    sCode = sCode + pTransformSetOrientationTransform.SerializeToLua(_script, _uiScriptAPIVersion);
                     ScriptNodeHoleQuaternion pTransformSetOrientationOrientation = (ScriptNodeHoleQuaternion)Data.HoleValues[1];
                     bool bSetOrientationLocal = (bool)Data.HoleValues[2];
-                    // The "local_" prefix follows the same rule for orientation setters.
-                    string localori = bSetOrientationLocal ? "local_" : string.Empty;
-                    sCode = sCode + ":set_" + localori + "orientation(";
+                    // "Local" follows the same rule for orientation setters.
+                    string localori = bSetOrientationLocal ? "Local" : string.Empty;
+                    sCode = sCode + ":Set" + localori + "Orientation(";
                     sCode += pTransformSetOrientationOrientation.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.TransformSetEulerAngles:
                     ScriptNodeHolePluggable pTransformSetEulerAnglesTransform = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pTransformSetEulerAnglesTransform.SerializeToLua(_script, _uiScriptAPIVersion) + ".orientation";
+                    sCode = sCode + pTransformSetEulerAnglesTransform.SerializeToLua(_script, _uiScriptAPIVersion);
                     ScriptNodeHoleVector3 pTransformSetEulerAnglesEulerAngles = (ScriptNodeHoleVector3)Data.HoleValues[1];
                     bool bSetEulerAnglesLocal = (bool)Data.HoleValues[2];
-                    // The "local_" prefix follows the same rule for euler angle setters.
-                    string localang = bSetEulerAnglesLocal ? "local_" : string.Empty;
-                    sCode = sCode + ":set_" + localang + "euler_angles(";
+                    // "Local" follows the same rule for euler angle setters.
+                    string localang = bSetEulerAnglesLocal ? "Local" : string.Empty;
+                    sCode = sCode + ":Set" + localang + "EulerAngles(";
                     sCode += pTransformSetEulerAnglesEulerAngles.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.TransformSetLocalScale:
                     ScriptNodeHolePluggable pTransformSetLocalScaleTransform = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pTransformSetLocalScaleTransform.SerializeToLua(_script, _uiScriptAPIVersion) + ".local_scale";
+                    sCode = sCode + pTransformSetLocalScaleTransform.SerializeToLua(_script, _uiScriptAPIVersion);
                     ScriptNodeHoleVector3 pTransformSetLocalScaleLocalScale = (ScriptNodeHoleVector3)Data.HoleValues[1];
-                    sCode += ":set(";
+                    sCode += ":SetLocalScale(";
                     sCode += pTransformSetLocalScaleLocalScale.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
 
                 case ScriptNodeType.TransformGetPosition:
                     ScriptNodeHolePluggable pTransformGetPositionTransform = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pTransformGetPositionTransform.SerializeToLua(_script, _uiScriptAPIVersion) + ".position";
+                    sCode = sCode + pTransformGetPositionTransform.SerializeToLua(_script, _uiScriptAPIVersion);
                     bool bGetPosLocal = (bool)Data.HoleValues[1];
-                    // A true flag reads the local position through ":get_local_position()".
-                    string getpos = bGetPosLocal ? "local_" : string.Empty;
-                    sCode = sCode + ":get_" + getpos + "position()";
+                    // A true flag reads the local position through ":GetLocalPosition()".
+                    string getpos = bGetPosLocal ? "Local" : string.Empty;
+                    sCode = sCode + ":Get" + getpos + "Position()";
                     break;
                 case ScriptNodeType.TransformGetOrientation:
                     ScriptNodeHolePluggable pTransformGetOrientationTransform = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pTransformGetOrientationTransform.SerializeToLua(_script, _uiScriptAPIVersion) + ".orientation";
+                    sCode = sCode + pTransformGetOrientationTransform.SerializeToLua(_script, _uiScriptAPIVersion);
                     bool bGetOrientationLocal = (bool)Data.HoleValues[1];
                     // A true flag reads the local orientation.
-                    string getori = bGetOrientationLocal ? "local_" : string.Empty;
-                    sCode = sCode + ":get_" + getori + "orientation()";
+                    string getori = bGetOrientationLocal ? "Local" : string.Empty;
+                    sCode = sCode + ":Get" + getori + "Orientation()";
                     break;
                 case ScriptNodeType.TransformGetEulerAngles:
                     ScriptNodeHolePluggable pTransformGetEulerAnglesTransform = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pTransformGetEulerAnglesTransform.SerializeToLua(_script, _uiScriptAPIVersion) + ".euler_angles";
+                    sCode = sCode + pTransformGetEulerAnglesTransform.SerializeToLua(_script, _uiScriptAPIVersion);
                     bool bGetEulerAnglesLocal = (bool)Data.HoleValues[1];
                     // A true flag reads the local euler angles.
-                    string geteulerangles = bGetEulerAnglesLocal ? "local_" : string.Empty;
-                    sCode = sCode + ":get_" + geteulerangles + "euler_angles()";
+                    string geteulerangles = bGetEulerAnglesLocal ? "Local" : string.Empty;
+                    sCode = sCode + ":Get" + geteulerangles + "EulerAngles()";
                     break;
                 case ScriptNodeType.TransformGetLocalScale:
                     ScriptNodeHolePluggable pTransformGetLocalScaleTransform = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pTransformGetLocalScaleTransform.SerializeToLua(_script, _uiScriptAPIVersion) + ".local_scale";
-                    sCode = sCode + ":get()";
+                    sCode = sCode + pTransformGetLocalScaleTransform.SerializeToLua(_script, _uiScriptAPIVersion);
+                    sCode = sCode + ":GetLocalScale()";
                     break;
                 case ScriptNodeType.TransformMove:
                     ScriptNodeHolePluggable pMoveObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pMoveObject.SerializeToLua(_script, _uiScriptAPIVersion) + ".orientation";
+                    sCode = sCode + pMoveObject.SerializeToLua(_script, _uiScriptAPIVersion);
                     string sTranslationSpaceString = (string)Data.HoleValues[2];
-                    // The "Default" translation space maps to no prefix, so only the other space
-                    // names are inserted before the argument.
+                    // The "Default" translation space maps to ":Move(", and the other space names,
+                    // "Oriented" and "Local", are added to the name: ":MoveOriented(".
                     if (sTranslationSpaceString == "Default")
                     {
                         sTranslationSpaceString = string.Empty;
                     }
-                    sCode = sCode + ":move(" + sTranslationSpaceString + "(";
+                    sCode = sCode + ":Move" + sTranslationSpaceString + "(";
                     ScriptNodeHoleVector3 pTranslationValue = (ScriptNodeHoleVector3)Data.HoleValues[1];
                     sCode += pTranslationValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.TransformRotate:
                     ScriptNodeHolePluggable pRotateObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pRotateObject.SerializeToLua(_script, _uiScriptAPIVersion) + ".orientation";
+                    sCode = sCode + pRotateObject.SerializeToLua(_script, _uiScriptAPIVersion);
                     bool bIsLocal = (bool)Data.HoleValues[2];
-                    // The "local_" prefix is chosen by the third hole. The rotation value is taken
-                    // from the second hole.
-                    string sLocalString = bIsLocal ? "local_" : string.Empty;
-                    sCode = sCode + ":" + sLocalString + "(";
+                    // ":RotateLocal(" is chosen by the third hole. The rotation value is taken from
+                    // the second hole.
+                    string sLocalString = bIsLocal ? "Local" : string.Empty;
+                    sCode = sCode + ":Rotate" + sLocalString + "(";
                     ScriptNodeHoleVector3 pRotationValue = (ScriptNodeHoleVector3)Data.HoleValues[1];
                     sCode += pRotationValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.TransformRotateEulerAngles:
                     ScriptNodeHolePluggable pRotateEulerAnglesObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pRotateEulerAnglesObject.SerializeToLua(_script, _uiScriptAPIVersion) + ".orientation";
+                    sCode = sCode + pRotateEulerAnglesObject.SerializeToLua(_script, _uiScriptAPIVersion);
                     bool bEulerAnglesIsLocal = (bool)Data.HoleValues[2];
                     // The third hole picks between local and world rotation by euler angles.
-                    string sEulerAnglesLocalString = bEulerAnglesIsLocal ? "local_" : string.Empty;
-                    sCode = sCode + ":" + sEulerAnglesLocalString + "rotate_euler_angles(";
+                    string sEulerAnglesLocalString = bEulerAnglesIsLocal ? "Local" : string.Empty;
+                    sCode = sCode + ":Rotate" + sEulerAnglesLocalString + "EulerAngles(";
                     ScriptNodeHoleVector3 pEulerAnglesRotationValue = (ScriptNodeHoleVector3)Data.HoleValues[1];
                     sCode += pEulerAnglesRotationValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.TransformLookAt:
                     ScriptNodeHolePluggable pLookAtObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
-                    sCode = sCode + pLookAtObject.SerializeToLua(_script, _uiScriptAPIVersion) + ".orientation";
-                    sCode += ":look_at(";
+                    sCode = sCode + pLookAtObject.SerializeToLua(_script, _uiScriptAPIVersion);
+                    sCode += ":LookAt(";
                     ScriptNodeHoleVector3 pLookAtPosition = (ScriptNodeHoleVector3)Data.HoleValues[1];
                     sCode += pLookAtPosition.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
@@ -1043,32 +1040,31 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHolePluggable pSetCameraProjectionCamera = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHolePluggable pSetCameraProjectionMode = (ScriptNodeHolePluggable)Data.HoleValues[1];
                     sCode += pSetCameraProjectionCamera.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":set_projection_mode(" + pSetCameraProjectionMode.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + ":SetProjectionMode(" + pSetCameraProjectionMode.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.CameraProjectionMode:
                     string sProjectionMode = (string)Data.HoleValues[0];
-                    // The projection mode name from the hole becomes a member of
-                    // camera.projection_mode.
-                    sCode = sCode + "camera.projection_mode." + sProjectionMode.ToString();
+                    // The projection mode name from the hole becomes a member of ProjectionMode.
+                    sCode = sCode + "ProjectionMode." + sProjectionMode.ToString();
                     break;
                 case ScriptNodeType.CameraSetFOV:
                     ScriptNodeHolePluggable pSetFOVCamera = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleNumber pSetFOVValue = (ScriptNodeHoleNumber)Data.HoleValues[1];
                     sCode += pSetFOVCamera.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":set_fov(" + pSetFOVValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + ":SetFOV(" + pSetFOVValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.CameraSetOrthographicScale:
                     ScriptNodeHolePluggable pSetOrthoScaleCamera = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleNumber pSetOrthoScaleValue = (ScriptNodeHoleNumber)Data.HoleValues[1];
                     sCode += pSetOrthoScaleCamera.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":set_orthographic_scale(" + pSetOrthoScaleValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + ":SetOrthographicScale(" + pSetOrthoScaleValue.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
                 case ScriptNodeType.CameraSetRenderViewportPosition:
                     ScriptNodeHolePluggable pSetRenderViewportPositionCamera = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleNumber pSetRenderViewportPositionX = (ScriptNodeHoleNumber)Data.HoleValues[1];
                     ScriptNodeHoleNumber pSetRenderViewportPositionY = (ScriptNodeHoleNumber)Data.HoleValues[2];
                     sCode += pSetRenderViewportPositionCamera.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":set_render_viewport_position(";
+                    sCode += ":SetRenderViewportPosition(";
                     sCode = sCode + pSetRenderViewportPositionX.SerializeToLua(_script, _uiScriptAPIVersion) + "," + pSetRenderViewportPositionY.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
@@ -1077,7 +1073,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleNumber pSetRenderViewportSizeWidth = (ScriptNodeHoleNumber)Data.HoleValues[1];
                     ScriptNodeHoleNumber pSetRenderViewportSizeHeight = (ScriptNodeHoleNumber)Data.HoleValues[2];
                     sCode += pSetRenderViewportSizeCamera.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":set_render_viewport_size(";
+                    sCode += ":SetRenderViewportSize(";
                     sCode = sCode + pSetRenderViewportSizeWidth.SerializeToLua(_script, _uiScriptAPIVersion) + "," + pSetRenderViewportSizeHeight.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
@@ -1085,7 +1081,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHolePluggable pScreenToRayCamera = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHolePluggable pScreenToRayValue = (ScriptNodeHolePluggable)Data.HoleValues[1];
                     sCode += pScreenToRayCamera.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":screen_to_ray(";
+                    sCode += ":CreateRay(";
                     sCode += pScreenToRayValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
@@ -1095,46 +1091,46 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHolePluggable pSetOpacityRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleNumber pSetOpacityValue = (ScriptNodeHoleNumber)Data.HoleValues[1];
                     sCode += pSetOpacityRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":set_opacity(";
+                    sCode += ":SetOpacity(";
                     sCode += pSetOpacityValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.RendererGetOpacity:
                     ScriptNodeHolePluggable pGetOpacityRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pGetOpacityRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":get_opacity()";
+                    sCode += ":GetOpacity()";
                     break;
                 case ScriptNodeType.ModelRendererSetModel:
                     ScriptNodeHolePluggable pSetModelRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHolePluggable pSetModelValue = (ScriptNodeHolePluggable)Data.HoleValues[1];
                     sCode += pSetModelRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":set_model(";
+                    sCode += ":SetModel(";
                     sCode += pSetModelValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.ModelRendererGetModel:
                     ScriptNodeHolePluggable pGetModelRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pGetModelRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":get_model()";
+                    sCode += ":GetModel()";
                     break;
                 case ScriptNodeType.ModelRendererSetAnimation:
                     ScriptNodeHolePluggable pSetAnimationRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHolePluggable pSetAnimationValue = (ScriptNodeHolePluggable)Data.HoleValues[1];
                     sCode += pSetAnimationRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":set_animation(";
+                    sCode += ":SetAnimation(";
                     sCode += pSetAnimationValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.ModelRendererGetAnimation:
                     ScriptNodeHolePluggable pGetAnimationRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pGetAnimationRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":get_animation()";
+                    sCode += ":GetAnimation()";
                     break;
                 case ScriptNodeType.ModelRendererSetAnimationTime:
                     ScriptNodeHolePluggable pSetAnimationTimeRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleNumber pSetAnimationTimeValue = (ScriptNodeHoleNumber)Data.HoleValues[1];
                     sCode += pSetAnimationTimeRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":set_animation_time(";
+                    sCode += ":SetAnimationTime(";
                     sCode += pSetAnimationTimeValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
@@ -1142,25 +1138,25 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHolePluggable pStartPlaybackRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleBoolean pStartPlaybackLoop = (ScriptNodeHoleBoolean)Data.HoleValues[1];
                     sCode += pStartPlaybackRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":start_animation_playback(";
+                    sCode += ":StartAnimationPlayback(";
                     sCode += pStartPlaybackLoop.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.ModelRendererStopAnimationPlayback:
                     ScriptNodeHolePluggable pStopPlaybackRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pStopPlaybackRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":stop_animation_playback()";
+                    sCode += ":StopAnimationPlayback()";
                     break;
                 case ScriptNodeType.ModelRendererIsAnimationPlaying:
                     ScriptNodeHolePluggable pIsAnimationPlayingRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pIsAnimationPlayingRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":is_animation_playing()";
+                    sCode += ":IsAnimationPlaying()";
                     break;
                 case ScriptNodeType.ModelRendererGetBlockTransform:
                     ScriptNodeHolePluggable pGetBlockTransform = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHoleString pGetBlockTransformGroupName = (ScriptNodeHoleString)Data.HoleValues[1];
                     sCode += pGetBlockTransform.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":get_block_transform(";
+                    sCode += ":GetBlockTransform(";
                     sCode += pGetBlockTransformGroupName.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
@@ -1168,27 +1164,27 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHolePluggable pSetMapMapRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHolePluggable pSetMapMapValue = (ScriptNodeHolePluggable)Data.HoleValues[1];
                     sCode += pSetMapMapRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":set_map(";
+                    sCode += ":SetMap(";
                     sCode += pSetMapMapValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.MapRendererGetMap:
                     ScriptNodeHolePluggable pGetMapMapRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pGetMapMapRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":get_map()";
+                    sCode += ":GetMap()";
                     break;
                 case ScriptNodeType.MapRendererSetTileSet:
                     ScriptNodeHolePluggable pSetTileSetMapRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     ScriptNodeHolePluggable pSetTileSetTileSetValue = (ScriptNodeHolePluggable)Data.HoleValues[1];
                     sCode += pSetTileSetMapRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":set_tile_set(";
+                    sCode += ":SetTileSet(";
                     sCode += pSetTileSetTileSetValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";
                     break;
                 case ScriptNodeType.MapRendererGetTileSet:
                     ScriptNodeHolePluggable pGetTileSetMapRenderer = (ScriptNodeHolePluggable)Data.HoleValues[0];
                     sCode += pGetTileSetMapRenderer.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode += ":get_tile_set()";
+                    sCode += ":GetTileSet()";
                     break;
 
                 // Maps
@@ -1198,7 +1194,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleNumber pGetBlockIDAtY = (ScriptNodeHoleNumber)Data.HoleValues[2];
                     ScriptNodeHoleNumber pGetBlockIDAtZ = (ScriptNodeHoleNumber)Data.HoleValues[3];
                     sCode += pGetBlockIDAtMap.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":get_block_id_at(" + pGetBlockIDAtX.SerializeToLua(_script, _uiScriptAPIVersion) + ","
+                    sCode = sCode + ":GetBlockIDAt(" + pGetBlockIDAtX.SerializeToLua(_script, _uiScriptAPIVersion) + ","
                         + pGetBlockIDAtY.SerializeToLua(_script, _uiScriptAPIVersion) + ","
                         + pGetBlockIDAtZ.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
@@ -1208,7 +1204,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleNumber pGetBlockOrientationAtY = (ScriptNodeHoleNumber)Data.HoleValues[2];
                     ScriptNodeHoleNumber pGetBlockOrientationAtZ = (ScriptNodeHoleNumber)Data.HoleValues[3];
                     sCode += pGetBlockOrientationAtMap.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":get_block_orientation_at(" + pGetBlockOrientationAtX.SerializeToLua(_script, _uiScriptAPIVersion) + ","
+                    sCode = sCode + ":GetBlockOrientationAt(" + pGetBlockOrientationAtX.SerializeToLua(_script, _uiScriptAPIVersion) + ","
                         + pGetBlockOrientationAtY.SerializeToLua(_script, _uiScriptAPIVersion) + ","
                         + pGetBlockOrientationAtZ.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
@@ -1222,7 +1218,7 @@ namespace CraftStudioCommon.ProjectData
                     // y, z and the block id.
                     ScriptNodeHoleMapBlockOrientation pSetBlockAtOrientation = (ScriptNodeHoleMapBlockOrientation)Data.HoleValues[5];
                     sCode += pSetBlockAtMap.SerializeToLua(_script, _uiScriptAPIVersion);
-                    sCode = sCode + ":set_block_at(" + pSetBlockAtX.SerializeToLua(_script, _uiScriptAPIVersion) + ","
+                    sCode = sCode + ":SetBlockAt(" + pSetBlockAtX.SerializeToLua(_script, _uiScriptAPIVersion) + ","
                         + pSetBlockAtY.SerializeToLua(_script, _uiScriptAPIVersion) + ","
                         + pSetBlockAtZ.SerializeToLua(_script, _uiScriptAPIVersion) + ","
                         + pSetBlockAtId.SerializeToLua(_script, _uiScriptAPIVersion) + ","
@@ -1232,9 +1228,9 @@ namespace CraftStudioCommon.ProjectData
                 case ScriptNodeType.MapBlockOrientation:
                     BlockOrientation pMapBlockOrientation = (BlockOrientation)Data.HoleValues[0];
                     // The enum member name is used directly as the Lua field name under
-                    // map.block_orientation. Renaming a BlockOrientation member therefore changes
+                    // BlockOrientation. Renaming a BlockOrientation member therefore changes
                     // the generated script.
-                    sCode = sCode + "map.block_orientation." + pMapBlockOrientation.ToString();
+                    sCode = sCode + "BlockOrientation." + pMapBlockOrientation.ToString();
                     break;
 
                 // Tile Sets
@@ -1243,7 +1239,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleNumber pGetBlockTypeShapeId = (ScriptNodeHoleNumber)Data.HoleValues[1];
                     sCode += pGetBlockTypeShapeTileSet.SerializeToLua(_script, _uiScriptAPIVersion);
                     // The block type id is the only argument after the tile set receiver.
-                    sCode = sCode + ":get_block_type_shape(" + pGetBlockTypeShapeId.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
+                    sCode = sCode + ":GetBlockTypeShape(" + pGetBlockTypeShapeId.SerializeToLua(_script, _uiScriptAPIVersion) + ")";
                     break;
             }
 

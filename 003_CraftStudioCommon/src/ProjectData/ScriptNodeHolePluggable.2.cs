@@ -64,7 +64,7 @@ namespace CraftStudioCommon.ProjectData
         {
             if (this.NodeId == uint.MaxValue)
             {
-                return "vec3(" + RawValue.X.ToString(CultureInfo.InvariantCulture) + ", " + RawValue.Y.ToString(CultureInfo.InvariantCulture) + ", " + RawValue.Z.ToString(CultureInfo.InvariantCulture) + ")";
+                return "Vector3:New(" + RawValue.X.ToString(CultureInfo.InvariantCulture) + ", " + RawValue.Y.ToString(CultureInfo.InvariantCulture) + ", " + RawValue.Z.ToString(CultureInfo.InvariantCulture) + ")";
             }
 
             return base.SerializeToLua(_script, _uiScriptAPIVersion);

@@ -51,7 +51,7 @@ namespace CraftStudioCommon.ProjectData
             // Emits the enum member name, so the Lua enum table must use the same names as
             // BlockOrientation.
             if (NodeId == UInt32.MaxValue)
-                return "enMapBlockOrientation." + RawValue.ToString();
+                return "BlockOrientation." + RawValue.ToString();
             else
                 return base.SerializeToLua(_script, _uiScriptAPIVersion);
         }
@@ -80,7 +80,7 @@ namespace CraftStudioCommon.ProjectData
         {
             // RawValue must be non-null here, or ToString throws.
             if (NodeId == UInt32.MaxValue)
-                return "enCameraProjectionMode." + RawValue.ToString();
+                return "ProjectionMode." + RawValue.ToString();
             else
                 return base.SerializeToLua(_script, _uiScriptAPIVersion);
         }
@@ -168,7 +168,7 @@ namespace CraftStudioCommon.ProjectData
         public override string SerializeToLua(Script _script, U16 _uiScriptAPIVersion)
         {
             if (NodeId == UInt32.MaxValue)
-                return "quat(" +
+                return "Quaternion:New(" +
                     RawValue.X.ToString(CultureInfo.InvariantCulture.NumberFormat) + "," +
                     RawValue.Y.ToString(CultureInfo.InvariantCulture.NumberFormat) + "," +
                     RawValue.Z.ToString(CultureInfo.InvariantCulture.NumberFormat) + "," +

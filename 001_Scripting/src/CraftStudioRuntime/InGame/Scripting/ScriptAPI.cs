@@ -259,6 +259,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             Lua.DoFile ( Path.Combine ( strRootPath, Path.Combine ( "private", "Inheritance.lua" ) ) );
             Lua.DoFile ( Path.Combine ( strRootPath, Path.Combine ( "private", "Swizzling.lua" ) ) );
             Lua.DoFile ( Path.Combine ( strRootPath, Path.Combine ( "private", "LuaScriptBehavior.lua" ) ) );
+            Lua.DoFile ( Path.Combine ( strRootPath, Path.Combine ( "private", "PairsRecursive.lua" ) ) );
             Lua.DoFile ( Path.Combine ( strRootPath, "Math.lua" ) );
             Lua.DoFile ( Path.Combine ( strRootPath, "Vector3.lua" ) );
             Lua.DoFile ( Path.Combine ( strRootPath, "Quaternion.lua" ) );
@@ -592,6 +593,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                 Lua.RegisterFunction ( "TX.Component.Transform.Rotate", this, type.GetMethod ( "TransformRotate" ) );
                 Lua.RegisterFunction ( "TX.Component.Transform.RotateLocal", this, type.GetMethod ( "TransformRotateLocal" ) );
             }
+            Lua.RegisterFunction ( "TX.Component.Transform.LookAt", this, type.GetMethod ( "TransformLookAt" ) );
 
             #endregion
 
@@ -2482,6 +2484,20 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Quaternion orientation = UnpackLuaQuaternion ( _qLuaOrientation );
             component.Orientation *= orientation;
+        }
+
+        /// <summary>
+        /// Turns the object so that its forward axis, -Z, points at the target, with no roll.
+        /// </summary>
+        public void TransformLookAt ( LuaTable _self, LuaTable _vLuaTarget )
+        {
+            TransformComponent component = (TransformComponent) _self [ "original" ];
+            _self.Dispose ();
+
+            Vector3 direction = UnpackLuaVector3 ( _vLuaTarget ) - component.GetWorldPosition ();
+            float fYaw = (float) Math.Atan2 ( -direction.X, -direction.Z );
+            float fPitch = (float) Math.Atan2 ( direction.Y, Math.Sqrt ( direction.X * direction.X + direction.Z * direction.Z ) );
+            component.SetWorldOrientation ( Quaternion.CreateFromYawPitchRoll ( fYaw, fPitch, 0 ) );
         }
 
         #endregion
