@@ -47,6 +47,8 @@ sealed class CameraComponent : ScriptComponent
         // Apply the camera to the renderer
         this.gameObject.GetWorld().GetBehaviours().Add(this);
         this.gameObject.GetWorld().GetRenderer().Cameras.Add(this.Camera);
+        // Placed and sized now, so that a ray made before the first frame is drawn is valid.
+        UpdateView();
     }
     #endregion
 

@@ -38,12 +38,12 @@ public static class SampleGame
         var model = new Model(ModelId, false) { Texture = new Texture(Png(64, 32, 0xC08040FF)) };
         var body = new ModelNode(model.NodeTree, model.NodeTree.GenerateNextNodeId(), ushort.MaxValue, "Body");
         model.NodeTree.AddNode(body);
-        model.NodeTree.AddNode(new ModelNode(model.NodeTree, model.NodeTree.GenerateNextNodeId(), body.NodeId, "Lid") { Position = new Vector3(0, 10, 0), Size = new IntVector3(16, 4, 16) });
+        model.NodeTree.AddNode(new ModelNode(model.NodeTree, model.NodeTree.GenerateNextNodeId(), body.NodeId, "Lid") { Position = new Vector3(0, 0.625f, 0), Size = new IntVector3(16, 4, 16) });
         model.Animations.Add(AnimationId);
         var animation = new ModelAnimation(AnimationId) { Duration = 30 };
         var lid = new ModelNodeAnimation();
         lid.SetPositionKeyFrame(0, Vector3.Zero);
-        lid.SetPositionKeyFrame(15, new Vector3(0, 4, 0));
+        lid.SetPositionKeyFrame(15, new Vector3(0, 0.25f, 0));
         lid.SetOrientationKeyFrame(15, Quaternion.CreateFromAxisAngle(Vector3.Right, 0.5f));
         animation.NodeAnimationByNodeNames["Lid"] = lid;
 

@@ -2704,6 +2704,9 @@ namespace CraftStudioRuntime.InGame.Scripting
             ModelComponent component = (ModelComponent) _self [ "original" ];
             _self.Dispose ();
 
+            if ( component.GetModel () == null )
+                return null;
+
             return LuaAssets [ component.GetModel ().Id ];
         }
 
