@@ -18,7 +18,9 @@ sealed partial class GameHost
 
     /// <summary>
     /// Applies the window's client size to the back buffer, never below the form's minimum size
-    /// (640x480).
+    /// (640x480). The window has already resized the back buffer it draws to, so the changes are
+    /// applied only when the minimum makes them differ: applying them otherwise resizes the window
+    /// again, and while fullscreen toggles it raises Resize again from inside ApplyChanges.
     /// </summary>
     void Resize_Event()
     {
@@ -26,7 +28,8 @@ sealed partial class GameHost
 
         Graphics.PreferredBackBufferWidth = Math.Max(clientBounds.Width, Form.MinimumSize.Width);
         Graphics.PreferredBackBufferHeight = Math.Max(clientBounds.Height, Form.MinimumSize.Height);
-        Graphics.ApplyChanges();
+        if (Graphics.PreferredBackBufferWidth != GraphicsDevice.PresentationParameters.BackBufferWidth || Graphics.PreferredBackBufferHeight != GraphicsDevice.PresentationParameters.BackBufferHeight)
+            Graphics.ApplyChanges();
     }
     #endregion
 }

@@ -32,7 +32,7 @@ public static class SampleGame
         var files = luaFiles.ToList();
         if (files.Count == 0) files.Add(Path.Combine(AppContext.BaseDirectory, "sample", "sample.lua"));
         var package = new GamePackage("Sample Game", SceneId, Project.CurrentScriptAPIVersion);
-        package.Controls["Horizontal"] = new GameControl(0, "Horizontal") { Type = GameControl.ControlType.Axis, Source = GameControl.ControlSource.Keyboard, PositiveKey = Keys.Right, NegativeKey = Keys.Left };
+        package.Controls["Horizontal"] = new GameControl(0, "Horizontal") { Type = GameControl.ControlType.Axis, Source = GameControl.ControlSource.Keyboard, PositiveKey = Keys.Right, NegativeKey = Keys.Left, AxisSensitivity = 2, AxisGravity = 4 };
         package.Controls["Jump"] = new GameControl(1, "Jump") { Type = GameControl.ControlType.Button, Source = GameControl.ControlSource.Keyboard, PositiveKey = Keys.Space };
 
         var model = new Model(ModelId, false) { Texture = new Texture(Png(64, 32, 0xC08040FF)) };

@@ -25,6 +25,8 @@ namespace NuclearWinter
         // While the mouse is captured it is put back in the window centre after each sample;
         // the next frame's previous state is that centre, so that the two states differ by the motion
         MouseState m_nextPreviousMouseState;
+        // Until the first sample (or a capture) there is no previous state: the first one is its own
+        bool m_bHasPreviousMouseState;
 
         public InputManager(Game _game)
         {
@@ -36,9 +38,10 @@ namespace NuclearWinter
         {
             KeyboardState = Keyboard.GetState();
 
-            PreviousMouseState = m_nextPreviousMouseState;
             MouseState = Mouse.GetState();
+            PreviousMouseState = m_bHasPreviousMouseState ? m_nextPreviousMouseState : MouseState;
             m_nextPreviousMouseState = MouseState;
+            m_bHasPreviousMouseState = true;
 
             if (IsMouseCaptured && m_game.IsActive)
             {
@@ -89,6 +92,7 @@ namespace NuclearWinter
             Point center = CenterOfWindow();
             Mouse.SetPosition(center.X, center.Y);
             m_nextPreviousMouseState = new MouseState(center.X, center.Y, MouseState.ScrollWheelValue, MouseState.LeftButton, MouseState.MiddleButton, MouseState.RightButton, MouseState.XButton1, MouseState.XButton2);
+            m_bHasPreviousMouseState = true;
         }
 
         public void ReleaseMouse()

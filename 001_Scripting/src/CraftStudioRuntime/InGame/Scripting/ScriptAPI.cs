@@ -85,6 +85,8 @@ namespace CraftStudioRuntime.InGame.Scripting
         {
             GameInstance = _gameInstance;
             Lua = new Lua ();
+            // NLua passes strings as ASCII unless told otherwise; typed and shown text is UTF-8.
+            Lua.State.Encoding = System.Text.Encoding.UTF8;
             mLuaNewTable = Lua.LoadString ( "return {}", "NewTable" );
             maNetworkMessageHandlers = NewTable ();
             maLuaAssetNews = new Dictionary<Type, LuaFunction> ();
@@ -1355,11 +1357,11 @@ namespace CraftStudioRuntime.InGame.Scripting
         }
 
         /// <summary>
-        /// The package's control of that name, with its keys and buttons.
+        /// The name of the package's axis control of that name: what TX.GetAxis takes.
         /// </summary>
-        public GameControl OptionsGetAxis ( string _strAxisName )
+        public string OptionsGetAxis ( string _strAxisName )
         {
-            return GameInstance.GetHost ().GamePackage.Controls [ _strAxisName ];
+            return GameInstance.GetHost ().GamePackage.Controls [ _strAxisName ].Name;
         }
 
         #endregion
