@@ -1,8 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Collections.Concurrent;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
@@ -24,11 +28,37 @@ static class GameRunner
 
     /// <summary>
     /// Runs the game in the folder for the given number of frames, then hands the host to check before it is
-    /// disposed; onDraw sees each drawn frame.
+    /// disposed; onDraw sees each drawn frame. Every game runs on the same thread, as in one program: SDL, GL and
+    /// MonoGame's UI-thread work must not move between the threads the tests run on.
     /// </summary>
     public static void Run(string dir, int frames, Action<GameHost> check = null, Action<GameHost, int> onDraw = null)
     {
+        Exception error = null;
+        using var done = new ManualResetEventSlim();
+        gameThreadWork.Add(() =>
+        {
+            try { RunHere(dir, frames, check, onDraw); }
+            catch (Exception e) { error = e; }
+            finally { done.Set(); }
+        });
+        done.Wait();
+        if (error != null) ExceptionDispatchInfo.Throw(error);
+    }
+
+    static readonly BlockingCollection<Action> gameThreadWork = StartGameThread();
+
+    static BlockingCollection<Action> StartGameThread()
+    {
+        var work = new BlockingCollection<Action>();
+        new Thread(() => { foreach (var action in work.GetConsumingEnumerable()) action(); }) { IsBackground = true }.Start();
+        return work;
+    }
+
+    static void RunHere(string dir, int frames, Action<GameHost> check, Action<GameHost, int> onDraw)
+    {
         string cwd = Directory.GetCurrentDirectory();
+        // MonoGame closes the sound device when a game is disposed and opens it only once per process.
+        typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController").GetMethod("EnsureInitialized", Static).Invoke(null, null);
         var host = new GameHost(dir, false);
         host.Components.Add(new FrameHook(host, frames, onDraw));
         try
@@ -57,9 +87,10 @@ static class GameRunner
     /// MonoGame runs the work that other threads hand to the UI thread (the map's chunk buffers), and deletes
     /// the GL contexts of disposed devices, in its next loop: that would be the next test's game. Do both now.
     /// </summary>
+    const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
     static void FlushGraphicsWork()
     {
-        const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", Static).Invoke(null, null);
         typeof(GraphicsDevice).GetMethod("DisposeContexts", Static).Invoke(null, null);
     }

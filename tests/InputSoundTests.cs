@@ -115,13 +115,9 @@ public class InputSoundTests
         Assert.Equal(new Point(640, 480), backBuffer.Size);
     }
 
-    // MonoGame closes the sound device when a game is disposed and opens it once a process: open it again.
-    static void OpenSoundDevice() => typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController").GetMethod("EnsureInitialized", Static).Invoke(null, null);
-
     [Fact]
     public void SoundAssetsAndInstancesPlayFromScripts()
     {
-        OpenSoundDevice();
         try
         {
             GameRunner.Run(GameRunner.WriteGame(@"
@@ -208,7 +204,6 @@ public class InputSoundTests
     {
         string wav = File.ReadLines(Environment.GetEnvironmentVariable("ALSOFT_CONF")).Select(l => l.Split('=')).Single(p => p[0].Trim() == "file")[1].Trim();
         var lengthAt = new SortedDictionary<long, long>();
-        OpenSoundDevice();
         try
         {
             GameRunner.Run(GameRunner.WriteGame(@"

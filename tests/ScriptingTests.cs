@@ -114,9 +114,9 @@ public class ScriptingTests
             end
             """), 60, host =>
         {
-            Assert.Equal("B,C2 A C2 nil true nil true true nil Maps/Ground Camera,Crate,Ground,Behaviors C2 Camera,Crate,Ground,Behaviors true "
-                + "Camera,Crate,Ground,Behaviors,A 5 reloaded Camera,Crate,Ground,Behaviors ", host.World.GetScriptApi().Lua["r"]);
-            Assert.Equal(4, host.World.GetSceneTree().NodesById.Count);
+            Assert.Equal("B,C2 A C2 nil true nil true true nil Maps/Ground Camera,Crate,Ground,Behaviors,Text C2 Camera,Crate,Ground,Behaviors,Text true "
+                + "Camera,Crate,Ground,Behaviors,Text,A 6 reloaded Camera,Crate,Ground,Behaviors,Text ", host.World.GetScriptApi().Lua["r"]);
+            Assert.Equal(5, host.World.GetSceneTree().NodesById.Count);
         }, (host, frame) => drawn = frame + 1);
         Assert.True(drawn < 5, "TX.Exit ends the game");
     }
@@ -124,7 +124,7 @@ public class ScriptingTests
     [Fact]
     public void DestroyWaitsForTheEndOfTheFrameAndADestroyedObjectCannotBeMoved()
     {
-        Assert.Equal("true true 4 You can't set the parent of a destroyed object. nil nil nil ", Run(3, Helpers + """
+        Assert.Equal("true true 5 You can't set the parent of a destroyed object. nil nil nil ", Run(3, Helpers + """
             function asset:Update()
                 n = (n or 0) + 1
                 if n == 1 then

@@ -86,9 +86,7 @@ public class VisualScriptTests
         RunInSampleGame(script, lua =>
         {
             Assert.Equal(true, lua["reached"]);
-            // The sound nodes come last: they run where this process can still open a sound device.
-            if ((bool)lua.DoString("return pcall(function() TX.FindAsset('Sounds/Beep', 'Sound'):Play() end)")[0])
-                Assert.Equal(true, lua["finished"]);
+            Assert.Equal(true, lua["finished"]);
         });
     }
 
