@@ -5,6 +5,7 @@ using System.Collections.Concurrent;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using CraftStudio.Render.Map;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
@@ -84,14 +85,23 @@ static class GameRunner
     }
 
     /// <summary>
-    /// MonoGame runs the work that other threads hand to the UI thread (the map's chunk buffers), and deletes
-    /// the GL contexts of disposed devices, in its next loop: that would be the next test's game. Do both now.
+    /// MonoGame runs the work that other threads hand to the UI thread, and deletes the GL contexts of disposed
+    /// devices, in its next loop: that would be the next test's game. The map builds its chunks on worker threads
+    /// that hold a lock while they wait for the UI thread: run their work until none is left, then delete contexts.
     /// </summary>
     const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
     static void FlushGraphicsWork()
     {
-        typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", Static).Invoke(null, null);
+        var run = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", Static);
+        for (int idle = 0, tries = 0; idle < 3 && tries < 1000; tries++)
+        {
+            run.Invoke(null, null);
+            bool free = ThreadPool.PendingWorkItemCount == 0 && Monitor.TryEnter(typeof(RenderedMapChunk));
+            if (free) Monitor.Exit(typeof(RenderedMapChunk));
+            idle = free ? idle + 1 : 0;
+            Thread.Sleep(5);
+        }
         typeof(GraphicsDevice).GetMethod("DisposeContexts", Static).Invoke(null, null);
     }
 
