@@ -84,13 +84,13 @@ static class GameRunner
         return value;
     }
 
+    const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
     /// <summary>
     /// MonoGame runs the work that other threads hand to the UI thread, and deletes the GL contexts of disposed
     /// devices, in its next loop: that would be the next test's game. The map builds its chunks on worker threads
     /// that hold a lock while they wait for the UI thread: run their work until none is left, then delete contexts.
     /// </summary>
-    const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-
     static void FlushGraphicsWork()
     {
         var run = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", Static);

@@ -103,6 +103,7 @@ public class LibraryTests
     {
         Environment.SetEnvironmentVariable("MASTER_SERVER_HOST", "master.test");
         var featured = ProjectListEntry.FeaturedProjects;
+        Environment.SetEnvironmentVariable("MASTER_SERVER_HOST", null);
         Assert.All(featured, p => Assert.Equal(("master.test", Network.Port, ProjectType.Game), (p.Address.Hostname, p.Address.Port, p.CachedType)));
         Assert.Equal(featured.Count, featured.Select(p => p.Address.ProjectGUID).Distinct().Count());
     }

@@ -173,13 +173,13 @@ internal sealed partial class GameWorld
             gameObject.AwakeComponents();
         }
 
+        // Components an Awake added to a loaded object start with it below.
+        _queuedComponents.RemoveAll(component => context.LoadedObjects.Contains(component.GetGameObject()));
+
         foreach (GameObject gameObject in context.LoadedObjects)
         {
             gameObject.StartComponents();
         }
-
-        // Components an Awake added to a loaded object have just started with it.
-        _queuedComponents.RemoveAll(component => context.LoadedObjects.Contains(component.GetGameObject()));
 
         GetHost().ResetElapsedTime();
     }

@@ -66,7 +66,7 @@ sealed partial class MapComponent : ScriptComponent, CraftStudio.Render.IRendera
         {
             return;
         }
-        // The empty renderer never gets a tileset, so this check keeps it from drawing.
+        // Without a tileset (none found, or none set yet) nothing is drawn.
         if (this.MapRenderer.TileSet == null)
         {
             return;

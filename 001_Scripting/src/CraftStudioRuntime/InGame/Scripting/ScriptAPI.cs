@@ -1141,7 +1141,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                 Vector3.TransformNormal ( direction, compInverseGlobalMatrix )
             );
             IntVector3 hitBlockPosition = default ( IntVector3 ), adjacentBlockPosition = default ( IntVector3 );
-            if ( mapRenderer.GetRenderable ().RayIntersects ( ray, mapRenderer.GetMap ().Chunks, out hitBlockPosition, out adjacentBlockPosition, out fDistance, out normal ) )
+            if ( mapRenderer.GetRenderable ().RayIntersects ( ray, ref hitBlockPosition, ref adjacentBlockPosition, ref fDistance, ref normal ) )
             {
                 _vLuaNormal = CreateLuaVector3 ( normal );
 
