@@ -21,7 +21,7 @@ public class CommonTests
         return dir;
     }
 
-    static byte[] Bytes(Action<BinaryWriter> write)
+    internal static byte[] Bytes(Action<BinaryWriter> write)
     {
         var stream = new MemoryStream();
         var writer = new BinaryWriter(stream);

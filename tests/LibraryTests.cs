@@ -15,14 +15,7 @@ using Role = CraftStudioCommon.ProjectMember.MemberRole;
 /// <summary>Library jobs only an editor or a server calls, and the render primitives.</summary>
 public class LibraryTests
 {
-    static byte[] Bytes(Action<BinaryWriter> write)
-    {
-        var stream = new MemoryStream();
-        var writer = new BinaryWriter(stream);
-        write(writer);
-        writer.Flush();
-        return stream.ToArray();
-    }
+    static byte[] Bytes(Action<BinaryWriter> write) => CommonTests.Bytes(write);
 
     static BinaryReader Reader(Action<BinaryWriter> write) { return new BinaryReader(new MemoryStream(Bytes(write))); }
 
