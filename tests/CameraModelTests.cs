@@ -172,6 +172,40 @@ end", package =>
     }
 
     [Fact]
+    public void ASeeThroughModelShowsWhatIsDrawnAfterItBehindIt()
+    {
+        // The crate comes before the ground in the scene, whose floor lies behind it on screen. Once the map's chunks
+        // are built, the crate is drawn opaque, then hidden, then at half opacity.
+        var seen = new List<Vector3>();
+        GameRunner.Run(GameRunner.WriteGame("function asset:Update() end"), 40, null, (game, frame) =>
+        {
+            if (frame < 37) return;
+            var pixels = new Color[800 * 480];
+            game.GraphicsDevice.GetBackBufferData(pixels);
+            seen.Add(pixels[220 * 800 + 400].ToVector3());
+            Crate(game).Renderer.Opacity = frame == 37 ? 0 : 0.5f;
+        });
+        Assert.NotEqual(Vector3.Zero, seen[1]);
+        Assert.True(Vector3.Distance((seen[0] + seen[1]) / 2, seen[2]) < 0.02f, string.Join(" ", seen));
+    }
+
+    [Fact]
+    public void ATimeOnAKeyFrameShowsThatKeyFrame()
+    {
+        var tree = new NodeTree<ModelNode>(0);
+        var node = new ModelNode(tree, tree.GenerateNextNodeId(), ushort.MaxValue, "N");
+        var nodeAnimation = new ModelNodeAnimation();
+        nodeAnimation.SetPositionKeyFrame(0, Vector3.Zero);
+        nodeAnimation.SetPositionKeyFrame(15, Vector3.One);
+        var animation = new ModelAnimation(1) { Duration = 30 };
+        animation.NodeAnimationByNodeNames["N"] = nodeAnimation;
+        // Key frames hold their value up to the next one (constant interpolation).
+        var playback = new ModelAnimationPlayback(animation) { Time = 0.5f };
+        playback.GetNodePose(node, out var position, out _, out _, out _, out _);
+        Assert.Equal(Vector3.One, position);
+    }
+
+    [Fact]
     public void DestroyedCameraAndModelLeaveTheRendererAndReleaseTheTexture()
     {
         GameRunner.Run(GameRunner.WriteGame(@"function asset:Update()

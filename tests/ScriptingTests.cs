@@ -163,6 +163,22 @@ public class ScriptingTests
     }
 
     [Fact]
+    public void VectorAndQuaternionTablesNeedEachFieldAsANumber()
+    {
+        // One refused call a frame: NLua on Linux can't catch a second .NET exception within one call into Lua.
+        Assert.Equal("false 0,0,0 false 0,0,0 false true 1,2.5,3 ", Run(5, Helpers + """
+            function asset:Update()
+                n = (n or 0) + 1
+                local t = self.gameObject.transform
+                if n == 1 then add((pcall(t.SetPosition, t, { x = 1, y = 2 })), v(t:GetPosition()))
+                elseif n == 2 then add((pcall(t.SetPosition, t, { x = 1, y = "2", z = 3 })), v(t:GetPosition()))
+                elseif n == 3 then add((pcall(t.SetOrientation, t, { x = 0, y = 0, z = 0 })))
+                elseif n == 4 then add((pcall(t.SetPosition, t, { x = 1, y = 2.5, z = 3 })), v(t:GetPosition())) end
+            end
+            """));
+    }
+
+    [Fact]
     public void WorldValuesFollowTheParentChainAndSetParentKeepsThem()
     {
         Assert.Equal("5,0,0 0,45,0 0,135,0 0,0,0 3,4,5 0.5,0.5,0.5 0,0,0 -2.5,2,-3.5 ", Run(2, Helpers + """

@@ -114,10 +114,11 @@ public class VisualScriptTests
         }
         Piece(script, Then(TransformLookAt, Hole(), new ScriptNodeHoleVector3 { RawValue = new Vector3(10, 0, 0) }), 0, GetValue, "self.gameObject.transform");
         Set("yaw", GetValue, "self.gameObject.transform:GetEulerAngles().y");
-        Piece(script, Then(GameObjectSendMessage, Hole(), "Message", Hole()), 0, GetValue, "self.gameObject");
+        // A message event is the function of its name, and its body reads the data under the name "message".
+        Piece(script, Then(GameObjectSendMessage, Hole(), "OnHit", Hole()), 0, GetValue, "self.gameObject");
         Piece(script, last, 2, GetValue, "{ n = 7 }");
-        var message = script.CreateNode(Point.Zero, new ScriptNodeData(Event, new() { ScriptNodeEventType.Message, "data" }));
-        Piece(script, Statement(script, message, true, SetValue, "received", Hole()), 1, GetValue, "data.n");
+        var message = script.CreateNode(Point.Zero, new ScriptNodeData(Event, new() { ScriptNodeEventType.Message, "OnHit" }));
+        Piece(script, Statement(script, message, true, SetValue, "received", Hole()), 1, GetValue, "message.n");
 
         RunInSampleGame(script, lua =>
         {
@@ -181,7 +182,7 @@ public class VisualScriptTests
         {
             For => "i", ForEach => "k", BooleanOp => "and", Compare => "<", BigFourOp => "+", DefineLocalVariable or SetValue or GetValue => "x",
             MathRoundFloorCeil => "round", MathCosSinTan => "cos", MathDegreesRadians => "deg", Vector3Interpolation => "Slerp",
-            RayIntersects => "IntersectsPlane", TransformMove => "Oriented", CameraProjectionMode => "Orthographic", Event => "data", _ => "Message",
+            RayIntersects => "IntersectsPlane", TransformMove => "Oriented", CameraProjectionMode => "Orthographic", Event => "OnHit", _ => "Message",
         },
         H.NumberValue => 1.0,
         H.BooleanValue => true,

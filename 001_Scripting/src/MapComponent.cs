@@ -56,6 +56,8 @@ sealed partial class MapComponent : ScriptComponent, CraftStudio.Render.IRendera
         this.MapRenderer.GetCameraCenterChunks = new Func<List<IntVector3>>(GetCenterChunks);
     }
 
+    public float Opacity { get { return this.MapRenderer.Opacity; } }
+
     #region Methods
     /// <summary>
     /// Draws this component.

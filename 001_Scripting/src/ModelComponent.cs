@@ -66,6 +66,8 @@ sealed class ModelComponent : ScriptComponent, CraftStudio.Render.IRenderable
         this.gameObject.GetWorld().GetRenderer().PopWorldMatrix();
     }
 
+    public float Opacity { get { return Renderer.Opacity; } }
+
     public CraftStudioCommon.ProjectData.Model GetModel()
     {
         return this.Model;

@@ -37,7 +37,8 @@ abstract partial class ScriptComponent
 
     /// <summary>
     /// Start: runs after every object loaded with this one is awake, or, for a component added at
-    /// run time, before its first update.
+    /// run time, at the beginning of the next frame's update. Where its object's components are
+    /// updated after it was added in the same frame, it gets that Update before its Start.
     /// </summary>
     public virtual void OnStop()
     {

@@ -98,6 +98,8 @@ sealed class TextComponent : ScriptComponent, IRenderable
     {
     }
 
+    public float Opacity { get { return this.GetTextRenderer().Opacity; } }
+
     public void Draw()
     {
         // Push and Pop must stay paired so the text draws in this object's world space without

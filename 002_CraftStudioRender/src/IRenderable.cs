@@ -6,5 +6,11 @@ namespace CraftStudio.Render
     public interface IRenderable
     {
         void Draw();
+
+        /// <summary>
+        /// Below 1, the renderer draws this after everything opaque, so that what lies behind it
+        /// shows through.
+        /// </summary>
+        float Opacity { get; }
     }
 }

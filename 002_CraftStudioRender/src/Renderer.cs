@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -84,7 +85,9 @@ namespace CraftStudio.Render
                 m_effect.FogStart = camera.FogMinDistance;
                 m_effect.FogEnd = camera.FogMaxDistance;
 
-                foreach (IRenderable renderable in this.Renderable.GetRenderablesInFrustum(camera.ViewMatrix * camera.ProjectionMatrix))
+                // Depth is written as each renderable is drawn, so what is see-through comes last
+                // (the sort keeps the order within each group): what lies behind it is then there.
+                foreach (IRenderable renderable in this.Renderable.GetRenderablesInFrustum(camera.ViewMatrix * camera.ProjectionMatrix).OrderBy(renderable => renderable.Opacity < 1.0f))
                 {
                     renderable.Draw();
                 }

@@ -83,7 +83,9 @@ namespace CraftStudio.Render.Model
             if (!this.Animation.NodeAnimationByNodeNames.TryGetValue(_node.Name, out nodeAnimation))
                 return;
 
-            float fFrame = this.Time / ModelAnimation.FrameDuration;
+            // FrameDuration (1/30) is not exact in floating point: without the rounding a time on
+            // a key frame, such as 0.5 s, would give 14.999999 and the frame before it.
+            float fFrame = (float)Math.Round(this.Time / ModelAnimation.FrameDuration, 4);
             ushort uiPrev, uiNext;
             float fAmount;
 

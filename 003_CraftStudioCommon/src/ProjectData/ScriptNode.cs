@@ -160,10 +160,12 @@ namespace CraftStudioCommon.ProjectData
                             sEvent = "asset:Update";
                             break;
                         case ScriptNodeEventType.Message:
-                            // For message events, the second hole supplies the parameter list
-                            // verbatim, for example "data" gives "function asset:Message(data)".
-                            sEvent = "asset:Message";
-                            sMessage = (string)Data.HoleValues[1];
+                            // For message events, the second hole supplies the function name
+                            // verbatim, which SendMessage calls by that name. The parameter list is
+                            // the fixed name "message", for example "OnHit" gives
+                            // "function asset:OnHit(message)".
+                            sEvent = "asset:" + (string)Data.HoleValues[1];
+                            sMessage = "message";
                             break;
                     }
                     // The header ends with "\n" so the child body starts on its own line, even
@@ -885,8 +887,7 @@ namespace CraftStudioCommon.ProjectData
                     sCode += pGetScriptGameObject.SerializeToLua(_script, _uiScriptAPIVersion);
                     // Script API version 4 and later fetch a scripted behavior by its script asset
                     // through ":GetScriptedBehavior(". Earlier versions name that lookup
-                    // ":GetScriptedComponent(". This is the only place in this method where the API
-                    // version changes the output.
+                    // ":GetScriptedComponent(".
                     if (_uiScriptAPIVersion >= 4)
                     {
                         sCode += ":GetScriptedBehavior(";
@@ -1008,9 +1009,11 @@ namespace CraftStudioCommon.ProjectData
                     sCode = sCode + pRotateObject.SerializeToLua(_script, _uiScriptAPIVersion);
                     bool bIsLocal = (bool)Data.HoleValues[2];
                     // ":RotateLocal(" is chosen by the third hole. The rotation value is taken from
-                    // the second hole.
+                    // the second hole: Euler angles, which from script API version 2 on go to
+                    // RotateEulerAngles and RotateLocalEulerAngles (Rotate then takes a quaternion).
                     string sLocalString = bIsLocal ? "Local" : string.Empty;
-                    sCode = sCode + ":Rotate" + sLocalString + "(";
+                    string sEulerAnglesString = _uiScriptAPIVersion >= 2 ? "EulerAngles" : string.Empty;
+                    sCode = sCode + ":Rotate" + sLocalString + sEulerAnglesString + "(";
                     ScriptNodeHoleVector3 pRotationValue = (ScriptNodeHoleVector3)Data.HoleValues[1];
                     sCode += pRotationValue.SerializeToLua(_script, _uiScriptAPIVersion);
                     sCode += ")";

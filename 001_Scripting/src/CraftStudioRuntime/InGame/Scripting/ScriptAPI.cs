@@ -799,12 +799,12 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         /// <summary>
         /// Lua numbers arrive as long when they are whole and as double otherwise, so each field is
-        /// converted to float; a missing field or a value that is not a number throws. The table
-        /// handle is released here.
+        /// unboxed as one of those before it is narrowed to float; a missing field or a value that
+        /// is not a number throws. The table handle is released here.
         /// </summary>
         internal Vector3 UnpackLuaVector3 ( LuaTable _vLua )
         {
-            Vector3 res = new Vector3 ( Convert.ToSingle ( _vLua [ "x" ] ), Convert.ToSingle ( _vLua [ "y" ] ), Convert.ToSingle ( _vLua [ "z" ] ) );
+            Vector3 res = new Vector3 ( UnpackLuaNumber ( _vLua [ "x" ] ), UnpackLuaNumber ( _vLua [ "y" ] ), UnpackLuaNumber ( _vLua [ "z" ] ) );
             _vLua.Dispose ();
             return res;
         }
@@ -817,9 +817,14 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         internal Quaternion UnpackLuaQuaternion ( LuaTable _qLua )
         {
-            Quaternion res = new Quaternion ( Convert.ToSingle ( _qLua [ "x" ] ), Convert.ToSingle ( _qLua [ "y" ] ), Convert.ToSingle ( _qLua [ "z" ] ), Convert.ToSingle ( _qLua [ "w" ] ) );
+            Quaternion res = new Quaternion ( UnpackLuaNumber ( _qLua [ "x" ] ), UnpackLuaNumber ( _qLua [ "y" ] ), UnpackLuaNumber ( _qLua [ "z" ] ), UnpackLuaNumber ( _qLua [ "w" ] ) );
             _qLua.Dispose ();
             return res;
+        }
+
+        static float UnpackLuaNumber ( object _value )
+        {
+            return _value is long ? (long) _value : (float) (double) _value;
         }
 
         internal LuaTable CreateLuaQuaternion ( Quaternion _q, bool _bIsOrphaned = true )
