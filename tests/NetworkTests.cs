@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using Lidgren.Network;
 using Xunit;
 
 /// <summary>
@@ -42,7 +43,7 @@ end
 
     static int port;
 
-    static string RunNet(string body, Action<GameHost> check = null)
+    static string RunNet(string body, Action<GameHost> check = null, Action<GameHost, int> onDraw = null)
     {
         var listener = TcpListener.Create(0);
         listener.Start();
@@ -53,7 +54,7 @@ end
         {
             log = Convert.ToString(host.World.GetScriptApi().Lua["out"]);
             check?.Invoke(host);
-        });
+        }, onDraw);
         return log;
     }
 
@@ -139,6 +140,48 @@ function B:Echo(m)
 end");
         // Numbers travel as doubles: the index comes back as a float
         Assert.Equal("function false\n1.0 true\n2.0 true\n3.0 true\nno args true\n", log);
+    }
+
+    [Fact]
+    public void MessagesWithAnUnknownValueTypeOrCutShortAreDroppedOnBothSides()
+    {
+        // Each bad message is sent both ways once the client is connected; then a good one goes up and comes back.
+        string log = RunNet(@"
+function B:NetAwake()
+    TX.NetworkRegisterMessageHandler(B.Up, networkMessageSide.server)
+    TX.NetworkRegisterMessageHandler(B.Down, networkMessageSide.players)
+    TX.NetworkServerStart(PORT)
+    TX.NetworkConnect('localhost', PORT)
+end
+function B:NetUpdate()
+    if bad and not self.sent then self.sent = true self.sync:SendMessageToServer('Up', { n = 1 }) end
+end
+function B:Up(m) log('up ' .. m.n) self.sync:SendMessageToPlayers('Down', { n = 2 }) end
+function B:Down(m) log('down ' .. m.n) TX.Exit() end", onDraw: (host, frame) =>
+        {
+            var world = host.World;
+            if (world.GetScriptApi().Lua["bad"] != null || world.Client?.ConnectionStatus != NetConnectionStatus.Connected) return;
+            for (int kind = 0; kind < 3; kind++)
+            {
+                NetOutgoingMessage up = world.Client.CreateMessage(), down = world.Server.CreateMessage();
+                foreach (NetOutgoingMessage message in new[] { up, down })
+                {
+                    message.Write((byte)0);
+                    if (kind == 0) { message.Write((byte)7); continue; } // the id cut short
+                    message.Write(7u);
+                    message.Write("Up");
+                    message.Write((byte)2);
+                    message.Write((byte)0);
+                    message.Write("n");
+                    message.Write((byte)(kind == 1 ? 9 : 1)); // an unknown value type, or a number and no second entry
+                    message.Write(1.0);
+                }
+                world.Client.SendMessage(up, NetDeliveryMethod.ReliableOrdered, 0);
+                world.Server.SendMessage(down, world.Server.Connections, NetDeliveryMethod.ReliableOrdered, 0);
+            }
+            world.GetScriptApi().Lua["bad"] = true;
+        });
+        Assert.Equal("up 1.0\ndown 2.0\n", log);
     }
 
     [Fact]

@@ -431,11 +431,20 @@ internal sealed partial class GameWorld
 
     private void OnNetworkMessage(NetIncomingMessage im, uint sender, bool isServer)
     {
-        uint gameObjectId = im.ReadUInt32();
-        string name = im.ReadString();
-
+        uint gameObjectId;
+        string name;
         var values = GetScriptApi().NewTable();
-        ReadBackUpLuaTable(im, values);
+        // A message with an unknown value type, or cut short, is dropped.
+        try
+        {
+            gameObjectId = im.ReadUInt32();
+            name = im.ReadString();
+            ReadBackUpLuaTable(im, values);
+        }
+        catch (Exception e) when (e is NotSupportedException || e is NetException)
+        {
+            return;
+        }
 
         NetworkSyncComponent networkSync;
         if (_nodeIdGameObjectMap.TryGetValue(gameObjectId, out networkSync))

@@ -1,11 +1,17 @@
 // Stand-in for Lidgren.Network's NetBuffer (the networking library is not served here):
 // a byte buffer with the typed writes and reads the callers use, little-endian, strings as
-// a 32-bit byte count followed by UTF-8.
+// a 32-bit byte count followed by UTF-8. A read past the end throws NetException, as the
+// library's reads do.
 using System;
 using System.Text;
 
 namespace Lidgren.Network
 {
+    public class NetException : Exception
+    {
+        public NetException(string _message) : base(_message) { }
+    }
+
     public class NetBuffer
     {
         protected byte[] m_data = new byte[16];
@@ -37,7 +43,7 @@ namespace Lidgren.Network
         byte[] Take(int _count)
         {
             if (m_readPosition + _count > m_length)
-                throw new IndexOutOfRangeException("Trying to read past the end of the buffer");
+                throw new NetException("Trying to read past the end of the buffer");
             byte[] bytes = new byte[_count];
             Buffer.BlockCopy(m_data, m_readPosition, bytes, 0, _count);
             m_readPosition += _count;
