@@ -208,7 +208,7 @@ function B:NetUpdate()
         TX.Exit()
     end
 end");
-        Assert.Equal("again false\nserver up\nany up\nplayers down\nserver down\nany down\n", log);
+        Assert.Equal("again false\nserver up\nany up\nplayers down\nany down\n", log);
     }
 
     [Fact]

@@ -2168,16 +2168,16 @@ namespace CraftStudioRuntime.InGame.Scripting
                 LuaFunction scriptMethod = (LuaFunction) scriptInstance [ _strMethodName ];
                 if ( scriptMethod != null )
                 {
-                    // By the test below, a handler registered for players is skipped for messages
-                    // sent to the server, while server and any handlers run in both directions.
+                    // By the test below, a handler registered for players runs only for messages
+                    // sent to players, a server one only for messages sent to the server, and an
+                    // any handler for both.
                     if ( maNetworkMessageHandlers [ scriptMethod ] != null )
                     {
                         NetworkMessageTarget side = (NetworkMessageTarget) maNetworkMessageHandlers [ scriptMethod ];
                         // Notify when:
                         // - this method is listening for "any" message
-                        // - or this method is sent from the server
-                        // - or this method is sent to the server
-                        if ( side == NetworkMessageTarget.Any || !_bSentToServer || side == NetworkMessageTarget.Server )
+                        // - or this method listens on the side the message is sent to
+                        if ( side == NetworkMessageTarget.Any || side == ( _bSentToServer ? NetworkMessageTarget.Server : NetworkMessageTarget.Players ) )
                             scriptMethod.Call ( scriptInstance, _args, _uiSenderPlayerId );
                     }
                 }
