@@ -105,6 +105,16 @@ end");
     }
 
     [Fact]
+    public void ScriptsDeliveryMethodsAreTheSameNamedOnes()
+    {
+        RunNet("function B:NetAwake() TX.Exit() end", host =>
+        {
+            foreach (var method in new[] { NetDeliveryMethod.Unreliable, NetDeliveryMethod.UnreliableSequenced, NetDeliveryMethod.ReliableSequenced })
+                Assert.Equal(method, host.World.GetScriptApi().Lua["NetDeliveryMethod." + method]);
+        });
+    }
+
+    [Fact]
     public void TheGamesShutdownStopsItsServerAndClient()
     {
         RunNet(@"
