@@ -102,12 +102,13 @@ internal sealed class GameObject : Node<GameObject>
     }
 
     /// <summary>
-    /// Returns the first component that matches the type
+    /// Returns the first component that matches the type, or null when there is none
     /// </summary>
     /// <typeparam name="T">The type of the component that should be retrieved</typeparam>
     public T GetComponent<T>() where T : ScriptComponent
     {
-        return (T)_components[typeof(T)][0];
+        IList<ScriptComponent> components = GetComponentsByType(typeof(T));
+        return components.Count > 0 ? (T)components[0] : null;
     }
 
     /// <summary>
