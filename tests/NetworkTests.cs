@@ -90,7 +90,11 @@ function B:NetAwake()
     TX.NetworkRegisterMessageHandler(B.ToServer, networkMessageSide.server)
     TX.NetworkRegisterMessageHandler(B.ToPlayers, networkMessageSide.players)
     TX.NetworkServerStart(PORT)
-    TX.NetworkConnect('localhost', PORT, function() self.sync:SendMessageToServer('ToServer', B.sent) end)
+    TX.NetworkConnect('localhost', PORT, function()
+        local long = {} for i = 1, 256 do long[i] = i end
+        log('256 entries ' .. tostring(pcall(self.sync.SendMessageToServer, self.sync, 'ToServer', long)))
+        self.sync:SendMessageToServer('ToServer', B.sent)
+    end)
 end
 function B:ToServer(t, sender)
     log('server got ' .. tostring(B.same(t, B.sent)) .. ' from ' .. sender)
@@ -101,7 +105,7 @@ function B:ToPlayers(t, sender)
     log('player got ' .. tostring(t.all or B.same(t, B.sent)) .. ' from ' .. sender)
     if t.all then TX.Exit() end
 end");
-        Assert.Equal("server got true from 0\nplayer got true from 0\nplayer got true from 0\n", log);
+        Assert.Equal("256 entries false\nserver got true from 0\nplayer got true from 0\nplayer got true from 0\n", log);
     }
 
     [Fact]

@@ -3315,8 +3315,10 @@ namespace CraftStudioRuntime.InGame.Scripting
         /// </summary>
         void WriteRemoteMessageTable ( NetOutgoingMessage _msg, LuaTable _table )
         {
-            // The entry count takes a single byte, so a table must stay within 255 entries; the
-            // cast keeps only the low eight bits, so 300 entries would write a count of 44.
+            // The entry count takes a single byte, so a table must stay within 255 entries; a
+            // larger one throws ContentException before anything is sent.
+            if ( _table.Keys.Count > byte.MaxValue )
+                throw new ContentException ( string.Format ( "Not transmittable table: {0} entries (at most {1})", _table.Keys.Count, byte.MaxValue ) );
             _msg.Write ( (byte) _table.Keys.Count );
             foreach ( KeyValuePair<object, object> entry in Lua.GetTableDict ( _table ) )
             {
