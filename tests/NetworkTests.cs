@@ -175,19 +175,20 @@ function B:Down(m) log('down ' .. m.n) TX.Exit() end", onDraw: (host, frame) =>
         {
             var world = host.World;
             if (world.GetScriptApi().Lua["bad"] != null || world.Client?.ConnectionStatus != NetConnectionStatus.Connected) return;
-            for (int kind = 0; kind < 3; kind++)
+            for (int kind = 0; kind < 4; kind++)
             {
                 NetOutgoingMessage up = world.Client.CreateMessage(), down = world.Server.CreateMessage();
                 foreach (NetOutgoingMessage message in new[] { up, down })
                 {
+                    if (kind == 0) continue; // empty
                     message.Write((byte)0);
-                    if (kind == 0) { message.Write((byte)7); continue; } // the id cut short
+                    if (kind == 1) { message.Write((byte)7); continue; } // the id cut short
                     message.Write(7u);
                     message.Write("Up");
                     message.Write((byte)2);
                     message.Write((byte)0);
                     message.Write("n");
-                    message.Write((byte)(kind == 1 ? 9 : 1)); // an unknown value type, or a number and no second entry
+                    message.Write((byte)(kind == 2 ? 9 : 1)); // an unknown value type, or a number and no second entry
                     message.Write(1.0);
                 }
                 world.Client.SendMessage(up, NetDeliveryMethod.ReliableOrdered, 0);

@@ -365,6 +365,9 @@ internal sealed partial class GameWorld
                     break;
                 case NetIncomingMessageType.Data:
                     {
+                        // An empty message has no type and is dropped.
+                        if (im.LengthBytes == 0)
+                            break;
                         NetMessageType messageType = (NetMessageType)im.ReadByte();
                         if (messageType == NetMessageType.GameObjectMessage)
                         {
@@ -409,6 +412,9 @@ internal sealed partial class GameWorld
                     break;
                 case NetIncomingMessageType.Data:
                     {
+                        // An empty message has no type and is dropped.
+                        if (im.LengthBytes == 0)
+                            break;
                         NetMessageType messageType = (NetMessageType)im.ReadByte();
                         if (messageType == NetMessageType.GameObjectMessage)
                         {

@@ -18,6 +18,8 @@ namespace Lidgren.Network
         protected int m_length;
         protected int m_readPosition;
 
+        public int LengthBytes { get { return m_length; } }
+
         internal byte[] GetBytes()
         {
             byte[] bytes = new byte[m_length];
