@@ -79,6 +79,17 @@ public class LibraryTests
     }
 
     [Fact]
+    public void SceneNodeTakesAMirroredGlobalMatrix()
+    {
+        var node = SampleGame.AddNode(new Scene(1), "Mirror", Vector3.Zero);
+        var global = Matrix.CreateScale(2, -1, 1) * Matrix.CreateRotationY(0.5f) * Matrix.CreateTranslation(1, 2, 3);
+        node.SetupFromGlobalMatrix(global);
+        var placed = node.ComputeGlobalMatrix();
+        for (int i = 0; i < 16; i++)
+            Assert.Equal(global[i], placed[i], 4);
+    }
+
+    [Fact]
     public void MemberRolesGrantTheirPermissions()
     {
         foreach (Role role in Enum.GetValues(typeof(Role)))

@@ -382,8 +382,8 @@ namespace CraftStudioCommon
 		}
 
 		/// <summary>
-		/// Scale is the length of each basis row, and its sign comes from the product of that row's
-		/// four entries, including the M14, M24 or M34 column.
+		/// Scale is the length of each basis row; a mirroring matrix (a negative determinant of the
+		/// upper 3x3) gets a negative X scale, so the rotation is built from an unmirrored basis.
 		/// </summary>
 		public static bool MatrixDecompose(Matrix _matrix, out Vector3 scale, out Quaternion rotation, out Vector3 translation)
 		{
@@ -391,12 +391,10 @@ namespace CraftStudioCommon
 			translation.Y = _matrix.M42;
 			translation.Z = _matrix.M43;
 
-			float signX = (Math.Sign(_matrix.M11 * _matrix.M12 * _matrix.M13 * _matrix.M14) < 0) ? -1 : 1;
-			float signY = (Math.Sign(_matrix.M21 * _matrix.M22 * _matrix.M23 * _matrix.M24) < 0) ? -1 : 1;
-			float signZ = (Math.Sign(_matrix.M31 * _matrix.M32 * _matrix.M33 * _matrix.M34) < 0) ? -1 : 1;
+			float signX = (Math.Sign(_matrix.M11 * (_matrix.M22 * _matrix.M33 - _matrix.M23 * _matrix.M32) - _matrix.M12 * (_matrix.M21 * _matrix.M33 - _matrix.M23 * _matrix.M31) + _matrix.M13 * (_matrix.M21 * _matrix.M32 - _matrix.M22 * _matrix.M31)) < 0) ? -1 : 1;
 			scale.X = signX * (float)Math.Sqrt(_matrix.M11 * _matrix.M11 + _matrix.M12 * _matrix.M12 + _matrix.M13 * _matrix.M13);
-			scale.Y = signY * (float)Math.Sqrt(_matrix.M21 * _matrix.M21 + _matrix.M22 * _matrix.M22 + _matrix.M23 * _matrix.M23);
-			scale.Z = signZ * (float)Math.Sqrt(_matrix.M31 * _matrix.M31 + _matrix.M32 * _matrix.M32 + _matrix.M33 * _matrix.M33);
+			scale.Y = (float)Math.Sqrt(_matrix.M21 * _matrix.M21 + _matrix.M22 * _matrix.M22 + _matrix.M23 * _matrix.M23);
+			scale.Z = (float)Math.Sqrt(_matrix.M31 * _matrix.M31 + _matrix.M32 * _matrix.M32 + _matrix.M33 * _matrix.M33);
 
 			// A zero axis gives no usable rotation, so rotation falls back to identity and the
 			// method returns false; scale and translation are still set.
