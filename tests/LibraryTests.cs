@@ -32,6 +32,7 @@ public class LibraryTests
         project.TrashedAssetEntries.Add(trashed);
         foreach (var entry in new ProjectEntry[] { folder, scene, trashed })
             project.EntriesById[entry.Id] = entry;
+        project.GameControls.Reverse();
 
         byte[] saved = Bytes(project.Serialize);
         var loaded = Project.Deserialize(project.GUID, new BinaryReader(new MemoryStream(saved)));
@@ -41,6 +42,7 @@ public class LibraryTests
         Assert.Equal("Before boss", ((ProjectAssetEntry)Assert.Single(loadedFolder.Children)).Revisions[0]);
         Assert.Same(loaded.EntriesById[trashed.Id], Assert.Single(loaded.TrashedAssetEntries));
         Assert.Equal((3, 3), (loaded.GetNextEntryId(), loaded.GetNextControlId()));
+        Assert.Equal(project.GameControls.Select(c => c.Id), loaded.GameControls.Select(c => c.Id));
     }
 
     [Fact]

@@ -231,11 +231,11 @@ namespace CraftStudioCommon
 			// The length of this array is often slightly smaller than the actual next available id, which has no consequence
 			_writer.Write(muiNextControlId);
 
-			_writer.Write((ushort) GameControlsById.Count);
-			// Written in dictionary order, while deserialization rebuilds GameControls in read
-			// order, so the list order is not guaranteed to survive a round trip.
-			foreach (var kvp in GameControlsById)
-				kvp.Value.Serialize(_writer);
+			_writer.Write((ushort) GameControls.Count);
+			// Written in list order, which deserialization rebuilds GameControls in, so the
+			// user's order survives a round trip.
+			foreach (var control in GameControls)
+				control.Serialize(_writer);
 		}
 
 		public void DeserializeControls(dynamic _reader, ushort _uiProjectFormatVersion)
