@@ -6,6 +6,7 @@ using CraftStudio.Render.Primitives;
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 using CraftStudioCommon.ProjectData.Components;
+using CraftStudioCommon.Serialization;
 using CraftStudioMasterCommon;
 using Lidgren.Network;
 using Microsoft.Xna.Framework;
@@ -70,6 +71,21 @@ public class LibraryTests
             w.Write((ushort)1); w.Write((ushort)1); w.Write((ushort)0); w.Write(ProjectEntry.InvalidEntryId); w.Write("Scenes"); w.Write((byte)(128 + 2)); }));
         Assert.Equal((ushort.MaxValue, 0, 3), (old.StartupSceneId, (int)old.ScriptAPIVersion, old.GameControls.Count));
         Assert.IsType<ProjectFolderEntry>(Assert.Single(old.RootEntriesByType[ProjectEntryType.Scene]));
+
+        // Scene format 3 saves component ids but no id counter: a component added after loading takes a free id.
+        var scene = (Scene)Asset.Deserialize(1, Bytes(w => { w.Write((byte)ProjectEntryType.Scene); w.Write((ushort)3); w.Write((ushort)1); w.Write((ushort)1);
+            w.Write((ushort)0); w.Write(ushort.MaxValue); w.Write("Old"); w.Write((byte)1); w.Write((ushort)0); w.Write((byte)GameObjectComponentType.Transform);
+            w.Write(Vector3.Zero); w.Write(Vector3.One); w.Write(Vector3.Zero); }));
+        var node = scene.NodeTree.NodesById[0];
+        node.AddComponent(GameObjectComponentType.ModelRenderer);
+        Assert.True(node.TryGetComponentById(0, out var transform) && transform == node.Transform);
+
+        // Script format 3 has no visual flag: its scripts are node graphs, and an arithmetic operator node becomes BigFourOp.
+        var script = (Script)Asset.Deserialize(2, Bytes(w => { w.Write((byte)ProjectEntryType.Script); w.Write((ushort)3); w.Write(1u); w.Write(1u);
+            w.Write(0u); w.Write(uint.MaxValue); w.Write(uint.MaxValue); w.Write(uint.MaxValue); w.Write(byte.MaxValue); w.Write(Point.Zero);
+            w.Write("ScriptNodeTypeBinaryOperatorAdd"); w.Write(uint.MaxValue); w.Write(uint.MaxValue); w.Write((ushort)0); w.Write((ushort)0); }));
+        Assert.True(script.IsVisual);
+        Assert.Equal((ScriptNodeType.BigFourOp, "+"), (script.NodesById[0].Data.NodeType, (string)script.NodesById[0].Data.HoleValues[0]));
 
         Assert.Throws<NotSupportedException>(() => Project.Deserialize(Guid.NewGuid(), Reader(w => w.Write((byte)(Project.CurrentFormatVersion + 1)))));
 

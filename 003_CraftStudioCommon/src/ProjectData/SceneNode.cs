@@ -110,6 +110,9 @@ namespace CraftStudioCommon.ProjectData
                     if(_uiFormatVersion < 3)
                         component.ComponentId = (ushort)i;
                     node.m_componentsById[component.ComponentId] = component;
+                    // Before version 4 no counter is saved, so it is moved past each loaded id.
+                    if (_uiFormatVersion < 4)
+                        node.m_uiCurrentComponentId = Math.Max(node.m_uiCurrentComponentId, (ushort)(component.ComponentId + 1));
                     if (component is CraftStudioCommon.ProjectData.Components.Transform)
                         node.Transform = (CraftStudioCommon.ProjectData.Components.Transform)component;
                 }

@@ -44,9 +44,10 @@ namespace CraftStudioCommon.ProjectData
             // even for loaded scripts.
             ScriptProperties = new List<ScriptProperty>();
             ScriptPropertiesById = new Dictionary<ushort,ScriptProperty>();
+            // Loading sets the flag too: files older than version 4 carry none and keep this one.
+            IsVisual = _bIsVisual;
             if (_bNew)
             {
-                IsVisual = _bIsVisual;
                 if (IsVisual)
                 {
                     NodesById = new Dictionary<uint, ScriptNode>();

@@ -282,7 +282,7 @@ namespace CraftStudioCommon.ProjectData
                 {
                     object oFirstOperand = DeserializeHoleValue(_reader, ScriptNodeHoleType.Expression, _uiFormatVersion);
                     object oSecondOperand = DeserializeHoleValue(_reader, ScriptNodeHoleType.Expression, _uiFormatVersion);
-                    NodeType = ScriptNodeType.Compare;
+                    NodeType = ScriptNodeType.BigFourOp;
                     switch (sNodeType)
                     {
                         case "ScriptNodeTypeBinaryOperatorAdd":
