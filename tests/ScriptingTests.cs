@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using CraftStudioCommon.ProjectData;
 using CraftStudioCommon.Runtime;
 using Xunit;
 
@@ -44,7 +45,7 @@ public class ScriptingTests
                     end
                 end
                 function asset:Hello(args) add("Hello" .. args.n, self.gameObject:GetName()) end
-                """, "function asset:Update() self.gameObject:SetName('') end");
+                """, "function asset:Update() self.gameObject:SetName('') end", new Script(0, true, false).Content);
         }
         finally
         {
@@ -55,6 +56,8 @@ public class ScriptingTests
         // The failing script is logged with the C# side's own message, every frame, and the game goes on.
         Assert.Contains("Error executing script Scripts/Script1 in node 'Behaviors'", errors.ToString());
         Assert.Contains("Object name cannot be null or empty.", errors.ToString());
+        // The content a new text script starts with loads.
+        Assert.DoesNotContain("Scripts/Script2", errors.ToString());
     }
 
     [Fact]

@@ -65,7 +65,7 @@ namespace CraftStudioCommon.ProjectData
                 }
                 else
                 {
-                    Content = "-- This function is called at least once after your map, models and possibly other assets have been loaded.\nfunction Awake()\n\tlocal transform = gameObject.Transform.Position = Vector3.Zero;\n\nend\n\n-- This function is called once per frame.\nfunction Update()\nend";
+                    Content = "-- This function is called at least once after your map, models and possibly other assets have been loaded.\nfunction Awake()\n\tgameObject.Transform.Position = Vector3.Zero;\n\nend\n\n-- This function is called once per frame.\nfunction Update()\nend";
                 }
             }
         }
