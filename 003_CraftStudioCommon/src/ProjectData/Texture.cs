@@ -99,7 +99,9 @@ namespace CraftStudioCommon.ProjectData
                 // of scaling by resolution.
                 bitmapToDraw.SetResolution(96, 96);
                 g.DrawImage(bitmapToDraw, _uiX, _uiY);
+                bitmapToDraw.Dispose();
             }
+            g.Dispose();
 
             m_bNeedRawDataReconstruction = true;
         }

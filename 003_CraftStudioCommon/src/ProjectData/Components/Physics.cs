@@ -161,7 +161,8 @@ namespace CraftStudioCommon.ProjectData.Components
         }
 
         /// <summary>
-        /// Only model and map ids are remapped here; the tile set id keeps its old value.
+        /// Model, map and tile set ids are remapped; one missing from the mapping becomes
+        /// InvalidEntryId (for the tile set: use the map's).
         /// </summary>
         public override void UpdateAssetReferences(Dictionary<ushort, ushort> _aEntryMapping)
         {
@@ -170,6 +171,9 @@ namespace CraftStudioCommon.ProjectData.Components
 
             if (!_aEntryMapping.TryGetValue(MapId, out MapId))
                 MapId = ProjectEntry.InvalidEntryId;
+
+            if (!_aEntryMapping.TryGetValue(TileSetId, out TileSetId))
+                TileSetId = ProjectEntry.InvalidEntryId;
         }
 
         /// <summary>
