@@ -6,6 +6,7 @@ using CraftStudio.Render.Primitives;
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 using CraftStudioCommon.ProjectData.Components;
+using CraftStudioCommon.Serialization;
 using CraftStudioMasterCommon;
 using Lidgren.Network;
 using Microsoft.Xna.Framework;
@@ -32,6 +33,7 @@ public class LibraryTests
         project.TrashedAssetEntries.Add(trashed);
         foreach (var entry in new ProjectEntry[] { folder, scene, trashed })
             project.EntriesById[entry.Id] = entry;
+        project.GameControls.Reverse();
 
         byte[] saved = Bytes(project.Serialize);
         var loaded = Project.Deserialize(project.GUID, new BinaryReader(new MemoryStream(saved)));
@@ -41,6 +43,7 @@ public class LibraryTests
         Assert.Equal("Before boss", ((ProjectAssetEntry)Assert.Single(loadedFolder.Children)).Revisions[0]);
         Assert.Same(loaded.EntriesById[trashed.Id], Assert.Single(loaded.TrashedAssetEntries));
         Assert.Equal((3, 3), (loaded.GetNextEntryId(), loaded.GetNextControlId()));
+        Assert.Equal(project.GameControls.Select(c => c.Id), loaded.GameControls.Select(c => c.Id));
     }
 
     [Fact]
@@ -69,6 +72,21 @@ public class LibraryTests
         Assert.Equal((ushort.MaxValue, 0, 3), (old.StartupSceneId, (int)old.ScriptAPIVersion, old.GameControls.Count));
         Assert.IsType<ProjectFolderEntry>(Assert.Single(old.RootEntriesByType[ProjectEntryType.Scene]));
 
+        // Scene format 3 saves component ids but no id counter: a component added after loading takes a free id.
+        var scene = (Scene)Asset.Deserialize(1, Bytes(w => { w.Write((byte)ProjectEntryType.Scene); w.Write((ushort)3); w.Write((ushort)1); w.Write((ushort)1);
+            w.Write((ushort)0); w.Write(ushort.MaxValue); w.Write("Old"); w.Write((byte)1); w.Write((ushort)0); w.Write((byte)GameObjectComponentType.Transform);
+            w.Write(Vector3.Zero); w.Write(Vector3.One); w.Write(Vector3.Zero); }));
+        var node = scene.NodeTree.NodesById[0];
+        node.AddComponent(GameObjectComponentType.ModelRenderer);
+        Assert.True(node.TryGetComponentById(0, out var transform) && transform == node.Transform);
+
+        // Script format 3 has no visual flag: its scripts are node graphs, and an arithmetic operator node becomes BigFourOp.
+        var script = (Script)Asset.Deserialize(2, Bytes(w => { w.Write((byte)ProjectEntryType.Script); w.Write((ushort)3); w.Write(1u); w.Write(1u);
+            w.Write(0u); w.Write(uint.MaxValue); w.Write(uint.MaxValue); w.Write(uint.MaxValue); w.Write(byte.MaxValue); w.Write(Point.Zero);
+            w.Write("ScriptNodeTypeBinaryOperatorAdd"); w.Write(uint.MaxValue); w.Write(uint.MaxValue); w.Write((ushort)0); w.Write((ushort)0); }));
+        Assert.True(script.IsVisual);
+        Assert.Equal((ScriptNodeType.BigFourOp, "+"), (script.NodesById[0].Data.NodeType, (string)script.NodesById[0].Data.HoleValues[0]));
+
         Assert.Throws<NotSupportedException>(() => Project.Deserialize(Guid.NewGuid(), Reader(w => w.Write((byte)(Project.CurrentFormatVersion + 1)))));
 
         string path = Path.GetTempFileName();
@@ -76,6 +94,17 @@ public class LibraryTests
         var settings = new ServerSettings();
         settings.ReadFromFile(path);
         Assert.Equal((string.Empty, (ushort)Network.Port, false), (settings.ServerAdministrators, settings.Port, settings.DisableClientAuthentication));
+    }
+
+    [Fact]
+    public void SceneNodeTakesAMirroredGlobalMatrix()
+    {
+        var node = SampleGame.AddNode(new Scene(1), "Mirror", Vector3.Zero);
+        var global = Matrix.CreateScale(2, -1, 1) * Matrix.CreateRotationY(0.5f) * Matrix.CreateTranslation(1, 2, 3);
+        node.SetupFromGlobalMatrix(global);
+        var placed = node.ComputeGlobalMatrix();
+        for (int i = 0; i < 16; i++)
+            Assert.Equal(global[i], placed[i], 4);
     }
 
     [Fact]

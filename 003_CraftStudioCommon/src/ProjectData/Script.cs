@@ -44,9 +44,10 @@ namespace CraftStudioCommon.ProjectData
             // even for loaded scripts.
             ScriptProperties = new List<ScriptProperty>();
             ScriptPropertiesById = new Dictionary<ushort,ScriptProperty>();
+            // Loading sets the flag too: files older than version 4 carry none and keep this one.
+            IsVisual = _bIsVisual;
             if (_bNew)
             {
-                IsVisual = _bIsVisual;
                 if (IsVisual)
                 {
                     NodesById = new Dictionary<uint, ScriptNode>();
@@ -64,7 +65,7 @@ namespace CraftStudioCommon.ProjectData
                 }
                 else
                 {
-                    Content = "-- This function is called at least once after your map, models and possibly other assets have been loaded.\nfunction Awake()\n\tlocal transform = gameObject.Transform.Position = Vector3.Zero;\n\nend\n\n-- This function is called once per frame.\nfunction Update()\nend";
+                    Content = "-- This function is called at least once after your map, models and possibly other assets have been loaded.\nfunction Awake()\n\tgameObject.Transform.Position = Vector3.Zero;\n\nend\n\n-- This function is called once per frame.\nfunction Update()\nend";
                 }
             }
         }
