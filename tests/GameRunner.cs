@@ -91,7 +91,7 @@ static class GameRunner
     /// devices, in its next loop: that would be the next test's game. The map builds its chunks on worker threads
     /// that hold a lock while they wait for the UI thread: run their work until none is left, then delete contexts.
     /// </summary>
-    static void FlushGraphicsWork()
+    internal static void FlushGraphicsWork()
     {
         var run = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", Static);
         for (int idle = 0, tries = 0; idle < 3 && tries < 1000; tries++)

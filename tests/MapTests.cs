@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using CraftStudio.Render.Map;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 using Xunit;
@@ -168,5 +172,34 @@ public class MapTests
                 end
                 result = pick ( Vector3:New ( -1, 0, 0 ) ) .. ' | ' .. pick ( Vector3:New ( 0, 0, -1 ) ) .. ' | ' .. pick ( Vector3:New ( 0, 1, 0 ) )
             end"));
+    }
+
+    [Fact]
+    public void AChunkDisposedWhileItsBuildRunsFreesTheBuffersTheBuildMade()
+    {
+        GameRunner.Run(GameRunner.WriteGame(""), 2, host =>
+        {
+            GameRunner.FlushGraphicsWork();
+            var run = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic);
+            Func<string, object> field = name => typeof(GraphicsDevice).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.GraphicsDevice);
+            var resources = (List<WeakReference>)field("_resources");
+            Func<GraphicsResource[]> buffers = () => { lock (field("_resourcesLock")) return resources.Select(r => r.Target).OfType<GraphicsResource>().Where(r => r is VertexBuffer || r is IndexBuffer).ToArray(); };
+            var before = buffers();
+            var tileSet = (TileSet)host.GamePackage.Assets[SampleGame.TileSetId];
+            var mapChunk = ((Map)host.GamePackage.Assets[SampleGame.MapId]).Chunks.Values.First(c => c.BlockIDs.Any(id => id != 255));
+            var chunk = new RenderedMapChunk(host.GraphicsDevice);
+            var build = new Thread(() => chunk.SetContent(new Vector2(256, 256), tileSet, 0.0625f, mapChunk));
+            GraphicsResource[] made;
+            lock (chunk)
+            {
+                // The build makes its buffers past its last check (this thread runs the work it hands to the UI
+                // thread), then waits for the chunk: the chunk is disposed in between.
+                build.Start();
+                do { run.Invoke(null, null); made = buffers().Except(before).ToArray(); } while (made.Length == 0);
+                chunk.Dispose();
+            }
+            while (build.IsAlive) run.Invoke(null, null);
+            Assert.All(made.Concat(buffers().Except(before)), b => Assert.True(b.IsDisposed));
+        });
     }
 }

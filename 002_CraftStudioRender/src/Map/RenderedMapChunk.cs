@@ -153,9 +153,14 @@ namespace CraftStudio.Render.Map
 									if (usVertices + cube.Vertices.Length >= 65535)
 									{
 										// Rechecks disposal before creating GPU resources, since
-										// Dispose does not take the type-wide lock.
+										// Dispose does not take the type-wide lock; the parts built
+										// so far are freed, as nothing else holds them.
 										if (mbDisposed)
+										{
+											lVertices.ForEach( vOn => vOn.Dispose() );
+											lIndices.ForEach( iOn => iOn.Dispose() );
 											return;
+										}
 
 										// Build chunk part buffers from vertices and indices
 										var vBuffer = new VertexBuffer( _graphicsDevice, VertexPositionNormalTexture.VertexDeclaration, vpntList.Count, BufferUsage.WriteOnly );
@@ -199,9 +204,13 @@ namespace CraftStudio.Render.Map
 					}
 				}
 				// Disposal may happen during the loop; returning here skips creating the final
-				// buffers.
+				// buffers and frees the parts already built.
 				if (mbDisposed)
+				{
+					lVertices.ForEach( vOn => vOn.Dispose() );
+					lIndices.ForEach( iOn => iOn.Dispose() );
 					return;
+				}
 
 				// Build chunk part buffers from vertices and indices
 				if (vpntList.Count > 0)
@@ -224,8 +233,11 @@ namespace CraftStudio.Render.Map
 				// Dispose previous items of the list
 				lock ( this )
 				{
+					// Disposed while building: the new buffers are freed instead of kept.
 					if ( mbDisposed )
 					{
+						lVertices.ForEach( vOn => vOn.Dispose() );
+						lIndices.ForEach( iOn => iOn.Dispose() );
 						return;
 					}
 					foreach ( VertexBuffer vOn in mlVertexBuffers )
