@@ -202,4 +202,29 @@ public class MapTests
             Assert.All(made.Concat(buffers().Except(before)), b => Assert.True(b.IsDisposed));
         });
     }
+
+    /// <summary>
+    /// Turned or mirrored, each quad's texture keeps the middle of its own area of the tile set: the slabs' and the
+    /// post's full and half faces, the slopes' faces that reach 0.4 tile past their tile.
+    /// </summary>
+    [Theory]
+    [InlineData(BlockShape.HorizontalSlab)]
+    [InlineData(BlockShape.InvertedSlope)]
+    [InlineData(BlockShape.Slope)]
+    [InlineData(BlockShape.Post)]
+    [InlineData(BlockShape.VerticalSlab)]
+    [InlineData(BlockShape.SlopeCorner)]
+    public void ATurnedOrMirroredTextureKeepsTheMiddleOfItsArea(BlockShape shape)
+    {
+        int quads = BlockLayout.QuadsPerShape[shape];
+        Func<BlockUVQuadTransform, string> middles = transform =>
+        {
+            var block = BlockGeometryGenerator.CreateBlock(new BlockType(shape, BlockUVUnwrapMode.Custom, Enumerable.Repeat(new Point(64, 64), quads).ToArray(),
+                Enumerable.Repeat(transform, quads).ToArray()), 16, new Vector2(256), BlockOrientation.North, null);
+            return string.Join(" ", Enumerable.Range(0, quads).Select(q => block.Vertices.Skip(q * 4).Take(4).Select(v => v.TextureCoordinate * 256).ToArray())
+                .Select(uv => $"{(uv.Min(u => u.X) + uv.Max(u => u.X)) / 2:0.0},{(uv.Min(u => u.Y) + uv.Max(u => u.Y)) / 2:0.0}"));
+        };
+        foreach (var transform in new[] { BlockUVQuadTransform.Rotate90, BlockUVQuadTransform.Rotate180, BlockUVQuadTransform.Rotate270, BlockUVQuadTransform.MirrorHorizontal, BlockUVQuadTransform.MirrorVertical })
+            Assert.Equal(middles(BlockUVQuadTransform.None), middles(transform));
+    }
 }

@@ -58,10 +58,10 @@ namespace CraftStudio.Render.Map.Blocks
 
         public static Point GetUVCenter(int _iQuad, Point _uvOffset, ushort _uiTileSize)
         {
-            // The center is a quarter tile down because the side faces only use the upper half of
-            // the tile; for 16 texels that is (8,4). Quads 3 and 5 pivot on this point too, even
-            // though they cover the full tile.
-            return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + _uiTileSize / 4);
+            // The center is a quarter tile down for the side faces, which only use the upper half
+            // of the tile; for 16 texels that is (8,4). Quads 3 and 5 cover the full tile and pivot
+            // on its middle, (8,8).
+            return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + (_iQuad == 3 || _iQuad == 5 ? _uiTileSize / 2 : _uiTileSize / 4));
         }
 
         public static Point[] GetUVPoints(int _iQuad, Point _uvOffset, ushort _uiTileSize)

@@ -65,11 +65,11 @@ namespace CraftStudio.Render.Map.Blocks
             switch (_iQuad)
             {
                 case 2:
-                    // The slanted quad's UV runs from -0.4 to 1.0 tile, which is 1.4 tiles tall;
-                    // the center tracks that stretch. With tile size 16, y is 22 and the center is
-                    // offset by 11. This is not the geometric middle of the -6..16 span, which is
-                    // 5.
-                    y = (ushort)(_uiTileSize * 1.4f);
+                    // The slanted quad's UV runs from -0.4 to 1.0 tile (GetUVPoints), which is 1.4
+                    // tiles tall; the center is the middle of that span. y is the sum of its top
+                    // and bottom: with tile size 16 the span is -6..16, y is 10 and the center is
+                    // offset by 5.
+                    y = (ushort)(_uiTileSize - (int)(_uiTileSize * 0.4f));
                     break;
                 default:
                     break;

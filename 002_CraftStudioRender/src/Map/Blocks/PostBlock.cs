@@ -138,16 +138,17 @@ namespace CraftStudio.Render.Map.Blocks
 		}
 
 		/// <summary>
-		/// Every quad's centre is at a quarter of the tile from the offset; this ignores _iQuad,
-		/// although GetUVPoints gives the side quads full height.
+		/// Every quad's centre is a quarter of the tile across from the offset; the side quads are
+		/// full height in GetUVPoints, so theirs is half a tile down, and the bottom and top (3 and
+		/// 5) a quarter.
 		/// </summary>
 		public static Point GetUVCenter(
 			Int32 _iQuad,
 			Point _uvOffset,
 			UInt16 _uiTileSize )
 		{
-			// On a 16-pixel tile the centre is at offset (4, 4).
-			return new Point( _uvOffset.X + _uiTileSize / 4, _uvOffset.Y + _uiTileSize / 4 );
+			// On a 16-pixel tile the centre is at offset (4, 8), or (4, 4) for quads 3 and 5.
+			return new Point( _uvOffset.X + _uiTileSize / 4, _uvOffset.Y + ( _iQuad == 3 || _iQuad == 5 ? _uiTileSize / 4 : _uiTileSize / 2 ) );
 		}
 
 		/// <summary>

@@ -72,15 +72,17 @@ namespace CraftStudio.Render.Map.Blocks
         public static Point GetUVCenter(int _iQuad, Point _uvOffset, ushort _uiTileSize)
         {
             ushort uiHeight = _uiTileSize;
+            int iTop = 0;
 
             // The slope face is about 1.4 tiles long (close to the square root of 2), so its
-            // texture is taken as taller than one tile.
+            // texture is taken as taller than one tile: GetUVPoints starts it 0.4 tile above the
+            // offset.
             if (_iQuad == (int)SlopeBlockQuads.Slope)
-                uiHeight = (ushort)(_uiTileSize * 1.4f); // NOTE: For simplicity, we assume that bottom and top quads are in the same tile
+                iTop = -(int)(_uiTileSize * 0.4f); // NOTE: For simplicity, we assume that bottom and top quads are in the same tile
 
-            // With a 16-pixel tile, the slope height is (ushort)22.4 = 22, so the centre is offset
-            // by (8, 11) instead of (8, 8).
-            return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + uiHeight / 2);
+            // The centre is the middle of the span from iTop to the tile's bottom. With a 16-pixel
+            // tile the slope spans -6..16, so the centre is offset by (8, 5) instead of (8, 8).
+            return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + (iTop + uiHeight) / 2);
         }
 
         /// <summary>

@@ -61,12 +61,14 @@ namespace CraftStudio.Render.Map.Blocks
         }
 
         /// <summary>
-        /// The centre ignores the quad and always uses a one-tile square, e.g. offset plus (8, 8)
-        /// for a 16-pixel tile.
+        /// The centre of a one-tile square, e.g. offset plus (8, 8) for a 16-pixel tile; the
+        /// sloped faces reach 1.4 tiles down (GetUVPoints), so theirs is offset plus (8, 11).
         /// </summary>
         public static Point GetUVCenter(int _iQuad, Point _uvOffset, ushort _uiTileSize)
         {
             ushort uiHeight = _uiTileSize;
+            if (_iQuad == (int)SlopeCornerBlockQuads.Right || _iQuad == (int)SlopeCornerBlockQuads.Slope)
+                uiHeight = (ushort)(_uiTileSize + (int)(_uiTileSize * 0.4f));
 
             return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + uiHeight / 2);
         }

@@ -37,14 +37,15 @@ namespace CraftStudio.Render.Map.Blocks
 		}
 
 		/// <summary>
-		/// Always returns the centre of a half-width, full-height area whatever the quad; a
-		/// 16-pixel tile gives 4, 8 from the offset.
+		/// Returns the centre of the quad's area in GetUVPoints: the sides (2, 4) are half as wide
+		/// and the bottom and top (3, 5) half as tall; a 16-pixel tile gives 4, 8 from the offset
+		/// for a side and 8, 8 for the front and back.
 		/// </summary>
 		public static Point GetUVCenter( int _iQuad,
 										 Point _uvOffset,
 										 ushort _uiTileSize )
 		{
-			return new Point( _uvOffset.X + ( _uiTileSize / 4 ), _uvOffset.Y + ( _uiTileSize / 2 ) );
+			return new Point( _uvOffset.X + ( _iQuad == 2 || _iQuad == 4 ? _uiTileSize / 4 : _uiTileSize / 2 ), _uvOffset.Y + ( _iQuad == 3 || _iQuad == 5 ? _uiTileSize / 4 : _uiTileSize / 2 ) );
 		}
 
 		public static Point[] GetUVPoints( int _iQuad,
