@@ -270,4 +270,16 @@ end"), 1, host =>
         playback.Update(1);
         Assert.Equal(1f, playback.Time);
     }
+
+    [Fact]
+    public void ATaperedModelBoxKeepsItsEightCorners()
+    {
+        // Tapered either way along X or Y, each end face still meets the side faces' tapered corners.
+        foreach (var distort in new[] { new Vector2(0.5f, 0), new Vector2(-0.5f, 0), new Vector2(0, 0.5f), new Vector2(0, -0.5f) })
+        {
+            var block = new ModelBlock();
+            block.Setup(new IntVector3(16, 8, 4), distort, Vector2.One, new Point[6], new BlockUVQuadTransform[6], BlockUVUnwrapMode.Custom);
+            Assert.Equal(8, block.Vertices.Select(v => v.Position).Distinct().Count());
+        }
+    }
 }

@@ -49,14 +49,15 @@ namespace CraftStudio.Render.Model
 
             // A distortion value of 0 leaves positions untouched. The multiplier is clamped at 0,
             // so 0.25 gives 0.75 and any value of 1 or more collapses the scaled coordinates onto
-            // the axis instead of flipping them past it.
+            // the axis instead of flipping them past it. A positive value tapers the +Z end (quad
+            // 0) and the side corners on it, a negative one the -Z end (quad 1) and theirs.
             if (_vDistort.X > 0f) {
                 float fDistortMultiplier = Math.Max (0f, 1f - _vDistort.X);
 
-                Vertices[4].Position.X *= fDistortMultiplier;
-                Vertices[5].Position.X *= fDistortMultiplier;
-                Vertices[6].Position.X *= fDistortMultiplier;
-                Vertices[7].Position.X *= fDistortMultiplier;
+                Vertices[0].Position.X *= fDistortMultiplier;
+                Vertices[1].Position.X *= fDistortMultiplier;
+                Vertices[2].Position.X *= fDistortMultiplier;
+                Vertices[3].Position.X *= fDistortMultiplier;
 
                 Vertices[9].Position.X *= fDistortMultiplier;
                 Vertices[10].Position.X *= fDistortMultiplier;
@@ -72,10 +73,10 @@ namespace CraftStudio.Render.Model
             else if (_vDistort.X < 0f) {
                 float fDistortMultiplier = Math.Max (0f, 1f + _vDistort.X);
 
-                Vertices[0].Position.X *= fDistortMultiplier;
-                Vertices[1].Position.X *= fDistortMultiplier;
-                Vertices[2].Position.X *= fDistortMultiplier;
-                Vertices[3].Position.X *= fDistortMultiplier;
+                Vertices[4].Position.X *= fDistortMultiplier;
+                Vertices[5].Position.X *= fDistortMultiplier;
+                Vertices[6].Position.X *= fDistortMultiplier;
+                Vertices[7].Position.X *= fDistortMultiplier;
 
                 Vertices[8].Position.X *= fDistortMultiplier;
                 Vertices[11].Position.X *= fDistortMultiplier;
@@ -94,10 +95,10 @@ namespace CraftStudio.Render.Model
             if (_vDistort.Y > 0f) {
                 float fDistortMultiplier = Math.Max (0f, 1f - _vDistort.Y);
 
-                Vertices[4].Position.Y *= fDistortMultiplier;
-                Vertices[5].Position.Y *= fDistortMultiplier;
-                Vertices[6].Position.Y *= fDistortMultiplier;
-                Vertices[7].Position.Y *= fDistortMultiplier;
+                Vertices[0].Position.Y *= fDistortMultiplier;
+                Vertices[1].Position.Y *= fDistortMultiplier;
+                Vertices[2].Position.Y *= fDistortMultiplier;
+                Vertices[3].Position.Y *= fDistortMultiplier;
 
                 Vertices[9].Position.Y *= fDistortMultiplier;
                 Vertices[10].Position.Y *= fDistortMultiplier;
@@ -113,10 +114,10 @@ namespace CraftStudio.Render.Model
             else if (_vDistort.Y < 0f) {
                 float fDistortMultiplier = Math.Max (0f, 1f + _vDistort.Y);
 
-                Vertices[0].Position.Y *= fDistortMultiplier;
-                Vertices[1].Position.Y *= fDistortMultiplier;
-                Vertices[2].Position.Y *= fDistortMultiplier;
-                Vertices[3].Position.Y *= fDistortMultiplier;
+                Vertices[4].Position.Y *= fDistortMultiplier;
+                Vertices[5].Position.Y *= fDistortMultiplier;
+                Vertices[6].Position.Y *= fDistortMultiplier;
+                Vertices[7].Position.Y *= fDistortMultiplier;
 
                 Vertices[8].Position.Y *= fDistortMultiplier;
                 Vertices[11].Position.Y *= fDistortMultiplier;
