@@ -282,4 +282,15 @@ end"), 1, host =>
             Assert.Equal(8, block.Vertices.Select(v => v.Position).Distinct().Count());
         }
     }
+
+    [Fact]
+    public void ClipPlanesSetAfterTheProjectionWasReadReachIt()
+    {
+        var camera = new CraftStudio.Render.Camera.Camera { Viewport = new Microsoft.Xna.Framework.Graphics.Viewport(0, 0, 800, 400) };
+        Assert.Equal(Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 2, 0.1f, 1000), camera.ProjectionMatrix);
+        camera.NearPlane = 1;
+        Assert.Equal(Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 2, 1, 1000), camera.ProjectionMatrix);
+        camera.FarPlane = 50;
+        Assert.Equal(Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 2, 1, 50), camera.ProjectionMatrix);
+    }
 }

@@ -55,6 +55,10 @@ namespace CraftStudio.Render.Camera
         // Orientation of the camera
         private Quaternion orientation = Quaternion.Identity;
 
+        // Clip plane distances
+        private float nearPlane = DefaultNearPlane;
+        private float farPlane = DefaultFarPlane;
+
         #endregion
 
         #region Constructor / Destructor
@@ -90,12 +94,36 @@ namespace CraftStudio.Render.Camera
         /// <summary>
         /// Near plane distance for clipping
         /// </summary>
-        public float NearPlane = DefaultNearPlane;
+        public float NearPlane
+        {
+            // Perspective and orthographic matrices are built from both planes, so a change
+            // marks the projection dirty.
+            set
+            {
+                nearPlane = value;
+                projectionMatrixDirty = true;
+            }
+            get
+            {
+                return nearPlane;
+            }
+        }
 
         /// <summary>
         /// Far plane distance for clipping
         /// </summary>
-        public float FarPlane = DefaultFarPlane;
+        public float FarPlane
+        {
+            set
+            {
+                farPlane = value;
+                projectionMatrixDirty = true;
+            }
+            get
+            {
+                return farPlane;
+            }
+        }
 
         /// <summary>
         /// Min distance from the camera before fog is applied
@@ -297,8 +325,6 @@ namespace CraftStudio.Render.Camera
                     projectionMatrix = CustomProjectionMatrix;
                     break;
             }
-            // NearPlane and FarPlane are public fields with no setter, so changing them does not
-            // dirty the matrix; the new values apply only after another change forces a rebuild.
             projectionMatrixDirty = false;
         }
 

@@ -130,13 +130,31 @@ namespace CraftStudio.Render.Camera
         /// The point of display nearest to the camera.
         /// </summary>
         public const float DefaultNearPlane = 0.1f;
-        public float NearPlane = DefaultNearPlane;
+        public float NearPlane
+        {
+            get { return _fNearPlane; }
+            set
+            {
+                _fNearPlane = value;
+                _projNeedUpdate = true;
+            }
+        }
+        private float _fNearPlane = DefaultNearPlane;
 
         /// <summary>
         /// The point of display farthest from the camera.
         /// </summary>
         public const float DefaultFarPlane = 1000.0f;
-        public float FarPlane = DefaultFarPlane;
+        public float FarPlane
+        {
+            get { return _fFarPlane; }
+            set
+            {
+                _fFarPlane = value;
+                _projNeedUpdate = true;
+            }
+        }
+        private float _fFarPlane = DefaultFarPlane;
 
         /// <summary>
         /// Fog min distance
