@@ -194,7 +194,11 @@ public class LibraryTests
         Shape(disc, 8, 24, new Vector3(-corner, 0, -corner), new Vector3(corner, 0, corner));
         Assert.Equal(0.25f, disc.Vertices[1].Position.Length(), 4);
         Shape(new Cylinder(0.5f, 2, 4), 8, 24, new Vector3(-corner, -1, -corner), new Vector3(corner, 1, corner));
-        Shape(new Pyramid(0.5f, 2), 6, 24, new Vector3(-corner, -1, -corner), new Vector3(corner, 1, corner));
+        var pyramid = new Pyramid(0.5f, 2);
+        Shape(pyramid, 6, 24, new Vector3(-corner, -1, -corner), new Vector3(corner, 1, corner));
+        // The pyramid is closed: its base and its sides all wind the same way seen from outside.
+        Assert.All(pyramid.Indices.Chunk(3).Select(t => t.Select(i => pyramid.Vertices[i].Position).ToArray()),
+            t => Assert.True(Vector3.Dot(Vector3.Cross(t[1] - t[0], t[2] - t[0]), t[0] + t[1] + t[2]) > 0));
         var sphere = new Sphere(4, 2);
         Shape(sphere, 25, 96, new Vector3(-2), new Vector3(2));
         Assert.All(sphere.Vertices, v => Assert.Equal(2, v.Position.Length(), 4));

@@ -38,7 +38,7 @@ namespace CraftStudio.Render.Primitives
                 new Vector3(0.0f, fHeight / 2.0f, 0.0f), new Vector3(0, 1, 0), Vector2.Zero);
 
             // First half of the indices is the base fan (4 triangles), second half the sides to
-            // the top apex: 24 indices.
+            // the top apex, each edge walked the other way so both face outward: 24 indices.
             Indices = new short[iSize * (3 * 2)]; // iSize faces, 2 triangles per face
 
             for (short i = 0; i < iSize; ++i)
@@ -47,8 +47,8 @@ namespace CraftStudio.Render.Primitives
                 // Wrap the last corner back to corner 0 so the ring closes.
                 Indices[i * 3 + 1] = (short)((i + 1) % iSize);
                 Indices[i * 3 + 2] = (short)(iSize);
-                Indices[iSize * 3 + i * 3] = i;
-                Indices[iSize * 3 + i * 3 + 1] = (short)((i + 1) % iSize);
+                Indices[iSize * 3 + i * 3] = (short)((i + 1) % iSize);
+                Indices[iSize * 3 + i * 3 + 1] = i;
                 Indices[iSize * 3 + i * 3 + 2] = (short)(iSize + 1);
             }
         }

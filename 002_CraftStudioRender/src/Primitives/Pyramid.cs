@@ -46,9 +46,10 @@ namespace CraftStudio.Render.Primitives
 				Indices[(i * 3) + 2] = (short)iSides;
 
 				// The second half of the index array repeats each base edge but joins it to the
-				// apex instead of the base centre.
-				Indices[(iSides * 3) + (i * 3)] = (short)(i);
-				Indices[(iSides * 3) + (i * 3) + 1] = (short)((i + 1) % iSides);
+				// apex instead of the base centre, walking the edge the other way so that the
+				// sides face outward as the base does.
+				Indices[(iSides * 3) + (i * 3)] = (short)((i + 1) % iSides);
+				Indices[(iSides * 3) + (i * 3) + 1] = (short)(i);
 				Indices[(iSides * 3) + (i * 3) + 2] = (short)(iSides + 1);
 			}
 		}
