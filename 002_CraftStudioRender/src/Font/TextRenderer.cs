@@ -330,8 +330,10 @@ namespace CraftStudio.Render.Font
         /// <returns>bool</returns>
         public override bool RayHitTest(Ray _ray, out float _fDistance, out Vector3 _vNormal)
         {
-            // This method does not rebuild the mesh, so it tests the last built quad. The quad is
-            // null until text has been built once.
+            // A stale mesh is rebuilt first, as GetTextWidth does, so the quad is that of the text
+            // now set; it is null while there is no text or no font texture.
+            if (m_textNeedUpdate)
+                UpdateMesh();
             if (m_quad == null)
             {
                 _fDistance = 0;
