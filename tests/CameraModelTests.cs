@@ -270,4 +270,27 @@ end"), 1, host =>
         playback.Update(1);
         Assert.Equal(1f, playback.Time);
     }
+
+    [Fact]
+    public void ATaperedModelBoxKeepsItsEightCorners()
+    {
+        // Tapered either way along X or Y, each end face still meets the side faces' tapered corners.
+        foreach (var distort in new[] { new Vector2(0.5f, 0), new Vector2(-0.5f, 0), new Vector2(0, 0.5f), new Vector2(0, -0.5f) })
+        {
+            var block = new ModelBlock();
+            block.Setup(new IntVector3(16, 8, 4), distort, Vector2.One, new Point[6], new BlockUVQuadTransform[6], BlockUVUnwrapMode.Custom);
+            Assert.Equal(8, block.Vertices.Select(v => v.Position).Distinct().Count());
+        }
+    }
+
+    [Fact]
+    public void ClipPlanesSetAfterTheProjectionWasReadReachIt()
+    {
+        var camera = new CraftStudio.Render.Camera.Camera { Viewport = new Microsoft.Xna.Framework.Graphics.Viewport(0, 0, 800, 400) };
+        Assert.Equal(Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 2, 0.1f, 1000), camera.ProjectionMatrix);
+        camera.NearPlane = 1;
+        Assert.Equal(Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 2, 1, 1000), camera.ProjectionMatrix);
+        camera.FarPlane = 50;
+        Assert.Equal(Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 2, 1, 50), camera.ProjectionMatrix);
+    }
 }
