@@ -175,10 +175,11 @@ end", package =>
     public void ASeeThroughModelShowsWhatIsDrawnAfterItBehindIt()
     {
         // The crate comes before the ground in the scene, whose floor lies behind it on screen. Once the map's chunks
-        // are built, the crate is drawn opaque, then hidden, then at half opacity.
+        // are built (their pending work is finished first), the crate is drawn opaque, then hidden, then at half opacity.
         var seen = new List<Vector3>();
         GameRunner.Run(GameRunner.WriteGame("function asset:Update() end"), 40, null, (game, frame) =>
         {
+            if (frame == 36) GameRunner.FlushGraphicsWork();
             if (frame < 37) return;
             var pixels = new Color[800 * 480];
             game.GraphicsDevice.GetBackBufferData(pixels);
