@@ -68,16 +68,16 @@ namespace CraftStudioCommon
 
         /// <summary>
         /// This list is built once, when the class is first used. Every entry resolves the same
-        /// debug master-server host at port 4232, and only the Guid tells the projects apart.
+        /// debug master-server host at Network.Port, and only the Guid tells the projects apart.
         /// </summary>
         static public List<ProjectListEntry> FeaturedProjects = new List<ProjectListEntry>()
         {
-            new ProjectListEntry(new ProjectAddress(ProtocolManager.GetHotAddress(MasterServerAddressType.MASTERSERVER_DEBUG), 4232, new Guid("7E80FC93-0734-433f-9F56-853DD5A60345")), ProjectType.Game, "Mike's Magical Murder Investigation"),
-            new ProjectListEntry(new ProjectAddress(ProtocolManager.GetHotAddress(MasterServerAddressType.MASTERSERVER_DEBUG), 4232, new Guid("b3c5a041-2a38-4dba-aa51-2edfd2e4e9f6")), ProjectType.Game, "Fielder's Boot Camp"),
-            new ProjectListEntry(new ProjectAddress(ProtocolManager.GetHotAddress(MasterServerAddressType.MASTERSERVER_DEBUG), 4232, new Guid("6f122aa9-76f1-4c11-bd66-6e4c12f0f075")), ProjectType.Game, "Mercenary Training Simulator"),
-            new ProjectListEntry(new ProjectAddress(ProtocolManager.GetHotAddress(MasterServerAddressType.MASTERSERVER_DEBUG), 4232, new Guid("ee7e2245-e116-4efe-b4d7-f112a7e03557")), ProjectType.Game, "The Joy of Hexagons"),
-            new ProjectListEntry(new ProjectAddress(ProtocolManager.GetHotAddress(MasterServerAddressType.MASTERSERVER_DEBUG), 4232, new Guid("E53D22E4-16CD-48d4-B459-77299AD33FF7")), ProjectType.Game, "Marshall's Epic Hats"),
-			new ProjectListEntry(new ProjectAddress(ProtocolManager.GetHotAddress(MasterServerAddressType.MASTERSERVER_DEBUG), 4232, new Guid("09C27265-C51C-44a6-B700-8A4109C8B300")), ProjectType.Game, "Alice's Ideally Proportioned Train")
+            new ProjectListEntry(new ProjectAddress(ProtocolManager.GetHotAddress(MasterServerAddressType.MASTERSERVER_DEBUG), Network.Port, new Guid("7E80FC93-0734-433f-9F56-853DD5A60345")), ProjectType.Game, "Mike's Magical Murder Investigation"),
+            new ProjectListEntry(new ProjectAddress(ProtocolManager.GetHotAddress(MasterServerAddressType.MASTERSERVER_DEBUG), Network.Port, new Guid("b3c5a041-2a38-4dba-aa51-2edfd2e4e9f6")), ProjectType.Game, "Fielder's Boot Camp"),
+            new ProjectListEntry(new ProjectAddress(ProtocolManager.GetHotAddress(MasterServerAddressType.MASTERSERVER_DEBUG), Network.Port, new Guid("6f122aa9-76f1-4c11-bd66-6e4c12f0f075")), ProjectType.Game, "Mercenary Training Simulator"),
+            new ProjectListEntry(new ProjectAddress(ProtocolManager.GetHotAddress(MasterServerAddressType.MASTERSERVER_DEBUG), Network.Port, new Guid("ee7e2245-e116-4efe-b4d7-f112a7e03557")), ProjectType.Game, "The Joy of Hexagons"),
+            new ProjectListEntry(new ProjectAddress(ProtocolManager.GetHotAddress(MasterServerAddressType.MASTERSERVER_DEBUG), Network.Port, new Guid("E53D22E4-16CD-48d4-B459-77299AD33FF7")), ProjectType.Game, "Marshall's Epic Hats"),
+			new ProjectListEntry(new ProjectAddress(ProtocolManager.GetHotAddress(MasterServerAddressType.MASTERSERVER_DEBUG), Network.Port, new Guid("09C27265-C51C-44a6-B700-8A4109C8B300")), ProjectType.Game, "Alice's Ideally Proportioned Train")
         };
     }
 }

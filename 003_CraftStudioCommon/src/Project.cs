@@ -240,10 +240,6 @@ namespace CraftStudioCommon
 
 		public void DeserializeControls(dynamic _reader, ushort _uiProjectFormatVersion)
 		{
-			// Controls use their own format version, fixed at 1, independent of the project format
-			// version.
-			ushort uiControlFormatVersion = 1;
-
 			// The length of this array is often slightly smaller than the actual next available id, which has no consequence
 			muiNextControlId = _reader.ReadUInt16();
 
@@ -252,8 +248,9 @@ namespace CraftStudioCommon
 			for (ushort i = 0; i < iCount; i++)
 			{
 				// A duplicate id overwrites the dictionary entry but still adds a second item to
-				// the list.
-				GameControl newControl = GameControl.Deserialize(_reader, uiControlFormatVersion);
+				// the list. Controls use their own format version, independent of the project
+				// format version.
+				GameControl newControl = GameControl.Deserialize(_reader, GameControl.CurrentFormatVersion);
 				GameControls.Add(newControl);
 				GameControlsById[newControl.Id] = newControl;
 			}

@@ -89,7 +89,7 @@ namespace CraftStudioCommon.ProjectData
         /// Format versions 0 and 1 stored the transform inline; 2 added a component list; 3 added
         /// saved component ids; 4 added the id counter.
         /// </summary>
-        public static SceneNode Deserialize(NodeTree<SceneNode> _nodeTree, BinaryReader _reader, UInt16 _uiFormatVersion = 11)
+        public static SceneNode Deserialize(NodeTree<SceneNode> _nodeTree, BinaryReader _reader, UInt16 _uiFormatVersion = Scene.CurrentFormatVersion)
         {
             var node = new SceneNode(_nodeTree, false);
 

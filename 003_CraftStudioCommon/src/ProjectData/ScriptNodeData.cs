@@ -218,10 +218,10 @@ namespace CraftStudioCommon.ProjectData
         /// <summary>
         /// The layout is: the node kind's name as a string, then one hole value for each slot type,
         /// in table order. Older files are upgraded while they are read. The version defaults to
-        /// 11, the newest layout this reader knows, so network messages and current files pass no
-        /// version.
+        /// Script.CurrentFormatVersion, the newest layout this reader knows, so network messages
+        /// and current files pass no version.
         /// </summary>
-        public void Deserialize(dynamic _reader, ushort _uiFormatVersion = 11)
+        public void Deserialize(dynamic _reader, ushort _uiFormatVersion = Script.CurrentFormatVersion)
         {
             // This starts a fresh list, so calling Deserialize again on the same node replaces its
             // values instead of appending to them.
@@ -407,7 +407,7 @@ namespace CraftStudioCommon.ProjectData
         /// only for Quaternion (before 6) and EventType (before 5). A truncated stream makes the
         /// reader throw, and the hole is lost.
         /// </summary>
-        public static object DeserializeHoleValue(dynamic _reader, ScriptNodeHoleType _holeType, ushort _uiFormatVersion = 11)
+        public static object DeserializeHoleValue(dynamic _reader, ScriptNodeHoleType _holeType, ushort _uiFormatVersion = Script.CurrentFormatVersion)
         {
             object oHoleValue;
             if (HoleTypeAcceptsNodePiece(_holeType))

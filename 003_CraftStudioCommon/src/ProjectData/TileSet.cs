@@ -42,7 +42,7 @@ namespace CraftStudioCommon.ProjectData
             if (_bNew)
             {
                 // A new texture is 16 tiles per side; the default tile size of 16 gives 256x256.
-                Texture = new Texture((UInt16)(TileSize * 16), (UInt16)(TileSize * 16));
+                Texture = new Texture((UInt16)(TileSize * DefaultTileSetWidthMultiplier), (UInt16)(TileSize * DefaultTileSetHeightMultiplier));
                 SetupDefaultBlockTypes();
             }
         }

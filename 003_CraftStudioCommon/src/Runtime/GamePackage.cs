@@ -68,12 +68,12 @@ namespace CraftStudioCommon.Runtime
     }
 
     /// <summary>
-    /// Hands out ids from 0 upward. 0xFFFF is never returned, so at most 65535 ids exist before
-    /// this throws.
+    /// Hands out ids from 0 upward. ushort.MaxValue is never returned, so at most 65535 ids exist
+    /// before this throws.
     /// </summary>
     public ushort GetNextAssetId()
     {
-      if (m_uiNextAssetId < 0xFFFF)
+      if (m_uiNextAssetId < ushort.MaxValue)
         return m_uiNextAssetId++;
 
       throw new InvalidOperationException("A project cannot contain more than 65535 assets.");
@@ -132,7 +132,7 @@ namespace CraftStudioCommon.Runtime
           gamePackage.AssetFQNames[uiAssetId] = strAssetFQName;
         }
 
-        // With no assets this gives 1, not 0. If the highest id is 0xFFFF it wraps to 0.
+        // With no assets this gives 1, not 0. If the highest id is ushort.MaxValue it wraps to 0.
         gamePackage.m_uiNextAssetId = (ushort)(uiMaxAssetId + 1);
       }
 
