@@ -153,29 +153,29 @@ namespace CraftStudioCommon.ProjectData
 
             // Caches the last chunk looked up, so consecutive blocks in one chunk skip the
             // dictionary lookup.
-            IntVector3? currentChunkLocationX = null;
+            IntVector3? currentChunkLocation = null;
             MapChunk chunk = null;
-            // Loop names are swapped: x walks Z, z walks X, so the innermost loop runs along X.
-            for (var x = startLocation.Z; x <= endLocation.Z; x++)
+            // The innermost loop runs along X.
+            for (var z = startLocation.Z; z <= endLocation.Z; z++)
             {
                 for (var y = startLocation.Y; y <= endLocation.Y; y++)
                 {
-                    for (var z = startLocation.X; z <= endLocation.X; z++)
+                    for (var x = startLocation.X; x <= endLocation.X; x++)
                     {
                         IntVector3 chunkLocation = new IntVector3(
-                            (int)Math.Floor((float)z / MapChunk.ChunkWidth),
+                            (int)Math.Floor((float)x / MapChunk.ChunkWidth),
                             (int)Math.Floor((float)y / MapChunk.ChunkHeight),
-                            (int)Math.Floor((float)x / MapChunk.ChunkDepth));
-                        if (!currentChunkLocationX.HasValue || chunkLocation != currentChunkLocationX.Value)
+                            (int)Math.Floor((float)z / MapChunk.ChunkDepth));
+                        if (!currentChunkLocation.HasValue || chunkLocation != currentChunkLocation.Value)
                         {
-                            currentChunkLocationX = chunkLocation;
+                            currentChunkLocation = chunkLocation;
                             if (!Chunks.TryGetValue(chunkLocation, out chunk))
                             {
                                 chunk = new MapChunk(true);
                                 Chunks[chunkLocation] = chunk;
                             }
                         }
-                        chunk.SetBlockAt(z - chunkLocation.X * MapChunk.ChunkSize.X, y - chunkLocation.Y * MapChunk.ChunkSize.Y, x - chunkLocation.Z * MapChunk.ChunkSize.Z, _uiBlockType, _orientation);
+                        chunk.SetBlockAt(x - chunkLocation.X * MapChunk.ChunkSize.X, y - chunkLocation.Y * MapChunk.ChunkSize.Y, z - chunkLocation.Z * MapChunk.ChunkSize.Z, _uiBlockType, _orientation);
                     }
                 }
             }

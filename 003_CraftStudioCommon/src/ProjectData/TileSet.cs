@@ -170,11 +170,11 @@ namespace CraftStudioCommon.ProjectData
         /// </summary>
         public void SetTexelRect(Rectangle _rect, Color _color)
         {
-            for (ushort columnIndex = (ushort)_rect.Y; columnIndex < _rect.Y + _rect.Height; columnIndex++)
+            for (ushort rowIndex = (ushort)_rect.Y; rowIndex < _rect.Y + _rect.Height; rowIndex++)
             {
-                for (ushort rowIndex = (ushort)_rect.X; rowIndex < _rect.X + _rect.Width; rowIndex++)
+                for (ushort columnIndex = (ushort)_rect.X; columnIndex < _rect.X + _rect.Width; columnIndex++)
                 {
-                    Texture.SetPixel(rowIndex, columnIndex, _color);
+                    Texture.SetPixel(columnIndex, rowIndex, _color);
                 }
             }
         }
