@@ -42,14 +42,14 @@ namespace CraftStudioCommon.ProjectData
             ushort formatVersion = _reader.ReadUInt16();
             if( formatVersion > CurrentFormatVersion )
                 throw new System.NotSupportedException();
-            Document map = new Document( _uiId, false );
-            map.LatestStateIndex = _reader.ReadInt32();
+            Document document = new Document( _uiId, false );
+            document.LatestStateIndex = _reader.ReadInt32();
             // The saved state index is read in every case to keep the stream aligned, then reset
             // to 0 unless transient state is kept.
             if( !_bKeepTransientState )
-                map.LatestStateIndex = 0;
-            map.Content = _reader.ReadString();
-            return map;
+                document.LatestStateIndex = 0;
+            document.Content = _reader.ReadString();
+            return document;
         }
 
         public override void UpdateAssetReferences( Dictionary<ushort, ushort> _aEntryMapping )

@@ -100,10 +100,10 @@ namespace CraftStudioCommon.ProjectData
                 return node;
             }
 
-            byte uiIsTextured = _reader.ReadByte();
+            byte uiNodeShape = _reader.ReadByte();
             node.DeserializeCommonProperties(_reader, _uiFormatVersion);
 
-            switch (uiIsTextured)
+            switch (uiNodeShape)
             {
                 case 0: // box
                     node.DeserializeBlockProperties(_reader, _uiFormatVersion);

@@ -152,10 +152,10 @@ namespace CraftStudioCommon.ProjectData
             // so new ids continue after them.
             m_components.Clear();
             m_componentsById.Clear();
-            foreach (var clan in _node.m_components)
+            foreach (var sourceComponent in _node.m_components)
             {
-                var component = clan.Clone();
-                component.ComponentId = clan.ComponentId;
+                var component = sourceComponent.Clone();
+                component.ComponentId = sourceComponent.ComponentId;
                 if (component is Transform)
                     Transform = (Transform)component;
                 m_components.Add(component);
@@ -218,8 +218,8 @@ namespace CraftStudioCommon.ProjectData
         {
             // Brings the global point into the parent's space with the inverse of the parent's
             // global matrix; a root node uses identity.
-            var pnMatrix = (ParentNodeId != Node<SceneNode>.NodeIdNone ? MonoHelpers.MatrixInvert(NodeTree.NodesById[ParentNodeId].ComputeGlobalMatrix()) : MonoHelpers.MatrixIdentity);
-            Transform.Position = MonoHelpers.MatrixGetTranslation(MonoHelpers.MatrixMultiply(MonoHelpers.MatrixCreateTranslation(_vGlobalPosition), pnMatrix));
+            var parentInverseMatrix = (ParentNodeId != Node<SceneNode>.NodeIdNone ? MonoHelpers.MatrixInvert(NodeTree.NodesById[ParentNodeId].ComputeGlobalMatrix()) : MonoHelpers.MatrixIdentity);
+            Transform.Position = MonoHelpers.MatrixGetTranslation(MonoHelpers.MatrixMultiply(MonoHelpers.MatrixCreateTranslation(_vGlobalPosition), parentInverseMatrix));
         }
 
         public Quaternion GetGlobalOrientation()

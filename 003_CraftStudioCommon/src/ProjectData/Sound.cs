@@ -50,16 +50,16 @@ namespace CraftStudioCommon.ProjectData
                 return null;
             }
 
-            Sound tileSet = new Sound(_uiId, false);
+            Sound sound = new Sound(_uiId, false);
             UInt32 ulRawDataLength = _reader.ReadUInt32();
             // A zero length leaves RawData null, so an empty sound comes back null rather than as
             // an empty array.
             if (ulRawDataLength > 0)
             {
-                tileSet.RawData = _reader.ReadBytes((Int32)ulRawDataLength);
+                sound.RawData = _reader.ReadBytes((Int32)ulRawDataLength);
             }
 
-            return tileSet;
+            return sound;
         }
 
         public override void UpdateAssetReferences(Dictionary<ushort, ushort> _aEntryMapping)
