@@ -27,7 +27,7 @@ namespace CraftStudioCommon
                 using (BinaryWriter writer = new BinaryWriter(fileStream))
                 {
                     // The version is written first so older files can be told apart when read.
-                    writer.Write((ushort)CurrentFormatVersion);
+                    writer.Write(CurrentFormatVersion);
 
                     writer.Write(ServerAdministrators);
 

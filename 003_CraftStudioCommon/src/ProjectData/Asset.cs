@@ -54,8 +54,7 @@ namespace CraftStudioCommon.ProjectData
             {
                 // Loading from disk always drops transient state; only the byte-array overload can
                 // keep it.
-                bool bKeepTransientStateDummy = false;
-                asset = Deserialize(_uiId, _entryType, reader, bKeepTransientStateDummy);
+                asset = Deserialize(_uiId, _entryType, reader, false);
             }
 
             // Maps keep chunk data in a second file named after the asset path plus the chunk

@@ -51,8 +51,7 @@ namespace CraftStudioCommon.ProjectData
             foreach (KeyValuePair<ushort, T> pair in _aKeyFrames)
             {
                 _writer.Write(pair.Key);
-                T keyFrame = pair.Value;
-                keyFrame.Serialize(_writer);
+                pair.Value.Serialize(_writer);
             }
         }
 
@@ -638,8 +637,7 @@ namespace CraftStudioCommon.ProjectData
         {
             // Post-increment returns the current id and advances the counter; after 65535 it wraps
             // to 0 and can reuse ids already in NodesById.
-            ushort uiResult = NextNodeId++;
-            return uiResult;
+            return NextNodeId++;
         }
 
         public void SetNextNodeId(ushort _uiNextNodeId)

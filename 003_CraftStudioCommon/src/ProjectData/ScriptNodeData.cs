@@ -494,7 +494,7 @@ namespace CraftStudioCommon.ProjectData
                         {
                             ScriptNodeHoleCameraProjectionMode oNewHole = new ScriptNodeHoleCameraProjectionMode();
                             oNewHole.NodeId = uiHoleNodeId;
-                            oNewHole.RawValue = (string)_reader.ReadString();
+                            oNewHole.RawValue = _reader.ReadString();
                             oHoleValue = oNewHole;
                         }
                         break;
