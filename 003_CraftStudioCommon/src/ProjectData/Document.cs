@@ -8,7 +8,7 @@ namespace CraftStudioCommon.ProjectData
     /// </summary>
     public class Document : Asset
     {
-        public new const ushort CurrentFormatVersion = 1;
+        public const ushort CurrentFormatVersion = 1;
 
         public string Content;
         public int LatestStateIndex;

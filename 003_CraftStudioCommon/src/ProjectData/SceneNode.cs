@@ -113,8 +113,8 @@ namespace CraftStudioCommon.ProjectData
                     // Before version 4 no counter is saved, so it is moved past each loaded id.
                     if (_uiFormatVersion < 4)
                         node.m_uiCurrentComponentId = Math.Max(node.m_uiCurrentComponentId, (ushort)(component.ComponentId + 1));
-                    if (component is CraftStudioCommon.ProjectData.Components.Transform)
-                        node.Transform = (CraftStudioCommon.ProjectData.Components.Transform)component;
+                    if (component is Transform)
+                        node.Transform = (Transform)component;
                 }
             }
             else // format version <= 1
@@ -224,8 +224,7 @@ namespace CraftStudioCommon.ProjectData
 
         public Quaternion GetGlobalOrientation()
         {
-            var qRes = MonoHelpers.QuaternionMultiply(GetGlobalOrientationAboutParent(), Transform.Orientation);
-            return qRes;
+            return MonoHelpers.QuaternionMultiply(GetGlobalOrientationAboutParent(), Transform.Orientation);
         }
 
         /// <summary>

@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework;
 
 namespace CraftStudioCommon.ProjectData.Components
 {
-    using MonoHelpers = CraftStudioCommon.MonoHelpers;
-
     /// <summary>
     /// Scene object placement: position, scale and orientation.
     /// </summary>
