@@ -202,7 +202,7 @@ namespace CraftStudioCommon.ProjectData.Components
                     break;
 
                 default:
-                    throw new GameObjectComponentInvalidMessageException("Invalid message type");
+                    throw new GameObjectComponentInvalidMessageException(GameObjectComponentInvalidMessageException.InvalidMessageType);
             }
         }
     }
