@@ -83,12 +83,12 @@ namespace CraftStudioCommon
             }
 
             // sort the chunks depending on their distance from player's chunk.
-            chunkCoordinates.Sort(delegate (IntVector3 u, IntVector3 z)
+            chunkCoordinates.Sort(delegate (IntVector3 a, IntVector3 b)
                 {
                     // Euclidean distance from the center, so with center (0,0,0) the order starts
                     // (0,0,0), then face neighbours at 1, then edge neighbours at about 1.41; ties
                     // keep no guaranteed order since List.Sort is unstable.
-                    return (u - _cubeCenterChunk).ToVector3().Length().CompareTo((z - _cubeCenterChunk).ToVector3().Length());
+                    return (a - _cubeCenterChunk).ToVector3().Length().CompareTo((b - _cubeCenterChunk).ToVector3().Length());
                 });
 
             // Copy if not empty
