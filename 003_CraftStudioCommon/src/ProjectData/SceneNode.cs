@@ -89,7 +89,7 @@ namespace CraftStudioCommon.ProjectData
         /// Format versions 0 and 1 stored the transform inline; 2 added a component list; 3 added
         /// saved component ids; 4 added the id counter.
         /// </summary>
-        public static SceneNode Deserialize(NodeTree<SceneNode> _nodeTree, BinaryReader _reader, UInt16 _uiFormatVersion = 11)
+        public static SceneNode Deserialize(NodeTree<SceneNode> _nodeTree, BinaryReader _reader, UInt16 _uiFormatVersion = Scene.CurrentFormatVersion)
         {
             var node = new SceneNode(_nodeTree, false);
 
@@ -113,8 +113,8 @@ namespace CraftStudioCommon.ProjectData
                     // Before version 4 no counter is saved, so it is moved past each loaded id.
                     if (_uiFormatVersion < 4)
                         node.m_uiCurrentComponentId = Math.Max(node.m_uiCurrentComponentId, (ushort)(component.ComponentId + 1));
-                    if (component is CraftStudioCommon.ProjectData.Components.Transform)
-                        node.Transform = (CraftStudioCommon.ProjectData.Components.Transform)component;
+                    if (component is Transform)
+                        node.Transform = (Transform)component;
                 }
             }
             else // format version <= 1
@@ -152,10 +152,10 @@ namespace CraftStudioCommon.ProjectData
             // so new ids continue after them.
             m_components.Clear();
             m_componentsById.Clear();
-            foreach (var clan in _node.m_components)
+            foreach (var sourceComponent in _node.m_components)
             {
-                var component = clan.Clone();
-                component.ComponentId = clan.ComponentId;
+                var component = sourceComponent.Clone();
+                component.ComponentId = sourceComponent.ComponentId;
                 if (component is Transform)
                     Transform = (Transform)component;
                 m_components.Add(component);
@@ -218,14 +218,13 @@ namespace CraftStudioCommon.ProjectData
         {
             // Brings the global point into the parent's space with the inverse of the parent's
             // global matrix; a root node uses identity.
-            var pnMatrix = (ParentNodeId != Node<SceneNode>.NodeIdNone ? MonoHelpers.MatrixInvert(NodeTree.NodesById[ParentNodeId].ComputeGlobalMatrix()) : MonoHelpers.MatrixIdentity);
-            Transform.Position = MonoHelpers.MatrixGetTranslation(MonoHelpers.MatrixMultiply(MonoHelpers.MatrixCreateTranslation(_vGlobalPosition), pnMatrix));
+            var parentInverseMatrix = (ParentNodeId != Node<SceneNode>.NodeIdNone ? MonoHelpers.MatrixInvert(NodeTree.NodesById[ParentNodeId].ComputeGlobalMatrix()) : MonoHelpers.MatrixIdentity);
+            Transform.Position = MonoHelpers.MatrixGetTranslation(MonoHelpers.MatrixMultiply(MonoHelpers.MatrixCreateTranslation(_vGlobalPosition), parentInverseMatrix));
         }
 
         public Quaternion GetGlobalOrientation()
         {
-            var qRes = MonoHelpers.QuaternionMultiply(GetGlobalOrientationAboutParent(), Transform.Orientation);
-            return qRes;
+            return MonoHelpers.QuaternionMultiply(GetGlobalOrientationAboutParent(), Transform.Orientation);
         }
 
         /// <summary>

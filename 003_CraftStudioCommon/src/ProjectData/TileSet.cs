@@ -42,7 +42,7 @@ namespace CraftStudioCommon.ProjectData
             if (_bNew)
             {
                 // A new texture is 16 tiles per side; the default tile size of 16 gives 256x256.
-                Texture = new Texture((UInt16)(TileSize * 16), (UInt16)(TileSize * 16));
+                Texture = new Texture((UInt16)(TileSize * DefaultTileSetWidthMultiplier), (UInt16)(TileSize * DefaultTileSetHeightMultiplier));
                 SetupDefaultBlockTypes();
             }
         }
@@ -170,11 +170,11 @@ namespace CraftStudioCommon.ProjectData
         /// </summary>
         public void SetTexelRect(Rectangle _rect, Color _color)
         {
-            for (ushort columnIndex = (ushort)_rect.Y; columnIndex < _rect.Y + _rect.Height; columnIndex++)
+            for (ushort rowIndex = (ushort)_rect.Y; rowIndex < _rect.Y + _rect.Height; rowIndex++)
             {
-                for (ushort rowIndex = (ushort)_rect.X; rowIndex < _rect.X + _rect.Width; rowIndex++)
+                for (ushort columnIndex = (ushort)_rect.X; columnIndex < _rect.X + _rect.Width; columnIndex++)
                 {
-                    Texture.SetPixel(rowIndex, columnIndex, _color);
+                    Texture.SetPixel(columnIndex, rowIndex, _color);
                 }
             }
         }
