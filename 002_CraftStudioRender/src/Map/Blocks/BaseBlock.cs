@@ -137,10 +137,10 @@ namespace CraftStudio.Render.Map.Blocks
 
         public static Point[] ApplyQuadUVTransform(Point[] _aUV, Point _origin, BlockUVQuadTransform _transform)
         {
-            // Flags 8 and 16 mirror U and V about the quad center and can be combined; they act on
-            // the caller's array in place before the rotation is applied.
-            bool bFlipU = ((int)_transform & 8) == 8;
-            bool bFlipV = ((int)_transform & 16) == 16;
+            // The two mirror flags mirror U and V about the quad center and can be combined; they
+            // act on the caller's array in place before the rotation is applied.
+            bool bFlipU = (_transform & BlockUVQuadTransform.MirrorHorizontal) == BlockUVQuadTransform.MirrorHorizontal;
+            bool bFlipV = (_transform & BlockUVQuadTransform.MirrorVertical) == BlockUVQuadTransform.MirrorVertical;
 
             if (bFlipU)
             {
@@ -157,22 +157,23 @@ namespace CraftStudio.Render.Map.Blocks
                 }
             }
 
-            // Only one quarter turn is applied: flag 1 is checked before 2 and 2 before 4, so when
-            // several are set the lowest one wins and the rest are ignored.
+            // Only one quarter turn is applied: Rotate90 is checked before Rotate180 and Rotate180
+            // before Rotate270, so when several are set the lowest one wins and the rest are
+            // ignored.
             Point[] aUV = new Point[4]; 
             int iMatCosA = 1, 
                 iMatSinA = 0;
-            if (((int)_transform & 1) == 1)
+            if ((_transform & BlockUVQuadTransform.Rotate90) == BlockUVQuadTransform.Rotate90)
             {
                 iMatCosA = 0;
                 iMatSinA = 1;
             }
-            else if (((int)_transform & 2) == 2)
+            else if ((_transform & BlockUVQuadTransform.Rotate180) == BlockUVQuadTransform.Rotate180)
             {
                 iMatCosA = -1;
                 iMatSinA = 0;
             }
-            else if (((int)_transform & 4) == 4)
+            else if ((_transform & BlockUVQuadTransform.Rotate270) == BlockUVQuadTransform.Rotate270)
             {
                 iMatCosA = 0;
                 iMatSinA = -1;
