@@ -23,25 +23,25 @@ namespace CraftStudio.Render.Map.Blocks
             BuildArraysForQuads(CraftStudioCommon.ProjectData.BlockLayout.QuadsPerShape[CraftStudioCommon.ProjectData.BlockShape.Cube]);
 
             // pos
-            Vector3 vLDF = new Vector3(-0.5f, 0.5f, -0.5f) * fSize; // left, up, front
-            Vector3 vRDF = new Vector3(0.5f, 0.5f, -0.5f) * fSize; // right, up, front
-            Vector3 vRDB = new Vector3(0.5f, -0.5f, -0.5f) * fSize; // right, down, front
-            Vector3 vLDB = new Vector3(-0.5f, -0.5f, -0.5f) * fSize; // left, down, front
+            Vector3 vLUF = new Vector3(-0.5f, 0.5f, -0.5f) * fSize; // left, up, front
+            Vector3 vRUF = new Vector3(0.5f, 0.5f, -0.5f) * fSize; // right, up, front
+            Vector3 vRDF = new Vector3(0.5f, -0.5f, -0.5f) * fSize; // right, down, front
+            Vector3 vLDF = new Vector3(-0.5f, -0.5f, -0.5f) * fSize; // left, down, front
             // The L/R labels on the back vertices are swapped relative to x: vLUB has x=+0.5. The
             // quad lists below depend on these actual coordinates, not on the labels.
             Vector3 vLUB = new Vector3(0.5f, 0.5f, 0.5f) * fSize; // left, up, back
             Vector3 vRUB = new Vector3(-0.5f, 0.5f, 0.5f) * fSize; // right, up, back
-            Vector3 vRDB2 = new Vector3(-0.5f, -0.5f, 0.5f) * fSize; // right, down, back
-            Vector3 vLDB2 = new Vector3(0.5f, -0.5f, 0.5f) * fSize; // left, down, back
+            Vector3 vRDB = new Vector3(-0.5f, -0.5f, 0.5f) * fSize; // right, down, back
+            Vector3 vLDB = new Vector3(0.5f, -0.5f, 0.5f) * fSize; // left, down, back
 
             // Every quad lists its corners in the same winding order as GetUVPoints (top-right,
             // top-left, bottom-left, bottom-right in UV), so each face maps upright onto its tile.
-            SetupQuadPositions(0, new Vector3[4] { vLUB, vRUB, vRDB2, vLDB2 });
-            SetupQuadPositions(1, new Vector3[4] { vLDF, vRDF, vRDB, vLDB });
-            SetupQuadPositions(2, new Vector3[4] { vRDF, vLUB, vLDB2, vRDB });
-            SetupQuadPositions(3, new Vector3[4] { vLDB2, vRDB2, vLDB, vRDB });
-            SetupQuadPositions(4, new Vector3[4] { vRUB, vLDF, vLDB, vRDB2 });
-            SetupQuadPositions(5, new Vector3[4] { vRDF, vLDF, vRUB, vLUB });
+            SetupQuadPositions(0, new Vector3[4] { vLUB, vRUB, vRDB, vLDB });
+            SetupQuadPositions(1, new Vector3[4] { vLUF, vRUF, vRDF, vLDF });
+            SetupQuadPositions(2, new Vector3[4] { vRUF, vLUB, vLDB, vRDF });
+            SetupQuadPositions(3, new Vector3[4] { vLDB, vRDB, vLDF, vRDF });
+            SetupQuadPositions(4, new Vector3[4] { vRUB, vLUF, vLDF, vRDB });
+            SetupQuadPositions(5, new Vector3[4] { vRUF, vLUF, vRUB, vLUB });
 
             // normal
             SetupQuadNormal(0, new Vector3(0f, 0f, 1f));

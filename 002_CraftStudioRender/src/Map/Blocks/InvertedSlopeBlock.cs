@@ -23,22 +23,22 @@ namespace CraftStudio.Render.Map.Blocks
             BuildArraysForQuads(CraftStudioCommon.ProjectData.BlockLayout.QuadsPerShape[CraftStudioCommon.ProjectData.BlockShape.Slope]);
 
             // pos
-            Vector3 vLDF = new Vector3(-0.5f, 0.5f, -0.5f) * fSize; // left, up, front
-            Vector3 vRDF = new Vector3(0.5f, 0.5f, -0.5f) * fSize; // right, up, front
-            Vector3 vRDB = new Vector3(0.5f, -0.5f, -0.5f) * fSize; // right, down, front
-            Vector3 vLDB = new Vector3(-0.5f, -0.5f, -0.5f) * fSize; // left, down, front
+            Vector3 vLUF = new Vector3(-0.5f, 0.5f, -0.5f) * fSize; // left, up, front
+            Vector3 vRUF = new Vector3(0.5f, 0.5f, -0.5f) * fSize; // right, up, front
+            Vector3 vRDF = new Vector3(0.5f, -0.5f, -0.5f) * fSize; // right, down, front
+            Vector3 vLDF = new Vector3(-0.5f, -0.5f, -0.5f) * fSize; // left, down, front
             Vector3 vLUB = new Vector3(-0.5f, 0.5f, 0.5f) * fSize; // left, up, back
             Vector3 vRUB = new Vector3(0.5f, 0.5f, 0.5f) * fSize; // right, up, back
 
-            SetupQuadPositions(0, new Vector3[4] { vLDF, vRDF, vRDB, vLDB });
+            SetupQuadPositions(0, new Vector3[4] { vLUF, vRUF, vRDF, vLDF });
             // The second and third corners are both vRUB, so this quad degenerates into a
             // triangle: the right side wall.
-            SetupQuadPositions(1, new Vector3[4] { vRDF, vRUB, vRUB, vRDB });
-            SetupQuadPositions(2, new Vector3[4] { vRUB, vLUB, vLDB, vRDB });
+            SetupQuadPositions(1, new Vector3[4] { vRUF, vRUB, vRUB, vRDF });
+            SetupQuadPositions(2, new Vector3[4] { vRUB, vLUB, vLDF, vRDF });
             // The first and last corners are both vLUB, which makes the left side a triangle as
             // well.
-            SetupQuadPositions(3, new Vector3[4] { vLUB, vLDF, vLDB, vLUB });
-            SetupQuadPositions(4, new Vector3[4] { vRDF, vLDF, vLUB, vRUB });
+            SetupQuadPositions(3, new Vector3[4] { vLUB, vLUF, vLDF, vLUB });
+            SetupQuadPositions(4, new Vector3[4] { vRUF, vLUF, vLUB, vRUB });
 
             // normal
             SetupQuadNormal(0, new Vector3(0f, 0f, -1f));
