@@ -40,7 +40,7 @@ namespace CraftStudio.Render.Map.Blocks
 			// Despite the name, this point sits at the bottom edge (y -0.5) halfway in depth (z
 			// 0).
 			Vector3 v3MidCloseLeftDouble = new Vector3( -.5f, -.5f, +.0f ) * fBlockScale;
-			Vector3 v3MidCloseRighDouble  = new Vector3( +.5f, -.5f, +.0f ) * fBlockScale;
+			Vector3 v3MidCloseRightDouble = new Vector3( +.5f, -.5f, +.0f ) * fBlockScale;
 
 			// FRONT
 			{
@@ -83,7 +83,7 @@ namespace CraftStudio.Render.Map.Blocks
 					v3MidRight,
 					v3MidLeft,
 					v3MidCloseLeftDouble,
-					v3MidCloseRighDouble
+					v3MidCloseRightDouble
 				};
 
 				SetupQuadPositions(
@@ -113,7 +113,7 @@ namespace CraftStudio.Render.Map.Blocks
 				Vector3[] av3Positions = {
 					v3MidCloseRight,
 					v3MidRight,
-					v3MidCloseRighDouble,
+					v3MidCloseRightDouble,
 					v3UpCloseRight
 				};
 
@@ -187,7 +187,7 @@ namespace CraftStudio.Render.Map.Blocks
 				int iVp = 9;
 
 				Vector3[] av3Positions = {
-					v3MidCloseRighDouble,
+					v3MidCloseRightDouble,
 					v3MidCloseLeftDouble,
 					v3UpCloseLeft,
 					v3UpCloseRight
