@@ -302,16 +302,16 @@ namespace CraftStudio.Render.Map
             }
 
             Vector3 vRayPosition                        = _ray.Position - (_vChunkLocation * MapChunk.ChunkSize).ToVector3();
-            Vector3 vOriginalRayPosition                = vRayPosition;
-            IntVector3 vBlockLocation                   = new IntVector3((int)Math.Floor(vOriginalRayPosition.X), (int)Math.Floor(vOriginalRayPosition.Y), (int)Math.Floor(vOriginalRayPosition.Z));
+            Vector3 vWalkPosition                       = vRayPosition;
+            IntVector3 vBlockLocation                   = new IntVector3((int)Math.Floor(vWalkPosition.X), (int)Math.Floor(vWalkPosition.Y), (int)Math.Floor(vWalkPosition.Z));
             // A position sitting exactly on an integer floors to the block ahead in positive
             // directions. When moving negatively the block behind is the one being entered, so the
             // index is lowered by one.
-            if (vOriginalRayPosition.X % 1.0f == 0.0f && _ray.Direction.X < 0.0f)
+            if (vWalkPosition.X % 1.0f == 0.0f && _ray.Direction.X < 0.0f)
                 --vBlockLocation.X;
-            if (vOriginalRayPosition.Y % 1.0f == 0.0f && _ray.Direction.Y < 0.0f)
+            if (vWalkPosition.Y % 1.0f == 0.0f && _ray.Direction.Y < 0.0f)
                 --vBlockLocation.Y;
-            if (vOriginalRayPosition.Z % 1.0f == 0.0f && _ray.Direction.Z < 0.0f)
+            if (vWalkPosition.Z % 1.0f == 0.0f && _ray.Direction.Z < 0.0f)
                 --vBlockLocation.Z;
             while (vBlockLocation.X >= 0 && vBlockLocation.X < MapChunk.ChunkWidth && vBlockLocation.Y >= 0 && vBlockLocation.Y < MapChunk.ChunkHeight && vBlockLocation.Z >= 0 && vBlockLocation.Z < MapChunk.ChunkDepth)
             {
@@ -365,24 +365,24 @@ namespace CraftStudio.Render.Map
                     }
                 }
 
-                // The step distances are worked out from vOriginalRayPosition, which advances with
-                // the walk. vRayPosition stays at the chunk entry point and is used only to build
+                // The step distances are worked out from vWalkPosition, which advances with the
+                // walk. vRayPosition stays at the chunk entry point and is used only to build
                 // blockRay.
                 float distToNextX                       = float.MaxValue;
                 if (_ray.Direction.X != 0.0f)
-                    distToNextX                         = (vOriginalRayPosition.X - (int)Math.Floor(vOriginalRayPosition.X + ((_ray.Direction.X > 0.0f) ? 1 : 0))) / _ray.Direction.X;
+                    distToNextX                         = (vWalkPosition.X - (int)Math.Floor(vWalkPosition.X + ((_ray.Direction.X > 0.0f) ? 1 : 0))) / _ray.Direction.X;
                 if (distToNextX == 0.0f)
                     distToNextX                         = 1.0f / _ray.Direction.X;
 
                 float distToNextY                       = float.MaxValue;
                 if (_ray.Direction.Y != 0.0f)
-                    distToNextY                         = (vOriginalRayPosition.Y - (int)Math.Floor(vOriginalRayPosition.Y + ((_ray.Direction.Y > 0.0f) ? 1 : 0))) / _ray.Direction.Y;
+                    distToNextY                         = (vWalkPosition.Y - (int)Math.Floor(vWalkPosition.Y + ((_ray.Direction.Y > 0.0f) ? 1 : 0))) / _ray.Direction.Y;
                 if (distToNextY == 0.0f)
                     distToNextY                         = 1.0f / _ray.Direction.Y;
 
                 float distToNextZ                       = float.MaxValue;
                 if (_ray.Direction.Z != 0.0f)
-                    distToNextZ                         = (vOriginalRayPosition.Z - (int)Math.Floor(vOriginalRayPosition.Z + ((_ray.Direction.Z > 0.0f) ? 1 : 0))) / _ray.Direction.Z;
+                    distToNextZ                         = (vWalkPosition.Z - (int)Math.Floor(vWalkPosition.Z + ((_ray.Direction.Z > 0.0f) ? 1 : 0))) / _ray.Direction.Z;
                 if (distToNextZ == 0.0f)
                     distToNextZ                         = 1.0f / _ray.Direction.Z;
 
@@ -394,12 +394,12 @@ namespace CraftStudio.Render.Map
                 {
                     if (distToNextX < distToNextZ)
                     {
-                        vOriginalRayPosition            += _ray.Direction * distToNextX;
+                        vWalkPosition                   += _ray.Direction * distToNextX;
                         vBlockLocation.X                += (_ray.Direction.X > 0.0f) ? 1 : -1;
                     }
                     else
                     {
-                        vOriginalRayPosition            += _ray.Direction * distToNextZ;
+                        vWalkPosition                   += _ray.Direction * distToNextZ;
                         vBlockLocation.Z                += (_ray.Direction.Z > 0.0f) ? 1 : -1;
                     }
                 }
@@ -407,12 +407,12 @@ namespace CraftStudio.Render.Map
                 {
                     if (distToNextY < distToNextZ)
                     {
-                        vOriginalRayPosition            += _ray.Direction * distToNextY;
+                        vWalkPosition                   += _ray.Direction * distToNextY;
                         vBlockLocation.Y                += (_ray.Direction.Y > 0.0f) ? 1 : -1;
                     }
                     else
                     {
-                        vOriginalRayPosition            += _ray.Direction * distToNextZ;
+                        vWalkPosition                   += _ray.Direction * distToNextZ;
                         vBlockLocation.Z                += (_ray.Direction.Z > 0.0f) ? 1 : -1;
                     }
                 }
