@@ -233,9 +233,9 @@ namespace CraftStudio.Render.Map
                 if (distToNextZ == 0.0f)
                     distToNextZ                         = MapChunk.ChunkDepth / _ray.Direction.Z;
 
-                distToNextX                             = (float)Math.Abs(distToNextX);
-                distToNextY                             = (float)Math.Abs(distToNextY);
-                distToNextZ                             = (float)Math.Abs(distToNextZ);
+                distToNextX                             = Math.Abs(distToNextX);
+                distToNextY                             = Math.Abs(distToNextY);
+                distToNextZ                             = Math.Abs(distToNextZ);
 
                 // Steps to whichever chunk boundary is nearest. On ties, Z wins over X and Y wins
                 // over X, so each pass moves along exactly one axis.
@@ -386,9 +386,9 @@ namespace CraftStudio.Render.Map
                 if (distToNextZ == 0.0f)
                     distToNextZ                         = 1.0f / _ray.Direction.Z;
 
-                distToNextX                             = (float)Math.Abs(distToNextX);
-                distToNextY                             = (float)Math.Abs(distToNextY);
-                distToNextZ                             = (float)Math.Abs(distToNextZ);
+                distToNextX                             = Math.Abs(distToNextX);
+                distToNextY                             = Math.Abs(distToNextY);
+                distToNextZ                             = Math.Abs(distToNextZ);
 
                 if (distToNextX < distToNextY)
                 {
