@@ -297,7 +297,7 @@ namespace CraftStudio.Render.Font
             this.Renderer.SetColor(this.ColorModulation, this.Opacity);
             this.Renderer.ApplyEffect();
 
-            ((Microsoft.Xna.Framework.Game)this.Renderer.Game).GraphicsDevice.DrawUserIndexedPrimitives(
+            this.Renderer.Game.GraphicsDevice.DrawUserIndexedPrimitives(
                 PrimitiveType.TriangleList,
                 m_textVertices, 0, m_textVertices.Length,
                 m_textIndices, 0, m_textIndices.Length / 3);
