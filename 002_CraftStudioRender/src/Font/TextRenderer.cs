@@ -345,9 +345,8 @@ namespace CraftStudio.Render.Font
             // the translation, so the direction is unchanged.
             Matrix translation = Matrix.CreateTranslation(-(ComputeNormalisedLocationValue()), 0.0f, 0.0f);
             Ray ray = new Ray(Vector3.Transform(_ray.Position, translation), Vector3.TransformNormal(_ray.Direction, translation));
-            int iSelectedPoint;
-            bool bHit = RayIntersectsPrimitive(ref ray, this.m_quad, out _fDistance, out iSelectedPoint, out _vNormal);
-            return bHit;
+            int iFaceId;
+            return RayIntersectsPrimitive(ref ray, this.m_quad, out _fDistance, out iFaceId, out _vNormal);
         }
         #endregion
 
