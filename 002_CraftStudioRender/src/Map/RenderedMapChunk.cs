@@ -179,7 +179,7 @@ namespace CraftStudio.Render.Map
 									}
 
 									// Vertices offset
-									Vector3 offset = new Vector3(usXOn, usYOn, usZOn) * (float)_uiTileSize * 0.0625f;
+									Vector3 offset = new Vector3(usXOn, usYOn, usZOn) * _uiTileSize * 0.0625f;
 
 									// Convert the current cube vertices
 									foreach (VertexPositionNormalTexture vOn in cube.Vertices)
@@ -290,7 +290,7 @@ namespace CraftStudio.Render.Map
 							if ( cube != null )
 							{
                                 // Vertices offset
-                                Vector3 offset = new Vector3(usXOn, usYOn, usZOn) * (float)_uiTileSize * 0.0625f;
+                                Vector3 offset = new Vector3(usXOn, usYOn, usZOn) * _uiTileSize * 0.0625f;
 
                                 // Convert the current cube vertices
                                 foreach (VertexPositionNormalTexture vOn in cube.Vertices)
