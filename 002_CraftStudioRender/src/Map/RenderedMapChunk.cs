@@ -191,11 +191,10 @@ namespace CraftStudio.Render.Map
 									// Convert the current cube indices
 									foreach (short iOn in cube.Indices)
 									{
-										ushort usIndex = (ushort)iOn;
 										// Block indices are local to the block, so they are
 										// shifted by the vertex count already in the current
 										// buffer.
-										indices.Add((ushort)(usVertices + usIndex));
+										indices.Add((ushort)(usVertices + (ushort)iOn));
 									}
 									usVertices += (ushort)cube.Vertices.Length;
 								}
@@ -295,15 +294,12 @@ namespace CraftStudio.Render.Map
                                 // Convert the current cube vertices
                                 foreach (VertexPositionNormalTexture vOn in cube.Vertices)
                                 {
-                                    VertexPositionNormalTexture vpnt = vOn;
-                                    var vertice = Vector3.Transform(vpnt.Position + offset, _matrix);
-                                    lChunkVertices.Add(vertice);
+                                    lChunkVertices.Add(Vector3.Transform(vOn.Position + offset, _matrix));
                                 }
                                 // Convert the current cube indices
                                 foreach (short iOn in cube.Indices)
                                 {
-                                    ushort usIndex = (ushort)iOn;
-                                    lChunkIndices.Add(ui32Indices + usIndex);
+                                    lChunkIndices.Add(ui32Indices + (ushort)iOn);
                                 }
                                 ui32Indices += cube.Vertices.Length;
 							}
