@@ -150,7 +150,7 @@ namespace CraftStudio.Render.Map
 								if ( cube != null )
 								{
 									// No more vertices available in vertex buffer
-									if (usVertices + cube.Vertices.Length >= 65535)
+									if (usVertices + cube.Vertices.Length >= ushort.MaxValue)
 									{
 										// Rechecks disposal before creating GPU resources, since
 										// Dispose does not take the type-wide lock; the parts built
