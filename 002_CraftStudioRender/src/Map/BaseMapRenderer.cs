@@ -17,7 +17,7 @@ namespace CraftStudio.Render.Map
         public Func<List<IntVector3>> GetCameraCenterChunks;
         protected Dictionary<IntVector3, RenderedMapChunk> maRenderedChunks;
         HashSet<IntVector3>         maDirtyChunks;
-        Box                         maFullBlockBox;
+        Box                         mFullBlockBox;
 
         public IntVector3           ProximityCubeChunkDistance = new IntVector3(4);
 
@@ -26,7 +26,7 @@ namespace CraftStudio.Render.Map
         {
             maRenderedChunks                = new Dictionary<IntVector3, RenderedMapChunk>();
             maDirtyChunks                   = new HashSet<IntVector3>();
-            maFullBlockBox                  = new Box(Vector3.One);
+            mFullBlockBox                   = new Box(Vector3.One);
             GetCameraCenterChunks           = GetDefaultCameraCenterChunks;
         }
 
@@ -341,7 +341,7 @@ namespace CraftStudio.Render.Map
                         // Partial shapes such as slabs or slopes decide whether the block is hit.
                         // The full unit box then gives a face ID, so the adjacent cell is always a
                         // whole-block neighbour even when the shape's own face is angled.
-                        if (RayIntersectsPrimitive(ref blockRay, maFullBlockBox, out distToBlock, out iFullBlockFaceID, out vFullBlockNormal))
+                        if (RayIntersectsPrimitive(ref blockRay, mFullBlockBox, out distToBlock, out iFullBlockFaceID, out vFullBlockNormal))
                         {
                             _fClosestIntersection       = fBlockRayDistance;
                             _vNormal                    = vBlockNormal;
