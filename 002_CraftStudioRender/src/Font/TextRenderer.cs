@@ -297,7 +297,7 @@ namespace CraftStudio.Render.Font
             this.Renderer.SetColor(this.ColorModulation, this.Opacity);
             this.Renderer.ApplyEffect();
 
-            ((Microsoft.Xna.Framework.Game)this.Renderer.Game).GraphicsDevice.DrawUserIndexedPrimitives(
+            this.Renderer.Game.GraphicsDevice.DrawUserIndexedPrimitives(
                 PrimitiveType.TriangleList,
                 m_textVertices, 0, m_textVertices.Length,
                 m_textIndices, 0, m_textIndices.Length / 3);
@@ -345,9 +345,8 @@ namespace CraftStudio.Render.Font
             // the translation, so the direction is unchanged.
             Matrix translation = Matrix.CreateTranslation(-(ComputeNormalisedLocationValue()), 0.0f, 0.0f);
             Ray ray = new Ray(Vector3.Transform(_ray.Position, translation), Vector3.TransformNormal(_ray.Direction, translation));
-            int iSelectedPoint;
-            bool bHit = RayIntersectsPrimitive(ref ray, this.m_quad, out _fDistance, out iSelectedPoint, out _vNormal);
-            return bHit;
+            int iFaceId;
+            return RayIntersectsPrimitive(ref ray, this.m_quad, out _fDistance, out iFaceId, out _vNormal);
         }
         #endregion
 

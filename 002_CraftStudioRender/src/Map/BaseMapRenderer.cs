@@ -17,7 +17,7 @@ namespace CraftStudio.Render.Map
         public Func<List<IntVector3>> GetCameraCenterChunks;
         protected Dictionary<IntVector3, RenderedMapChunk> maRenderedChunks;
         HashSet<IntVector3>         maDirtyChunks;
-        Box                         maFullBlockBox;
+        Box                         mFullBlockBox;
 
         public IntVector3           ProximityCubeChunkDistance = new IntVector3(4);
 
@@ -26,7 +26,7 @@ namespace CraftStudio.Render.Map
         {
             maRenderedChunks                = new Dictionary<IntVector3, RenderedMapChunk>();
             maDirtyChunks                   = new HashSet<IntVector3>();
-            maFullBlockBox                  = new Box(Vector3.One);
+            mFullBlockBox                   = new Box(Vector3.One);
             GetCameraCenterChunks           = GetDefaultCameraCenterChunks;
         }
 
@@ -233,9 +233,9 @@ namespace CraftStudio.Render.Map
                 if (distToNextZ == 0.0f)
                     distToNextZ                         = MapChunk.ChunkDepth / _ray.Direction.Z;
 
-                distToNextX                             = (float)Math.Abs(distToNextX);
-                distToNextY                             = (float)Math.Abs(distToNextY);
-                distToNextZ                             = (float)Math.Abs(distToNextZ);
+                distToNextX                             = Math.Abs(distToNextX);
+                distToNextY                             = Math.Abs(distToNextY);
+                distToNextZ                             = Math.Abs(distToNextZ);
 
                 // Steps to whichever chunk boundary is nearest. On ties, Z wins over X and Y wins
                 // over X, so each pass moves along exactly one axis.
@@ -302,16 +302,16 @@ namespace CraftStudio.Render.Map
             }
 
             Vector3 vRayPosition                        = _ray.Position - (_vChunkLocation * MapChunk.ChunkSize).ToVector3();
-            Vector3 vOriginalRayPosition                = vRayPosition;
-            IntVector3 vBlockLocation                   = new IntVector3((int)Math.Floor(vOriginalRayPosition.X), (int)Math.Floor(vOriginalRayPosition.Y), (int)Math.Floor(vOriginalRayPosition.Z));
+            Vector3 vWalkPosition                       = vRayPosition;
+            IntVector3 vBlockLocation                   = new IntVector3((int)Math.Floor(vWalkPosition.X), (int)Math.Floor(vWalkPosition.Y), (int)Math.Floor(vWalkPosition.Z));
             // A position sitting exactly on an integer floors to the block ahead in positive
             // directions. When moving negatively the block behind is the one being entered, so the
             // index is lowered by one.
-            if (vOriginalRayPosition.X % 1.0f == 0.0f && _ray.Direction.X < 0.0f)
+            if (vWalkPosition.X % 1.0f == 0.0f && _ray.Direction.X < 0.0f)
                 --vBlockLocation.X;
-            if (vOriginalRayPosition.Y % 1.0f == 0.0f && _ray.Direction.Y < 0.0f)
+            if (vWalkPosition.Y % 1.0f == 0.0f && _ray.Direction.Y < 0.0f)
                 --vBlockLocation.Y;
-            if (vOriginalRayPosition.Z % 1.0f == 0.0f && _ray.Direction.Z < 0.0f)
+            if (vWalkPosition.Z % 1.0f == 0.0f && _ray.Direction.Z < 0.0f)
                 --vBlockLocation.Z;
             while (vBlockLocation.X >= 0 && vBlockLocation.X < MapChunk.ChunkWidth && vBlockLocation.Y >= 0 && vBlockLocation.Y < MapChunk.ChunkHeight && vBlockLocation.Z >= 0 && vBlockLocation.Z < MapChunk.ChunkDepth)
             {
@@ -341,7 +341,7 @@ namespace CraftStudio.Render.Map
                         // Partial shapes such as slabs or slopes decide whether the block is hit.
                         // The full unit box then gives a face ID, so the adjacent cell is always a
                         // whole-block neighbour even when the shape's own face is angled.
-                        if (RayIntersectsPrimitive(ref blockRay, maFullBlockBox, out distToBlock, out iFullBlockFaceID, out vFullBlockNormal))
+                        if (RayIntersectsPrimitive(ref blockRay, mFullBlockBox, out distToBlock, out iFullBlockFaceID, out vFullBlockNormal))
                         {
                             _fClosestIntersection       = fBlockRayDistance;
                             _vNormal                    = vBlockNormal;
@@ -365,41 +365,41 @@ namespace CraftStudio.Render.Map
                     }
                 }
 
-                // The step distances are worked out from vOriginalRayPosition, which advances with
-                // the walk. vRayPosition stays at the chunk entry point and is used only to build
+                // The step distances are worked out from vWalkPosition, which advances with the
+                // walk. vRayPosition stays at the chunk entry point and is used only to build
                 // blockRay.
                 float distToNextX                       = float.MaxValue;
                 if (_ray.Direction.X != 0.0f)
-                    distToNextX                         = (vOriginalRayPosition.X - (int)Math.Floor(vOriginalRayPosition.X + ((_ray.Direction.X > 0.0f) ? 1 : 0))) / _ray.Direction.X;
+                    distToNextX                         = (vWalkPosition.X - (int)Math.Floor(vWalkPosition.X + ((_ray.Direction.X > 0.0f) ? 1 : 0))) / _ray.Direction.X;
                 if (distToNextX == 0.0f)
                     distToNextX                         = 1.0f / _ray.Direction.X;
 
                 float distToNextY                       = float.MaxValue;
                 if (_ray.Direction.Y != 0.0f)
-                    distToNextY                         = (vOriginalRayPosition.Y - (int)Math.Floor(vOriginalRayPosition.Y + ((_ray.Direction.Y > 0.0f) ? 1 : 0))) / _ray.Direction.Y;
+                    distToNextY                         = (vWalkPosition.Y - (int)Math.Floor(vWalkPosition.Y + ((_ray.Direction.Y > 0.0f) ? 1 : 0))) / _ray.Direction.Y;
                 if (distToNextY == 0.0f)
                     distToNextY                         = 1.0f / _ray.Direction.Y;
 
                 float distToNextZ                       = float.MaxValue;
                 if (_ray.Direction.Z != 0.0f)
-                    distToNextZ                         = (vOriginalRayPosition.Z - (int)Math.Floor(vOriginalRayPosition.Z + ((_ray.Direction.Z > 0.0f) ? 1 : 0))) / _ray.Direction.Z;
+                    distToNextZ                         = (vWalkPosition.Z - (int)Math.Floor(vWalkPosition.Z + ((_ray.Direction.Z > 0.0f) ? 1 : 0))) / _ray.Direction.Z;
                 if (distToNextZ == 0.0f)
                     distToNextZ                         = 1.0f / _ray.Direction.Z;
 
-                distToNextX                             = (float)Math.Abs(distToNextX);
-                distToNextY                             = (float)Math.Abs(distToNextY);
-                distToNextZ                             = (float)Math.Abs(distToNextZ);
+                distToNextX                             = Math.Abs(distToNextX);
+                distToNextY                             = Math.Abs(distToNextY);
+                distToNextZ                             = Math.Abs(distToNextZ);
 
                 if (distToNextX < distToNextY)
                 {
                     if (distToNextX < distToNextZ)
                     {
-                        vOriginalRayPosition            += _ray.Direction * distToNextX;
+                        vWalkPosition                   += _ray.Direction * distToNextX;
                         vBlockLocation.X                += (_ray.Direction.X > 0.0f) ? 1 : -1;
                     }
                     else
                     {
-                        vOriginalRayPosition            += _ray.Direction * distToNextZ;
+                        vWalkPosition                   += _ray.Direction * distToNextZ;
                         vBlockLocation.Z                += (_ray.Direction.Z > 0.0f) ? 1 : -1;
                     }
                 }
@@ -407,12 +407,12 @@ namespace CraftStudio.Render.Map
                 {
                     if (distToNextY < distToNextZ)
                     {
-                        vOriginalRayPosition            += _ray.Direction * distToNextY;
+                        vWalkPosition                   += _ray.Direction * distToNextY;
                         vBlockLocation.Y                += (_ray.Direction.Y > 0.0f) ? 1 : -1;
                     }
                     else
                     {
-                        vOriginalRayPosition            += _ray.Direction * distToNextZ;
+                        vWalkPosition                   += _ray.Direction * distToNextZ;
                         vBlockLocation.Z                += (_ray.Direction.Z > 0.0f) ? 1 : -1;
                     }
                 }

@@ -150,7 +150,7 @@ namespace CraftStudio.Render.Map
 								if ( cube != null )
 								{
 									// No more vertices available in vertex buffer
-									if (usVertices + cube.Vertices.Length >= 65535)
+									if (usVertices + cube.Vertices.Length >= ushort.MaxValue)
 									{
 										// Rechecks disposal before creating GPU resources, since
 										// Dispose does not take the type-wide lock; the parts built
@@ -179,7 +179,7 @@ namespace CraftStudio.Render.Map
 									}
 
 									// Vertices offset
-									Vector3 offset = new Vector3(usXOn, usYOn, usZOn) * (float)_uiTileSize * 0.0625f;
+									Vector3 offset = new Vector3(usXOn, usYOn, usZOn) * _uiTileSize * 0.0625f;
 
 									// Convert the current cube vertices
 									foreach (VertexPositionNormalTexture vOn in cube.Vertices)
@@ -191,11 +191,10 @@ namespace CraftStudio.Render.Map
 									// Convert the current cube indices
 									foreach (short iOn in cube.Indices)
 									{
-										ushort usIndex = (ushort)iOn;
 										// Block indices are local to the block, so they are
 										// shifted by the vertex count already in the current
 										// buffer.
-										indices.Add((ushort)(usVertices + usIndex));
+										indices.Add((ushort)(usVertices + (ushort)iOn));
 									}
 									usVertices += (ushort)cube.Vertices.Length;
 								}
@@ -290,20 +289,17 @@ namespace CraftStudio.Render.Map
 							if ( cube != null )
 							{
                                 // Vertices offset
-                                Vector3 offset = new Vector3(usXOn, usYOn, usZOn) * (float)_uiTileSize * 0.0625f;
+                                Vector3 offset = new Vector3(usXOn, usYOn, usZOn) * _uiTileSize * 0.0625f;
 
                                 // Convert the current cube vertices
                                 foreach (VertexPositionNormalTexture vOn in cube.Vertices)
                                 {
-                                    VertexPositionNormalTexture vpnt = vOn;
-                                    var vertice = Vector3.Transform(vpnt.Position + offset, _matrix);
-                                    lChunkVertices.Add(vertice);
+                                    lChunkVertices.Add(Vector3.Transform(vOn.Position + offset, _matrix));
                                 }
                                 // Convert the current cube indices
                                 foreach (short iOn in cube.Indices)
                                 {
-                                    ushort usIndex = (ushort)iOn;
-                                    lChunkIndices.Add(ui32Indices + usIndex);
+                                    lChunkIndices.Add(ui32Indices + (ushort)iOn);
                                 }
                                 ui32Indices += cube.Vertices.Length;
 							}
