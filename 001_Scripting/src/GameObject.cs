@@ -141,7 +141,7 @@ internal sealed class GameObject : Node<GameObject>
         {
             foreach (ScriptComponent component in components.ToList())
             {
-                component.OnStart();
+                component.Awake();
             }
         }
     }
@@ -155,7 +155,7 @@ internal sealed class GameObject : Node<GameObject>
         {
             foreach (ScriptComponent component in components.ToList())
             {
-                component.OnStop();
+                component.Start();
             }
         }
     }

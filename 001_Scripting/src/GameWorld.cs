@@ -256,7 +256,7 @@ internal sealed partial class GameWorld
             }
             else
             {
-                component.OnStop();
+                component.Start();
                 _queuedComponents.RemoveAt(i);
             }
         }

@@ -13,9 +13,9 @@ using NLua.Exceptions;
 /// </summary>
 sealed class ScriptComponent2 : ScriptComponent
 {
+    LuaFunction awakeFunction;
+    LuaFunction startFunction;
     LuaFunction updateFunction;
-    LuaFunction graphicsFunction;
-    LuaFunction debugRenderFunction;
 
     CraftStudioCommon.ProjectData.Components.ScriptedBehavior component;
 
@@ -44,9 +44,9 @@ sealed class ScriptComponent2 : ScriptComponent
             InitializeScriptProperties(((CraftStudioCommon.ProjectData.Script)(object)script[CraftStudioCommon.ProjectData.Script.Key.ScriptProperties]).ScriptProperties);
             // A lookup yields null when the script does not define that key; each hook checks for
             // null before calling.
+            awakeFunction = (script[ScriptComponent.AwakeKey] as LuaFunction);
+            startFunction = (script[ScriptComponent.StartKey] as LuaFunction);
             updateFunction = (script[ScriptComponent.UpdateKey] as LuaFunction);
-            graphicsFunction = (script[ScriptComponent.FrameStartKey] as LuaFunction);
-            debugRenderFunction = (script[ScriptComponent.DebugRenderKey] as LuaFunction);
         }
     }
 
@@ -84,12 +84,50 @@ sealed class ScriptComponent2 : ScriptComponent
         }
     }
 
-    public override void OnStart()
+    public override void Awake()
     {
-        if (updateFunction != null)
+        if (awakeFunction != null)
         {
             // A LuaScriptException is logged and swallowed so a failing script does not stop the
             // caller; other exception types still propagate.
+            try
+            {
+                awakeFunction.Call(this.GetLuaTable());
+            }
+            catch (LuaScriptException e)
+            {
+                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetWorld().GetHost().GamePackage.AssetFQNames[this.GetScriptId()], this.GetGameObject().Name));
+                Console.Error.WriteLine(e.Source + e.Message);
+                // An exception thrown by an API method the script called is only named in e.
+                if (e.InnerException != null)
+                    Console.Error.WriteLine(e.InnerException);
+            }
+        }
+    }
+
+    public override void Start()
+    {
+        if (startFunction != null)
+        {
+            try
+            {
+                startFunction.Call(this.GetLuaTable());
+            }
+            catch (LuaScriptException e)
+            {
+                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetWorld().GetHost().GamePackage.AssetFQNames[this.GetScriptId()], this.GetGameObject().Name));
+                Console.Error.WriteLine(e.Source + e.Message);
+                // An exception thrown by an API method the script called is only named in e.
+                if (e.InnerException != null)
+                    Console.Error.WriteLine(e.InnerException);
+            }
+        }
+    }
+
+    public override void Update(float deltaT)
+    {
+        if (updateFunction != null)
+        {
             try
             {
                 updateFunction.Call(this.GetLuaTable());
@@ -105,50 +143,12 @@ sealed class ScriptComponent2 : ScriptComponent
         }
     }
 
-    public override void OnStop()
-    {
-        if (graphicsFunction != null)
-        {
-            try
-            {
-                graphicsFunction.Call(this.GetLuaTable());
-            }
-            catch (LuaScriptException e)
-            {
-                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetWorld().GetHost().GamePackage.AssetFQNames[this.GetScriptId()], this.GetGameObject().Name));
-                Console.Error.WriteLine(e.Source + e.Message);
-                // An exception thrown by an API method the script called is only named in e.
-                if (e.InnerException != null)
-                    Console.Error.WriteLine(e.InnerException);
-            }
-        }
-    }
-
-    public override void Update(float deltaT)
-    {
-        if (debugRenderFunction != null)
-        {
-            try
-            {
-                debugRenderFunction.Call(this.GetLuaTable());
-            }
-            catch (LuaScriptException e)
-            {
-                Console.Error.WriteLine(string.Format("Error executing script {0} in node '{1}'", this.GetGameObject().GetWorld().GetHost().GamePackage.AssetFQNames[this.GetScriptId()], this.GetGameObject().Name));
-                Console.Error.WriteLine(e.Source + e.Message);
-                // An exception thrown by an API method the script called is only named in e.
-                if (e.InnerException != null)
-                    Console.Error.WriteLine(e.InnerException);
-            }
-        }
-    }
-
     public override void OnRelease()
     {
         // Clearing the functions turns later hook calls into no-ops.
+        this.awakeFunction = null;
+        this.startFunction = null;
         this.updateFunction = null;
-        this.graphicsFunction = null;
-        this.debugRenderFunction = null;
         // Without a proxy (no script, or an invalid id) the base release is skipped.
         if (this.GetLuaTable() != null)
         {

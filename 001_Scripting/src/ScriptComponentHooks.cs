@@ -9,9 +9,9 @@ abstract partial class ScriptComponent
     /// <summary>
     /// Lua names of a behaviour's Awake, Start and Update functions in its script table.
     /// </summary>
-    public const string UpdateKey = "Awake";
-    public const string FrameStartKey = "Start";
-    public const string DebugRenderKey = "Update";
+    public const string AwakeKey = "Awake";
+    public const string StartKey = "Start";
+    public const string UpdateKey = "Update";
 
     public GameObject GetGameObject()
     {
@@ -31,7 +31,7 @@ abstract partial class ScriptComponent
     /// <summary>
     /// Awake: runs once the component and its object exist, before any Start.
     /// </summary>
-    public virtual void OnStart()
+    public virtual void Awake()
     {
     }
 
@@ -40,7 +40,7 @@ abstract partial class ScriptComponent
     /// run time, at the beginning of the next frame's update. Where its object's components are
     /// updated after it was added in the same frame, it gets that Update before its Start.
     /// </summary>
-    public virtual void OnStop()
+    public virtual void Start()
     {
     }
 

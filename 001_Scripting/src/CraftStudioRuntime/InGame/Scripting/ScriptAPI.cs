@@ -1884,8 +1884,8 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             o.AddComponent ( loadedComponent );
 
-            // OnStart runs before the component is added to the game.
-            loadedComponent.OnStart ();
+            // Awake runs before the component is added to the game.
+            loadedComponent.Awake ();
             GameInstance.AddComponent ( loadedComponent );
 
             return loadedComponent.GetLuaTable ();
@@ -1893,7 +1893,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         /// <summary>
         /// Attaches a scripted behavior for the given script asset. Property values are written
-        /// into the behavior's Lua table before OnStart, so its start code already sees them;
+        /// into the behavior's Lua table before Awake, so its Awake already sees them;
         /// entries with non-string keys are ignored.
         /// </summary>
         public LuaTable GameObjectCreateScriptedBehavior ( LuaTable _self, LuaTable _script, LuaTable _propertyValues = null )
@@ -1923,7 +1923,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                 }
             }
 
-            loadedScriptComponent.OnStart ();
+            loadedScriptComponent.Awake ();
             GameInstance.AddComponent ( loadedScriptComponent );
 
             return loadedScriptComponent.GetLuaTable ();
