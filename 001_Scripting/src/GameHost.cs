@@ -111,7 +111,7 @@ sealed partial class GameHost : CraftStudioRuntimeBase
     {
         float deltaTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
         
-        World.Update2(deltaTime);
+        World.Update(deltaTime);
 
         base.Update(gameTime);
     }
@@ -123,7 +123,7 @@ sealed partial class GameHost : CraftStudioRuntimeBase
     {
         GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
 
-        World.Draw2();
+        World.Draw();
 
         base.Draw(gameTime);
     }

@@ -229,7 +229,7 @@ internal sealed partial class GameWorld
         GetPhysicsWorld().SetGravity(GetGravity());
     }
 
-    public void Update2(float dt)
+    public void Update(float dt)
     {
         GetClock().UpdateControls(dt);
 
@@ -310,12 +310,12 @@ internal sealed partial class GameWorld
         component.GetGameObject().RemoveComponent(component);
     }
 
-    public void Draw2()
+    public void Draw()
     {
         GetRenderer().Draw();
     }
 
-    internal void SetGravity2(Vector3 in_gravity)
+    internal void SetGravity(Vector3 in_gravity)
     {
         _gravity = in_gravity;
 

@@ -2951,7 +2951,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         public void CSPhysicsSetGravity ( LuaTable _luaGravity )
         {
-            GameInstance.SetGravity2 ( UnpackLuaVector3 ( _luaGravity ) );
+            GameInstance.SetGravity ( UnpackLuaVector3 ( _luaGravity ) );
         }
 
         public void PhysicsSetBodyType ( LuaTable _self, CraftStudioCommon.ProjectData.Components.Physics.RigidBodyType _bodyType )
