@@ -217,7 +217,7 @@ end", package =>
 end"), 3, host =>
         {
             Assert.Empty(host.World.GetRenderer().Cameras);
-            Assert.Empty(host.World.GetBehaviours());
+            Assert.Empty(host.World.GetCameraComponents());
             Assert.Throws<KeyNotFoundException>(() => host.World.Textures.ReleaseTexture(SampleGame.ModelId));
         });
     }

@@ -45,7 +45,7 @@ sealed class CameraComponent : ScriptComponent
         this.ViewportPosition = cameraComponent.RenderViewportPosition;
         this.ViewportSize = cameraComponent.RenderViewportSize;
         // Apply the camera to the renderer
-        this.gameObject.GetWorld().GetBehaviours().Add(this);
+        this.gameObject.GetWorld().GetCameraComponents().Add(this);
         this.gameObject.GetWorld().GetRenderer().Cameras.Add(this.Camera);
         // Placed and sized now, so that a ray made before the first frame is drawn is valid.
         UpdateView();
@@ -87,7 +87,7 @@ sealed class CameraComponent : ScriptComponent
     /// </summary>
     public override void OnRelease()
     {
-        this.gameObject.GetWorld().GetBehaviours().Remove(this);
+        this.gameObject.GetWorld().GetCameraComponents().Remove(this);
         this.gameObject.GetWorld().GetRenderer().Cameras.Remove(this.Camera);
         base.OnRelease();
     }

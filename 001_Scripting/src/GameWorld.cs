@@ -37,7 +37,7 @@ internal sealed partial class GameWorld
     private NodeTree<GameObject> _nodeTree;
     private ScriptAPI _scriptAPI;
     private ControlManager _controlManager;
-    private List<CameraComponent> _behaviours;
+    private List<CameraComponent> _cameraComponents;
     private Renderer _renderer;
 
     #region Physics stuff
@@ -60,7 +60,7 @@ internal sealed partial class GameWorld
 
         Textures = new TextureCache<ushort>(GetHost().GraphicsDevice);
 
-        _behaviours = new List<CameraComponent>();
+        _cameraComponents = new List<CameraComponent>();
 
         _nodesToUpdate = new List<GameObject>();
         _queuedComponents = new List<ScriptComponent>();
@@ -87,14 +87,14 @@ internal sealed partial class GameWorld
         return _scriptAPI;
     }
 
-    public ControlManager GetClock()
+    public ControlManager GetControlManager()
     {
         return _controlManager;
     }
 
-    public List<CameraComponent> GetBehaviours()
+    public List<CameraComponent> GetCameraComponents()
     {
-        return _behaviours;
+        return _cameraComponents;
     }
 
     public Renderer GetRenderer()
@@ -132,14 +132,14 @@ internal sealed partial class GameWorld
         _queuedComponents.Add(component);
     }
 
-    public void RegisterObject(GameObject node)
+    public void QueueForDeletion(GameObject node)
     {
         node.Suspend();
 
         _queuedForDeletion.Add(node);
     }
 
-    public void DeferComponent(ScriptComponent component)
+    public void QueueForRemoval(ScriptComponent component)
     {
         _queuedForRemoval.Add(component);
         _queuedComponents.Remove(component);
@@ -192,7 +192,7 @@ internal sealed partial class GameWorld
             GetSceneTree().Clear();
         }
 
-        GetBehaviours().Clear();
+        GetCameraComponents().Clear();
         GetRenderer().Cameras.Clear();
 
         _nodesToUpdate.Clear();
@@ -231,7 +231,7 @@ internal sealed partial class GameWorld
 
     public void Update(float dt)
     {
-        GetClock().UpdateControls(dt);
+        GetControlManager().UpdateControls(dt);
 
         if (GetScriptApi().SceneIdToLoad != ushort.MaxValue)
         {

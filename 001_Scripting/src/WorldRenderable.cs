@@ -26,7 +26,7 @@ internal sealed class WorldRenderable : Renderable
 
     public override void Update(float dt)
     {
-        foreach (CameraComponent camera in GetWorld().GetBehaviours())
+        foreach (CameraComponent camera in GetWorld().GetCameraComponents())
         {
             camera.UpdateView();
         }

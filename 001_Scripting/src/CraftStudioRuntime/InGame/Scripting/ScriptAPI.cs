@@ -983,8 +983,8 @@ namespace CraftStudioRuntime.InGame.Scripting
         }
 
         /// <summary>
-        /// What gets destroyed depends on the type behind original. A game object is registered
-        /// with the game, a component is deferred, and an asset is dropped from LuaAssets.
+        /// What gets destroyed depends on the type behind original. A game object is queued
+        /// for deletion, a component for removal, and an asset is dropped from LuaAssets.
         /// Transforms cannot be destroyed, and neither can package assets. Only assets created at
         /// runtime can be dropped, such as maps from MapLoadFromPackage, which get a fresh id
         /// outside the package. A table with any other original is only released.
@@ -997,7 +997,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             GameObject go = _obj [ "original" ] as GameObject;
             if ( go != null )
             {
-                GameInstance.RegisterObject ( go );
+                GameInstance.QueueForDeletion ( go );
             }
             else
             {
@@ -1006,7 +1006,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                 {
                     if ( comp is TransformComponent )
                         throw new ContentException ( "Components of type Transform cannot be destroyed." );
-                    GameInstance.DeferComponent ( comp );
+                    GameInstance.QueueForRemoval ( comp );
                 }
                 else
                 {
@@ -1242,22 +1242,22 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         public float InputGetAxis ( string _strAxisName )
         {
-            return GameInstance.GetClock ().GetAxisStates () [ _strAxisName ].AxisValue;
+            return GameInstance.GetControlManager ().GetAxisStates () [ _strAxisName ].AxisValue;
         }
 
         public bool InputIsButtonDown ( string _strButtonName )
         {
-            return GameInstance.GetClock ().GetButtonStates () [ _strButtonName ].IsDown;
+            return GameInstance.GetControlManager ().GetButtonStates () [ _strButtonName ].IsDown;
         }
 
         public bool InputWasButtonJustPressed ( string _strButtonName )
         {
-            return GameInstance.GetClock ().GetButtonStates () [ _strButtonName ].IsPressed;
+            return GameInstance.GetControlManager ().GetButtonStates () [ _strButtonName ].IsPressed;
         }
 
         public bool InputWasButtonJustReleased ( string _strButtonName )
         {
-            return GameInstance.GetClock ().GetButtonStates () [ _strButtonName ].IsReleased;
+            return GameInstance.GetControlManager ().GetButtonStates () [ _strButtonName ].IsReleased;
         }
 
         /// <summary>
