@@ -22,8 +22,8 @@ internal sealed partial class GameWorld
     public NetServer Server;
     public NetClient Client;
 
-    private uint _nextNetUniqueId;
-    private Dictionary<uint, NetworkSyncComponent> _nodeIdGameObjectMap;
+    private uint _nextPlayerId;
+    private Dictionary<uint, NetworkSyncComponent> _networkSyncsById;
     private Dictionary<uint, NetPlayer> _netPlayers;
 
     #endregion
@@ -67,9 +67,9 @@ internal sealed partial class GameWorld
         _queuedForDeletion = new HashSet<GameObject>();
         _queuedForRemoval = new HashSet<ScriptComponent>();
 
-        _nextNetUniqueId = 0;
+        _nextPlayerId = 0;
         _netPlayers = new Dictionary<uint, NetPlayer>();
-        _nodeIdGameObjectMap = new Dictionary<uint, NetworkSyncComponent>();
+        _networkSyncsById = new Dictionary<uint, NetworkSyncComponent>();
     }
 
     public GameHost GetHost()
@@ -347,7 +347,7 @@ internal sealed partial class GameWorld
                     switch (status)
                     {
                         case NetConnectionStatus.Connected:
-                            uint playerId = _nextNetUniqueId++;
+                            uint playerId = _nextPlayerId++;
                             player = new NetPlayer(playerId, im.SenderConnection, string.Empty, false);
                             GetPlayers()[playerId] = player;
                             im.SenderConnection.Tag = player;
@@ -445,7 +445,7 @@ internal sealed partial class GameWorld
         {
             gameObjectId = im.ReadUInt32();
             name = im.ReadString();
-            ReadBackUpLuaTable(im, values);
+            ReadRemoteMessageTable(im, values);
         }
         catch (Exception e) when (e is NotSupportedException || e is NetException)
         {
@@ -453,13 +453,13 @@ internal sealed partial class GameWorld
         }
 
         NetworkSyncComponent networkSync;
-        if (_nodeIdGameObjectMap.TryGetValue(gameObjectId, out networkSync))
+        if (_networkSyncsById.TryGetValue(gameObjectId, out networkSync))
         {
             GetScriptApi().GameObjectRemoteSendMessage(networkSync.GetGameObject(), name, values, sender, isServer);
         }
     }
 
-    private void ReadBackUpLuaTable(NetIncomingMessage im, NLua.LuaTable values)
+    private void ReadRemoteMessageTable(NetIncomingMessage im, NLua.LuaTable values)
     {
         var pending = new Stack<KeyValuePair<NLua.LuaTable, int>>();
         NLua.LuaTable current = values;
@@ -494,8 +494,8 @@ internal sealed partial class GameWorld
                 key = im.ReadString();
             }
 
-            var value_type = (ScriptAPI.BackupType)im.ReadByte();
-            switch (value_type)
+            var valueType = (ScriptAPI.BackupType)im.ReadByte();
+            switch (valueType)
             {
                 case ScriptAPI.BackupType.String:
                     current[key] = im.ReadString();
@@ -524,12 +524,12 @@ internal sealed partial class GameWorld
     internal void RegisterRemoteObject(NetworkSyncComponent networkSync, uint gameObjectId)
     {
         networkSync.NetworkId = gameObjectId;
-        _nodeIdGameObjectMap[gameObjectId] = networkSync;
+        _networkSyncsById[gameObjectId] = networkSync;
     }
 
     internal void UnregisterRemoteObject(uint gameObjectId)
     {
-        _nodeIdGameObjectMap.Remove(gameObjectId);
+        _networkSyncsById.Remove(gameObjectId);
     }
 
     internal void StopClient()
@@ -548,7 +548,7 @@ internal sealed partial class GameWorld
             Server.Shutdown(string.Empty);
             Server = null;
             GetPlayers().Clear();
-            _nextNetUniqueId = 0;
+            _nextPlayerId = 0;
         }
     }
 
