@@ -3294,7 +3294,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         /// </summary>
         void PrepareRemoteMessage ( NetOutgoingMessage _msg, uint _uiSyncId, string _strMethodName, LuaTable _args )
         {
-            _msg.Write ( (byte) 0 );
+            _msg.Write ( (byte) NetMessageType.GameObjectMessage );
             _msg.Write ( _uiSyncId );
             _msg.Write ( _strMethodName );
             if ( _args != null )
@@ -3341,18 +3341,18 @@ namespace CraftStudioRuntime.InGame.Scripting
                 string strValue = entry.Value as string;
                 if ( strValue != null )
                 {
-                    _msg.Write ( (byte) 0 );
+                    _msg.Write ( (byte) BackupType.String );
                     _msg.Write ( strValue );
                 }
                 else if ( entry.Value is double || entry.Value is long )
                 {
-                    _msg.Write ( (byte) 1 );
+                    _msg.Write ( (byte) BackupType.Number );
                     double fValue = Convert.ToDouble ( entry.Value );
                     _msg.Write ( fValue );
                 }
                 else if ( entry.Value is bool )
                 {
-                    _msg.Write ( (byte) 2 );
+                    _msg.Write ( (byte) BackupType.Bool );
                     bool bValue = (bool) entry.Value;
                     _msg.Write ( bValue );
                 }
@@ -3360,7 +3360,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                 {
                     // Nested tables recurse with no depth limit, so a table must not contain
                     // itself.
-                    _msg.Write ( (byte) 3 );
+                    _msg.Write ( (byte) BackupType.Table );
                     WriteRemoteMessageTable ( _msg, (LuaTable) entry.Value );
                 }
                 else
