@@ -219,11 +219,11 @@ namespace CraftStudioRuntime.InGame.Scripting
         }
 
         /// <summary>
-        /// 0xFFFF is the value LoadScene replaces with a real scene id.
+        /// ushort.MaxValue is the value LoadScene replaces with a real scene id.
         /// </summary>
         public void Reset ()
         {
-            SceneIdToLoad = 0xFFFF;
+            SceneIdToLoad = ushort.MaxValue;
         }
 
         /// <summary>
@@ -868,7 +868,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             Scene sceneToInstantiate = (Scene) _sceneToInstantiate [ "original" ];
             _sceneToInstantiate.Dispose ();
 
-            ushort iParentId = 0xFFFF;
+            ushort iParentId = ushort.MaxValue;
             if ( _parentGameObject != null )
             {
                 iParentId = ( (GameObject) _parentGameObject [ "original" ] ).NodeId;
@@ -876,10 +876,10 @@ namespace CraftStudioRuntime.InGame.Scripting
             }
 
             Dictionary<ushort, ushort> aNewNodeParentIdByOldNodeId = new Dictionary<ushort, ushort> ();
-            // Nodes that were roots in the scene have parent id 0xFFFF; mapping that id to
+            // Nodes that were roots in the scene have parent id ushort.MaxValue; mapping that id to
             // iParentId puts them under the given parent, or keeps them at root level when no
             // parent was given.
-            aNewNodeParentIdByOldNodeId [ 0xFFFF ] = iParentId;
+            aNewNodeParentIdByOldNodeId [ ushort.MaxValue ] = iParentId;
 
             List<GameObject> aNewNodes = new List<GameObject> ();
 
@@ -933,7 +933,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             Scene sceneToInstantiate = (Scene) _sceneToInstantiate [ "original" ];
             _sceneToInstantiate.Dispose ();
 
-            ushort iParentId = 0xFFFF;
+            ushort iParentId = ushort.MaxValue;
             if ( _parentGameObject != null )
             {
                 iParentId = ( (GameObject) _parentGameObject [ "original" ] ).NodeId;
@@ -945,9 +945,9 @@ namespace CraftStudioRuntime.InGame.Scripting
             GameInstance.GetSceneTree ().AddNode ( rootNodeInstance );
 
             Dictionary<ushort, ushort> aNewNodeParentIdByOldNodeId = new Dictionary<ushort, ushort> ();
-            // The scene's root nodes, whose parent id is 0xFFFF, get the new wrapper object as
+            // The scene's root nodes, whose parent id is ushort.MaxValue, get the new wrapper object as
             // their parent.
-            aNewNodeParentIdByOldNodeId [ 0xFFFF ] = rootNodeInstance.NodeId;
+            aNewNodeParentIdByOldNodeId [ ushort.MaxValue ] = rootNodeInstance.NodeId;
 
             List<GameObject> aNewNodes = new List<GameObject> ();
             aNewNodes.Add ( rootNodeInstance );
@@ -1029,7 +1029,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         /// </summary>
         public LuaTable CreateGameObject ( string _strName, LuaTable _parentGameObject = null )
         {
-            ushort parentId = 0xFFFF;
+            ushort parentId = ushort.MaxValue;
             if ( _parentGameObject != null )
             {
                 parentId = ( (GameObject) _parentGameObject [ "original" ] ).NodeId;
@@ -2013,7 +2013,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                 saveMatrix = go.GetPrimaryComponent ().GetWorldMatrix ();
             }
             // we update the scene tree...
-            if ( go.ParentNodeId != 0xffff )
+            if ( go.ParentNodeId != ushort.MaxValue )
             {
                 // A non-root object is listed in its parent's Children and a root object in
                 // RootNodes. It must leave that list before being added to another, or it would be
@@ -2033,7 +2033,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             }
             else
             {
-                go.ParentNodeId = 0xffff;
+                go.ParentNodeId = ushort.MaxValue;
                 GameInstance.GetSceneTree ().RootNodes.Add ( go );
             }
 
@@ -2050,7 +2050,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             GameObject go = (GameObject) _self [ "original" ];
             _self.Dispose ();
 
-            if ( go.ParentNodeId == 0xffff )
+            if ( go.ParentNodeId == ushort.MaxValue )
                 return null;
 
             GameObject goParent = GameInstance.GetSceneTree ().NodesById [ go.ParentNodeId ];
