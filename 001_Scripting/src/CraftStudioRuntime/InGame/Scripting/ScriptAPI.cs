@@ -809,10 +809,9 @@ namespace CraftStudioRuntime.InGame.Scripting
             return res;
         }
 
-        internal LuaTable CreateLuaVector3 ( Vector3 _v, bool _bIsOrphaned = true )
+        internal LuaTable CreateLuaVector3 ( Vector3 _v )
         {
-            LuaTable res = (LuaTable) mLuaVector3New.Call ( null, _v.X, _v.Y, _v.Z ) [ 0 ];
-            return res;
+            return (LuaTable) mLuaVector3New.Call ( null, _v.X, _v.Y, _v.Z ) [ 0 ];
         }
 
         internal Quaternion UnpackLuaQuaternion ( LuaTable _qLua )
@@ -827,20 +826,19 @@ namespace CraftStudioRuntime.InGame.Scripting
             return _value is long ? (long) _value : (float) (double) _value;
         }
 
-        internal LuaTable CreateLuaQuaternion ( Quaternion _q, bool _bIsOrphaned = true )
+        internal LuaTable CreateLuaQuaternion ( Quaternion _q )
         {
-            LuaTable res = (LuaTable) mLuaQuaternionNew.Call ( null, _q.X, _q.Y, _q.Z, _q.W ) [ 0 ];
-            return res;
+            return (LuaTable) mLuaQuaternionNew.Call ( null, _q.X, _q.Y, _q.Z, _q.W ) [ 0 ];
         }
         
         /// <summary>
         /// The position and direction vectors are only handed to Ray.New, so their handles are
         /// released as soon as it returns.
         /// </summary>
-        internal LuaTable CreateLuaRay ( Ray _r, bool _bIsOrphaned = true )
+        internal LuaTable CreateLuaRay ( Ray _r )
         {
-            LuaTable posLua = CreateLuaVector3 ( _r.Position, false );
-            LuaTable dirLua = CreateLuaVector3 ( _r.Direction, false );
+            LuaTable posLua = CreateLuaVector3 ( _r.Position );
+            LuaTable dirLua = CreateLuaVector3 ( _r.Direction );
             LuaTable res = (LuaTable) mLuaRayNew.Call ( null, posLua, dirLua ) [ 0 ];
             posLua.Dispose ();
             dirLua.Dispose ();
@@ -2306,7 +2304,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Vector3 pos = component.GetWorldPosition ();
 
-            return CreateLuaVector3 ( pos, true );
+            return CreateLuaVector3 ( pos );
         }
 
         public LuaTable TransformGetLocalPosition ( LuaTable _self )
@@ -2314,7 +2312,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             TransformComponent component = (TransformComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return CreateLuaVector3 ( component.Position, true );
+            return CreateLuaVector3 ( component.Position );
         }
 
         public LuaTable TransformGetEulerAngles ( LuaTable _self )
@@ -2323,7 +2321,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             _self.Dispose ();
 
             Vector3 euler = component.GetWorldOrientation ().ToEulerAngles ();
-            return CreateLuaVector3 ( euler, true );
+            return CreateLuaVector3 ( euler );
         }
 
         public LuaTable TransformGetLocalEulerAngles ( LuaTable _self )
@@ -2332,7 +2330,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             _self.Dispose ();
 
             Vector3 euler = component.Orientation.ToEulerAngles ();
-            return CreateLuaVector3 ( euler, true );
+            return CreateLuaVector3 ( euler );
         }
 
         public LuaTable TransformGetOrientation ( LuaTable _self )
@@ -2342,7 +2340,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Quaternion orientation = component.GetWorldOrientation ();
 
-            return CreateLuaQuaternion ( orientation, true );
+            return CreateLuaQuaternion ( orientation );
         }
 
         public LuaTable TransformGetLocalOrientation ( LuaTable _self )
@@ -2352,7 +2350,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Quaternion orientation = component.Orientation;
 
-            return CreateLuaQuaternion ( orientation, true );
+            return CreateLuaQuaternion ( orientation );
         }
 
         public LuaTable TransformGetLocalScale ( LuaTable _self )
@@ -2360,7 +2358,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             TransformComponent component = (TransformComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return CreateLuaVector3 ( component.Scale, true );
+            return CreateLuaVector3 ( component.Scale );
         }
 
         #region Components.Transform RELATIVE methods
@@ -2615,7 +2613,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             Ray ray = component.GetRenderer ().ComputeScreenRay ( new Microsoft.Xna.Framework.Point ( (int) Convert.ToDouble ( _position [ "x" ] ), (int) Convert.ToDouble ( _position [ "y" ] ) ) );
             _position.Dispose ();
 
-            return CreateLuaRay ( ray, true );
+            return CreateLuaRay ( ray );
         }
 
         #endregion
@@ -2756,10 +2754,10 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             LuaTable res = NewTable ();
             // Once stored in res, the vector's handle is released.
-            LuaTable pos = CreateLuaVector3 ( worldPos, false );
+            LuaTable pos = CreateLuaVector3 ( worldPos );
             res [ "position" ] = pos;
             pos.Dispose ();
-            LuaTable orientation = CreateLuaQuaternion ( worldOrientation, false );
+            LuaTable orientation = CreateLuaQuaternion ( worldOrientation );
             res [ "orientation" ] = orientation;
             orientation.Dispose ();
 
@@ -3099,7 +3097,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return CreateLuaVector3 ( component.GetRigidBody ().GetLinearVelocity (), true );
+            return CreateLuaVector3 ( component.GetRigidBody ().GetLinearVelocity () );
         }
 
         public void PhysicsSetLinearVelocity ( LuaTable _self, LuaTable _luaVelocity )
@@ -3116,7 +3114,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return CreateLuaVector3 ( component.GetRigidBody ().GetAngularVelocity (), true );
+            return CreateLuaVector3 ( component.GetRigidBody ().GetAngularVelocity () );
         }
 
         public void PhysicsSetAngularVelocity ( LuaTable _self, LuaTable _luaVelocity )
@@ -3244,7 +3242,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return CreateLuaVector3 ( component.GetRigidBody ().GetAnisotropicFriction (), true );
+            return CreateLuaVector3 ( component.GetRigidBody ().GetAnisotropicFriction () );
         }
 
         /// <summary>
