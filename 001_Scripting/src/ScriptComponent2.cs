@@ -41,7 +41,7 @@ sealed class ScriptComponent2 : ScriptComponent
             SetLuaTable(newEntity);
             // Initialize the script properties.  Important: ScriptProperties is an ordered List, not a dictionary,
             // so the order of initialization is defined and deterministic.
-            InitializeScriptProperties(((CraftStudioCommon.ProjectData.Script)(object)script[CraftStudioCommon.ProjectData.Script.Key.ScriptProperties]).ScriptProperties);
+            InitializeScriptProperties(((CraftStudioCommon.ProjectData.Script)script[CraftStudioCommon.ProjectData.Script.Key.ScriptProperties]).ScriptProperties);
             // A lookup yields null when the script does not define that key; each hook checks for
             // null before calling.
             awakeFunction = (script[ScriptComponent.AwakeKey] as LuaFunction);

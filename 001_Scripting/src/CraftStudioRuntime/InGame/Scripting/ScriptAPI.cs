@@ -2142,7 +2142,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             foreach ( ScriptComponent comp in go.GetComponentsByType ( typeof ( ScriptComponent2 ) ) )
             {
-                LuaTable scriptInstance = ( (ScriptComponent2) comp ).GetLuaTable ();
+                LuaTable scriptInstance = comp.GetLuaTable ();
                 LuaFunction scriptMethod = (LuaFunction) scriptInstance [ _strMethodName ];
                 if ( scriptMethod != null )
                     scriptMethod.Call ( scriptInstance, _args );
@@ -2162,7 +2162,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         {
             foreach ( ScriptComponent comp in _obj.GetComponentsByType ( typeof ( ScriptComponent2 ) ) )
             {
-                LuaTable scriptInstance = ( (ScriptComponent2) comp ).GetLuaTable ();
+                LuaTable scriptInstance = comp.GetLuaTable ();
                 LuaFunction scriptMethod = (LuaFunction) scriptInstance [ _strMethodName ];
                 if ( scriptMethod != null )
                 {
@@ -2633,7 +2633,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             }
             else
             {
-                component.SetAnimation ( (ModelAnimation) null );
+                component.SetAnimation ( null );
             }
         }
 
@@ -2780,13 +2780,13 @@ namespace CraftStudioRuntime.InGame.Scripting
             }
             else
             {
-                component.SetModel ( (Model) null );
+                component.SetModel ( null );
                 _bClearAnimation = true;
             }
 
             if ( _bClearAnimation )
             {
-                component.SetAnimation ( (ModelAnimation) null );
+                component.SetAnimation ( null );
                 component.StartAnimationPlayback ( true );
             }
         }
