@@ -560,16 +560,16 @@ namespace CraftStudioRuntime.InGame.Scripting
             // Below API version 1 the transform setters and movers bind to the methods whose names
             // end in XYZ, which take three numbers; from version 1 on the suffix is empty and the
             // plain methods, which take vectors, are used.
-            string strIsKindOfName = ( GameInstance.GetHost ().GamePackage.ScriptAPIVersion < 1 ) ? "XYZ" : string.Empty;
+            string strXYZSuffix = ( GameInstance.GetHost ().GamePackage.ScriptAPIVersion < 1 ) ? "XYZ" : string.Empty;
             // Below API version 2, Rotate and RotateLocal take Euler angles. From version 2 they
             // take quaternions, and the Euler forms are named RotateEulerAngles and
             // RotateLocalEulerAngles.
             bool bOnlyRegisterOldMethods = GameInstance.GetHost ().GamePackage.ScriptAPIVersion < 2;
 
             Lua.RegisterFunction ( "TX.Component.Transform.GetPosition", this, type.GetMethod ( "TransformGetPosition" ) );
-            Lua.RegisterFunction ( "TX.Component.Transform.SetPosition", this, type.GetMethod ( "TransformSetPosition" + strIsKindOfName ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.SetPosition", this, type.GetMethod ( "TransformSetPosition" + strXYZSuffix ) );
             Lua.RegisterFunction ( "TX.Component.Transform.GetLocalPosition", this, type.GetMethod ( "TransformGetLocalPosition" ) );
-            Lua.RegisterFunction ( "TX.Component.Transform.SetLocalPosition", this, type.GetMethod ( "TransformSetLocalPosition" + strIsKindOfName ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.SetLocalPosition", this, type.GetMethod ( "TransformSetLocalPosition" + strXYZSuffix ) );
             Lua.RegisterFunction ( "TX.Component.Transform.GetEulerAngles", this, type.GetMethod ( "TransformGetEulerAngles" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.SetEulerAngles", this, type.GetMethod ( "TransformSetEulerAngles" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.GetLocalEulerAngles", this, type.GetMethod ( "TransformGetLocalEulerAngles" ) );
@@ -580,13 +580,13 @@ namespace CraftStudioRuntime.InGame.Scripting
             Lua.RegisterFunction ( "TX.Component.Transform.SetLocalOrientation", this, type.GetMethod ( "TransformSetLocalOrientation" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.GetLocalScale", this, type.GetMethod ( "TransformGetLocalScale" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.SetLocalScale", this, type.GetMethod ( "TransformSetLocalScale" ) );
-            Lua.RegisterFunction ( "TX.Component.Transform.Move", this, type.GetMethod ( "TransformMove" + strIsKindOfName ) );
-            Lua.RegisterFunction ( "TX.Component.Transform.MoveOriented", this, type.GetMethod ( "TransformMoveOriented" + strIsKindOfName ) );
-            Lua.RegisterFunction ( "TX.Component.Transform.MoveLocal", this, type.GetMethod ( "TransformMoveLocal" + strIsKindOfName ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.Move", this, type.GetMethod ( "TransformMove" + strXYZSuffix ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.MoveOriented", this, type.GetMethod ( "TransformMoveOriented" + strXYZSuffix ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.MoveLocal", this, type.GetMethod ( "TransformMoveLocal" + strXYZSuffix ) );
             if ( bOnlyRegisterOldMethods )
             {
-                Lua.RegisterFunction ( "TX.Component.Transform.Rotate", this, type.GetMethod ( "TransformRotateEulerAngles" + strIsKindOfName ) );
-                Lua.RegisterFunction ( "TX.Component.Transform.RotateLocal", this, type.GetMethod ( "TransformRotateLocalEulerAngles" + strIsKindOfName ) );
+                Lua.RegisterFunction ( "TX.Component.Transform.Rotate", this, type.GetMethod ( "TransformRotateEulerAngles" + strXYZSuffix ) );
+                Lua.RegisterFunction ( "TX.Component.Transform.RotateLocal", this, type.GetMethod ( "TransformRotateLocalEulerAngles" + strXYZSuffix ) );
             }
             else
             {
@@ -1105,7 +1105,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             ModelComponent modelRenderer = (ModelComponent) _luaModelRenderer [ "original" ];
             _luaModelRenderer.Dispose ();
 
-            Microsoft.Xna.Framework.Matrix compInverseGlobalMatrix = Matrix.Invert ( modelRenderer.GetGameObject ().GetPrimaryComponent ().GetWorldMatrix () );
+            Matrix compInverseGlobalMatrix = Matrix.Invert ( modelRenderer.GetGameObject ().GetPrimaryComponent ().GetWorldMatrix () );
             Ray ray = new Ray (
                 Vector3.Transform ( position, compInverseGlobalMatrix ),
                 Vector3.TransformNormal ( direction, compInverseGlobalMatrix )
@@ -1181,7 +1181,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             TextComponent textRenderer = (TextComponent) _luaTextRenderer [ "original" ];
             _luaTextRenderer.Dispose ();
 
-            Microsoft.Xna.Framework.Matrix compInverseGlobalMatrix = Matrix.Invert ( textRenderer.GetGameObject ().GetPrimaryComponent ().GetWorldMatrix () );
+            Matrix compInverseGlobalMatrix = Matrix.Invert ( textRenderer.GetGameObject ().GetPrimaryComponent ().GetWorldMatrix () );
             Ray ray = new Ray (
                 Vector3.Transform ( position, compInverseGlobalMatrix ),
                 Vector3.TransformNormal ( direction, compInverseGlobalMatrix )
@@ -3010,7 +3010,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         /// <summary>
         /// An explicit tileset takes precedence; otherwise the map's own tileset must exist in the
-        /// game console.
+        /// game package.
         /// </summary>
         public void PhysicsSetupAsMap ( LuaTable _self, LuaTable _map, LuaTable _tileSet = null )
         {
