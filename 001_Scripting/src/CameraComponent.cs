@@ -56,7 +56,7 @@ sealed class CameraComponent : ScriptComponent
     /// <summary>
     /// Returns the render camera.
     /// </summary>
-    public CraftStudio.Render.Camera.Camera GetRenderer()
+    public CraftStudio.Render.Camera.Camera GetCamera()
     {
         return this.Camera;
     }

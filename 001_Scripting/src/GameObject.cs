@@ -11,7 +11,7 @@ using CraftStudio.Render;
 /// </summary>
 internal sealed class GameObject : Node<GameObject>
 {
-    public static Dictionary<string, Type> ComponentTypesBatchNamesMatch = new Dictionary<string, Type>()
+    public static Dictionary<string, Type> ComponentTypesByName = new Dictionary<string, Type>()
     {
         { "Transform", typeof(TransformComponent) },
         { "Camera", typeof(CameraComponent) },
@@ -124,12 +124,12 @@ internal sealed class GameObject : Node<GameObject>
     }
 
     /// <summary>
-    /// Returns all the components that match the type from this node
+    /// Returns all the components of the type with that name (as Lua names it) from this node
     /// </summary>
     /// <returns>All components that match the specified type</returns>
     public IList<ScriptComponent> GetComponentsByName(string name)
     {
-        return GetComponentsByType(ComponentTypesBatchNamesMatch[name]);
+        return GetComponentsByType(ComponentTypesByName[name]);
     }
 
     /// <summary>

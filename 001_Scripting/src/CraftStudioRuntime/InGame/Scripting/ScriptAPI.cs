@@ -2516,7 +2516,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            component.GetRenderer ().ProjectionMode = (CraftStudio.Render.Camera.ProjectionMode) _projectionMode;
+            component.GetCamera ().ProjectionMode = (CraftStudio.Render.Camera.ProjectionMode) _projectionMode;
         }
 
         public CraftStudioCommon.ProjectData.Components.Camera.CameraProjectionMode CameraGetProjectionMode ( LuaTable _self )
@@ -2524,7 +2524,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return (CraftStudioCommon.ProjectData.Components.Camera.CameraProjectionMode) component.GetRenderer ().ProjectionMode;
+            return (CraftStudioCommon.ProjectData.Components.Camera.CameraProjectionMode) component.GetCamera ().ProjectionMode;
         }
 
         /// <summary>
@@ -2536,7 +2536,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            component.GetRenderer ().FOV = MathHelper.ToRadians ( _fFOV );
+            component.GetCamera ().FOV = MathHelper.ToRadians ( _fFOV );
         }
 
         public float CameraGetFOV ( LuaTable _self )
@@ -2544,7 +2544,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return MathHelper.ToDegrees ( component.GetRenderer ().FOV );
+            return MathHelper.ToDegrees ( component.GetCamera ().FOV );
         }
 
         public void CameraSetOrthographicScale ( LuaTable _self, float _fOrthographicScale )
@@ -2552,7 +2552,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            component.GetRenderer ().OrthographicScale = _fOrthographicScale;
+            component.GetCamera ().OrthographicScale = _fOrthographicScale;
         }
 
         public float CameraGetOrthographicScale ( LuaTable _self )
@@ -2560,7 +2560,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return component.GetRenderer ().OrthographicScale;
+            return component.GetCamera ().OrthographicScale;
         }
 
         public void CameraSetRenderViewportPosition ( LuaTable _self, float _fX, float _fY )
@@ -2610,7 +2610,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            Ray ray = component.GetRenderer ().ComputeScreenRay ( new Microsoft.Xna.Framework.Point ( (int) Convert.ToDouble ( _position [ "x" ] ), (int) Convert.ToDouble ( _position [ "y" ] ) ) );
+            Ray ray = component.GetCamera ().ComputeScreenRay ( new Microsoft.Xna.Framework.Point ( (int) Convert.ToDouble ( _position [ "x" ] ), (int) Convert.ToDouble ( _position [ "y" ] ) ) );
             _position.Dispose ();
 
             return CreateLuaRay ( ray );
