@@ -3,7 +3,7 @@ using System;
 internal static class Program
 {
     public static string ProjectPath = @"CookedGame";
-    public static bool IsHosting = false;
+    public static bool IsDebug = false;
 
     /// <summary>
     /// The main entry point for the application.
@@ -13,13 +13,13 @@ internal static class Program
     {
         var options = new Mono.Options.OptionSet()
         {
-            { "debug", v => IsHosting = v != null },
+            { "debug", v => IsDebug = v != null },
             { "projectdir=", dir => ProjectPath = dir }
         };
 
         options.Parse(args);
 
-        using (var game = new GameHost(ProjectPath, IsHosting))
+        using (var game = new GameHost(ProjectPath, IsDebug))
             game.Run();
     }
 }
