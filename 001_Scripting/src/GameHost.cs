@@ -37,8 +37,7 @@ sealed partial class GameHost : CraftStudioRuntimeBase
     {
         // CodeBase is a file URI; unescaping its path turns sequences such as %20 back into
         // characters before the directory is taken.
-        var runtimeDirectory = Path.GetDirectoryName(Uri.UnescapeDataString(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).AbsolutePath));
-        RuntimeDirectory = runtimeDirectory;
+        RuntimeDirectory = Path.GetDirectoryName(Uri.UnescapeDataString(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).AbsolutePath));
         
         StartFullscreen = fullscreen;
 

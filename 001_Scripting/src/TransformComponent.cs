@@ -68,8 +68,7 @@ sealed class TransformComponent : ScriptComponent
 
     public Quaternion GetWorldOrientation()
     {
-        Quaternion q = this.GetParentOrientation() * this.Orientation;
-        return q;
+        return this.GetParentOrientation() * this.Orientation;
     }
 
     /// <summary>
