@@ -8,10 +8,6 @@ using CraftStudioCommon;
 sealed class AxisState
 {
     public float AxisValue;
-    public AxisState()
-    {
-    }
-
 }
 /// <summary>
 /// IsPressed and IsReleased are true only in the update where IsDown changes.
@@ -21,10 +17,6 @@ sealed class ButtonState
     public bool IsDown;
     public bool IsPressed;
     public bool IsReleased;
-    public ButtonState()
-    {
-    }
-
 }
 /// <summary>
 /// Keeps one state object per project control, keyed by control name; UpdateControls overwrites
@@ -32,21 +24,21 @@ sealed class ButtonState
 /// </summary>
 sealed class ControlManager
 {
-    GameWorld game;
+    GameWorld world;
 
     Dictionary<string, AxisState> axes;
     Dictionary<string, ButtonState> buttons;
 
-    public ControlManager(GameWorld game)
+    public ControlManager(GameWorld world)
     {
-        this.SetGame(game);
+        this.SetWorld(world);
         this.SetAxisStates(new Dictionary<string, AxisState>());
         this.SetButtonStates(new Dictionary<string, ButtonState>());
-        foreach (KeyValuePair<string, GameControl> entry in this.GetGame().GetHost().GamePackage.Controls)
+        foreach (KeyValuePair<string, GameControl> entry in this.GetWorld().GetHost().GamePackage.Controls)
         {
             string name = entry.Key;
             GameControl control = entry.Value;
-            // UpdateControls looks states up by name, so every Axial or Binary control it sees
+            // UpdateControls looks states up by name, so every Axis or Button control it sees
             // must have been present here, or the lookup throws KeyNotFoundException.
             switch (control.Type)
             {
@@ -60,14 +52,14 @@ sealed class ControlManager
         }
     }
 
-    public GameWorld GetGame()
+    public GameWorld GetWorld()
     {
-        return this.game;
+        return this.world;
     }
 
-    private void SetGame(GameWorld value)
+    private void SetWorld(GameWorld value)
     {
-        this.game = value;
+        this.world = value;
     }
 
     public Dictionary<string, AxisState> GetAxisStates()
@@ -92,7 +84,7 @@ sealed class ControlManager
 
     public void UpdateControls(float deltaT)
     {
-        foreach (KeyValuePair<string, GameControl> entry in this.GetGame().GetHost().GamePackage.Controls)
+        foreach (KeyValuePair<string, GameControl> entry in this.GetWorld().GetHost().GamePackage.Controls)
         {
             string name = entry.Key;
             GameControl control = entry.Value;
@@ -106,26 +98,26 @@ sealed class ControlManager
                         // 3 are the left then right thumbstick X and Y, and 4 and 5 are the
                         // triggers. Any other index leaves the previous value. While the host is
                         // inactive the value is 0.
-                        GamePadState state = this.GetGame().GetHost().InputMgr.GamePadStates[control.JoystickIndex];
+                        GamePadState state = this.GetWorld().GetHost().InputMgr.GamePadStates[control.JoystickIndex];
                         switch (control.JoystickAxisIndex)
                         {
                             case 0:
-                                a.AxisValue = this.GetGame().GetHost().IsActive ? state.ThumbSticks.Left.X : 0;
+                                a.AxisValue = this.GetWorld().GetHost().IsActive ? state.ThumbSticks.Left.X : 0;
                                 break;
                             case 1:
-                                a.AxisValue = this.GetGame().GetHost().IsActive ? state.ThumbSticks.Left.Y : 0;
+                                a.AxisValue = this.GetWorld().GetHost().IsActive ? state.ThumbSticks.Left.Y : 0;
                                 break;
                             case 2:
-                                a.AxisValue = this.GetGame().GetHost().IsActive ? state.ThumbSticks.Right.X : 0;
+                                a.AxisValue = this.GetWorld().GetHost().IsActive ? state.ThumbSticks.Right.X : 0;
                                 break;
                             case 3:
-                                a.AxisValue = this.GetGame().GetHost().IsActive ? state.ThumbSticks.Right.Y : 0;
+                                a.AxisValue = this.GetWorld().GetHost().IsActive ? state.ThumbSticks.Right.Y : 0;
                                 break;
                             case 4:
-                                a.AxisValue = this.GetGame().GetHost().IsActive ? state.Triggers.Left : 0;
+                                a.AxisValue = this.GetWorld().GetHost().IsActive ? state.Triggers.Left : 0;
                                 break;
                             case 5:
-                                a.AxisValue = this.GetGame().GetHost().IsActive ? state.Triggers.Right : 0;
+                                a.AxisValue = this.GetWorld().GetHost().IsActive ? state.Triggers.Right : 0;
                                 break;
                         }
                     }
@@ -140,18 +132,18 @@ sealed class ControlManager
                         switch (control.Source)
                         {
                             case GameControl.ControlSource.Keyboard:
-                                positiveDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.KeyboardState.IsKeyDown(control.PositiveKey);
-                                negativeDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.KeyboardState.IsKeyDown(control.NegativeKey);
+                                positiveDown = this.GetWorld().GetHost().IsActive && this.GetWorld().GetHost().InputMgr.KeyboardState.IsKeyDown(control.PositiveKey);
+                                negativeDown = this.GetWorld().GetHost().IsActive && this.GetWorld().GetHost().InputMgr.KeyboardState.IsKeyDown(control.NegativeKey);
                                 break;
                             case GameControl.ControlSource.MouseButton:
-                                positiveDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.IsMouseButtonDown(control.PositiveButtonIndex);
-                                negativeDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.IsMouseButtonDown(control.NegativeButtonIndex);
+                                positiveDown = this.GetWorld().GetHost().IsActive && this.GetWorld().GetHost().InputMgr.IsMouseButtonDown(control.PositiveButtonIndex);
+                                negativeDown = this.GetWorld().GetHost().IsActive && this.GetWorld().GetHost().InputMgr.IsMouseButtonDown(control.NegativeButtonIndex);
                                 break;
                             case GameControl.ControlSource.JoystickButton:
                                 // The button index becomes a Buttons flag by bit shift, e.g. index
                                 // 3 gives 8.
-                                positiveDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.GamePadStates[control.JoystickIndex].IsButtonDown((Buttons)(1 << control.PositiveButtonIndex));
-                                negativeDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.GamePadStates[control.JoystickIndex].IsButtonDown((Buttons)(1 << control.NegativeButtonIndex));
+                                positiveDown = this.GetWorld().GetHost().IsActive && this.GetWorld().GetHost().InputMgr.GamePadStates[control.JoystickIndex].IsButtonDown((Buttons)(1 << control.PositiveButtonIndex));
+                                negativeDown = this.GetWorld().GetHost().IsActive && this.GetWorld().GetHost().InputMgr.GamePadStates[control.JoystickIndex].IsButtonDown((Buttons)(1 << control.NegativeButtonIndex));
                                 break;
                         }
                         // With AxisSnap, pressing a direction first resets a value on the opposite
@@ -178,13 +170,13 @@ sealed class ControlManager
                     switch (control.Source)
                     {
                         case GameControl.ControlSource.Keyboard:
-                            b.IsDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.KeyboardState.IsKeyDown(control.PositiveKey);
+                            b.IsDown = this.GetWorld().GetHost().IsActive && this.GetWorld().GetHost().InputMgr.KeyboardState.IsKeyDown(control.PositiveKey);
                             break;
                         case GameControl.ControlSource.MouseButton:
-                            b.IsDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.IsMouseButtonDown(control.PositiveButtonIndex);
+                            b.IsDown = this.GetWorld().GetHost().IsActive && this.GetWorld().GetHost().InputMgr.IsMouseButtonDown(control.PositiveButtonIndex);
                             break;
                         case GameControl.ControlSource.JoystickButton:
-                            b.IsDown = this.GetGame().GetHost().IsActive && this.GetGame().GetHost().InputMgr.GamePadStates[control.JoystickIndex].IsButtonDown((Buttons)(1 << control.PositiveButtonIndex));
+                            b.IsDown = this.GetWorld().GetHost().IsActive && this.GetWorld().GetHost().InputMgr.GamePadStates[control.JoystickIndex].IsButtonDown((Buttons)(1 << control.PositiveButtonIndex));
                             break;
                         case GameControl.ControlSource.JoystickAxis:
                             // A pad axis cannot drive a binary control.
