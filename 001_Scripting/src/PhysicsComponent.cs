@@ -224,10 +224,10 @@ sealed class PhysicsComponent : ScriptComponent
 
     public void SetMapCollider(Map map, TileSet tileSet)
     {
-        this.ApplyDynamics(this.getCollisionShape(map, tileSet));
+        this.ApplyDynamics(this.GetMapCollisionShape(map, tileSet));
     }
 
-    private CollisionShape getCollisionShape(Map map, TileSet tileSet)
+    private CollisionShape GetMapCollisionShape(Map map, TileSet tileSet)
     {
         List<Vector3> positions = null;
         List<int> indices = null;
