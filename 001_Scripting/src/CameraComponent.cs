@@ -18,9 +18,6 @@ sealed class CameraComponent : ScriptComponent
     /// </summary>
     public Vector2 ViewportPosition;
     public Vector2 ViewportSize;
-    #endregion
-
-    #region Fields
 
     private CraftStudio.Render.Camera.Camera Camera;
     #endregion

@@ -28,13 +28,13 @@ sealed class ModelComponent : ScriptComponent, CraftStudio.Render.IRenderable
     /// <summary>
     /// Initializes a new instance of the <see cref="ModelComponent"/> class.
     /// </summary>
-    public ModelComponent(GameObject gameObject, CraftStudioCommon.ProjectData.Components.ModelRenderer ModelRendererComponent)
+    public ModelComponent(GameObject gameObject, CraftStudioCommon.ProjectData.Components.ModelRenderer modelRendererComponent)
         : base(gameObject)
     {
         // Initialize
         this.gameObject.GetLuaObject()["modelRenderer"] = this.luaTable;
         // Load  
-        if (!this.gameObject.GetWorld().GetHost().GamePackage.TryGetAsset<CraftStudioCommon.ProjectData.Model>(ModelRendererComponent.ModelId, out Model))
+        if (!this.gameObject.GetWorld().GetHost().GamePackage.TryGetAsset<CraftStudioCommon.ProjectData.Model>(modelRendererComponent.ModelId, out Model))
         {
             // Both the node tree and the texture are null here, and Opacity below is still
             // applied.
@@ -46,7 +46,7 @@ sealed class ModelComponent : ScriptComponent, CraftStudio.Render.IRenderable
             // The renderer receives a clone of the node tree, not the asset's own instance.
             Renderer = new CraftStudio.Render.Model.ModelRenderer(this.gameObject.GetWorld().GetRenderer(), Model.NodeTree.Clone(), texture);
         }
-        Renderer.Opacity = ModelRendererComponent.Opacity;
+        Renderer.Opacity = modelRendererComponent.Opacity;
         // No animation yet; one set later plays, looping, unless playback is stopped.
         AnimationPlayback = new ModelAnimationPlayback(null);
         AnimationPlayback.IsPlaying = IsPlaying;

@@ -16,7 +16,7 @@ internal sealed class WorldRenderable : Renderable
         return _gameWorld;
     }
 
-    public override bool RayHitTest(Ray in_ray, out float outDistance, out Microsoft.Xna.Framework.Vector3 outPosition)
+    public override bool RayHitTest(Ray in_ray, out float outDistance, out Vector3 outPosition)
     {
         outDistance = float.MaxValue;
         outPosition = Vector3.Zero;
