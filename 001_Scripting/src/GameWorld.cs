@@ -127,7 +127,7 @@ internal sealed partial class GameWorld
         return _nodesToUpdate.AsReadOnly();
     }
 
-    public void AddComponent(ScriptComponent component)
+    public void QueueForStart(ScriptComponent component)
     {
         _queuedComponents.Add(component);
     }

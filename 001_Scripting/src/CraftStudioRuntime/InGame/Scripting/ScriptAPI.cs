@@ -900,7 +900,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                             Type loadedComponentType = ScriptComponent.componentTypeMap [ component.GetType () ];
                             ScriptComponent newComponent = (ScriptComponent) loadedComponentType.GetConstructor ( new Type [ 2 ] { typeof ( GameObject ), component.GetType () } ).Invoke ( new object [ 2 ] { newNode, component.Clone () } );
                             newNode.AddComponent ( newComponent );
-                            GameInstance.AddComponent ( newComponent );
+                            GameInstance.QueueForStart ( newComponent );
                         }
                     }
             );
@@ -966,7 +966,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                             Type loadedComponentType = ScriptComponent.componentTypeMap [ component.GetType () ];
                             ScriptComponent newComponent = (ScriptComponent) loadedComponentType.GetConstructor ( new Type [ 2 ] { typeof ( GameObject ), component.GetType () } ).Invoke ( new object [ 2 ] { newNode, component.Clone () } );
                             newNode.AddComponent ( newComponent );
-                            GameInstance.AddComponent ( newComponent );
+                            GameInstance.QueueForStart ( newComponent );
                         }
                     }
             );
@@ -1037,7 +1037,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             GameObject gameObject = new GameObject ( GameInstance, GameInstance.GetSceneTree ().GenerateNextNodeId (), parentId, _strName );
             TransformComponent comp = new TransformComponent ( gameObject, new CraftStudioCommon.ProjectData.Components.Transform () );
             gameObject.AddComponent ( comp );
-            GameInstance.AddComponent ( comp );
+            GameInstance.QueueForStart ( comp );
             GameInstance.GetSceneTree ().AddNode ( gameObject );
             // The object and its Transform are fully registered before they are awakened.
             gameObject.AwakeComponents ();
@@ -1884,7 +1884,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             // Awake runs before the component is added to the game.
             loadedComponent.Awake ();
-            GameInstance.AddComponent ( loadedComponent );
+            GameInstance.QueueForStart ( loadedComponent );
 
             return loadedComponent.GetLuaTable ();
         }
@@ -1922,7 +1922,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             }
 
             loadedScriptComponent.Awake ();
-            GameInstance.AddComponent ( loadedScriptComponent );
+            GameInstance.QueueForStart ( loadedScriptComponent );
 
             return loadedScriptComponent.GetLuaTable ();
         }
