@@ -29,7 +29,7 @@ internal sealed partial class GameWorld
     #endregion
 
     private List<GameObject> _nodesToUpdate;
-    private List<ScriptComponent> _queuedComponents;
+    private List<ScriptComponent> _queuedForStart;
     private HashSet<GameObject> _queuedForDeletion;
     private HashSet<ScriptComponent> _queuedForRemoval;
 
@@ -63,7 +63,7 @@ internal sealed partial class GameWorld
         _cameraComponents = new List<CameraComponent>();
 
         _nodesToUpdate = new List<GameObject>();
-        _queuedComponents = new List<ScriptComponent>();
+        _queuedForStart = new List<ScriptComponent>();
         _queuedForDeletion = new HashSet<GameObject>();
         _queuedForRemoval = new HashSet<ScriptComponent>();
 
@@ -129,7 +129,7 @@ internal sealed partial class GameWorld
 
     public void QueueForStart(ScriptComponent component)
     {
-        _queuedComponents.Add(component);
+        _queuedForStart.Add(component);
     }
 
     public void QueueForDeletion(GameObject node)
@@ -142,7 +142,7 @@ internal sealed partial class GameWorld
     public void QueueForRemoval(ScriptComponent component)
     {
         _queuedForRemoval.Add(component);
-        _queuedComponents.Remove(component);
+        _queuedForStart.Remove(component);
     }
 
     public void ShutdownNetwork()
@@ -174,7 +174,7 @@ internal sealed partial class GameWorld
         }
 
         // Components an Awake added to a loaded object start with it below.
-        _queuedComponents.RemoveAll(component => context.LoadedObjects.Contains(component.GetGameObject()));
+        _queuedForStart.RemoveAll(component => context.LoadedObjects.Contains(component.GetGameObject()));
 
         foreach (GameObject gameObject in context.LoadedObjects)
         {
@@ -196,7 +196,7 @@ internal sealed partial class GameWorld
         GetRenderer().Cameras.Clear();
 
         _nodesToUpdate.Clear();
-        _queuedComponents.Clear();
+        _queuedForStart.Clear();
         _queuedForDeletion.Clear();
         _queuedForRemoval.Clear();
 
@@ -246,9 +246,9 @@ internal sealed partial class GameWorld
         GetSceneTree().Walk(new Action<GameObject>(AddNodeToUpdate));
 
         int i = 0;
-        while (i < _queuedComponents.Count)
+        while (i < _queuedForStart.Count)
         {
-            ScriptComponent component = _queuedComponents[i];
+            ScriptComponent component = _queuedForStart[i];
 
             if (!GetObjects().Contains(component.GetGameObject()))
             {
@@ -257,7 +257,7 @@ internal sealed partial class GameWorld
             else
             {
                 component.Start();
-                _queuedComponents.RemoveAt(i);
+                _queuedForStart.RemoveAt(i);
             }
         }
 
