@@ -1869,16 +1869,16 @@ namespace CraftStudioRuntime.InGame.Scripting
             // runtime type in componentTypeMap needs a (GameObject, data type) constructor.
             // Otherwise GetConstructor returns null and the Invoke call throws
             // NullReferenceException.
-            Type baseScriptType = CraftStudioCommon.ProjectData.Components.Component.ComponentTypeMap [ typeName ];
+            Type unloadedComponentType = CraftStudioCommon.ProjectData.Components.Component.ComponentTypeMap [ typeName ];
 
             //we create unloaded component (because the asset isn't loaded)
-            CraftStudioCommon.ProjectData.Components.Component baseScriptComponent = (CraftStudioCommon.ProjectData.Components.Component) baseScriptType.GetConstructor ( Type.EmptyTypes ).Invoke ( null );
+            CraftStudioCommon.ProjectData.Components.Component unloadedComponent = (CraftStudioCommon.ProjectData.Components.Component) unloadedComponentType.GetConstructor ( Type.EmptyTypes ).Invoke ( null );
 
             //we get the loaded type for this component
-            Type loadedComponentType = ScriptComponent.componentTypeMap [ baseScriptType ];
+            Type loadedComponentType = ScriptComponent.componentTypeMap [ unloadedComponentType ];
 
             //we create the loaded component (the asset is unpacked here)
-            ScriptComponent loadedComponent = (ScriptComponent) loadedComponentType.GetConstructor ( new Type [ 2 ] { typeof ( GameObject ), baseScriptType } ).Invoke ( new object [ 2 ] { o, baseScriptComponent } );
+            ScriptComponent loadedComponent = (ScriptComponent) loadedComponentType.GetConstructor ( new Type [ 2 ] { typeof ( GameObject ), unloadedComponentType } ).Invoke ( new object [ 2 ] { o, unloadedComponent } );
 
             o.AddComponent ( loadedComponent );
 
