@@ -3256,12 +3256,12 @@ namespace CraftStudioRuntime.InGame.Scripting
             PhysicsComponent other = (PhysicsComponent) _other [ "original" ];
             _other.Dispose ();
 
-            IndexedVector3 boxAnchor = new IndexedVector3 ( UnpackLuaVector3 ( _anchorSelf ) );
+            IndexedVector3 selfAnchor = new IndexedVector3 ( UnpackLuaVector3 ( _anchorSelf ) );
             IndexedVector3 otherAnchor = new IndexedVector3 ( UnpackLuaVector3 ( _anchorOther ) );
-            IndexedVector3 boxAxis = new IndexedVector3 ( UnpackLuaVector3 ( _axisSelf ) );
+            IndexedVector3 selfAxis = new IndexedVector3 ( UnpackLuaVector3 ( _axisSelf ) );
             IndexedVector3 otherAxis = new IndexedVector3 ( UnpackLuaVector3 ( _axisOther ) );
 
-            GameInstance.GetPhysicsWorld ().AddConstraint ( new HingeConstraint ( component.GetRigidBody (), other.GetRigidBody (), ref boxAnchor, ref otherAnchor, ref boxAxis, ref otherAxis ) );
+            GameInstance.GetPhysicsWorld ().AddConstraint ( new HingeConstraint ( component.GetRigidBody (), other.GetRigidBody (), ref selfAnchor, ref otherAnchor, ref selfAxis, ref otherAxis ) );
         }
 
         #endregion
