@@ -18,9 +18,6 @@ sealed class CameraComponent : ScriptComponent
     /// </summary>
     public Vector2 ViewportPosition;
     public Vector2 ViewportSize;
-    #endregion
-
-    #region Fields
 
     private CraftStudio.Render.Camera.Camera Camera;
     #endregion
@@ -45,7 +42,7 @@ sealed class CameraComponent : ScriptComponent
         this.ViewportPosition = cameraComponent.RenderViewportPosition;
         this.ViewportSize = cameraComponent.RenderViewportSize;
         // Apply the camera to the renderer
-        this.gameObject.GetWorld().GetBehaviours().Add(this);
+        this.gameObject.GetWorld().GetCameraComponents().Add(this);
         this.gameObject.GetWorld().GetRenderer().Cameras.Add(this.Camera);
         // Placed and sized now, so that a ray made before the first frame is drawn is valid.
         UpdateView();
@@ -56,7 +53,7 @@ sealed class CameraComponent : ScriptComponent
     /// <summary>
     /// Returns the render camera.
     /// </summary>
-    public CraftStudio.Render.Camera.Camera GetRenderer()
+    public CraftStudio.Render.Camera.Camera GetCamera()
     {
         return this.Camera;
     }
@@ -87,7 +84,7 @@ sealed class CameraComponent : ScriptComponent
     /// </summary>
     public override void OnRelease()
     {
-        this.gameObject.GetWorld().GetBehaviours().Remove(this);
+        this.gameObject.GetWorld().GetCameraComponents().Remove(this);
         this.gameObject.GetWorld().GetRenderer().Cameras.Remove(this.Camera);
         base.OnRelease();
     }

@@ -37,8 +37,7 @@ sealed partial class GameHost : CraftStudioRuntimeBase
     {
         // CodeBase is a file URI; unescaping its path turns sequences such as %20 back into
         // characters before the directory is taken.
-        var runtimeDirectory = Path.GetDirectoryName(Uri.UnescapeDataString(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).AbsolutePath));
-        RuntimeDirectory = runtimeDirectory;
+        RuntimeDirectory = Path.GetDirectoryName(Uri.UnescapeDataString(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).AbsolutePath));
         
         StartFullscreen = fullscreen;
 
@@ -111,7 +110,7 @@ sealed partial class GameHost : CraftStudioRuntimeBase
     {
         float deltaTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
         
-        World.Update2(deltaTime);
+        World.Update(deltaTime);
 
         base.Update(gameTime);
     }
@@ -123,7 +122,7 @@ sealed partial class GameHost : CraftStudioRuntimeBase
     {
         GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
 
-        World.Draw2();
+        World.Draw();
 
         base.Draw(gameTime);
     }

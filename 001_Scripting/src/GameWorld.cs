@@ -22,14 +22,14 @@ internal sealed partial class GameWorld
     public NetServer Server;
     public NetClient Client;
 
-    private uint _nextNetUniqueId;
-    private Dictionary<uint, NetworkSyncComponent> _nodeIdGameObjectMap;
+    private uint _nextPlayerId;
+    private Dictionary<uint, NetworkSyncComponent> _networkSyncsById;
     private Dictionary<uint, NetPlayer> _netPlayers;
 
     #endregion
 
     private List<GameObject> _nodesToUpdate;
-    private List<ScriptComponent> _queuedComponents;
+    private List<ScriptComponent> _queuedForStart;
     private HashSet<GameObject> _queuedForDeletion;
     private HashSet<ScriptComponent> _queuedForRemoval;
 
@@ -37,7 +37,7 @@ internal sealed partial class GameWorld
     private NodeTree<GameObject> _nodeTree;
     private ScriptAPI _scriptAPI;
     private ControlManager _controlManager;
-    private List<CameraComponent> _behaviours;
+    private List<CameraComponent> _cameraComponents;
     private Renderer _renderer;
 
     #region Physics stuff
@@ -60,16 +60,16 @@ internal sealed partial class GameWorld
 
         Textures = new TextureCache<ushort>(GetHost().GraphicsDevice);
 
-        _behaviours = new List<CameraComponent>();
+        _cameraComponents = new List<CameraComponent>();
 
         _nodesToUpdate = new List<GameObject>();
-        _queuedComponents = new List<ScriptComponent>();
+        _queuedForStart = new List<ScriptComponent>();
         _queuedForDeletion = new HashSet<GameObject>();
         _queuedForRemoval = new HashSet<ScriptComponent>();
 
-        _nextNetUniqueId = 0;
+        _nextPlayerId = 0;
         _netPlayers = new Dictionary<uint, NetPlayer>();
-        _nodeIdGameObjectMap = new Dictionary<uint, NetworkSyncComponent>();
+        _networkSyncsById = new Dictionary<uint, NetworkSyncComponent>();
     }
 
     public GameHost GetHost()
@@ -87,14 +87,14 @@ internal sealed partial class GameWorld
         return _scriptAPI;
     }
 
-    public ControlManager GetClock()
+    public ControlManager GetControlManager()
     {
         return _controlManager;
     }
 
-    public List<CameraComponent> GetBehaviours()
+    public List<CameraComponent> GetCameraComponents()
     {
-        return _behaviours;
+        return _cameraComponents;
     }
 
     public Renderer GetRenderer()
@@ -127,22 +127,22 @@ internal sealed partial class GameWorld
         return _nodesToUpdate.AsReadOnly();
     }
 
-    public void AddComponent(ScriptComponent component)
+    public void QueueForStart(ScriptComponent component)
     {
-        _queuedComponents.Add(component);
+        _queuedForStart.Add(component);
     }
 
-    public void RegisterObject(GameObject node)
+    public void QueueForDeletion(GameObject node)
     {
         node.Suspend();
 
         _queuedForDeletion.Add(node);
     }
 
-    public void DeferComponent(ScriptComponent component)
+    public void QueueForRemoval(ScriptComponent component)
     {
         _queuedForRemoval.Add(component);
-        _queuedComponents.Remove(component);
+        _queuedForStart.Remove(component);
     }
 
     public void ShutdownNetwork()
@@ -174,7 +174,7 @@ internal sealed partial class GameWorld
         }
 
         // Components an Awake added to a loaded object start with it below.
-        _queuedComponents.RemoveAll(component => context.LoadedObjects.Contains(component.GetGameObject()));
+        _queuedForStart.RemoveAll(component => context.LoadedObjects.Contains(component.GetGameObject()));
 
         foreach (GameObject gameObject in context.LoadedObjects)
         {
@@ -192,11 +192,11 @@ internal sealed partial class GameWorld
             GetSceneTree().Clear();
         }
 
-        GetBehaviours().Clear();
+        GetCameraComponents().Clear();
         GetRenderer().Cameras.Clear();
 
         _nodesToUpdate.Clear();
-        _queuedComponents.Clear();
+        _queuedForStart.Clear();
         _queuedForDeletion.Clear();
         _queuedForRemoval.Clear();
 
@@ -229,9 +229,9 @@ internal sealed partial class GameWorld
         GetPhysicsWorld().SetGravity(GetGravity());
     }
 
-    public void Update2(float dt)
+    public void Update(float dt)
     {
-        GetClock().UpdateControls(dt);
+        GetControlManager().UpdateControls(dt);
 
         if (GetScriptApi().SceneIdToLoad != ushort.MaxValue)
         {
@@ -246,9 +246,9 @@ internal sealed partial class GameWorld
         GetSceneTree().Walk(new Action<GameObject>(AddNodeToUpdate));
 
         int i = 0;
-        while (i < _queuedComponents.Count)
+        while (i < _queuedForStart.Count)
         {
-            ScriptComponent component = _queuedComponents[i];
+            ScriptComponent component = _queuedForStart[i];
 
             if (!GetObjects().Contains(component.GetGameObject()))
             {
@@ -256,8 +256,8 @@ internal sealed partial class GameWorld
             }
             else
             {
-                component.OnStop();
-                _queuedComponents.RemoveAt(i);
+                component.Start();
+                _queuedForStart.RemoveAt(i);
             }
         }
 
@@ -310,12 +310,12 @@ internal sealed partial class GameWorld
         component.GetGameObject().RemoveComponent(component);
     }
 
-    public void Draw2()
+    public void Draw()
     {
         GetRenderer().Draw();
     }
 
-    internal void SetGravity2(Vector3 in_gravity)
+    internal void SetGravity(Vector3 in_gravity)
     {
         _gravity = in_gravity;
 
@@ -347,7 +347,7 @@ internal sealed partial class GameWorld
                     switch (status)
                     {
                         case NetConnectionStatus.Connected:
-                            uint playerId = _nextNetUniqueId++;
+                            uint playerId = _nextPlayerId++;
                             player = new NetPlayer(playerId, im.SenderConnection, string.Empty, false);
                             GetPlayers()[playerId] = player;
                             im.SenderConnection.Tag = player;
@@ -445,7 +445,7 @@ internal sealed partial class GameWorld
         {
             gameObjectId = im.ReadUInt32();
             name = im.ReadString();
-            ReadBackUpLuaTable(im, values);
+            ReadRemoteMessageTable(im, values);
         }
         catch (Exception e) when (e is NotSupportedException || e is NetException)
         {
@@ -453,13 +453,13 @@ internal sealed partial class GameWorld
         }
 
         NetworkSyncComponent networkSync;
-        if (_nodeIdGameObjectMap.TryGetValue(gameObjectId, out networkSync))
+        if (_networkSyncsById.TryGetValue(gameObjectId, out networkSync))
         {
             GetScriptApi().GameObjectRemoteSendMessage(networkSync.GetGameObject(), name, values, sender, isServer);
         }
     }
 
-    private void ReadBackUpLuaTable(NetIncomingMessage im, NLua.LuaTable values)
+    private void ReadRemoteMessageTable(NetIncomingMessage im, NLua.LuaTable values)
     {
         var pending = new Stack<KeyValuePair<NLua.LuaTable, int>>();
         NLua.LuaTable current = values;
@@ -494,8 +494,8 @@ internal sealed partial class GameWorld
                 key = im.ReadString();
             }
 
-            var value_type = (ScriptAPI.BackupType)im.ReadByte();
-            switch (value_type)
+            var valueType = (ScriptAPI.BackupType)im.ReadByte();
+            switch (valueType)
             {
                 case ScriptAPI.BackupType.String:
                     current[key] = im.ReadString();
@@ -524,12 +524,12 @@ internal sealed partial class GameWorld
     internal void RegisterRemoteObject(NetworkSyncComponent networkSync, uint gameObjectId)
     {
         networkSync.NetworkId = gameObjectId;
-        _nodeIdGameObjectMap[gameObjectId] = networkSync;
+        _networkSyncsById[gameObjectId] = networkSync;
     }
 
     internal void UnregisterRemoteObject(uint gameObjectId)
     {
-        _nodeIdGameObjectMap.Remove(gameObjectId);
+        _networkSyncsById.Remove(gameObjectId);
     }
 
     internal void StopClient()
@@ -548,7 +548,7 @@ internal sealed partial class GameWorld
             Server.Shutdown(string.Empty);
             Server = null;
             GetPlayers().Clear();
-            _nextNetUniqueId = 0;
+            _nextPlayerId = 0;
         }
     }
 

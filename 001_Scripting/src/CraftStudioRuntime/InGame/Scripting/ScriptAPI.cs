@@ -219,11 +219,11 @@ namespace CraftStudioRuntime.InGame.Scripting
         }
 
         /// <summary>
-        /// 0xFFFF is the value LoadScene replaces with a real scene id.
+        /// ushort.MaxValue is the value LoadScene replaces with a real scene id.
         /// </summary>
         public void Reset ()
         {
-            SceneIdToLoad = 0xFFFF;
+            SceneIdToLoad = ushort.MaxValue;
         }
 
         /// <summary>
@@ -560,16 +560,16 @@ namespace CraftStudioRuntime.InGame.Scripting
             // Below API version 1 the transform setters and movers bind to the methods whose names
             // end in XYZ, which take three numbers; from version 1 on the suffix is empty and the
             // plain methods, which take vectors, are used.
-            string strIsKindOfName = ( GameInstance.GetHost ().GamePackage.ScriptAPIVersion < 1 ) ? "XYZ" : string.Empty;
+            string strXYZSuffix = ( GameInstance.GetHost ().GamePackage.ScriptAPIVersion < 1 ) ? "XYZ" : string.Empty;
             // Below API version 2, Rotate and RotateLocal take Euler angles. From version 2 they
             // take quaternions, and the Euler forms are named RotateEulerAngles and
             // RotateLocalEulerAngles.
             bool bOnlyRegisterOldMethods = GameInstance.GetHost ().GamePackage.ScriptAPIVersion < 2;
 
             Lua.RegisterFunction ( "TX.Component.Transform.GetPosition", this, type.GetMethod ( "TransformGetPosition" ) );
-            Lua.RegisterFunction ( "TX.Component.Transform.SetPosition", this, type.GetMethod ( "TransformSetPosition" + strIsKindOfName ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.SetPosition", this, type.GetMethod ( "TransformSetPosition" + strXYZSuffix ) );
             Lua.RegisterFunction ( "TX.Component.Transform.GetLocalPosition", this, type.GetMethod ( "TransformGetLocalPosition" ) );
-            Lua.RegisterFunction ( "TX.Component.Transform.SetLocalPosition", this, type.GetMethod ( "TransformSetLocalPosition" + strIsKindOfName ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.SetLocalPosition", this, type.GetMethod ( "TransformSetLocalPosition" + strXYZSuffix ) );
             Lua.RegisterFunction ( "TX.Component.Transform.GetEulerAngles", this, type.GetMethod ( "TransformGetEulerAngles" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.SetEulerAngles", this, type.GetMethod ( "TransformSetEulerAngles" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.GetLocalEulerAngles", this, type.GetMethod ( "TransformGetLocalEulerAngles" ) );
@@ -580,13 +580,13 @@ namespace CraftStudioRuntime.InGame.Scripting
             Lua.RegisterFunction ( "TX.Component.Transform.SetLocalOrientation", this, type.GetMethod ( "TransformSetLocalOrientation" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.GetLocalScale", this, type.GetMethod ( "TransformGetLocalScale" ) );
             Lua.RegisterFunction ( "TX.Component.Transform.SetLocalScale", this, type.GetMethod ( "TransformSetLocalScale" ) );
-            Lua.RegisterFunction ( "TX.Component.Transform.Move", this, type.GetMethod ( "TransformMove" + strIsKindOfName ) );
-            Lua.RegisterFunction ( "TX.Component.Transform.MoveOriented", this, type.GetMethod ( "TransformMoveOriented" + strIsKindOfName ) );
-            Lua.RegisterFunction ( "TX.Component.Transform.MoveLocal", this, type.GetMethod ( "TransformMoveLocal" + strIsKindOfName ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.Move", this, type.GetMethod ( "TransformMove" + strXYZSuffix ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.MoveOriented", this, type.GetMethod ( "TransformMoveOriented" + strXYZSuffix ) );
+            Lua.RegisterFunction ( "TX.Component.Transform.MoveLocal", this, type.GetMethod ( "TransformMoveLocal" + strXYZSuffix ) );
             if ( bOnlyRegisterOldMethods )
             {
-                Lua.RegisterFunction ( "TX.Component.Transform.Rotate", this, type.GetMethod ( "TransformRotateEulerAngles" + strIsKindOfName ) );
-                Lua.RegisterFunction ( "TX.Component.Transform.RotateLocal", this, type.GetMethod ( "TransformRotateLocalEulerAngles" + strIsKindOfName ) );
+                Lua.RegisterFunction ( "TX.Component.Transform.Rotate", this, type.GetMethod ( "TransformRotateEulerAngles" + strXYZSuffix ) );
+                Lua.RegisterFunction ( "TX.Component.Transform.RotateLocal", this, type.GetMethod ( "TransformRotateLocalEulerAngles" + strXYZSuffix ) );
             }
             else
             {
@@ -809,10 +809,9 @@ namespace CraftStudioRuntime.InGame.Scripting
             return res;
         }
 
-        internal LuaTable CreateLuaVector3 ( Vector3 _v, bool _bIsOrphaned = true )
+        internal LuaTable CreateLuaVector3 ( Vector3 _v )
         {
-            LuaTable res = (LuaTable) mLuaVector3New.Call ( null, _v.X, _v.Y, _v.Z ) [ 0 ];
-            return res;
+            return (LuaTable) mLuaVector3New.Call ( null, _v.X, _v.Y, _v.Z ) [ 0 ];
         }
 
         internal Quaternion UnpackLuaQuaternion ( LuaTable _qLua )
@@ -827,20 +826,19 @@ namespace CraftStudioRuntime.InGame.Scripting
             return _value is long ? (long) _value : (float) (double) _value;
         }
 
-        internal LuaTable CreateLuaQuaternion ( Quaternion _q, bool _bIsOrphaned = true )
+        internal LuaTable CreateLuaQuaternion ( Quaternion _q )
         {
-            LuaTable res = (LuaTable) mLuaQuaternionNew.Call ( null, _q.X, _q.Y, _q.Z, _q.W ) [ 0 ];
-            return res;
+            return (LuaTable) mLuaQuaternionNew.Call ( null, _q.X, _q.Y, _q.Z, _q.W ) [ 0 ];
         }
         
         /// <summary>
         /// The position and direction vectors are only handed to Ray.New, so their handles are
         /// released as soon as it returns.
         /// </summary>
-        internal LuaTable CreateLuaRay ( Ray _r, bool _bIsOrphaned = true )
+        internal LuaTable CreateLuaRay ( Ray _r )
         {
-            LuaTable posLua = CreateLuaVector3 ( _r.Position, false );
-            LuaTable dirLua = CreateLuaVector3 ( _r.Direction, false );
+            LuaTable posLua = CreateLuaVector3 ( _r.Position );
+            LuaTable dirLua = CreateLuaVector3 ( _r.Direction );
             LuaTable res = (LuaTable) mLuaRayNew.Call ( null, posLua, dirLua ) [ 0 ];
             posLua.Dispose ();
             dirLua.Dispose ();
@@ -868,7 +866,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             Scene sceneToInstantiate = (Scene) _sceneToInstantiate [ "original" ];
             _sceneToInstantiate.Dispose ();
 
-            ushort iParentId = 0xFFFF;
+            ushort iParentId = ushort.MaxValue;
             if ( _parentGameObject != null )
             {
                 iParentId = ( (GameObject) _parentGameObject [ "original" ] ).NodeId;
@@ -876,10 +874,10 @@ namespace CraftStudioRuntime.InGame.Scripting
             }
 
             Dictionary<ushort, ushort> aNewNodeParentIdByOldNodeId = new Dictionary<ushort, ushort> ();
-            // Nodes that were roots in the scene have parent id 0xFFFF; mapping that id to
+            // Nodes that were roots in the scene have parent id ushort.MaxValue; mapping that id to
             // iParentId puts them under the given parent, or keeps them at root level when no
             // parent was given.
-            aNewNodeParentIdByOldNodeId [ 0xFFFF ] = iParentId;
+            aNewNodeParentIdByOldNodeId [ ushort.MaxValue ] = iParentId;
 
             List<GameObject> aNewNodes = new List<GameObject> ();
 
@@ -902,7 +900,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                             Type loadedComponentType = ScriptComponent.componentTypeMap [ component.GetType () ];
                             ScriptComponent newComponent = (ScriptComponent) loadedComponentType.GetConstructor ( new Type [ 2 ] { typeof ( GameObject ), component.GetType () } ).Invoke ( new object [ 2 ] { newNode, component.Clone () } );
                             newNode.AddComponent ( newComponent );
-                            GameInstance.AddComponent ( newComponent );
+                            GameInstance.QueueForStart ( newComponent );
                         }
                     }
             );
@@ -933,7 +931,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             Scene sceneToInstantiate = (Scene) _sceneToInstantiate [ "original" ];
             _sceneToInstantiate.Dispose ();
 
-            ushort iParentId = 0xFFFF;
+            ushort iParentId = ushort.MaxValue;
             if ( _parentGameObject != null )
             {
                 iParentId = ( (GameObject) _parentGameObject [ "original" ] ).NodeId;
@@ -945,9 +943,9 @@ namespace CraftStudioRuntime.InGame.Scripting
             GameInstance.GetSceneTree ().AddNode ( rootNodeInstance );
 
             Dictionary<ushort, ushort> aNewNodeParentIdByOldNodeId = new Dictionary<ushort, ushort> ();
-            // The scene's root nodes, whose parent id is 0xFFFF, get the new wrapper object as
+            // The scene's root nodes, whose parent id is ushort.MaxValue, get the new wrapper object as
             // their parent.
-            aNewNodeParentIdByOldNodeId [ 0xFFFF ] = rootNodeInstance.NodeId;
+            aNewNodeParentIdByOldNodeId [ ushort.MaxValue ] = rootNodeInstance.NodeId;
 
             List<GameObject> aNewNodes = new List<GameObject> ();
             aNewNodes.Add ( rootNodeInstance );
@@ -968,7 +966,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                             Type loadedComponentType = ScriptComponent.componentTypeMap [ component.GetType () ];
                             ScriptComponent newComponent = (ScriptComponent) loadedComponentType.GetConstructor ( new Type [ 2 ] { typeof ( GameObject ), component.GetType () } ).Invoke ( new object [ 2 ] { newNode, component.Clone () } );
                             newNode.AddComponent ( newComponent );
-                            GameInstance.AddComponent ( newComponent );
+                            GameInstance.QueueForStart ( newComponent );
                         }
                     }
             );
@@ -983,8 +981,8 @@ namespace CraftStudioRuntime.InGame.Scripting
         }
 
         /// <summary>
-        /// What gets destroyed depends on the type behind original. A game object is registered
-        /// with the game, a component is deferred, and an asset is dropped from LuaAssets.
+        /// What gets destroyed depends on the type behind original. A game object is queued
+        /// for deletion, a component for removal, and an asset is dropped from LuaAssets.
         /// Transforms cannot be destroyed, and neither can package assets. Only assets created at
         /// runtime can be dropped, such as maps from MapLoadFromPackage, which get a fresh id
         /// outside the package. A table with any other original is only released.
@@ -997,7 +995,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             GameObject go = _obj [ "original" ] as GameObject;
             if ( go != null )
             {
-                GameInstance.RegisterObject ( go );
+                GameInstance.QueueForDeletion ( go );
             }
             else
             {
@@ -1006,7 +1004,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                 {
                     if ( comp is TransformComponent )
                         throw new ContentException ( "Components of type Transform cannot be destroyed." );
-                    GameInstance.DeferComponent ( comp );
+                    GameInstance.QueueForRemoval ( comp );
                 }
                 else
                 {
@@ -1029,7 +1027,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         /// </summary>
         public LuaTable CreateGameObject ( string _strName, LuaTable _parentGameObject = null )
         {
-            ushort parentId = 0xFFFF;
+            ushort parentId = ushort.MaxValue;
             if ( _parentGameObject != null )
             {
                 parentId = ( (GameObject) _parentGameObject [ "original" ] ).NodeId;
@@ -1039,7 +1037,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             GameObject gameObject = new GameObject ( GameInstance, GameInstance.GetSceneTree ().GenerateNextNodeId (), parentId, _strName );
             TransformComponent comp = new TransformComponent ( gameObject, new CraftStudioCommon.ProjectData.Components.Transform () );
             gameObject.AddComponent ( comp );
-            GameInstance.AddComponent ( comp );
+            GameInstance.QueueForStart ( comp );
             GameInstance.GetSceneTree ().AddNode ( gameObject );
             // The object and its Transform are fully registered before they are awakened.
             gameObject.AwakeComponents ();
@@ -1107,7 +1105,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             ModelComponent modelRenderer = (ModelComponent) _luaModelRenderer [ "original" ];
             _luaModelRenderer.Dispose ();
 
-            Microsoft.Xna.Framework.Matrix compInverseGlobalMatrix = Matrix.Invert ( modelRenderer.GetGameObject ().GetPrimaryComponent ().GetWorldMatrix () );
+            Matrix compInverseGlobalMatrix = Matrix.Invert ( modelRenderer.GetGameObject ().GetPrimaryComponent ().GetWorldMatrix () );
             Ray ray = new Ray (
                 Vector3.Transform ( position, compInverseGlobalMatrix ),
                 Vector3.TransformNormal ( direction, compInverseGlobalMatrix )
@@ -1183,7 +1181,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             TextComponent textRenderer = (TextComponent) _luaTextRenderer [ "original" ];
             _luaTextRenderer.Dispose ();
 
-            Microsoft.Xna.Framework.Matrix compInverseGlobalMatrix = Matrix.Invert ( textRenderer.GetGameObject ().GetPrimaryComponent ().GetWorldMatrix () );
+            Matrix compInverseGlobalMatrix = Matrix.Invert ( textRenderer.GetGameObject ().GetPrimaryComponent ().GetWorldMatrix () );
             Ray ray = new Ray (
                 Vector3.Transform ( position, compInverseGlobalMatrix ),
                 Vector3.TransformNormal ( direction, compInverseGlobalMatrix )
@@ -1242,22 +1240,22 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         public float InputGetAxis ( string _strAxisName )
         {
-            return GameInstance.GetClock ().GetAxisStates () [ _strAxisName ].AxisValue;
+            return GameInstance.GetControlManager ().GetAxisStates () [ _strAxisName ].AxisValue;
         }
 
         public bool InputIsButtonDown ( string _strButtonName )
         {
-            return GameInstance.GetClock ().GetButtonStates () [ _strButtonName ].IsDown;
+            return GameInstance.GetControlManager ().GetButtonStates () [ _strButtonName ].IsDown;
         }
 
         public bool InputWasButtonJustPressed ( string _strButtonName )
         {
-            return GameInstance.GetClock ().GetButtonStates () [ _strButtonName ].IsPressed;
+            return GameInstance.GetControlManager ().GetButtonStates () [ _strButtonName ].IsPressed;
         }
 
         public bool InputWasButtonJustReleased ( string _strButtonName )
         {
-            return GameInstance.GetClock ().GetButtonStates () [ _strButtonName ].IsReleased;
+            return GameInstance.GetControlManager ().GetButtonStates () [ _strButtonName ].IsReleased;
         }
 
         /// <summary>
@@ -1871,29 +1869,29 @@ namespace CraftStudioRuntime.InGame.Scripting
             // runtime type in componentTypeMap needs a (GameObject, data type) constructor.
             // Otherwise GetConstructor returns null and the Invoke call throws
             // NullReferenceException.
-            Type baseScriptType = CraftStudioCommon.ProjectData.Components.Component.ComponentTypeMap [ typeName ];
+            Type unloadedComponentType = CraftStudioCommon.ProjectData.Components.Component.ComponentTypeMap [ typeName ];
 
             //we create unloaded component (because the asset isn't loaded)
-            CraftStudioCommon.ProjectData.Components.Component baseScriptComponent = (CraftStudioCommon.ProjectData.Components.Component) baseScriptType.GetConstructor ( Type.EmptyTypes ).Invoke ( null );
+            CraftStudioCommon.ProjectData.Components.Component unloadedComponent = (CraftStudioCommon.ProjectData.Components.Component) unloadedComponentType.GetConstructor ( Type.EmptyTypes ).Invoke ( null );
 
             //we get the loaded type for this component
-            Type loadedComponentType = ScriptComponent.componentTypeMap [ baseScriptType ];
+            Type loadedComponentType = ScriptComponent.componentTypeMap [ unloadedComponentType ];
 
             //we create the loaded component (the asset is unpacked here)
-            ScriptComponent loadedComponent = (ScriptComponent) loadedComponentType.GetConstructor ( new Type [ 2 ] { typeof ( GameObject ), baseScriptType } ).Invoke ( new object [ 2 ] { o, baseScriptComponent } );
+            ScriptComponent loadedComponent = (ScriptComponent) loadedComponentType.GetConstructor ( new Type [ 2 ] { typeof ( GameObject ), unloadedComponentType } ).Invoke ( new object [ 2 ] { o, unloadedComponent } );
 
             o.AddComponent ( loadedComponent );
 
-            // OnStart runs before the component is added to the game.
-            loadedComponent.OnStart ();
-            GameInstance.AddComponent ( loadedComponent );
+            // Awake runs before the component is added to the game.
+            loadedComponent.Awake ();
+            GameInstance.QueueForStart ( loadedComponent );
 
             return loadedComponent.GetLuaTable ();
         }
 
         /// <summary>
         /// Attaches a scripted behavior for the given script asset. Property values are written
-        /// into the behavior's Lua table before OnStart, so its start code already sees them;
+        /// into the behavior's Lua table before Awake, so its Awake already sees them;
         /// entries with non-string keys are ignored.
         /// </summary>
         public LuaTable GameObjectCreateScriptedBehavior ( LuaTable _self, LuaTable _script, LuaTable _propertyValues = null )
@@ -1923,8 +1921,8 @@ namespace CraftStudioRuntime.InGame.Scripting
                 }
             }
 
-            loadedScriptComponent.OnStart ();
-            GameInstance.AddComponent ( loadedScriptComponent );
+            loadedScriptComponent.Awake ();
+            GameInstance.QueueForStart ( loadedScriptComponent );
 
             return loadedScriptComponent.GetLuaTable ();
         }
@@ -2013,7 +2011,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                 saveMatrix = go.GetPrimaryComponent ().GetWorldMatrix ();
             }
             // we update the scene tree...
-            if ( go.ParentNodeId != 0xffff )
+            if ( go.ParentNodeId != ushort.MaxValue )
             {
                 // A non-root object is listed in its parent's Children and a root object in
                 // RootNodes. It must leave that list before being added to another, or it would be
@@ -2033,7 +2031,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             }
             else
             {
-                go.ParentNodeId = 0xffff;
+                go.ParentNodeId = ushort.MaxValue;
                 GameInstance.GetSceneTree ().RootNodes.Add ( go );
             }
 
@@ -2050,7 +2048,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             GameObject go = (GameObject) _self [ "original" ];
             _self.Dispose ();
 
-            if ( go.ParentNodeId == 0xffff )
+            if ( go.ParentNodeId == ushort.MaxValue )
                 return null;
 
             GameObject goParent = GameInstance.GetSceneTree ().NodesById [ go.ParentNodeId ];
@@ -2144,7 +2142,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             foreach ( ScriptComponent comp in go.GetComponentsByType ( typeof ( ScriptComponent2 ) ) )
             {
-                LuaTable scriptInstance = ( (ScriptComponent2) comp ).GetLuaTable ();
+                LuaTable scriptInstance = comp.GetLuaTable ();
                 LuaFunction scriptMethod = (LuaFunction) scriptInstance [ _strMethodName ];
                 if ( scriptMethod != null )
                     scriptMethod.Call ( scriptInstance, _args );
@@ -2164,7 +2162,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         {
             foreach ( ScriptComponent comp in _obj.GetComponentsByType ( typeof ( ScriptComponent2 ) ) )
             {
-                LuaTable scriptInstance = ( (ScriptComponent2) comp ).GetLuaTable ();
+                LuaTable scriptInstance = comp.GetLuaTable ();
                 LuaFunction scriptMethod = (LuaFunction) scriptInstance [ _strMethodName ];
                 if ( scriptMethod != null )
                 {
@@ -2306,7 +2304,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Vector3 pos = component.GetWorldPosition ();
 
-            return CreateLuaVector3 ( pos, true );
+            return CreateLuaVector3 ( pos );
         }
 
         public LuaTable TransformGetLocalPosition ( LuaTable _self )
@@ -2314,7 +2312,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             TransformComponent component = (TransformComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return CreateLuaVector3 ( component.Position, true );
+            return CreateLuaVector3 ( component.Position );
         }
 
         public LuaTable TransformGetEulerAngles ( LuaTable _self )
@@ -2323,7 +2321,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             _self.Dispose ();
 
             Vector3 euler = component.GetWorldOrientation ().ToEulerAngles ();
-            return CreateLuaVector3 ( euler, true );
+            return CreateLuaVector3 ( euler );
         }
 
         public LuaTable TransformGetLocalEulerAngles ( LuaTable _self )
@@ -2332,7 +2330,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             _self.Dispose ();
 
             Vector3 euler = component.Orientation.ToEulerAngles ();
-            return CreateLuaVector3 ( euler, true );
+            return CreateLuaVector3 ( euler );
         }
 
         public LuaTable TransformGetOrientation ( LuaTable _self )
@@ -2342,7 +2340,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Quaternion orientation = component.GetWorldOrientation ();
 
-            return CreateLuaQuaternion ( orientation, true );
+            return CreateLuaQuaternion ( orientation );
         }
 
         public LuaTable TransformGetLocalOrientation ( LuaTable _self )
@@ -2352,7 +2350,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             Quaternion orientation = component.Orientation;
 
-            return CreateLuaQuaternion ( orientation, true );
+            return CreateLuaQuaternion ( orientation );
         }
 
         public LuaTable TransformGetLocalScale ( LuaTable _self )
@@ -2360,7 +2358,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             TransformComponent component = (TransformComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return CreateLuaVector3 ( component.Scale, true );
+            return CreateLuaVector3 ( component.Scale );
         }
 
         #region Components.Transform RELATIVE methods
@@ -2518,7 +2516,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            component.GetRenderer ().ProjectionMode = (CraftStudio.Render.Camera.ProjectionMode) _projectionMode;
+            component.GetCamera ().ProjectionMode = (CraftStudio.Render.Camera.ProjectionMode) _projectionMode;
         }
 
         public CraftStudioCommon.ProjectData.Components.Camera.CameraProjectionMode CameraGetProjectionMode ( LuaTable _self )
@@ -2526,7 +2524,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return (CraftStudioCommon.ProjectData.Components.Camera.CameraProjectionMode) component.GetRenderer ().ProjectionMode;
+            return (CraftStudioCommon.ProjectData.Components.Camera.CameraProjectionMode) component.GetCamera ().ProjectionMode;
         }
 
         /// <summary>
@@ -2538,7 +2536,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            component.GetRenderer ().FOV = MathHelper.ToRadians ( _fFOV );
+            component.GetCamera ().FOV = MathHelper.ToRadians ( _fFOV );
         }
 
         public float CameraGetFOV ( LuaTable _self )
@@ -2546,7 +2544,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return MathHelper.ToDegrees ( component.GetRenderer ().FOV );
+            return MathHelper.ToDegrees ( component.GetCamera ().FOV );
         }
 
         public void CameraSetOrthographicScale ( LuaTable _self, float _fOrthographicScale )
@@ -2554,7 +2552,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            component.GetRenderer ().OrthographicScale = _fOrthographicScale;
+            component.GetCamera ().OrthographicScale = _fOrthographicScale;
         }
 
         public float CameraGetOrthographicScale ( LuaTable _self )
@@ -2562,7 +2560,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return component.GetRenderer ().OrthographicScale;
+            return component.GetCamera ().OrthographicScale;
         }
 
         public void CameraSetRenderViewportPosition ( LuaTable _self, float _fX, float _fY )
@@ -2612,10 +2610,10 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            Ray ray = component.GetRenderer ().ComputeScreenRay ( new Microsoft.Xna.Framework.Point ( (int) Convert.ToDouble ( _position [ "x" ] ), (int) Convert.ToDouble ( _position [ "y" ] ) ) );
+            Ray ray = component.GetCamera ().ComputeScreenRay ( new Microsoft.Xna.Framework.Point ( (int) Convert.ToDouble ( _position [ "x" ] ), (int) Convert.ToDouble ( _position [ "y" ] ) ) );
             _position.Dispose ();
 
-            return CreateLuaRay ( ray, true );
+            return CreateLuaRay ( ray );
         }
 
         #endregion
@@ -2635,7 +2633,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             }
             else
             {
-                component.SetAnimation ( (ModelAnimation) null );
+                component.SetAnimation ( null );
             }
         }
 
@@ -2756,10 +2754,10 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             LuaTable res = NewTable ();
             // Once stored in res, the vector's handle is released.
-            LuaTable pos = CreateLuaVector3 ( worldPos, false );
+            LuaTable pos = CreateLuaVector3 ( worldPos );
             res [ "position" ] = pos;
             pos.Dispose ();
-            LuaTable orientation = CreateLuaQuaternion ( worldOrientation, false );
+            LuaTable orientation = CreateLuaQuaternion ( worldOrientation );
             res [ "orientation" ] = orientation;
             orientation.Dispose ();
 
@@ -2782,13 +2780,13 @@ namespace CraftStudioRuntime.InGame.Scripting
             }
             else
             {
-                component.SetModel ( (Model) null );
+                component.SetModel ( null );
                 _bClearAnimation = true;
             }
 
             if ( _bClearAnimation )
             {
-                component.SetAnimation ( (ModelAnimation) null );
+                component.SetAnimation ( null );
                 component.StartAnimationPlayback ( true );
             }
         }
@@ -2951,7 +2949,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         public void CSPhysicsSetGravity ( LuaTable _luaGravity )
         {
-            GameInstance.SetGravity2 ( UnpackLuaVector3 ( _luaGravity ) );
+            GameInstance.SetGravity ( UnpackLuaVector3 ( _luaGravity ) );
         }
 
         public void PhysicsSetBodyType ( LuaTable _self, CraftStudioCommon.ProjectData.Components.Physics.RigidBodyType _bodyType )
@@ -3012,7 +3010,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
         /// <summary>
         /// An explicit tileset takes precedence; otherwise the map's own tileset must exist in the
-        /// game console.
+        /// game package.
         /// </summary>
         public void PhysicsSetupAsMap ( LuaTable _self, LuaTable _map, LuaTable _tileSet = null )
         {
@@ -3099,7 +3097,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return CreateLuaVector3 ( component.GetRigidBody ().GetLinearVelocity (), true );
+            return CreateLuaVector3 ( component.GetRigidBody ().GetLinearVelocity () );
         }
 
         public void PhysicsSetLinearVelocity ( LuaTable _self, LuaTable _luaVelocity )
@@ -3116,7 +3114,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return CreateLuaVector3 ( component.GetRigidBody ().GetAngularVelocity (), true );
+            return CreateLuaVector3 ( component.GetRigidBody ().GetAngularVelocity () );
         }
 
         public void PhysicsSetAngularVelocity ( LuaTable _self, LuaTable _luaVelocity )
@@ -3244,7 +3242,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return CreateLuaVector3 ( component.GetRigidBody ().GetAnisotropicFriction (), true );
+            return CreateLuaVector3 ( component.GetRigidBody ().GetAnisotropicFriction () );
         }
 
         /// <summary>
@@ -3258,12 +3256,12 @@ namespace CraftStudioRuntime.InGame.Scripting
             PhysicsComponent other = (PhysicsComponent) _other [ "original" ];
             _other.Dispose ();
 
-            IndexedVector3 boxAnchor = new IndexedVector3 ( UnpackLuaVector3 ( _anchorSelf ) );
+            IndexedVector3 selfAnchor = new IndexedVector3 ( UnpackLuaVector3 ( _anchorSelf ) );
             IndexedVector3 otherAnchor = new IndexedVector3 ( UnpackLuaVector3 ( _anchorOther ) );
-            IndexedVector3 boxAxis = new IndexedVector3 ( UnpackLuaVector3 ( _axisSelf ) );
+            IndexedVector3 selfAxis = new IndexedVector3 ( UnpackLuaVector3 ( _axisSelf ) );
             IndexedVector3 otherAxis = new IndexedVector3 ( UnpackLuaVector3 ( _axisOther ) );
 
-            GameInstance.GetPhysicsWorld ().AddConstraint ( new HingeConstraint ( component.GetRigidBody (), other.GetRigidBody (), ref boxAnchor, ref otherAnchor, ref boxAxis, ref otherAxis ) );
+            GameInstance.GetPhysicsWorld ().AddConstraint ( new HingeConstraint ( component.GetRigidBody (), other.GetRigidBody (), ref selfAnchor, ref otherAnchor, ref selfAxis, ref otherAxis ) );
         }
 
         #endregion
@@ -3294,7 +3292,7 @@ namespace CraftStudioRuntime.InGame.Scripting
         /// </summary>
         void PrepareRemoteMessage ( NetOutgoingMessage _msg, uint _uiSyncId, string _strMethodName, LuaTable _args )
         {
-            _msg.Write ( (byte) 0 );
+            _msg.Write ( (byte) NetMessageType.GameObjectMessage );
             _msg.Write ( _uiSyncId );
             _msg.Write ( _strMethodName );
             if ( _args != null )
@@ -3341,18 +3339,18 @@ namespace CraftStudioRuntime.InGame.Scripting
                 string strValue = entry.Value as string;
                 if ( strValue != null )
                 {
-                    _msg.Write ( (byte) 0 );
+                    _msg.Write ( (byte) BackupType.String );
                     _msg.Write ( strValue );
                 }
                 else if ( entry.Value is double || entry.Value is long )
                 {
-                    _msg.Write ( (byte) 1 );
+                    _msg.Write ( (byte) BackupType.Number );
                     double fValue = Convert.ToDouble ( entry.Value );
                     _msg.Write ( fValue );
                 }
                 else if ( entry.Value is bool )
                 {
-                    _msg.Write ( (byte) 2 );
+                    _msg.Write ( (byte) BackupType.Bool );
                     bool bValue = (bool) entry.Value;
                     _msg.Write ( bValue );
                 }
@@ -3360,7 +3358,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                 {
                     // Nested tables recurse with no depth limit, so a table must not contain
                     // itself.
-                    _msg.Write ( (byte) 3 );
+                    _msg.Write ( (byte) BackupType.Table );
                     WriteRemoteMessageTable ( _msg, (LuaTable) entry.Value );
                 }
                 else
