@@ -268,7 +268,7 @@ namespace CraftStudio.Render.Map
             lChunkIndices = new List<int>();
 
             // Build vertices
-			int ui32Indices = 0;
+			int iVertices = 0;
             for ( ushort usZOn = 0; usZOn < MapChunk.ChunkDepth; ++usZOn )
 			{
 				for ( ushort usYOn = 0; usYOn < MapChunk.ChunkHeight; ++usYOn )
@@ -299,9 +299,9 @@ namespace CraftStudio.Render.Map
                                 // Convert the current cube indices
                                 foreach (short iOn in cube.Indices)
                                 {
-                                    lChunkIndices.Add(ui32Indices + (ushort)iOn);
+                                    lChunkIndices.Add(iVertices + (ushort)iOn);
                                 }
-                                ui32Indices += cube.Vertices.Length;
+                                iVertices += cube.Vertices.Length;
 							}
 						}
 					}
