@@ -96,7 +96,7 @@ namespace CraftStudio.Render.Map.Blocks
 					usHeight = ( ushort )( _uiTileSize / 2 );
 					break;
 			}
-			return new Point( _uvOffset.X + ( ushort )( usWidth / 2 ), _uvOffset.Y + ( ushort )( usHeight / 2 ) );
+			return new Point( _uvOffset.X + usWidth / 2, _uvOffset.Y + usHeight / 2 );
 		}
 
 		/// <summary>
