@@ -426,9 +426,9 @@ namespace CraftStudio.Render.Map
         /// For example, with TileSize 16 and a chunk width of 16, X = 0 becomes 8 in block units
         /// and lands in chunk 0.
         /// </summary>
-        public IntVector3 GetProximityCubeCenterChunk(Vector3 _vOffset)
+        public IntVector3 GetProximityCubeCenterChunk(Vector3 _vPosition)
         {
-            Vector3 vRealPosition = _vOffset / TileSet.TileSize / 0.0625f + MapChunk.ChunkSizeVector * .5f;
+            Vector3 vRealPosition = _vPosition / TileSet.TileSize / 0.0625f + MapChunk.ChunkSizeVector * .5f;
             
             vRealPosition.X = (int)Math.Round(vRealPosition.X, 0, MidpointRounding.AwayFromZero);
             vRealPosition.Y = (int)Math.Round(vRealPosition.Y, 0, MidpointRounding.AwayFromZero);
