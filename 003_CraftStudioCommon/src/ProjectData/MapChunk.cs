@@ -66,16 +66,16 @@ namespace CraftStudioCommon.ProjectData
         /// </summary>
         private void UpdateCompressedChunkData()
         {
-            using (MemoryStream uncompressedStream = new MemoryStream(1024))
+            using (MemoryStream compressedStream = new MemoryStream(1024))
             {
-                using (DeflateStream compressionStream = new DeflateStream(uncompressedStream, CompressionMode.Compress, true))
+                using (DeflateStream compressionStream = new DeflateStream(compressedStream, CompressionMode.Compress, true))
                 {
                     compressionStream.Write(BlockIDs, 0, BlockIDs.Length);
                     compressionStream.Write(BlockOrientations, 0, BlockOrientations.Length);
                 }
-                SetCompressedChunkData(new byte[uncompressedStream.Length]);
-                uncompressedStream.Position = 0;
-                uncompressedStream.Read(CompressedChunkData, 0, (int)uncompressedStream.Length);
+                SetCompressedChunkData(new byte[compressedStream.Length]);
+                compressedStream.Position = 0;
+                compressedStream.Read(CompressedChunkData, 0, (int)compressedStream.Length);
             }
             m_bIsCompressedChunkDataDirty = false;
         }
