@@ -32,9 +32,9 @@ namespace CraftStudioCommon
         static public ProjectFolderEntry Deserialize(dynamic _reader, byte _uiFormatVersion)
         {
             ProjectFolderEntry ret = new ProjectFolderEntry();
-            // The reader is cast to dynamic, so the overload is chosen at run time from the
-            // reader's actual type. Each format version therefore goes through the same call.
-            ret.DeserializeEntry((dynamic)_reader, _uiFormatVersion);
+            // The reader is dynamic, so the overload is chosen at run time from the reader's
+            // actual type. Each format version therefore goes through the same call.
+            ret.DeserializeEntry(_reader, _uiFormatVersion);
             return ret;
         }
 		
