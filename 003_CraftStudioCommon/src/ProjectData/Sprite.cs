@@ -30,9 +30,7 @@ namespace CraftStudioCommon.ProjectData
                 throw new InvalidDataException();
             }
 
-            Sprite sprite = new Sprite(_uiId);
-
-            return sprite;
+            return new Sprite(_uiId);
         }
 
         public override void UpdateAssetReferences(Dictionary<ushort, ushort> _aEntryMapping)
