@@ -204,7 +204,7 @@ internal sealed class GameObject : Node<GameObject>
         foreach (MapComponent component in GetComponentsByType(typeof(MapComponent)))
         {
             if (component.GetMap() == map)
-                component.GetRenderable().MarkChunkDirty(chunk);
+                component.GetMapRenderer().MarkChunkDirty(chunk);
         }
     }
 

@@ -8,7 +8,7 @@ using CraftStudioCommon.ProjectData;
 sealed partial class MapComponent
 {
     #region Methods
-    public CraftStudio.Render.Map.MapRenderer GetRenderable()
+    public CraftStudio.Render.Map.MapRenderer GetMapRenderer()
     {
         return this.MapRenderer;
     }

@@ -1144,7 +1144,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                 Vector3.TransformNormal ( direction, compInverseGlobalMatrix )
             );
             IntVector3 hitBlockPosition = default ( IntVector3 ), adjacentBlockPosition = default ( IntVector3 );
-            if ( mapRenderer.GetRenderable ().RayIntersects ( ray, ref hitBlockPosition, ref adjacentBlockPosition, ref fDistance, ref normal ) )
+            if ( mapRenderer.GetMapRenderer ().RayIntersects ( ray, ref hitBlockPosition, ref adjacentBlockPosition, ref fDistance, ref normal ) )
             {
                 _vLuaNormal = CreateLuaVector3 ( normal );
 
@@ -2848,7 +2848,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             MapComponent component = (MapComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return component.GetRenderable ().Opacity;
+            return component.GetMapRenderer ().Opacity;
         }
 
         public void MapRendererSetOpacity ( LuaTable _self, float _fOpacity )
@@ -2856,7 +2856,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             MapComponent component = (MapComponent) _self [ "original" ];
             _self.Dispose ();
 
-            component.GetRenderable ().Opacity = _fOpacity;
+            component.GetMapRenderer ().Opacity = _fOpacity;
         }
 
         #endregion
