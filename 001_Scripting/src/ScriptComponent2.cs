@@ -62,21 +62,21 @@ sealed class ScriptComponent2 : ScriptComponent
     /// </summary>
     private void InitializeScriptProperties(List<ScriptProperty> scriptProperties)
     {
-        ScriptPropertyValue scriptProperty;
-        bool defaultValue;
+        ScriptPropertyValue propertyValue;
+        bool useDefault;
         foreach (var prop in scriptProperties)
         {
-            defaultValue = !this.component.ScriptPropertyValuesById.TryGetValue(prop.Id, out scriptProperty);
+            useDefault = !this.component.ScriptPropertyValuesById.TryGetValue(prop.Id, out propertyValue);
             switch (prop.PropertyType)
             {
                 case ScriptProperty.ScriptPropertyType.Boolean:
-                    this.GetLuaTable()[prop.PropertyName] = defaultValue ? prop.DefaultValue.BooleanValue : scriptProperty.BooleanValue;
+                    this.GetLuaTable()[prop.PropertyName] = useDefault ? prop.DefaultValue.BooleanValue : propertyValue.BooleanValue;
                     break;
                 case ScriptProperty.ScriptPropertyType.Number:
-                    this.GetLuaTable()[prop.PropertyName] = defaultValue ? prop.DefaultValue.NumberValue : scriptProperty.NumberValue;
+                    this.GetLuaTable()[prop.PropertyName] = useDefault ? prop.DefaultValue.NumberValue : propertyValue.NumberValue;
                     break;
                 case ScriptProperty.ScriptPropertyType.String:
-                    this.GetLuaTable()[prop.PropertyName] = defaultValue ? prop.DefaultValue.StringValue : scriptProperty.StringValue;
+                    this.GetLuaTable()[prop.PropertyName] = useDefault ? prop.DefaultValue.StringValue : propertyValue.StringValue;
                     break;
                 default:
                     throw new NotSupportedException();
