@@ -166,7 +166,7 @@ sealed class ControlManager
                     ButtonState b = this.GetButtonStates()[name];
                     // Last frame's IsDown. While the host is inactive IsDown is forced false,
                     // which produces a release edge for a held button.
-                    bool lastPressed = b.IsDown;
+                    bool wasDown = b.IsDown;
                     switch (control.Source)
                     {
                         case GameControl.ControlSource.Keyboard:
@@ -182,8 +182,8 @@ sealed class ControlManager
                             // A pad axis cannot drive a binary control.
                             throw new NotSupportedException();
                     }
-                    b.IsPressed = !lastPressed && b.IsDown;
-                    b.IsReleased = lastPressed && !b.IsDown;
+                    b.IsPressed = !wasDown && b.IsDown;
+                    b.IsReleased = wasDown && !b.IsDown;
                     break;
             }
         }
