@@ -887,13 +887,12 @@ namespace CraftStudioRuntime.InGame.Scripting
             sceneToInstantiate.NodeTree.Walk (
                     delegate ( SceneNode _node )
                     {
-                        SceneNode currentNode = _node;
-                        GameObject newNode = new GameObject ( GameInstance, GameInstance.GetSceneTree ().GenerateNextNodeId (), aNewNodeParentIdByOldNodeId [ currentNode.ParentNodeId ], currentNode.Name );
-                        aNewNodeParentIdByOldNodeId [ currentNode.NodeId ] = newNode.NodeId;
+                        GameObject newNode = new GameObject ( GameInstance, GameInstance.GetSceneTree ().GenerateNextNodeId (), aNewNodeParentIdByOldNodeId [ _node.ParentNodeId ], _node.Name );
+                        aNewNodeParentIdByOldNodeId [ _node.NodeId ] = newNode.NodeId;
                         aNewNodes.Add ( newNode );
                         GameInstance.GetSceneTree ().AddNode ( newNode );
 
-                        foreach ( CraftStudioCommon.ProjectData.Components.Component component in currentNode.AllComponents )
+                        foreach ( CraftStudioCommon.ProjectData.Components.Component component in _node.AllComponents )
                         {
                             // Each component's data is cloned and given to the runtime type that
                             // componentTypeMap names for it, as CreateComponent builds one.
@@ -953,13 +952,12 @@ namespace CraftStudioRuntime.InGame.Scripting
             sceneToInstantiate.NodeTree.Walk (
                     delegate ( SceneNode _node )
                     {
-                        SceneNode currentNode = _node;
-                        GameObject newNode = new GameObject ( GameInstance, GameInstance.GetSceneTree ().GenerateNextNodeId (), aNewNodeParentIdByOldNodeId [ currentNode.ParentNodeId ], currentNode.Name );
-                        aNewNodeParentIdByOldNodeId [ currentNode.NodeId ] = newNode.NodeId;
+                        GameObject newNode = new GameObject ( GameInstance, GameInstance.GetSceneTree ().GenerateNextNodeId (), aNewNodeParentIdByOldNodeId [ _node.ParentNodeId ], _node.Name );
+                        aNewNodeParentIdByOldNodeId [ _node.NodeId ] = newNode.NodeId;
                         aNewNodes.Add ( newNode );
                         GameInstance.GetSceneTree ().AddNode ( newNode );
 
-                        foreach ( CraftStudioCommon.ProjectData.Components.Component component in currentNode.AllComponents )
+                        foreach ( CraftStudioCommon.ProjectData.Components.Component component in _node.AllComponents )
                         {
                             // Each component's data is cloned and given to the runtime type that
                             // componentTypeMap names for it, as CreateComponent builds one.
@@ -1709,9 +1707,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             SoundEffectInstance newInstance = soundEffectWithInstances.CreateInstance ();
             LuaFunction ctor = maLuaAssetNews [ typeof ( SoundEffectInstance ) ];
-            LuaTable soundInstance = ctor.Call ( null, newInstance ) [ 0 ] as LuaTable;
-
-            return soundInstance;
+            return ctor.Call ( null, newInstance ) [ 0 ] as LuaTable;
         }
 
         public void SoundInstancePlay ( LuaTable _self )
@@ -1939,9 +1935,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             if ( aComponents.Count <= 0 )
                 return null;
 
-            ScriptComponent comp = aComponents [ 0 ];
-
-            return comp.GetLuaTable ();
+            return aComponents [ 0 ].GetLuaTable ();
         }
 
         /// <summary>
@@ -3345,14 +3339,12 @@ namespace CraftStudioRuntime.InGame.Scripting
                 else if ( entry.Value is double || entry.Value is long )
                 {
                     _msg.Write ( (byte) BackupType.Number );
-                    double fValue = Convert.ToDouble ( entry.Value );
-                    _msg.Write ( fValue );
+                    _msg.Write ( Convert.ToDouble ( entry.Value ) );
                 }
                 else if ( entry.Value is bool )
                 {
                     _msg.Write ( (byte) BackupType.Bool );
-                    bool bValue = (bool) entry.Value;
-                    _msg.Write ( bValue );
+                    _msg.Write ( (bool) entry.Value );
                 }
                 else if ( entry.Value is LuaTable )
                 {
