@@ -2424,14 +2424,14 @@ namespace CraftStudioRuntime.InGame.Scripting
         /// RotateLocal variants multiply the local orientation from the right. Swapping the
         /// operands changes which axes the rotation follows.
         /// </summary>
-        public void TransformRotateEulerAngles ( LuaTable _self, LuaTable _vLuaOrientation )
+        public void TransformRotateEulerAngles ( LuaTable _self, LuaTable _vLuaEulerAngles )
         {
             TransformComponent component = (TransformComponent) _self [ "original" ];
             _self.Dispose ();
 
-            Vector3 orientation = UnpackLuaVector3 ( _vLuaOrientation );
+            Vector3 euler = UnpackLuaVector3 ( _vLuaEulerAngles );
             Quaternion curOrientation = component.GetWorldOrientation ();
-            curOrientation = Quaternion.CreateFromYawPitchRoll ( MathHelper.ToRadians ( orientation.Y ), MathHelper.ToRadians ( orientation.X ), MathHelper.ToRadians ( orientation.Z ) ) * curOrientation;
+            curOrientation = Quaternion.CreateFromYawPitchRoll ( MathHelper.ToRadians ( euler.Y ), MathHelper.ToRadians ( euler.X ), MathHelper.ToRadians ( euler.Z ) ) * curOrientation;
             component.SetWorldOrientation ( curOrientation );
         }
 
@@ -2445,13 +2445,13 @@ namespace CraftStudioRuntime.InGame.Scripting
             component.SetWorldOrientation ( curOrientation );
         }
 
-        public void TransformRotateLocalEulerAngles ( LuaTable _self, LuaTable _vLuaOrientation )
+        public void TransformRotateLocalEulerAngles ( LuaTable _self, LuaTable _vLuaEulerAngles )
         {
             TransformComponent component = (TransformComponent) _self [ "original" ];
             _self.Dispose ();
 
-            Vector3 orientation = UnpackLuaVector3 ( _vLuaOrientation );
-            component.Orientation *= Quaternion.CreateFromYawPitchRoll ( MathHelper.ToRadians ( orientation.Y ), MathHelper.ToRadians ( orientation.X ), MathHelper.ToRadians ( orientation.Z ) );
+            Vector3 euler = UnpackLuaVector3 ( _vLuaEulerAngles );
+            component.Orientation *= Quaternion.CreateFromYawPitchRoll ( MathHelper.ToRadians ( euler.Y ), MathHelper.ToRadians ( euler.X ), MathHelper.ToRadians ( euler.Z ) );
         }
 
         public void TransformRotateLocalEulerAnglesXYZ ( LuaTable _self, float _x, float _y, float _z )
@@ -3055,24 +3055,24 @@ namespace CraftStudioRuntime.InGame.Scripting
             PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
             _self.Dispose ();
 
-            IndexedVector3 force = new IndexedVector3 ( UnpackLuaVector3 ( _luaImpulse ) );
+            IndexedVector3 impulse = new IndexedVector3 ( UnpackLuaVector3 ( _luaImpulse ) );
             if ( _luaOffset != null )
             {
                 IndexedVector3 offset = new IndexedVector3 ( UnpackLuaVector3 ( _luaOffset ) );
-                component.GetRigidBody ().ApplyImpulse ( ref force, ref offset );
+                component.GetRigidBody ().ApplyImpulse ( ref impulse, ref offset );
             }
             else
-                component.GetRigidBody ().ApplyCentralImpulse ( ref force );
+                component.GetRigidBody ().ApplyCentralImpulse ( ref impulse );
             component.GetRigidBody ().Activate ();
         }
 
-        public void PhysicsApplyTorque ( LuaTable _self, LuaTable _luaForce )
+        public void PhysicsApplyTorque ( LuaTable _self, LuaTable _luaTorque )
         {
             PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
             _self.Dispose ();
 
-            IndexedVector3 force = new IndexedVector3 ( UnpackLuaVector3 ( _luaForce ) );
-            component.GetRigidBody ().ApplyTorque ( ref force );
+            IndexedVector3 torque = new IndexedVector3 ( UnpackLuaVector3 ( _luaTorque ) );
+            component.GetRigidBody ().ApplyTorque ( ref torque );
             component.GetRigidBody ().Activate ();
         }
 
@@ -3081,8 +3081,8 @@ namespace CraftStudioRuntime.InGame.Scripting
             PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
             _self.Dispose ();
 
-            IndexedVector3 force = new IndexedVector3 ( UnpackLuaVector3 ( _luaImpulse ) );
-            component.GetRigidBody ().ApplyTorqueImpulse ( ref force );
+            IndexedVector3 impulse = new IndexedVector3 ( UnpackLuaVector3 ( _luaImpulse ) );
+            component.GetRigidBody ().ApplyTorqueImpulse ( ref impulse );
             component.GetRigidBody ().Activate ();
         }
 
