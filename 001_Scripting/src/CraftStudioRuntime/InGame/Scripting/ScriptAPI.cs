@@ -2604,7 +2604,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            Ray ray = component.GetCamera ().ComputeScreenRay ( new Microsoft.Xna.Framework.Point ( (int) Convert.ToDouble ( _position [ "x" ] ), (int) Convert.ToDouble ( _position [ "y" ] ) ) );
+            Ray ray = component.GetCamera ().ComputeScreenRay ( new Point ( (int) Convert.ToDouble ( _position [ "x" ] ), (int) Convert.ToDouble ( _position [ "y" ] ) ) );
             _position.Dispose ();
 
             return CreateLuaRay ( ray );
