@@ -887,13 +887,12 @@ namespace CraftStudioRuntime.InGame.Scripting
             sceneToInstantiate.NodeTree.Walk (
                     delegate ( SceneNode _node )
                     {
-                        SceneNode currentNode = _node;
-                        GameObject newNode = new GameObject ( GameInstance, GameInstance.GetSceneTree ().GenerateNextNodeId (), aNewNodeParentIdByOldNodeId [ currentNode.ParentNodeId ], currentNode.Name );
-                        aNewNodeParentIdByOldNodeId [ currentNode.NodeId ] = newNode.NodeId;
+                        GameObject newNode = new GameObject ( GameInstance, GameInstance.GetSceneTree ().GenerateNextNodeId (), aNewNodeParentIdByOldNodeId [ _node.ParentNodeId ], _node.Name );
+                        aNewNodeParentIdByOldNodeId [ _node.NodeId ] = newNode.NodeId;
                         aNewNodes.Add ( newNode );
                         GameInstance.GetSceneTree ().AddNode ( newNode );
 
-                        foreach ( CraftStudioCommon.ProjectData.Components.Component component in currentNode.AllComponents )
+                        foreach ( CraftStudioCommon.ProjectData.Components.Component component in _node.AllComponents )
                         {
                             // Each component's data is cloned and given to the runtime type that
                             // componentTypeMap names for it, as CreateComponent builds one.
@@ -953,13 +952,12 @@ namespace CraftStudioRuntime.InGame.Scripting
             sceneToInstantiate.NodeTree.Walk (
                     delegate ( SceneNode _node )
                     {
-                        SceneNode currentNode = _node;
-                        GameObject newNode = new GameObject ( GameInstance, GameInstance.GetSceneTree ().GenerateNextNodeId (), aNewNodeParentIdByOldNodeId [ currentNode.ParentNodeId ], currentNode.Name );
-                        aNewNodeParentIdByOldNodeId [ currentNode.NodeId ] = newNode.NodeId;
+                        GameObject newNode = new GameObject ( GameInstance, GameInstance.GetSceneTree ().GenerateNextNodeId (), aNewNodeParentIdByOldNodeId [ _node.ParentNodeId ], _node.Name );
+                        aNewNodeParentIdByOldNodeId [ _node.NodeId ] = newNode.NodeId;
                         aNewNodes.Add ( newNode );
                         GameInstance.GetSceneTree ().AddNode ( newNode );
 
-                        foreach ( CraftStudioCommon.ProjectData.Components.Component component in currentNode.AllComponents )
+                        foreach ( CraftStudioCommon.ProjectData.Components.Component component in _node.AllComponents )
                         {
                             // Each component's data is cloned and given to the runtime type that
                             // componentTypeMap names for it, as CreateComponent builds one.
@@ -1144,7 +1142,7 @@ namespace CraftStudioRuntime.InGame.Scripting
                 Vector3.TransformNormal ( direction, compInverseGlobalMatrix )
             );
             IntVector3 hitBlockPosition = default ( IntVector3 ), adjacentBlockPosition = default ( IntVector3 );
-            if ( mapRenderer.GetRenderable ().RayIntersects ( ray, ref hitBlockPosition, ref adjacentBlockPosition, ref fDistance, ref normal ) )
+            if ( mapRenderer.GetMapRenderer ().RayIntersects ( ray, ref hitBlockPosition, ref adjacentBlockPosition, ref fDistance, ref normal ) )
             {
                 _vLuaNormal = CreateLuaVector3 ( normal );
 
@@ -1709,9 +1707,7 @@ namespace CraftStudioRuntime.InGame.Scripting
 
             SoundEffectInstance newInstance = soundEffectWithInstances.CreateInstance ();
             LuaFunction ctor = maLuaAssetNews [ typeof ( SoundEffectInstance ) ];
-            LuaTable soundInstance = ctor.Call ( null, newInstance ) [ 0 ] as LuaTable;
-
-            return soundInstance;
+            return ctor.Call ( null, newInstance ) [ 0 ] as LuaTable;
         }
 
         public void SoundInstancePlay ( LuaTable _self )
@@ -1939,9 +1935,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             if ( aComponents.Count <= 0 )
                 return null;
 
-            ScriptComponent comp = aComponents [ 0 ];
-
-            return comp.GetLuaTable ();
+            return aComponents [ 0 ].GetLuaTable ();
         }
 
         /// <summary>
@@ -2430,14 +2424,14 @@ namespace CraftStudioRuntime.InGame.Scripting
         /// RotateLocal variants multiply the local orientation from the right. Swapping the
         /// operands changes which axes the rotation follows.
         /// </summary>
-        public void TransformRotateEulerAngles ( LuaTable _self, LuaTable _vLuaOrientation )
+        public void TransformRotateEulerAngles ( LuaTable _self, LuaTable _vLuaEulerAngles )
         {
             TransformComponent component = (TransformComponent) _self [ "original" ];
             _self.Dispose ();
 
-            Vector3 orientation = UnpackLuaVector3 ( _vLuaOrientation );
+            Vector3 euler = UnpackLuaVector3 ( _vLuaEulerAngles );
             Quaternion curOrientation = component.GetWorldOrientation ();
-            curOrientation = Quaternion.CreateFromYawPitchRoll ( MathHelper.ToRadians ( orientation.Y ), MathHelper.ToRadians ( orientation.X ), MathHelper.ToRadians ( orientation.Z ) ) * curOrientation;
+            curOrientation = Quaternion.CreateFromYawPitchRoll ( MathHelper.ToRadians ( euler.Y ), MathHelper.ToRadians ( euler.X ), MathHelper.ToRadians ( euler.Z ) ) * curOrientation;
             component.SetWorldOrientation ( curOrientation );
         }
 
@@ -2451,13 +2445,13 @@ namespace CraftStudioRuntime.InGame.Scripting
             component.SetWorldOrientation ( curOrientation );
         }
 
-        public void TransformRotateLocalEulerAngles ( LuaTable _self, LuaTable _vLuaOrientation )
+        public void TransformRotateLocalEulerAngles ( LuaTable _self, LuaTable _vLuaEulerAngles )
         {
             TransformComponent component = (TransformComponent) _self [ "original" ];
             _self.Dispose ();
 
-            Vector3 orientation = UnpackLuaVector3 ( _vLuaOrientation );
-            component.Orientation *= Quaternion.CreateFromYawPitchRoll ( MathHelper.ToRadians ( orientation.Y ), MathHelper.ToRadians ( orientation.X ), MathHelper.ToRadians ( orientation.Z ) );
+            Vector3 euler = UnpackLuaVector3 ( _vLuaEulerAngles );
+            component.Orientation *= Quaternion.CreateFromYawPitchRoll ( MathHelper.ToRadians ( euler.Y ), MathHelper.ToRadians ( euler.X ), MathHelper.ToRadians ( euler.Z ) );
         }
 
         public void TransformRotateLocalEulerAnglesXYZ ( LuaTable _self, float _x, float _y, float _z )
@@ -2610,7 +2604,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             CameraComponent component = (CameraComponent) _self [ "original" ];
             _self.Dispose ();
 
-            Ray ray = component.GetCamera ().ComputeScreenRay ( new Microsoft.Xna.Framework.Point ( (int) Convert.ToDouble ( _position [ "x" ] ), (int) Convert.ToDouble ( _position [ "y" ] ) ) );
+            Ray ray = component.GetCamera ().ComputeScreenRay ( new Point ( (int) Convert.ToDouble ( _position [ "x" ] ), (int) Convert.ToDouble ( _position [ "y" ] ) ) );
             _position.Dispose ();
 
             return CreateLuaRay ( ray );
@@ -2848,7 +2842,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             MapComponent component = (MapComponent) _self [ "original" ];
             _self.Dispose ();
 
-            return component.GetRenderable ().Opacity;
+            return component.GetMapRenderer ().Opacity;
         }
 
         public void MapRendererSetOpacity ( LuaTable _self, float _fOpacity )
@@ -2856,7 +2850,7 @@ namespace CraftStudioRuntime.InGame.Scripting
             MapComponent component = (MapComponent) _self [ "original" ];
             _self.Dispose ();
 
-            component.GetRenderable ().Opacity = _fOpacity;
+            component.GetMapRenderer ().Opacity = _fOpacity;
         }
 
         #endregion
@@ -3061,24 +3055,24 @@ namespace CraftStudioRuntime.InGame.Scripting
             PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
             _self.Dispose ();
 
-            IndexedVector3 force = new IndexedVector3 ( UnpackLuaVector3 ( _luaImpulse ) );
+            IndexedVector3 impulse = new IndexedVector3 ( UnpackLuaVector3 ( _luaImpulse ) );
             if ( _luaOffset != null )
             {
                 IndexedVector3 offset = new IndexedVector3 ( UnpackLuaVector3 ( _luaOffset ) );
-                component.GetRigidBody ().ApplyImpulse ( ref force, ref offset );
+                component.GetRigidBody ().ApplyImpulse ( ref impulse, ref offset );
             }
             else
-                component.GetRigidBody ().ApplyCentralImpulse ( ref force );
+                component.GetRigidBody ().ApplyCentralImpulse ( ref impulse );
             component.GetRigidBody ().Activate ();
         }
 
-        public void PhysicsApplyTorque ( LuaTable _self, LuaTable _luaForce )
+        public void PhysicsApplyTorque ( LuaTable _self, LuaTable _luaTorque )
         {
             PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
             _self.Dispose ();
 
-            IndexedVector3 force = new IndexedVector3 ( UnpackLuaVector3 ( _luaForce ) );
-            component.GetRigidBody ().ApplyTorque ( ref force );
+            IndexedVector3 torque = new IndexedVector3 ( UnpackLuaVector3 ( _luaTorque ) );
+            component.GetRigidBody ().ApplyTorque ( ref torque );
             component.GetRigidBody ().Activate ();
         }
 
@@ -3087,8 +3081,8 @@ namespace CraftStudioRuntime.InGame.Scripting
             PhysicsComponent component = (PhysicsComponent) _self [ "original" ];
             _self.Dispose ();
 
-            IndexedVector3 force = new IndexedVector3 ( UnpackLuaVector3 ( _luaImpulse ) );
-            component.GetRigidBody ().ApplyTorqueImpulse ( ref force );
+            IndexedVector3 impulse = new IndexedVector3 ( UnpackLuaVector3 ( _luaImpulse ) );
+            component.GetRigidBody ().ApplyTorqueImpulse ( ref impulse );
             component.GetRigidBody ().Activate ();
         }
 
@@ -3345,14 +3339,12 @@ namespace CraftStudioRuntime.InGame.Scripting
                 else if ( entry.Value is double || entry.Value is long )
                 {
                     _msg.Write ( (byte) BackupType.Number );
-                    double fValue = Convert.ToDouble ( entry.Value );
-                    _msg.Write ( fValue );
+                    _msg.Write ( Convert.ToDouble ( entry.Value ) );
                 }
                 else if ( entry.Value is bool )
                 {
                     _msg.Write ( (byte) BackupType.Bool );
-                    bool bValue = (bool) entry.Value;
-                    _msg.Write ( bValue );
+                    _msg.Write ( (bool) entry.Value );
                 }
                 else if ( entry.Value is LuaTable )
                 {
